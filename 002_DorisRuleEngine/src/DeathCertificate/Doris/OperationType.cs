@@ -1,0 +1,16 @@
+using OCT.Utils;
+using OCT_LanguageManagementTool;
+
+namespace DorisRuleEngine.DeathCertificate.Doris
+{
+    /// <summary>
+    /// Kind of edit applied to a certificate entry; None means no change.
+    /// </summary>
+    public enum OperationType
+    {
+        None,
+        Substitution,
+        Add,
+        Remove
+    }
+}

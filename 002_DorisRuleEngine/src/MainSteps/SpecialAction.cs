@@ -1,0 +1,11 @@
+namespace DorisRuleEngine.MainSteps
+{
+    /// <summary>
+    /// Extra action run outside the normal rule actions.
+    /// </summary>
+    public enum SpecialAction
+    {
+        // To switch the direction of the sequence according to the precedent ruleset
+        SwithSequenceWithSaved
+    }
+}

@@ -1,0 +1,15 @@
+using DorisRuleEngine.MainSteps;
+using OCT.Utils;
+
+namespace DorisRuleEngine.Rules
+{
+    /// <summary>
+    /// How a rule instruction's message is raised: a report, a flag or a rejection.
+    /// </summary>
+    public enum RuleInstructionMessageType
+    {
+        Report,
+        Flag,
+        Reject
+    }
+}

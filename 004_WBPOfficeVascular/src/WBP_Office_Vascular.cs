@@ -1,0 +1,210 @@
+namespace WBP_Office_Vascular
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Threading;
+    using System.Threading.Tasks;
+    using global::WBP_Office_Vascular.Enum;
+    using static Connection.Connection;
+
+    /// <summary>
+    /// Device driver on top of the shared Connection: it sets per-command timeouts, the USB and BLE
+    /// identifiers, and how incoming chunks are reassembled into frames.
+    /// </summary>
+    public class WBP_Office_Vascular : Connection.Connection
+    {
+        private const byte Header = 0x4D;
+        private const byte Device = 0x43;
+
+        public const string BLEName = "Office Vascular";
+
+        /// <summary>
+        /// Long operations get longer waits. StopRemoteMeasurement also presets a result with CMD
+        /// 38 and waits only 100 ms.
+        /// </summary>
+        protected override int GetTimeout(byte Command, ref Connection.Class.Command Result)
+        {
+            switch ((Enum_Command)Command)
+            {
+                case Enum_Command.userIDWrite:
+                    {
+                        return 5000;
+                    }
+                case Enum_Command.dataClear:
+                    {
+                        return 10000;
+                    }
+                case Enum_Command.StopRemoteMeasurement:
+                    {
+                        Result = new Connection.Class.Command()
+                        { CMD = 38, };
+
+                        return 100;
+                    }
+                case Enum_Command.dataRead:
+                    {
+                        return 15000;
+                    }
+                default:
+                    {
+                        return base.GetTimeout(Command, ref Result);
+                    }
+            }
+        }
+
+        #region BleList
+        public override Connection.Variable Variable
+        {
+            get { return _Variable; }
+        }
+
+        private readonly Connection.Variable _Variable = new Connection.Variable(Connection.USB.BaudRate.BaudRate115200, 0x4D9, 0xB554,
+            new Connection.Variable.BLE_Information(BLEName, "65520", "65521", "65522", 20));
+
+        #endregion
+
+        public WBP_Office_Vascular(string key) : base(key) { }
+        public WBP_Office_Vascular(string key, Connection.Class.ConnectedDevice hidDevice) : base(key, hidDevice) { }
+
+        protected override void InitBLE()
+        {
+            // Periodically reads the device ID so the Bluetooth link stays active.
+            ConnectionKeep = new Connection.Class.ConnectionKeep(TimeSpan.FromMinutes(1.4), async () =>
+            {
+                await SendMessageAsync(SendMessage.ToCommand.deviceIDRead(), null, 3, true).ConfigureAwait(false);
+            });
+
+            base.InitBLE();
+        }
+
+        public WBP_Office_Vascular(string key, bool KeepConnection) : base(key, false) { }
+
+        /// <summary>
+        /// Each transport chunk holds its payload length at byte 1 and the payload from byte 2.
+        /// </summary>
+        protected override byte[] GetEffectiveByte(byte[] Bytes)
+        {
+            byte[] EffectiveByte = new byte[Bytes[1]];
+
+            Array.Copy(Bytes, 2, EffectiveByte, 0, Bytes[1]);
+
+            return EffectiveByte;
+        }
+
+        /// <summary>
+        /// Reassembles frames of 4D 43, a 16-bit length, then length bytes counted from index 4
+        /// onward, ending in a checksum. The whole frame is length + 4 bytes.
+        /// </summary>
+        protected override void Resolve(byte[] EffectiveByte, AutoResetEvent ResolveEvent)
+        {
+            // At the start of a frame, bytes before the first 4D 43 pair are dropped. A lone 4D as
+            // the last byte is kept for the next chunk.
+            if (messageLength == 0 && messageReceiced.Count == 0)
+            {
+                int length = 0;
+                while (length != -1)
+                {
+                    length = Array.IndexOf(EffectiveByte, Header, length);
+
+                    if (length != -1)
+                    {
+                        if (EffectiveByte.Length >= (length + 2))
+                        {
+                            if (EffectiveByte[length + 1] == Device)
+                            { break; }
+                            else { length += 1; }
+                        }
+                        else
+                        {
+                            length = -1;
+                        }
+                    }
+                }
+
+                if (length > 0)
+                {
+                    byte[] _EffectiveByte1 = new byte[EffectiveByte.Length - length];
+                    Array.Copy(EffectiveByte, length, _EffectiveByte1, 0, EffectiveByte.Length - length);
+                    EffectiveByte = _EffectiveByte1;
+                }
+            }
+
+            if (messageLength == 0 && EffectiveByte[0] == Header)
+            {
+                if (EffectiveByte.Length > 1)
+                {
+                    if (EffectiveByte[1] == Device)
+                    {
+                        messageReceiced.AddRange(EffectiveByte);
+                    }
+                }
+                else
+                {
+                    messageReceiced.AddRange(EffectiveByte);
+                }
+            }
+            else
+            {
+                messageReceiced.AddRange(EffectiveByte);
+            }
+
+            // The length is read only once the two header bytes and both length bytes have
+            // arrived.
+            if (messageLength == 0 && messageReceiced.Count >= 4 && messageReceiced.Count >= 2 && messageReceiced[0] == Header && messageReceiced[1] == Device)
+            {
+                messageLength = (messageReceiced[2] * 256) + messageReceiced[3];
+            }
+
+            if (messageLength != 0)
+            {
+                // The frame is resolved only when the byte count matches exactly and the checksum
+                // holds. Otherwise the buffer keeps growing until it overshoots.
+                if (messageReceiced.Count == (messageLength + 4) && PrivateFunction.ChecksumOK(messageReceiced))
+                {
+                    command = ReceiveMessage.Resolve(messageReceiced.ToArray());
+
+                    CallOnReceived(command);
+                    messageReceiced.Clear();
+                    messageLength = 0;
+
+                    ResolveEvent.Set();
+                }
+                else if (messageReceiced.Count > (messageLength + 4))
+                {
+                    // When there is overflow, the first frame is split off and the surplus is
+                    // re-wrapped with a two-byte chunk prefix, so it can re-enter the normal
+                    // receive path if it contains a header byte.
+                    byte[] _temp1 = new byte[messageLength + 4];
+                    List<byte> _temp2 = new List<byte>();
+
+                    Array.Copy(messageReceiced.ToArray(), _temp1, messageLength + 4);
+                    byte[] _temp3 = new byte[messageReceiced.Count - (messageLength + 4)];
+
+                    messageReceiced.CopyTo(messageLength + 4, _temp3, 0, _temp3.Length);
+                    _temp2.AddRange(new byte[] { 0x00, (byte)_temp3.Length });
+                    _temp2.AddRange(_temp3);
+
+                    if (PrivateFunction.ChecksumOK(new List<byte>(_temp1)))
+                    {
+                        command = ReceiveMessage.Resolve(_temp1);
+
+                        messageReceiced.Clear();
+                        messageLength = 0;
+
+                        ResolveEvent.Set();
+                    }
+
+                    messageReceiced.Clear();
+                    messageLength = 0;
+
+                    if (_temp2.IndexOf(Header) != -1)
+                    {
+                        messageReceiced.Clear();
+
+                        ReceivedMessage(_temp2.ToArray());
+                    }
+                }
+            }
+        }
+    }
+}

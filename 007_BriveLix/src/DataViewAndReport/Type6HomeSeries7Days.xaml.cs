@@ -1,0 +1,308 @@
+using Dragablz;
+using PropertyChanged;
+using System;
+using System.CodeDom.Compiler;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Markup;
+using System.Windows.Media;
+using System.Windows.Threading;
+using BriveLix.Models.DataBase;
+using BriveLix.Models.Enums;
+using BriveLix.Pages;
+using BriveLix.Windows;
+using SizeF = System.Drawing.SizeF;
+
+#nullable disable
+namespace BriveLix.DataViewAndReport
+{
+  [DoNotNotify]
+  public class Type6HomeSeries7Days : Page, IDataViewAndReport, IComponentConnector, INotifyPropertyChanged
+	{
+		internal TabablzControl TabControl_RightDown;
+		internal FrameworkElement AFIB;
+		private bool _contentLoaded;
+
+		public IReportPage Frame_Report
+		{
+			get
+			{
+				return frame_Report;
+			}
+			set
+			{
+				Type6HomeSeries7Days homeSeries7Days = this;
+				if (object.Equals(frame_Report, value))
+					return;
+				frame_Report = value;
+				homeSeries7Days.OnPropertyChanged(new PropertyChangedEventArgs(nameof(Report)));
+				homeSeries7Days.OnPropertyChanged(new PropertyChangedEventArgs(nameof(Frame_Report)));
+			}
+		}
+
+		public Report_Type6_HomeSeries_7Days Report
+		{
+			get
+			{
+				IReportPage frameReport = this.Frame_Report;
+				return (Report_Type6_HomeSeries_7Days) frameReport;
+			}
+		}
+
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		private ObservableCollection<Data> datas;
+
+		public ObservableCollection<Data> Datas
+		{
+			get
+			{
+				return this.datas;
+			}
+			set
+			{
+				Type6HomeSeries7Days homeSeries7Days = this;
+				if (object.Equals((Datas), (value)))
+					return;
+				this.datas = value;
+				homeSeries7Days.OnPropertyChanged(new PropertyChangedEventArgs(nameof(Datas)));
+			}
+		}
+
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		private Option options;
+
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		private IReportPage frame_Report = (IReportPage) new Report_Type6_HomeSeries_7Days();
+		private int Column;
+
+		public Option Options
+		{
+			get
+			{
+				return this.options;
+			}
+			set
+			{
+				Type6HomeSeries7Days homeSeries7Days = this;
+				if (this.options == value)
+					return;
+				this.options = value;
+				homeSeries7Days.OnPropertyChanged(new PropertyChangedEventArgs(nameof(Options)));
+			}
+		}
+
+		public Type6HomeSeries7Days()
+		{
+			this.InitializeComponent();
+			this.DataContext = (object) this;
+		}
+
+		/// <inheritdoc />
+		public void Reload(List<Data> datas, params object[] additional)
+		{
+			datas = new List<Data>((IEnumerable<Data>) datas.OrderBy<Data, long>((Func<Data, long>) (x => x.Date)));
+			int num1 = 0;
+			int num2 = 1;
+			Option option = datas.FirstOrDefault<Data>().Option;
+			this.Frame_Report.Reload(datas);
+			for (int index = 0; index < datas.Count; ++index)
+			{
+				if (num1 != DateTimeOffset.FromUnixTimeSeconds(datas[index].Date).ToLocalTime().DayOfYear)
+				{
+					num1 = DateTimeOffset.FromUnixTimeSeconds(datas[index].Date).ToLocalTime().DayOfYear;
+					datas.Insert(index, new Data()
+					{
+						Date = -40000000000L - (long) num2++,
+						Option = option
+					});
+				}
+			}
+			((Report_Type6_HomeSeries_7Days) this.Frame_Report).CalcAverage(this.Frame_Report.Datas, ((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.WithoutFirstX);
+			datas.InsertRange(0, (IEnumerable<Data>) new Data[3]
+			{
+				new Data()
+				{
+					Date = -29000000000L,
+					SYS = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.SYS, 0, MidpointRounding.AwayFromZero)),
+					DIA = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.DIA, 0, MidpointRounding.AwayFromZero)),
+					HR = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.HR, 0, MidpointRounding.AwayFromZero)),
+					Option = option
+				},
+				new Data()
+				{
+					Date = -29000000001L,
+					SYS = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.SYS_D, 0, MidpointRounding.AwayFromZero)),
+					DIA = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.DIA_D, 0, MidpointRounding.AwayFromZero)),
+					HR = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.HR_D, 0, MidpointRounding.AwayFromZero)),
+					Option = option
+				},
+				new Data()
+				{
+					Date = -29000000002L,
+					SYS = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.SYS_N, 0, MidpointRounding.AwayFromZero)),
+					DIA = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.DIA_N, 0, MidpointRounding.AwayFromZero)),
+					HR = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.HR_N, 0, MidpointRounding.AwayFromZero)),
+					Option = option
+				}
+			});
+			this.Options = Option.None;
+			datas.ForEach((Action<Data>) (x => this.Options |= x.Option));
+			this.Datas = new ObservableCollection<Data>((IEnumerable<Data>) datas);
+			this.DataGrid_UpdateAvailable();
+		}
+
+		void IDataViewAndReport.DataGrid_UpdateAvailable()
+    {
+			this.DataGrid_UpdateAvailable();
+		}
+
+		private void DataGrid_UpdateAvailable()
+		{
+			List<Data> list = this.Datas.Where<Data>((Func<Data, bool>)(x => x.Date > 0L)).ToList<Data>();
+			int num = 1;
+			foreach (Data data in list)
+				data.Available = data.Exclude ? "" : (num++).ToString();
+		}
+
+		private void TabControl_RightDown_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			if (!(e.Source is System.Windows.Controls.TabControl source))
+				return;
+			if (source.SelectedIndex == 1)
+			{
+				this.Frame_Report.Reload(this.Datas.ToList<Data>());
+				((Report_Type6_HomeSeries_7Days) this.Frame_Report).CalcAverage(this.Frame_Report.Datas, ((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.WithoutFirstX);
+			}
+		}
+
+		private void DataGrid_MeasureMent_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+		{
+			DataGridCell source = new DataGridCell();
+			if (!(e.OriginalSource.GetType() == typeof(Border)))
+				return;
+			source = ((Border) e.OriginalSource).TemplatedParent as DataGridCell;
+			if (source == null || (string) source.Column.Header != LocalizeHelper.GetLocalizedValue<string>("Exclude"))
+				return;
+			bool exclude1 = !(((System.Windows.Controls.DataGrid) e.Source).CurrentItem as Data).Exclude;
+			List<Data> list = ((IEnumerable) ((System.Windows.Controls.DataGrid) e.Source).Items).Cast<Data>().ToList<Data>();
+			bool exclude2;
+			if ((((System.Windows.Controls.DataGrid) e.Source).CurrentItem as Data).Date == 0L)
+			{
+				int selectedIndex = ((System.Windows.Controls.DataGrid) e.Source).SelectedIndex;
+				for (int index = selectedIndex + 1; index < list.Count<Data>(); ++index)
+				{
+					if (list[index].Date == 0L)
+						break;
+					list[index].Exclude = exclude1;
+				}
+			}
+			if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
+			{
+				foreach (Data selectedItem in ((System.Windows.Controls.DataGrid) e.Source).SelectedItems)
+					selectedItem.Exclude = exclude1;
+			}
+			else
+				((Data) ((System.Windows.Controls.DataGrid) e.Source).SelectedItem).Exclude = exclude1;
+			exclude2 = true;
+			for (int index = list.Count - 1; index >= 0; --index)
+			{
+				if (list[index].Date == 0L)
+				{
+					list[index].Exclude = exclude2;
+					exclude2 = true;
+				}
+				else
+					exclude2 &= list[index].Exclude;
+			}
+			this.DataGrid_UpdateAvailable();
+			this.Report.Reload(this.Datas.ToList<Data>(), this.Column);
+			this.Frame_Report.Reload(this.Datas.Where<Data>((Func<Data, bool>) (x => x.Date > 0L)).ToList<Data>());
+			((Report_Type6_HomeSeries_7Days) this.Frame_Report).CalcAverage(this.Frame_Report.Datas, ((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.WithoutFirstX);
+
+			this.Datas[0].SYS = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.SYS, 0, MidpointRounding.AwayFromZero));
+			this.Datas[0].DIA = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.DIA, 0, MidpointRounding.AwayFromZero));
+			this.Datas[0].HR = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.HR, 0, MidpointRounding.AwayFromZero));
+
+			this.Datas[1].SYS = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.SYS_D, 0, MidpointRounding.AwayFromZero));
+			this.Datas[1].DIA = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.DIA_D, 0, MidpointRounding.AwayFromZero));
+			this.Datas[1].HR = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.HR_D, 0, MidpointRounding.AwayFromZero));
+
+			this.Datas[2].SYS = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.SYS_N, 0, MidpointRounding.AwayFromZero));
+			this.Datas[2].DIA = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.DIA_N, 0, MidpointRounding.AwayFromZero));
+			this.Datas[2].HR = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.HR_N, 0, MidpointRounding.AwayFromZero));
+		}
+
+		public SizeF MeasureString(string text, double fontSize, Typeface typeFace)
+		{
+			FormattedText formattedText = new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeFace, fontSize, (Brush) Brushes.Black, VisualTreeHelper.GetDpi((Visual) this).PixelsPerDip);
+			return new SizeF((float) formattedText.Width + 35f, (float) formattedText.Height);
+		}
+
+		private void DataGrid_MeasureMent_DoubleClick(object sender, MouseButtonEventArgs e)
+		{
+			System.Windows.Controls.DataGrid source = (System.Windows.Controls.DataGrid) e.Source;
+			if (source.SelectedItem == null || !(source.SelectedItem is Data selected && selected.PVPWave?.Count > 0))
+				return;
+			Window_Chart windowChart = new Window_Chart((Data) source.SelectedItem)
+			{
+				Owner = (Window) this.Parent
+			};
+			windowChart.Show();
+		}
+
+		[DebuggerNonUserCode]
+		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+		public void InitializeComponent()
+		{
+			if (this._contentLoaded)
+				return;
+			this._contentLoaded = true;
+			Application.LoadComponent((object) this, new Uri("/TalleTix Analyzer;component/dataviewandreport/type6homeseries7days.xaml", UriKind.Relative));
+		}
+
+		[DebuggerNonUserCode]
+		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+		[EditorBrowsable(EditorBrowsableState.Never)]
+		void IComponentConnector.Connect(int connectionId, object target)
+		{
+			switch (connectionId) 
+			{
+				case 1:
+					this.TabControl_RightDown = (TabablzControl) target;
+					this.TabControl_RightDown.SelectionChanged += new SelectionChangedEventHandler(this.TabControl_RightDown_SelectionChanged);
+					break;
+				case 2:
+					this.AFIB = (FrameworkElement) target;
+					break;
+				case 3:
+					((System.Windows.Controls.DataGrid) target).MouseLeftButtonUp += new MouseButtonEventHandler(this.DataGrid_MeasureMent_MouseLeftButtonUp);
+					((System.Windows.Controls.DataGrid) target).MouseDoubleClick += new MouseButtonEventHandler(this.DataGrid_MeasureMent_DoubleClick);
+					break;
+				default:
+					this._contentLoaded = true;
+					break;
+			}
+		}
+
+		[field: NonSerialized]
+		public event PropertyChangedEventHandler PropertyChanged;
+		
+		[GeneratedCode("PropertyChanged.Fody", "3.2.9.0")]
+		[DebuggerNonUserCode]
+		protected void OnPropertyChanged(PropertyChangedEventArgs eventArgs)
+		{
+			PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+			if (propertyChanged == null)
+				return;
+			propertyChanged((object) this, eventArgs);
+		}
+	}
+}

@@ -1,0 +1,15 @@
+using SQLite;
+using BriveLix.Models.Enums;
+
+namespace BriveLix.Models.DataBase
+{
+    /// <summary>
+    /// Kinds of stored waveform; values follow declaration order starting at zero.
+    /// </summary>
+    public enum WaveType
+    {
+        CBP,
+        CalCBP,
+        ABI,
+    }
+}

@@ -1,0 +1,37 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Globalization;
+
+namespace BriveLix.Services.VersionChecker
+{
+    internal static class Converter
+    {
+        /// <summary>
+        /// Metadata such as $type is ignored; date strings stay as strings unless the target type
+        /// is a date, which is then read as UTC when no offset is given.
+        /// </summary>
+        public static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
+        {
+            MetadataPropertyHandling = MetadataPropertyHandling.Ignore,
+            DateParseHandling = DateParseHandling.None,
+            Converters =
+            {
+                new IsoDateTimeConverter { DateTimeStyles = DateTimeStyles.AssumeUniversal }
+            },
+        };
+    }
+
+    public class Jsons<T>
+    {
+        /// <summary>
+        /// Serializes the runtime object, so derived classes write their own properties.
+        /// </summary>
+        public string ToJson() { return JsonConvert.SerializeObject(this, Formatting.Indented, Converter.Settings); }
+        /// <summary>
+        /// JSON形式から対象のインスタンスへとデシリアライズ。
+        /// </summary>
+        public static T FromJson(string json) { return JsonConvert.DeserializeObject<T>(json, Converter.Settings); }
+    }
+}

@@ -1,0 +1,10 @@
+namespace ICDAPI.Controllers
+{
+    internal enum NodeResultStatus
+    {
+        OK,
+        LanguageVersionNotAvailable,
+        UnexpectedCode,
+        UnsupportedType
+    }
+}

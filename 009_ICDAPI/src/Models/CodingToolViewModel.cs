@@ -1,0 +1,27 @@
+using OCT.Base;
+
+namespace ICDAPI.Models;
+
+public class CodingToolViewModel
+{
+    public const string Beta = "beta";
+    public const string Foundation = "foundation";
+    public string LinearizationName { get; set; }
+    
+    public string ReleaseId { get; set; }
+    
+    public Language? TheLanguage { get; set; }
+    public string? ApiBaseUrl { get; set; } = default!;
+    public IEnumerable<Language> SupportedLanguages { get; set; } = default!;
+    public IEnumerable<Language> PrereleaseLanguages { get; set; } = default!;
+
+    /// <summary>
+    /// Codes are compared exactly, so region forms such as "ar-EG" are not treated as
+    /// right-to-left.
+    /// </summary>
+    private static String[] RTLLanguages = new string[] { "ar", "he" };
+    
+    public static bool isRTL(Language language){
+        return (RTLLanguages.Contains(language.LanguageCode));
+    }
+}
