@@ -1,5 +1,3 @@
-using OCT.Models;
-using DorisRuleEngine.CodEditEngine.ItemStructure;
 using System.Reflection.Emit;
 using DorisRuleEngine.Rules;
 using DorisConfig;

@@ -21,6 +21,7 @@ using OCT.Base;
 using OCT.LinearizationsNS;
 using Expressions;
 using UtilityClasses;
+using Rule = DorisRuleEngine.Rules.Rule;
 
 
 namespace DorisRuleEngine;

@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
+using System.Text.RegularExpressions;
 
-namespace DorisRuleEngine
+namespace Expressions.DurationNS
 {
     /// <summary>
     /// A duration kept as separate calendar and clock fields, parsed from and written back to an
@@ -336,6 +338,128 @@ namespace DorisRuleEngine
             if (this.OnlyDaysSet() && t.OnlyDaysSet())
                 return this.Days > t.Days;
             return Compare(this, t) > 0;
+        }
+
+        /// <summary>
+        /// Not after t: the day counts when both hold only days, otherwise Compare. An empty duration
+        /// on either side gives false.
+        /// </summary>
+        public bool BeforeOrEqualDuration(Duration t)
+        {
+            return WithinDuration(t);
+        }
+
+        /// <summary>
+        /// Strictly shorter than t; empty on either side gives false.
+        /// </summary>
+        public bool BeforeDuration(Duration t)
+        {
+            if (t == null || this.IsEmpty() || t.IsEmpty())
+                return false;
+            if (this.OnlyDaysSet() && t.OnlyDaysSet())
+                return this.Days < t.Days;
+            return Compare(this, t) < 0;
+        }
+
+        /// <summary>
+        /// At least as long as t; empty on either side gives false.
+        /// </summary>
+        public bool AfterOrEqualDuration(Duration t)
+        {
+            if (t == null || this.IsEmpty() || t.IsEmpty())
+                return false;
+            if (this.OnlyDaysSet() && t.OnlyDaysSet())
+                return this.Days >= t.Days;
+            return Compare(this, t) >= 0;
+        }
+
+        /// <summary>
+        /// Length in seconds, with the year as 365.25 days and the month as 30.4375 days (the
+        /// same approximation GetInterval uses), so durations written in different units compare.
+        /// </summary>
+        public double ToTotalSeconds()
+        {
+            double days = Years * 365.25 + Months * 30.4375 + Weeks * 7 + Days;
+            return ((days * 24 + Hours) * 60 + Minutes) * 60 + Seconds;
+        }
+
+        /// <summary>
+        /// True when both dates parse and the death is not before the birth.
+        /// </summary>
+        public static bool IsValidInterval(string dateBirth, string dateDeath)
+        {
+            if (!DateTime.TryParse(dateBirth, CultureInfo.InvariantCulture, DateTimeStyles.None, out var birth)
+                || !DateTime.TryParse(dateDeath, CultureInfo.InvariantCulture, DateTimeStyles.None, out var death))
+                return false;
+            return death >= birth;
+        }
+
+        /// <summary>
+        /// ISO 8601 duration from a date of birth to a date of death, the year taken as 365.25 days
+        /// and the month as 30.4375 days; 400 days give "P1Y1M5D", equal dates give "P".
+        /// </summary>
+        public static string GetInterval(string dateBirth, string dateDeath)
+        {
+            var span = DateTime.Parse(dateDeath, CultureInfo.InvariantCulture) - DateTime.Parse(dateBirth, CultureInfo.InvariantCulture);
+            var d = new Duration();
+            int days = span.Days;
+            if (days > 0)
+            {
+                d.Years = (int)(days / 365.25);
+                days -= (int)(d.Years * 365.25);
+                d.Months = (int)(days / 30.4375);
+                days -= (int)(d.Months * 30.4375);
+                d.Weeks = days / 7;
+                d.Days = days - d.Weeks * 7;
+            }
+            d.Hours = span.Hours;
+            d.Minutes = span.Minutes;
+            d.Seconds = span.Seconds;
+            return d.ToString();
+        }
+
+        /// <summary>
+        /// Part 2 has no interval column, so a condition there carries its interval as an ISO 8601
+        /// duration in brackets after the code, URI or text: "BA00(P2Y)".
+        /// </summary>
+        private static readonly Regex Part2ConditionDuration = new Regex(@"\s*\((P[0-9YMWDTHSymwdths]+)\)\s*$");
+
+        /// <summary>
+        /// True when the value ends with a bracketed duration.
+        /// </summary>
+        public static bool HasConditionDuration(string condition)
+        {
+            return condition != null && Part2ConditionDuration.IsMatch(condition);
+        }
+
+        /// <summary>
+        /// The bracketed duration of a Part 2 value, or null when it has none.
+        /// </summary>
+        public static string GetDurationFromPart2Condition(string condition)
+        {
+            if (condition == null) return null;
+            var m = Part2ConditionDuration.Match(condition);
+            return m.Success ? m.Groups[1].Value : null;
+        }
+
+        /// <summary>
+        /// The Part 2 value without its bracketed duration; null stays null.
+        /// </summary>
+        public static string GetCleanConditionFromPart2ConditionDuration(string condition)
+        {
+            if (condition == null) return null;
+            return Part2ConditionDuration.Replace(condition, "");
+        }
+
+        /// <summary>
+        /// Inverse of the two above: appends the interval in brackets when there is one, so a
+        /// written Part 2 value reads back with the same interval.
+        /// </summary>
+        public static string GetConditionWithDuration(string condition, string interval)
+        {
+            if (string.IsNullOrEmpty(condition) || string.IsNullOrEmpty(interval))
+                return condition;
+            return condition + "(" + interval + ")";
         }
     }
 }

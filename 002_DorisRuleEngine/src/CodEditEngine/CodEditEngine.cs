@@ -14,6 +14,7 @@ using DorisRuleEngine.Sets;
 using DorisRuleEngine.Utils;
 using Expressions;
 using Newtonsoft.Json;
+using SelvaTra.Utils;
 using Set = DorisRuleEngine.Sets.Set;
 
 namespace DorisRuleEngine.CodEditEngine
@@ -363,21 +364,21 @@ namespace DorisRuleEngine.CodEditEngine
             switch (extension)
             {
                 case ".json":
-                    CheckJsonFile();
+                    CheckJsonFile(certificate_path);
                     CompileFromFile(certificate_path, certificate_path_out, runInParallel, lang);
                     break;
                 case ".csv":
-                    CheckCsvFile();
+                    CheckCsvFile(certificate_path);
                     CompileFromCSV(certificate_path, certificate_path_out, runInParallel:runInParallel, lang:lang);
                     break;
                 // Both ".xls" and ".xlsx" go through the same Excel path, which converts the
                 // workbook to CSV before checking.
                 case ".xls":
-                    CheckXlsxFile();
+                    CheckXlsxFile(certificate_path);
                     CompileFromExcel(certificate_path, certificate_path_out, runInParallel, lang);
                     break;
                 case ".xlsx":
-                    CheckXlsxFile();
+                    CheckXlsxFile(certificate_path);
                     CompileFromExcel(certificate_path, certificate_path_out, runInParallel, lang);
                     break;
                 default:

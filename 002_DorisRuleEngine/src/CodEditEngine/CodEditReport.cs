@@ -4,11 +4,7 @@ using DorisRuleEngine.MainSteps;
 using DorisRuleEngine.Rules;
 using DorisRuleEngine.Utils;
 using OCT.Base;
-using OCT.InMemory.Entry;
-using OCT.Models;
 using OCT.NewIndex;
-using OCT.Utils;
-using OCT_LanguageManagementTool;
 using static DorisRuleEngine.Rules.Rule;
 
 namespace DorisRuleEngine.CodEditEngine

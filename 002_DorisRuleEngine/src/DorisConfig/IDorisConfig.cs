@@ -1,10 +1,7 @@
 using DorisRuleEngine;
-using DorisRuleEngine.BridgeICD;
 using DorisRuleEngine.CodEditEngine;
 using OCT.Base;
 using OCT.InMemory;
-using OCT.InMemory.Entry;
-using OCT.Models;
 using OCT.NewIndex;
 using System.Net.Http;
 using DorisRuleEngine.TextToCode;

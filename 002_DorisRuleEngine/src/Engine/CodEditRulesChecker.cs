@@ -1,10 +1,9 @@
 using Expressions;
 using DorisRuleEngine.CodEditEngine;
 using DorisRuleEngine.DeathCertificate.Doris;
-using DorisRuleEngine.FatalEngine;
+using DorisRuleEngine.MainSteps;
 using DorisRuleEngine.Rules;
 using DorisRuleEngine.Sets;
-using OCT.Datatypes.Postcoordination;
 using Doris = DorisRuleEngine.DeathCertificate.Doris;
 
 namespace DorisRuleEngine.Engine;
@@ -19,7 +18,7 @@ public class CodEditRulesChecker
     private          HashSet<string>            _checkedAllConditions = new();
 
     private List<RuleTypeEnum>                  _ruleTypes =
-                         new() { RuleTypeEnum.CoDEdit };
+                         new() { RuleTypeEnum.CodEdit };
 
     /// <summary>
     /// Initializes a new instance of the <see cref="CodEditRulesChecker"/> class.

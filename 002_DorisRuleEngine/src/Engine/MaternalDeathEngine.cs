@@ -141,7 +141,7 @@ namespace DorisRuleEngine.Engine
                 // markdown line is added.
                 try
                 {
-                    MarkdownReport markdownReport = new MarkdownReport("M4", new bool?(true), str, "", null, new bool?(), new bool?(), new int?(num), text, "", null, null, "");
+                    MarkdownReport markdownReport = new MarkdownReport("M4", new bool?(true), str, "", null, null, null, new int?(num), text, "", null, null, "");
                     this._certificate.UCComputed.ReportMarkdown = this._certificate.UCComputed.ReportMarkdown.AddNextLine(markdownReport.Serialize());
                 }
                 catch (Exception ex)
@@ -182,7 +182,7 @@ namespace DorisRuleEngine.Engine
                 }
                 try
                 {
-                    MarkdownReport markdownReport = new MarkdownReport("M4", new bool?(true), str, targetPostcoord == null ? "" : targetPostcoord.GetFullCode(), null, new bool?(), new bool?(), new int?(num), text, "", null, null, "");
+                    MarkdownReport markdownReport = new MarkdownReport("M4", new bool?(true), str, targetPostcoord == null ? "" : targetPostcoord.GetFullCode(), null, null, null, new int?(num), text, "", null, null, "");
                     this._certificate.UCComputed.ReportMarkdown = this._certificate.UCComputed.ReportMarkdown.AddNextLine(markdownReport.Serialize());
                 }
                 catch (Exception ex)
@@ -227,7 +227,7 @@ namespace DorisRuleEngine.Engine
                 }
                 try
                 {
-                    MarkdownReport markdownReport = new MarkdownReport("M4", new bool?(true), str, targetPostcoord == null ? "" : targetPostcoord.GetFullCode(), null, new bool?(), new bool?(), new int?(num), text, "", null, null, "");
+                    MarkdownReport markdownReport = new MarkdownReport("M4", new bool?(true), str, targetPostcoord == null ? "" : targetPostcoord.GetFullCode(), null, null, null, new int?(num), text, "", null, null, "");
                     this._certificate.UCComputed.ReportMarkdown = this._certificate.UCComputed.ReportMarkdown.AddNextLine(markdownReport.Serialize());
                 }
                 catch (Exception ex)
@@ -243,7 +243,7 @@ namespace DorisRuleEngine.Engine
                 {
                     // This is the only markdown entry in Panel1 that passes the rule id as its
                     // last argument. The other consistency paths record BER-DRS-28 only in RuleId.
-                    MarkdownReport markdownReport = new MarkdownReport("M4", new bool?(true), str, "", null, new bool?(), new bool?(), new int?(1), text, "", null, null, "BER-DRS-28");
+                    MarkdownReport markdownReport = new MarkdownReport("M4", new bool?(true), str, "", null, null, null, new int?(1), text, "", null, null, "BER-DRS-28");
                     this._certificate.UCComputed.ReportMarkdown = this._certificate.UCComputed.ReportMarkdown.AddNextLine(markdownReport.Serialize());
                 }
                 catch (Exception ex)
@@ -476,7 +476,7 @@ namespace DorisRuleEngine.Engine
             {
                 // Panel2 always passes level 0. Warnings travel only through ruleMessages, which
                 // is filled only when recodeToJ is true.
-                MarkdownReport markdownReport = new MarkdownReport("M4", new bool?(true), str, targetPostcoord == null ? "" : targetPostcoord.GetFullCode(), null, new bool?(), new bool?(), new int?(0), text, "", null, ruleMessages, "");
+                MarkdownReport markdownReport = new MarkdownReport("M4", new bool?(true), str, targetPostcoord == null ? "" : targetPostcoord.GetFullCode(), null, null, null, new int?(0), text, "", null, ruleMessages, "");
                 _certificate.UCComputed.ReportMarkdown = _certificate.UCComputed.ReportMarkdown.AddNextLine(markdownReport.Serialize());
             }
             catch (Exception ex)
@@ -524,7 +524,7 @@ namespace DorisRuleEngine.Engine
             }
             try
             {
-                MarkdownReport markdownReport = new MarkdownReport("M4", new bool?(true), str, targetPostcoord == null ? "" : targetPostcoord.GetFullCode(), null, new bool?(), new bool?(), new int?(0), text, "", null, null, "");
+                MarkdownReport markdownReport = new MarkdownReport("M4", new bool?(true), str, targetPostcoord == null ? "" : targetPostcoord.GetFullCode(), null, null, null, new int?(0), text, "", null, null, "");
                 _certificate.UCComputed.ReportMarkdown = _certificate.UCComputed.ReportMarkdown.AddNextLine(markdownReport.Serialize());
             }
             catch (Exception ex)
@@ -611,7 +611,7 @@ namespace DorisRuleEngine.Engine
                 {
                     // The original cause is given as the placeholder "{$OLD_UCOD}", since this
                     // step runs without a computed underlying cause of its own.
-                    MarkdownReport markdownReport = new MarkdownReport("M4", new bool?(true), "{$OLD_UCOD}", "", null, new bool?(), new bool?(), new int?(0), item, "", null, ruleMessages, "");
+                    MarkdownReport markdownReport = new MarkdownReport("M4", new bool?(true), "{$OLD_UCOD}", "", null, null, null, new int?(0), item, "", null, ruleMessages, "");
                     _certificate.UCComputed.ReportMarkdown = _certificate.UCComputed.ReportMarkdown.AddNextLine(markdownReport.Serialize());
 
                 }

@@ -7,6 +7,7 @@ using JiebaNet.Segmenter.Common;
 using OCT;
 using OCT.Base;
 using OCT.PostCoordination;
+using Action = DorisRuleEngine.MainSteps.Action;
 
 namespace DorisRuleEngine.Engine
 {

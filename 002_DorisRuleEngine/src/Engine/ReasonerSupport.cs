@@ -1,5 +1,4 @@
 using DorisRuleEngine.DeathCertificate.Doris;
-using DorisRuleEngine.Infra.DerivedParameters;
 using DorisRuleEngine.MainSteps;
 using DorisRuleEngine.Sets;
 using DorisRuleEngine.Utils;

@@ -6,14 +6,10 @@ using DorisRuleEngine.Rules;
 using DorisRuleEngine.Sets;
 using DorisRuleEngine.Utils;
 using Newtonsoft.Json;
-using OCT.Base.Supports;
 using OCT.ICD11;
-using OCT.Base.Interfaces;
 using OCT.LinearizationsNS;
-using OCT.LinearizationsNS.Interfaces;
 using System.Globalization;
 using Language = OCT.Base.Language;
-using OCT.ExtensionsNS.Classes;
 using OCT.Base;
 
 namespace DorisRuleEngine.Helper

@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using Expressions;
+using DorisRuleEngine.Rules;
 
 namespace DorisRuleEngine.MainSteps;
 

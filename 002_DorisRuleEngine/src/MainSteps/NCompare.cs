@@ -1,5 +1,3 @@
-using OCT.Utils;
-using OCT_ICD.UI;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using static System.Collections.Specialized.BitVector32;

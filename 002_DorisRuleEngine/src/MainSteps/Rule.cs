@@ -37,8 +37,12 @@ namespace DorisRuleEngine.MainSteps
         /// <summary>
         /// Add a rule description
         /// </summary>
-        public void AddToReport(EngineSupport engineSupport, UCComputed ucComputed, Condition? ucod, List<Field> seq, List<Field> savedSeq, Dictionary<Field, Dictionary<Condition, HashSet<string>>>? fieldsLabel = null, Boolean satisfied = true, Condition? ucodOld = null)
+        public void AddToReport(EngineSupport engineSupport, UCComputed ucComputed, Condition? ucod, List<Field> seq, List<Field> savedSeq, Dictionary<Field, Dictionary<Condition, HashSet<string>>>? fieldsLabel = null, Boolean generatedByRule = true, Condition? temporaryCondition = null)
         {
+            // The satisfied or not-satisfied text is chosen by generatedByRule; the cause from
+            // before the rule's actions fills {$OLD_UCOD}.
+            bool satisfied = generatedByRule;
+            Condition? ucodOld = temporaryCondition;
             // With no computed result there is nowhere to write, so nothing is added.
             if (ucComputed == null)
                 return;

@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 using DorisRuleEngine.Utils;
 
 namespace DorisRuleEngine.MainSteps

@@ -6,6 +6,8 @@ namespace DorisRuleEngine.MainSteps
     public enum SpecialAction
     {
         // To switch the direction of the sequence according to the precedent ruleset
-        SwithSequenceWithSaved
+        SwithSequenceWithSaved,
+        // To keep the current sequence for a later ruleset
+        SaveSequence
     }
 }

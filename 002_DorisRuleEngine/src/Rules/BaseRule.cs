@@ -22,6 +22,23 @@ public enum RuleTypeEnum
     NotToBeUsedForTheUnderlyingCauseOfDeathInjury,
     MultipleCauseCoding,
     BackendRule,
+    M4Instructions,
+    M4TUCInstructions,
+    CodEdit,
+    InitialCheck,
+    PostModificationBin,
+    PostModificationUn,
+    PostModificationDic,
+    PostModificationDicV2,
+    LinearizationBin,
+    LinearizationUn,
+    LinearizationDic,
+    UnAlways,
+    HUnrelatedRuleBin,
+    LMucWithIssueBin,
+    UncertainRelations,
+    Child_Of,
+    Stem,
 }
 
 /// <summary>
@@ -40,7 +57,27 @@ public enum AdditionalConditionTypeEnum
     OnTheSameLine,
     NotOnTheSameLine,
     OnTheSameLineNearEachOther,
-    NotOnTheSameLineNearEachOther
+    NotOnTheSameLineNearEachOther,
+    DueToAsSequence,
+    CausedByAsSequence,
+    NotDueToAsSequence,
+    NotCausedByAsSequence,
+    // The position tests evaluated by Rule.AdditionalConditionRulePass.
+    None,
+    InSameCertificate,
+    InSameCertificateMultiline,
+    InSameCertificateCurrentLine,
+    InSameCertificateCurrentLineMultiline,
+    InSameCertificateNextLine,
+    InSameCertificateNextLineMultiline,
+    InSameCertificateNextLine_Not,
+    InSameCertificateNextLineMultiline_Not,
+    InSameCertificateFirstLinesOr,
+    InSameCertificateFirstLinesOr_Not,
+    InSameCertificateCurrentLineOr,
+    InSameCertificateCurrentLineOr_Not,
+    BeforeInSameCertificateCurrentLine,
+    BeforeInSameCertificateCurrentLine_Not
 }
 /// <summary>
 /// The "OrMissing" variants also pass when no duration was reported, while the plain forms do not.
@@ -61,5 +98,26 @@ public enum DurationCheckEnum
     LessThanOrEqualTo,
     GreaterThanOrEqualTo,
     LessThanOrEqualToOrMissing,
-    GreaterThanOrEqualToOrMissing
+    GreaterThanOrEqualToOrMissing,
+    IsMissing,
+    InBetweenOrEqual,
+    NotInBetweenOrEqual,
+    OnlyIf,
+    // Rule.RuleDurationPass names the operators read from the rule files in short form ("OrNull"
+    // for "OrMissing"); these are the same values under those names.
+    Less = LessThan,
+    LessEqual = LessThanOrEqualTo,
+    LessOrNull = LessThanOrMissing,
+    LessEqualOrNull = LessThanOrEqualToOrMissing,
+    Greater = GreaterThan,
+    GreaterEqual = GreaterThanOrEqualTo,
+    GreaterOrNull = GreaterThanOrMissing,
+    GreaterEqualOrNull = GreaterThanOrEqualToOrMissing,
+    Equal = EqualTo,
+    EqualOrNull = EqualToOrMissing,
+    Between = InBetween,
+    BetweenOrNull = InBetweenOrMissing,
+    Out = NotInBetween,
+    OutOrNull = NotInBetweenOrMissing,
+    IfNot = IsMissing
 }

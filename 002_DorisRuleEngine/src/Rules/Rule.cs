@@ -1,11 +1,11 @@
 using DorisRuleEngine.DeathCertificate.Doris;
 using DorisRuleEngine.Engine;
-using DorisRuleEngine.Generics;
+using DorisRuleEngine.MainSteps;
 using DorisRuleEngine.Sets;
 using DorisRuleEngine.Utils;
 using Expressions;
-using Expressions.Comparers;
 using Expressions.DurationNS;
+using SelvaTra.Rules;
 using Newtonsoft.Json;
 using OCT.Base;
 using System;
@@ -349,7 +349,7 @@ namespace DorisRuleEngine.Rules
         /// Check if a duration respects the boundaries set in a rule (with only the left duration if any).
         /// </summary>
         /// <returns>True if the duration respects the boundaries set in a rule.</returns>
-        public static bool RuleDurationPass(RuleDuration rd, Condition cond, Condition inRelCond)
+        public static bool RuleDurationPass(RuleDuration rd, Condition cond, Condition inRelCond = null)
         {
             // A missing or empty duration constraint never blocks a rule.
             if (rd == null || rd.IsEmpty()) return true;

@@ -4,11 +4,10 @@ using System.Web;
 using DorisRuleEngine.DeathCertificate.Doris;
 using Expressions;
 using DorisRuleEngine.Sets;
+using DorisRuleEngine.MainSteps;
 using Newtonsoft.Json;
 using OCT;
 using OCT.Base;
-using OCT.Classifications.ICD_10;
-using OCT.Ontology.Services;
 
 
 using DorisRuleEngine.Utils;

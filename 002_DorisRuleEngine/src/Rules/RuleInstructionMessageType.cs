@@ -1,5 +1,4 @@
 using DorisRuleEngine.MainSteps;
-using OCT.Utils;
 
 namespace DorisRuleEngine.Rules
 {

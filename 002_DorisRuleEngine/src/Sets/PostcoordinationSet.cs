@@ -8,8 +8,6 @@ using OCT;
 using OCT.LinearizationsNS;
 using Condition = DorisRuleEngine.DeathCertificate.Doris.Condition;
 using System.Collections.Concurrent;
-using static DorisRuleEngine.CIE.CausalTreeNode.Subsequent;
-using DorisRuleEngine.Utility;
 using System.Text.Json;
 
 namespace DorisRuleEngine.Sets

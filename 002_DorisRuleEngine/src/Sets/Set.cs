@@ -6,7 +6,6 @@ using OCT.PostCoordination;
 using DorisRuleEngine.DeathCertificate.Doris;
 using DorisRuleEngine.Engine;
 using DorisRuleEngine.Utils;
-using DorisRuleEngine.WHOClassificationTool;
 
 namespace DorisRuleEngine.Sets
 {
@@ -370,7 +369,7 @@ namespace DorisRuleEngine.Sets
                 {
                     // This counts matches for every set, so the cost grows with the square of the
                     // number of sets. The first id seen twice aborts loading.
-                    int countIds = sets.Count(@set => @set.ValueSetId == set.ValueSetId);
+                    int countIds = sets.Count(other => other.ValueSetId == set.ValueSetId);
                     if (countIds > 1)
                     {
                         throw new Exception("Multiple sets with the same id detected! " + set.ValueSetId);

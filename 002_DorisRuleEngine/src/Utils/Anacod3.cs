@@ -1,4 +1,3 @@
-using OCT.Interop;
 using OCT;
 
 using DorisRuleEngine.Engine;

@@ -1,6 +1,5 @@
 using DorisRuleEngine.DeathCertificate.Doris;
 using DorisRuleEngine.Engine;
-using OCT.CodingAssistanceNS;
 using OCT.LinearizationsNS;
 using OCT.PostCoordination;
 using System;

@@ -49,7 +49,7 @@ public static class Utils
     /// so a,"b,c",d gives [a, "b,c", d]. A doubled quote inside a quoted field is kept as one
     /// quote.
     /// </summary>
-    public static List<string> SplitCsvLine(string input, char separator)
+    public static List<string> SplitCsvLine(this string input, char separator)
     {
         var fields = new List<string>();
         var currentField = new StringBuilder();
@@ -188,7 +188,7 @@ public static class Utils
     /// <param name="ucodOld"></param>
     /// <param name="isMarkDown"></param>
     /// <returns></returns>
-    public static string FormatReportMessage(Engine.EngineSupport engineSupport, DeathCertificate.Doris.UCComputed ucComputed, DeathCertificate.Doris.Condition? ucod,List<DeathCertificate.Doris.Field> seq, List<DeathCertificate.Doris.Field> savedSeq, string message,
+    public static string FormatReportMessage(this Engine.EngineSupport engineSupport, DeathCertificate.Doris.UCComputed ucComputed, DeathCertificate.Doris.Condition? ucod,List<DeathCertificate.Doris.Field> seq, List<DeathCertificate.Doris.Field> savedSeq, string message,
         Dictionary<DeathCertificate.Doris.Field, Dictionary<DeathCertificate.Doris.Condition, HashSet<string>>>? fieldsLabel = null, DeathCertificate.Doris.Condition? ucodOld = null, bool isMarkDown = false)
     {
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DorisRuleEngine.DeathCertificate.Doris.CauseOfDeath;
 using OCT.Base;
 namespace DorisRuleEngine.DeathCertificate.Doris
 {

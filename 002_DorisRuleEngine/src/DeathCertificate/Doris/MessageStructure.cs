@@ -5,6 +5,7 @@ using System.Linq;
 using CsvHelper.Configuration;
 using CsvHelper;
 using System.Collections.Generic;
+using DorisRuleEngine.DeathCertificate.Standard;
 using DorisRuleEngine.Utils;
 
 namespace DorisRuleEngine.DeathCertificate.Doris

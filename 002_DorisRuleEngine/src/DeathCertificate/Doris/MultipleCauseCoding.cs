@@ -1,4 +1,3 @@
-using DorisRuleEngine.DeathCertificate.Doris.CauseOfDeath;
 using OCT.Base;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,3 @@
-using OCT.Utils;
-using OCT_LanguageManagementTool;
 
 namespace DorisRuleEngine.DeathCertificate.Doris
 {

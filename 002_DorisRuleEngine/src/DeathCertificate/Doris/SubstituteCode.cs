@@ -1,4 +1,5 @@
 using Expressions;
+using DorisRuleEngine.Rules;
 
 namespace DorisRuleEngine.DeathCertificate.Doris
 {

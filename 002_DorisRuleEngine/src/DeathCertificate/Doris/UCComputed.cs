@@ -2,7 +2,6 @@ using DorisRuleEngine.DeathCertificate.Standard;
 using DorisRuleEngine.Engine;
 using DorisRuleEngine.Rules;
 using DorisRuleEngine.Utils;
-using Concept = DorisRuleEngine.DeathCertificate.Doris.Concept;
 
 namespace DorisRuleEngine.DeathCertificate.Doris
 {

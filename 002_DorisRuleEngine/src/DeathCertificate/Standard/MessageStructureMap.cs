@@ -1,5 +1,6 @@
 using CsvHelper.TypeConversion;
 using DorisRuleEngine.DeathCertificate.Standard;
+using DorisRuleEngine.DeathCertificate.Doris;
 using CsvHelper.Configuration;
 
 namespace DorisRuleEngine.DeathCertificate.Standard

@@ -1,6 +1,7 @@
 namespace SelvaTra.Rules;
 
 using Expressions;
+using DorisRuleEngine.Rules;
 using Newtonsoft.Json;
 
 public class AdditionalCondition

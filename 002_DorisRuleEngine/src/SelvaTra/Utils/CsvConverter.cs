@@ -2,12 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using SelvaTra.Sets;
+using DorisRuleEngine.MainSteps;
+using DorisRuleEngine.Sets;
 using CsvHelper.Configuration;
 using System.Globalization;
 using CsvHelper;
 using MiniExcelLibs;
 using Expressions;
+using DorisRuleEngine.Rules;
 using SelvaTra.Rules;
 
 namespace SelvaTra.Utils

@@ -15,7 +15,7 @@ namespace DorisRuleEngine.DeathCertificate.Doris.Output.Visualization
         /// A new generator is created on every call, so no state carries over between calls; an
         /// unknown type throws from the factory.
         /// </summary>
-        public string GenerateStructure(string type, List<MarkdownReport> input, Func<string, string>? func, bool initLang)
+        public string GenerateStructure(string type, List<MarkdownReport> input, Func<string, string>? func, bool initLang = false)
         {
             var generator = _factory.CreateGenerator(type);
             return generator.GenerateStructure(input, func, initLang);

@@ -5,17 +5,23 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using DorisRuleEngine;
+using DorisRuleEngine.CodEditEngine;
+using DorisRuleEngine.DeathCertificate.Other;
+using DorisRuleEngine.Engine;
+using DorisRuleEngine.DeathCertificate.Standard;
+using DorisRuleEngine.Sets;
 using DorisRuleEngine.Utils;
+using Expressions.DurationNS;
 using Newtonsoft.Json;
 using OCT.Base;
 using OCT.LinearizationsNS;
 using OCT.PostCoordination;
 
-namespace DorisRuleEngine
+namespace DorisRuleEngine.DeathCertificate.Doris
 {
     using System.Numerics;
     [Serializable]
-    public class DeathCertificate
+    public class DeathCertificateDoris
     {
 
         // Original case ID 
@@ -49,7 +55,7 @@ namespace DorisRuleEngine
 
         // UCOD selected by user
         [JsonProperty("UCStated", NullValueHandling = NullValueHandling.Ignore)]
-        public Field UCStated { get; set; }
+        public Condition UCStated { get; set; }
 
 
         // UCOD found by DoRIS
@@ -89,7 +95,7 @@ namespace DorisRuleEngine
 
         // Manner of death data
         [JsonProperty("MannerOfDeath", NullValueHandling = NullValueHandling.Ignore)]
-        public MannerOfDeath MannerOfDeath { get; set; }
+        public MannerOfDeathStandard MannerOfDeath { get; set; }
 
         // Fetal or infant death data
         [JsonProperty("FetalOrInfantDeath", NullValueHandling = NullValueHandling.Ignore)]
@@ -124,12 +130,12 @@ namespace DorisRuleEngine
             }
             if (Part1 is { Count: > 0 })
             {
-                aux += "\r\nPart1: \t" + string.Join("\r\n\t", Part1.Where(x => x.Conditions.Any()).Select(x => string.Join(", ", x.CodeSplit)));
+                aux += "\r\nPart1: \t" + string.Join("\r\n\t", Part1.Where(x => x.Conditions.Any()).Select(x => string.Join(", ", x.Conditions.Select(c => c.Code))));
             }
 
             if (Part2 != null)
             {
-                aux += "\r\nPart2: " + string.Join(", ", Part2.CodeSplit);
+                aux += "\r\nPart2: " + string.Join(", ", Part2.Conditions.Select(c => c.Code));
             }
             if (Surgery != null)
             {
@@ -197,7 +203,7 @@ namespace DorisRuleEngine
         public void StoreCompiled()
         {
             _storeUCODCompiled = new KeyValuePair<string, KeyValuePair<string, Condition>>(UCComputed.UC.Code,
-                            new KeyValuePair<string, Condition>(UCComputed.UC.LinearizationURI, UCComputed.UC.GetFirstCondition()));
+                            new KeyValuePair<string, Condition>(UCComputed.UC.LinearizationURI, UCComputed.UC));
 
             _storePotentialCompiled = Part1.ToDictionary(f => f,
                 f => f.Conditions.ToDictionary(c => c, c => c.IsPotentialUCOD));
@@ -210,7 +216,7 @@ namespace DorisRuleEngine
         public KeyValuePair<KeyValuePair<string, KeyValuePair<string, Condition>>, Dictionary<Field, Dictionary<Condition, bool>>> getCompiled()
         {
             return new KeyValuePair<KeyValuePair<string, KeyValuePair<string, Condition>>, Dictionary<Field, Dictionary<Condition, bool>>>(
-                new KeyValuePair<string, KeyValuePair<string, Condition>>(UCComputed.UC.Code, new KeyValuePair<string, Condition>(UCComputed.UC.LinearizationURI, UCComputed.UC.GetFirstCondition())),
+                new KeyValuePair<string, KeyValuePair<string, Condition>>(UCComputed.UC.Code, new KeyValuePair<string, Condition>(UCComputed.UC.LinearizationURI, UCComputed.UC)),
                 Part1.ToDictionary(f => f, f => f.Conditions.ToDictionary(c => c, c => c.IsPotentialUCOD)));
         }
 
@@ -223,7 +229,7 @@ namespace DorisRuleEngine
             Part1.ForEach(f => f.Conditions.ForEach(c => c.IsPotentialUCOD = _storePotentialCompiled[f][c]));
             UCComputed.UC.Code = _storeUCODCompiled.Key;
             UCComputed.UC.LinearizationURI = _storeUCODCompiled.Value.Key;
-            UCComputed.UC.Conditions = new List<Condition>() { _storeUCODCompiled.Value.Value };
+            UCComputed.UC = _storeUCODCompiled.Value.Value;
         }
 
         public void LoadCompiled(KeyValuePair<KeyValuePair<string, KeyValuePair<string, Condition>>, Dictionary<Field, Dictionary<Condition, bool>>> storeCompiled)
@@ -233,12 +239,12 @@ namespace DorisRuleEngine
             Part1.ForEach(f => f.Conditions.ForEach(c => c.IsPotentialUCOD = storeCompiled.Value[f][c]));
             UCComputed.UC.Code = storeCompiled.Key.Key;
             UCComputed.UC.LinearizationURI = storeCompiled.Key.Value.Key;
-            UCComputed.UC.Conditions = new List<Condition>() { storeCompiled.Key.Value.Value };
+            UCComputed.UC = storeCompiled.Key.Value.Value;
         }
 
         public bool HasUCConceptStated()
         {
-            if (UCStated.GetFirstConcept() != null)
+            if (UCStated.Concept != null)
             {
                 return true;
             }
@@ -252,7 +258,7 @@ namespace DorisRuleEngine
         /// <returns></returns>
         public bool HasUCConceptComputed()
         {
-            if (UCComputed is { UC: not null } && UCComputed.UC.GetFirstCondition() != null && UCComputed.UC.GetFirstConcept() != null)
+            if (UCComputed is { UC: not null } && UCComputed.UC != null && UCComputed.UC.Concept != null)
             {
                 return true;
             }
@@ -267,10 +273,10 @@ namespace DorisRuleEngine
             ResetPotentialUCOD();
         }
 
-        public void ResetUCOD()
+        public void CleanUCOD()
         {
+            UCComputed.UC = new Condition();
             UCComputed.UC.Code = "";
-            UCComputed.UC.Conditions = new List<Condition>();
             UCComputed.UC.Text = "";
             UCComputed.UC.LinearizationURI = "";
         }
@@ -279,10 +285,6 @@ namespace DorisRuleEngine
         {
             Part1.ForEach(f => f.Conditions.ForEach(c => c.IsPotentialUCOD = false));
             Part2.Conditions.ForEach(c => c.IsPotentialUCOD = false);
-            if (UCComputed is { NewCodes: { Conditions: not null } })
-            {
-                UCComputed.NewCodes.Conditions.ForEach(c => c.IsPotentialUCOD = false);
-            }
         }
 
         /// <summary>
@@ -346,14 +348,14 @@ namespace DorisRuleEngine
         public bool Part1IsEmpty()
         {
             // An empty Part1, or one whose conditions are all null or disabled, counts as empty.
-            return Part1.Aggregate(true, (current, field) => current && (field.Conditions.Count == 0 || field.Conditions.TrueForAll(x => x == null || x.Disabled)));
+            return Part1.Aggregate(true, (current, field) => current && (field.Conditions.Count == 0 || field.Conditions.TrueForAll(x => x == null)));
         }
 
         public void DeleteUCOD()
         {
+            UCComputed.UC = new Condition();
             UCComputed.UC.Code = null;
             UCComputed.UC.LinearizationURI = null;
-            UCComputed.UC.Conditions = new List<Condition>();
         }
 
         /// <summary>
@@ -365,13 +367,13 @@ namespace DorisRuleEngine
         {
             if (cls == Classification.ICD11)
             {
-                if (UCStated.GetFirstCondition().PostcoordinationCode != null && UCStated.GetFirstCondition().PostcoordinationCode.AxisToValueIds.ContainsKey("hasCausingCondition"))
+                if (UCStated.PostcoordinationCode != null && UCStated.PostcoordinationCode.AxisToValueIds.ContainsKey("hasCausingCondition"))
                 {
-                    return ((IConcept)UCStated.GetFirstCondition().PostcoordinationCode.AxisToValueIds["hasCausingCondition"][0].Stem).ConceptID;
+                    return ((IConcept)UCStated.PostcoordinationCode.AxisToValueIds["hasCausingCondition"][0].Stem).ConceptID;
                 }
                 else
                 {
-                    return UCStated.GetFirstCondition().Concept.ConceptID;
+                    return UCStated.Concept.ConceptID;
                 }
             }
             else
@@ -395,7 +397,7 @@ namespace DorisRuleEngine
         /// <returns></returns>
         public IConcept GetUCConceptStated()
         {
-            return UCStated.GetFirstConcept();
+            return UCStated.Concept;
         }
 
         /// <summary>
@@ -431,7 +433,7 @@ namespace DorisRuleEngine
         /// <returns></returns>
         public Condition GetUCConceptConditionComputed()
         {
-            return UCComputed.UC.GetFirstCondition();
+            return UCComputed.UC;
         }
 
         /// <summary>
@@ -440,7 +442,7 @@ namespace DorisRuleEngine
         /// <returns></returns>
         public IConcept GetUCConceptComputed()
         {
-            return UCComputed.UC.GetFirstConcept();
+            return UCComputed.UC.Concept;
         }
 
         /// <summary>
@@ -462,7 +464,7 @@ namespace DorisRuleEngine
             {
                 // Matching is by reference to the condition object. A condition restored from a
                 // snapshot matches only if it is the same object.
-                if (item.Conditions.Select(x => x).Contains(UCComputed.UC.GetFirstCondition()))
+                if (item.Conditions.Select(x => x).Contains(UCComputed.UC))
                 {
                     return true;
                 }
@@ -476,7 +478,7 @@ namespace DorisRuleEngine
         /// <returns></returns>
         public bool IsUCConceptComputedInPart2()
         {
-            if (Part2.Conditions.Select(x => x).Contains(UCComputed.UC.GetFirstCondition()))
+            if (Part2.Conditions.Select(x => x).Contains(UCComputed.UC))
             {
                 return true;
             }
@@ -490,7 +492,7 @@ namespace DorisRuleEngine
         /// <returns></returns>
         public bool InPart1IsFirstField(Field field)
         {
-            return DeathCertificateExtension.InPart1GetFirstField(Part1) == field;
+            return DeathCertificateDorisExtension.InPart1GetFirstField(Part1) == field;
         }
 
         /// <summary>
@@ -499,7 +501,7 @@ namespace DorisRuleEngine
         /// <returns></returns>
         public Field InPart1GetFirstField()
         {
-            return DeathCertificateExtension.InPart1GetFirstField(Part1);
+            return DeathCertificateDorisExtension.InPart1GetFirstField(Part1);
         }
 
         /// <summary>
@@ -509,7 +511,7 @@ namespace DorisRuleEngine
         /// <returns></returns>
         public bool InPart1IsLastField(Field field)
         {
-            return DeathCertificateExtension.InPart1GetLastField(Part1) == field;
+            return DeathCertificateDorisExtension.InPart1GetLastField(Part1) == field;
         }
 
         /// <summary>
@@ -548,7 +550,7 @@ namespace DorisRuleEngine
         /// <returns></returns>
         public bool IsFieldInPart1(Field field)
         {
-            return DeathCertificateExtension.IsFieldInPart1(Part1, field);
+            return DeathCertificateDorisExtension.IsFieldInPart1(Part1, field);
         }
 
         /// <summary>
@@ -578,7 +580,7 @@ namespace DorisRuleEngine
         /// <returns></returns>
         public bool InPart1HasDueTo(Field p1)
         {
-            var plausible = DeathCertificateExtension.GetSequencePlausible(Part1);
+            var plausible = DeathCertificateDorisExtension.GetSequencePlausible(Part1);
             var fieldIndex = plausible.FindIndex(a => a == p1);
             // A line has a due-to only if it is in the plausible sequence and is not its last
             // element.
@@ -596,7 +598,7 @@ namespace DorisRuleEngine
         /// <returns></returns>
         public Field InPart1GetDueTo(Field p1)
         {
-            var plausible = DeathCertificateExtension.GetSequencePlausible(Part1);
+            var plausible = DeathCertificateDorisExtension.GetSequencePlausible(Part1);
             var fieldIndex = plausible.FindIndex(a => a == p1);
             if (fieldIndex != -1 && InPart1HasDueTo(p1))
             {
@@ -615,9 +617,9 @@ namespace DorisRuleEngine
         /// <param name="concept"></param>
         public void SetUCOD(string code, string uri, string text, Condition concept)
         {
+            UCComputed.UC = concept ?? new Condition();
             UCComputed.UC.Code = code;
             UCComputed.UC.LinearizationURI = uri;
-            UCComputed.UC.Conditions = new List<Condition>() { concept };
             UCComputed.UC.Text = text;
         }
 
@@ -628,7 +630,7 @@ namespace DorisRuleEngine
         /// </summary>
         public List<List<Field>> ComputeSequences(List<Field> part1ToEvaluate, bool isFirstLine = false)
         {
-            var fields = part1ToEvaluate.Where(f => f.Conditions.Any(c => !c.Disabled)).ToList();
+            var fields = part1ToEvaluate.Where(f => f.Conditions.Any(c => c != null)).ToList();
             var sequences = new List<List<Field>>();
 
             // Base case returns one empty sequence, not none, so the caller's Concat still yields
@@ -653,27 +655,9 @@ namespace DorisRuleEngine
 
                 // A disabled condition adds no sequences. If the only tried condition on the first
                 // line is disabled, the result is empty.
-                if (!fields[0].Conditions[i].Disabled)
+                if (fields[0].Conditions[i] != null)
                 {
-                    var newField = new Field()
-                    {
-                        Text = fields[0].Text,
-                        LinearizationURI = fields[0].LinearizationURI,
-                        Interval = fields[0].Interval,
-                        Dur = fields[0].Dur
-                    };
-                    // CodeSplit and URISplit may be shorter than Conditions when some ids failed
-                    // to resolve, so index i is copied only when it exists. Position i is then not
-                    // guaranteed to match the condition at i.
-                    if (fields[0].CodeSplit.Count > i)
-                    {
-                        newField.CodeSplit = new() { fields[0].CodeSplit[i] };
-                    }
-
-                    if (fields[0].URISplit.Count > i)
-                    {
-                        newField.URISplit = new() { fields[0].URISplit[i] };
-                    }
+                    var newField = new Field();
                     // The condition object itself is reused, not copied, so changes made through a
                     // sequence reach the certificate's Part1. MapSequenceCond separates the two.
                     newField.Conditions = new() { fields[0].Conditions[i] };
@@ -706,11 +690,6 @@ namespace DorisRuleEngine
                         Conditions = new()
                     };
 
-                    newF.Text = field.Text;
-                    newF.LinearizationURI = field.LinearizationURI;
-                    newF.Interval = field.Interval;
-                    newF.Dur = field.Dur;
-
                     foreach (Condition cond in field.Conditions)
                     {
                         Condition newC = new(cond);
@@ -741,11 +720,6 @@ namespace DorisRuleEngine
             {
                 return Part2;
             }
-            // NewCodes must not be null here, unlike in GetPositionOfCode.
-            if (UCComputed.NewCodes.Conditions.Contains(cond))
-            {
-                return UCComputed.NewCodes;
-            }
             return null;
         }
 
@@ -767,10 +741,6 @@ namespace DorisRuleEngine
             {
                 return "P2";
             }
-            else if (UCComputed.NewCodes != null && UCComputed.NewCodes.Conditions != null && UCComputed.NewCodes.Conditions.Any(c => c.Concept == id))
-            {
-                return "NEW";
-            }
             else
             {
                 return "NF";
@@ -781,7 +751,7 @@ namespace DorisRuleEngine
         /// Update UCOD based on the classification
         /// </summary>
         /// <param name="cls"></param>
-        public void UpdateUC(Classification cls)
+        public void UpdateUC(Classification cls, EngineSupport engineSupport = null)
         {
             switch (cls)
             {
@@ -790,11 +760,11 @@ namespace DorisRuleEngine
                     // kept.
                     if (UCComputed.UC.Text == "")
                     {
-                        UCComputed.UC.Text = UCComputed.UC.GetFirstConcept().GetPreferredTerm(Language.EN);
+                        UCComputed.UC.Text = UCComputed.UC.Concept.GetPreferredTerm(engineSupport?.Language ?? Language.EN);
                     }
                     break;
                 case Classification.ICD11:
-                    if (UCComputed == null || UCComputed.UC.GetFirstCondition() == null || UCComputed.UC.GetFirstCondition().PostcoordinationCode == null)
+                    if (UCComputed == null || UCComputed.UC == null || UCComputed.UC.PostcoordinationCode == null)
                     {
                         // The certificate is written to the console before throwing, to show which
                         // one failed.
@@ -803,16 +773,16 @@ namespace DorisRuleEngine
                     }
                     // UC takes only the stem, while UCComplete carries the full postcoordinated
                     // code and URI.
-                    UCComputed.UC.Code = ((ILinearizationConcept)UCComputed.UC.GetFirstCondition().PostcoordinationCode.CodableStem).TheCode;
-                    UCComputed.UCComplete.Code = UCComputed.UC.GetFirstCondition().PostcoordinationCode.TheCodeString;
-                    UCComputed.UC.Text = ((IConcept)UCComputed.UC.GetFirstCondition().PostcoordinationCode.CodableStem).GetPreferredTerm(Language.EN);
-                    UCComputed.UC.LinearizationURI = ((IConcept)UCComputed.UC.GetFirstCondition().PostcoordinationCode.CodableStem).ConceptID;
-                    UCComputed.UCComplete.LinearizationURI = ICD11Handler.UriToId(UCComputed.UC.GetFirstCondition().PostcoordinationCode.TheURIString);
+                    UCComputed.UC.Code = ((ILinearizationConcept)UCComputed.UC.PostcoordinationCode.CodableStem).TheCode;
+                    UCComputed.UCComplete.Code = UCComputed.UC.PostcoordinationCode.TheCodeString;
+                    UCComputed.UC.Text = ((IConcept)UCComputed.UC.PostcoordinationCode.CodableStem).GetPreferredTerm(engineSupport?.Language ?? Language.EN);
+                    UCComputed.UC.LinearizationURI = ((IConcept)UCComputed.UC.PostcoordinationCode.CodableStem).ConceptID;
+                    UCComputed.UCComplete.LinearizationURI = ICD11Handler.UriToId(UCComputed.UC.PostcoordinationCode.TheURIString);
                     break;
                 case Classification.SMoL:
                     if (UCComputed.UC.Text == "")
                     {
-                        UCComputed.UC.Text = UCComputed.UC.GetFirstCondition().Concept.GetPreferredTerm(Language.EN);
+                        UCComputed.UC.Text = UCComputed.UC.Concept.GetPreferredTerm(engineSupport?.Language ?? Language.EN);
                     }
                     break;
             }
@@ -880,15 +850,16 @@ namespace DorisRuleEngine
         /// false, resolution problems are collected and thrown together as one ArgumentException
         /// instead of being added as warnings.
         /// </summary>
-        public void Build(ClassificationHandler classification, Dictionary<string, Set> sets, bool fullyAutomatic = true)
+        public void Build(EngineSupport engineSupport, bool fullyAutomatic = true)
         {
+            ClassificationHandler classification = engineSupport.Classification;
             UCComputed = new UCComputed();
 
             if (AdministrativeData == null)
             {
                 AdministrativeData = new AdministrativeData
                 {
-                    SexOriginal = null,
+                    SexDoris = null,
                     Sex = default,
                     EstimatedAge = null
                 };
@@ -902,8 +873,8 @@ namespace DorisRuleEngine
                 {
                     AdministrativeData.EstimatedAge = GetInterval(AdministrativeData.DateBirth, AdministrativeData.DateDeath);
                 }
-                AdministrativeData.Sex = AdministrativeData.GetSexCode(AdministrativeData.SexOriginal);
-                if (!AdministrativeData.IsValidSexCode(AdministrativeData.SexOriginal))
+                AdministrativeData.SexDoris = AdministrativeData.GetSexCode(AdministrativeData.Sex);
+                if (!AdministrativeData.IsValidSexCode(AdministrativeData.Sex))
                 {
                     UCComputed.Warnings = UCComputed.Warnings.AddNextLine("Sex code is not a valid value: The value can not be set or can be set to the values 1: Male, 2: Female, 9: Unknown");
                 }
@@ -935,7 +906,7 @@ namespace DorisRuleEngine
             if (MannerOfDeath != null)
             {
                 // Valid values are 0 to 6 or 9. Example: 7 warns, 9 passes.
-                if (MannerOfDeath.MannerOfDeathValue != null && (MannerOfDeath.MannerOfDeathValue < 0 || (MannerOfDeath.MannerOfDeathValue > 6 && MannerOfDeath.MannerOfDeathValue != 9)))
+                if (MannerOfDeath.MannerOfDeath != null && (MannerOfDeath.MannerOfDeath < 0 || (MannerOfDeath.MannerOfDeath > 6 && MannerOfDeath.MannerOfDeath != 9)))
                 {
                     UCComputed.Warnings = UCComputed.Warnings.AddNextLine("MannerOfDeath MannerOfDeath code is not a valid value: The value can not be set or can be set to the values 0: Disease, 1: Assault, 2: Could not be determined, 3: Accident, 4:Legal intervention, 5: Pending investigation, 6: Intentional self harm, 9: Unknown");
                 }
@@ -978,24 +949,20 @@ namespace DorisRuleEngine
 
             if (UCStated == null)
             {
-                UCStated = new Field();
+                UCStated = new Condition();
             }
 
-            if (Part1 == null)
-            {
-                Part1 = new List<Field>();
-            }
-            if (Part2 == null)
-            {
-                Part2 = new Field();
-            }
+            // The lines as written (codes, URIs and intervals joined per line) are resolved below
+            // and written back to Part1 and Part2 as conditions.
+            var Part1 = this.Part1 == null ? new List<WrittenLine>() : this.Part1.Select(f => new WrittenLine(f)).ToList();
+            var Part2 = new WrittenLine(this.Part2, durationsInCodes: true);
 
             // Lines with neither a code nor a URI are removed before splitting. Later steps can
             // then assume each remaining line has at least one id source, and positions in Part1
             // count only such lines.
             Part1 = Part1.Where(x => (x.LinearizationURI != null && x.LinearizationURI.Trim() != "") || (x.Code != null && x.Code.Trim() != "")).ToList();
 
-            foreach (Field field in Part1)
+            foreach (WrittenLine field in Part1)
             {
                 if (field.LinearizationURI == null)
                 {
@@ -1019,7 +986,7 @@ namespace DorisRuleEngine
             Part1.ForEach(x => x.CodeSplit = x.Code.Split(',').Select(y => y.Trim()).Where(u => u != "").ToList());
             if (classification.GetClassification == Classification.ICD11)
             {
-                foreach (Field field in Part1)
+                foreach (WrittenLine field in Part1)
                 {
                     // For ICD-11, URIs are derived from codes only when none were given. Given
                     // URIs always take precedence over codes.
@@ -1033,7 +1000,7 @@ namespace DorisRuleEngine
                                 // A code that fails to convert is skipped, so URISplit can be
                                 // shorter than CodeSplit and positions between the two lists no
                                 // longer line up.
-                                var uri = ((ICD11Handler)classification).FromCodeToURI(code, true);
+                                var uri = FromCodeToURI(engineSupport, code);
                                 field.URISplit.Add(uri);
                             }
                             catch (Exception e)
@@ -1066,7 +1033,7 @@ namespace DorisRuleEngine
                     List<string> warnings = new();
                     // Warnings from the lookup are collected even when a condition is returned.
                     // Only conditions with a Concept are kept.
-                    var condition = classification.GetCondition(id, warnings);
+                    var condition = classification.GetCondition(engineSupport, id, warnings);
                     if (warnings.Count > 0)
                     {
                         if (fullyAutomatic)
@@ -1172,7 +1139,7 @@ namespace DorisRuleEngine
                         {
                             // The duration suffix is kept on the URI so the later duration pass
                             // finds it again through GetIDs.
-                            var uri = regex_dur_match.Success ? ((ICD11Handler)classification).FromCodeToURI(regex_code_match.Value, true) + " (" + regex_dur_match.Value + ")" : ((ICD11Handler)classification).FromCodeToURI(code, true);
+                            var uri = regex_dur_match.Success ? FromCodeToURI(engineSupport, regex_code_match.Value) + " (" + regex_dur_match.Value + ")" : FromCodeToURI(engineSupport, code);
                             Part2.URISplit.Add(uri);
                         }
                         catch (Exception e)
@@ -1196,7 +1163,7 @@ namespace DorisRuleEngine
                     List<string> warnings = new();
                     // Only the part before the parentheses is looked up, so the duration text
                     // never reaches the classification.
-                    var condition = classification.GetCondition(regex_code.Match(id).Success ? regex_code.Match(id).Value : id, warnings);
+                    var condition = classification.GetCondition(engineSupport, regex_code.Match(id).Success ? regex_code.Match(id).Value : id, warnings);
                     if (warnings.Count > 0)
                     {
                         if (fullyAutomatic)
@@ -1271,6 +1238,8 @@ namespace DorisRuleEngine
 
             if (UCStated != null)
             {
+                // The stated cause resolves to at most one condition, whose concept is kept on UCStated.
+                List<Condition> statedConditions = new List<Condition>();
                 if (UCStated.Code == null)
                 {
                     UCStated.Code = "";
@@ -1294,7 +1263,7 @@ namespace DorisRuleEngine
                     {
                         try
                         {
-                            UCStated.LinearizationURI = ((ICD11Handler)classification).FromCodeToURI(UCStated.Code, true);
+                            UCStated.LinearizationURI = ((ICD11Handler)classification).FromCodeToURI(engineSupport, UCStated.Code, new List<string>(), true) ?? "";
                         }
                         catch (Exception e)
                         {
@@ -1307,17 +1276,17 @@ namespace DorisRuleEngine
                         {
                             // Warnings from this lookup go into a throwaway list, so they are
                             // lost.
-                            UCStated.Conditions = new List<Condition>() { classification.GetCondition(UCStated.LinearizationURI.Split(",")[0], new List<string>()) };
+                            statedConditions = new List<Condition>() { classification.GetCondition(engineSupport, UCStated.LinearizationURI.Split(",")[0], new List<string>()) };
                         }
                         catch (Exception e)
                         {
-                            UCStated.Conditions = new List<Condition>();
+                            statedConditions = new List<Condition>();
                             UCComputed.Warnings = UCComputed.Warnings.AddNextLine(string.Join("\n", e.Message));
                         }
                     }
                     else
                     {
-                        UCStated.Conditions = new List<Condition>();
+                        statedConditions = new List<Condition>();
                     }
                 }
                 else
@@ -1328,35 +1297,40 @@ namespace DorisRuleEngine
                         {
                             // Outside ICD-11, lookup warnings for UCStated go to localerrors and
                             // will abort the build.
-                            UCStated.Conditions = new List<Condition>() { classification.GetCondition(UCStated.Code, localerrors) };
+                            statedConditions = new List<Condition>() { classification.GetCondition(engineSupport, UCStated.Code, localerrors) };
                         }
                         catch (Exception)
                         {
-                            UCStated.Conditions = new List<Condition>();
+                            statedConditions = new List<Condition>();
                         }
                     }
                     else
                     {
-                        UCStated.Conditions = new List<Condition>();
+                        statedConditions = new List<Condition>();
                     }
                 }
                 // A lookup that returns null for a non-empty code is an error, not a warning, and
                 // leaves UCStated with no conditions.
-                if (UCStated.Conditions.Contains(null) && UCStated.Code.Trim() != "")
+                if (statedConditions.Contains(null) && UCStated.Code.Trim() != "")
                 {
-                    UCStated.Conditions = new List<Condition>();
+                    statedConditions = new List<Condition>();
                     localerrors.Add(UCStated.Code + " code not found.");
                 }
-                else if (UCStated.Conditions != null && UCStated.Conditions.Count > 0 && UCStated.Conditions[0].Concept.Children.ToArray().Length != 0)
+                else if (statedConditions != null && statedConditions.Count > 0 && statedConditions[0].Concept.Children.ToArray().Length != 0)
                 {
-                    string warningUCcodestated = "The Underlying cause of death stated - " + UCStated.Conditions[0].GetCode() + " - is not a terminal code in the linearization MMS.";
+                    string warningUCcodestated = "The Underlying cause of death stated - " + statedConditions[0].GetCode() + " - is not a terminal code in the linearization MMS.";
                     UCComputed.Warnings = UCComputed.Warnings.AddNextLine(warningUCcodestated);
 
                     // Unlike Part1 and Part2, the stated cause is always recoded, in both modes.
-                    Condition cond = UCStated.Conditions[0].GetResidualLeaf();
+                    Condition cond = statedConditions[0].GetResidualLeaf();
 
-                    UCStated.Conditions[0].Concept = cond.Concept;
-                    UCStated.Conditions[0].PostcoordinationCode = cond.PostcoordinationCode;
+                    statedConditions[0].Concept = cond.Concept;
+                    statedConditions[0].PostcoordinationCode = cond.PostcoordinationCode;
+                }
+                if (statedConditions.Count > 0)
+                {
+                    UCStated.Concept = statedConditions[0].Concept;
+                    UCStated.PostcoordinationCode = statedConditions[0].PostcoordinationCode;
                 }
             }
 
@@ -1370,6 +1344,8 @@ namespace DorisRuleEngine
                     localerrors.Add("On the certificates has not been found any condition stated that can be evaluated.");
                 }
             }
+            this.Part1 = Part1.Select(x => new Field(x.Conditions)).ToList();
+            this.Part2 = new Field(Part2.Conditions);
             // All collected errors are thrown together, before any sequences exist.
             if (localerrors.Count > 0)
             {
@@ -1377,7 +1353,7 @@ namespace DorisRuleEngine
             }
 
             // Each sequence gets its own UCComputed slot, in matching order.
-            Part1Sequences = ComputeSequences(Part1, isFirstLine: true);
+            Part1Sequences = ComputeSequences(this.Part1, isFirstLine: true);
             UCComputedSequences = new List<UCComputed>();
             Part1Sequences.ForEach(seq => UCComputedSequences.Add(new UCComputed()));
 
@@ -1392,10 +1368,13 @@ namespace DorisRuleEngine
 
         /// <summary>
         /// Gives non-null parts so a fresh certificate can be used before Build.
+
+        /// <summary>
+        /// Gives non-null parts so a fresh certificate can be used before Build.
         /// </summary>
-        public DeathCertificate()
+        public DeathCertificateDoris()
         {
-            UCStated = new Field();
+            UCStated = new Condition();
             UCComputed = new UCComputed();
             Part1 = new List<Field>();
             Part2 = new Field();
@@ -1406,7 +1385,7 @@ namespace DorisRuleEngine
         /// Every part is copied through its copy constructor. The sequences, mapping and
         /// AdditionalIris are not carried over.
         /// </summary>
-        public DeathCertificate(DeathCertificate copy)
+        public DeathCertificateDoris(DeathCertificateDoris copy)
         {
             CertificateKey = copy.CertificateKey;
             Issuer = copy.Issuer;
@@ -1414,28 +1393,28 @@ namespace DorisRuleEngine
             FreeText = copy.FreeText;
             ICDVersion = copy.ICDVersion;
             ICDMinorVersion = copy.ICDMinorVersion;
-            UCStated = new Field(copy.UCStated);
+            UCStated = new Condition(copy.UCStated);
             UCComputed = new UCComputed(copy.UCComputed);
             AdministrativeData = new AdministrativeData(copy.AdministrativeData);
             Part1 = copy.Part1.Select(f => new Field(f)).ToList();
             Part2 = new Field(copy.Part2);
             Surgery = new Surgery(copy.Surgery);
             Autopsy = new Autopsy(copy.Autopsy);
-            MannerOfDeath = new MannerOfDeath(copy.MannerOfDeath);
+            MannerOfDeath = new MannerOfDeathStandard(copy.MannerOfDeath);
             FetalOrInfantDeath = new FetalOrInfantDeath(copy.FetalOrInfantDeath);
             MaternalDeath = new MaternalDeath(copy.MaternalDeath);
         }
 
-        public static DeathCertificate[] FromJson(string json)
+        public static DeathCertificateDoris[] FromJson(string json)
         {
-            return JsonConvert.DeserializeObject<DeathCertificate[]>(json, Converter.SettingsGlobal);
+            return JsonConvert.DeserializeObject<DeathCertificateDoris[]>(json, Converter.SettingsGlobal);
         }
 
         /// <summary>
         /// The argument is a file path. The first object is returned even if the file holds an
         /// array, and null is returned if there is no object.
         /// </summary>
-        public static DeathCertificate FromJsonSingle(string json)
+        public static DeathCertificateDoris FromJsonSingle(string json)
         {
             JsonSerializer serializer = new()
             {
@@ -1448,7 +1427,7 @@ namespace DorisRuleEngine
             {
                 if (reader.TokenType == JsonToken.StartObject)
                 {
-                    return serializer.Deserialize<DeathCertificate>(reader);
+                    return serializer.Deserialize<DeathCertificateDoris>(reader);
                 }
             }
             return null;
@@ -1459,7 +1438,7 @@ namespace DorisRuleEngine
         /// </summary>
         /// <param name="file"></param>
         /// <returns></returns>
-        public static DeathCertificate[] FromXML(string file)
+        public static DeathCertificateDoris[] FromXML(string file)
         {
             // Read XML input file
             var xml = XDocument.Load(file);
@@ -1475,9 +1454,9 @@ namespace DorisRuleEngine
             return myCertificates;
         }
 
-        public static DeathCertificate FromXMLElement(XElement node)
+        public static DeathCertificateDoris FromXMLElement(XElement node)
         {
-            var cert = new DeathCertificate
+            var cert = new DeathCertificateDoris
             {
                 CertificateKey = node.Element("CertificateKey") != null ? node.Element("CertificateKey").Value.Trim('\r', '\n', '\t') : null,
                 AdministrativeData = new()
@@ -1485,12 +1464,12 @@ namespace DorisRuleEngine
                     DateDeath = node.Element("DateDeath") != null ? FromIrisDate(node.Element("DateDeath").Value.Trim('\r', '\n', '\t')) : null,
                     DateBirth = node.Element("DateBirth") != null ? FromIrisDate(node.Element("DateBirth").Value.Trim('\r', '\n', '\t')) : null,
                     EstimatedAge = node.Element("Age") != null ? node.Element("Age").Value.Trim('\r', '\n', '\t') : (node.Element("DateDeath") != null && node.Element("DateBirth") != null ? "P" + GetAge(FromIrisDate(node.Element("DateBirth").Value.Trim('\r', '\n', '\t')).ToString(), FromIrisDate(node.Element("DateDeath").Value.Trim('\r', '\n', '\t'))).ToString() + "Y" : "PT"),
-                    SexOriginal = node.Element("Sex") != null ? FromIrisSex(node.Element("Sex").Value.Trim('\r', '\n', '\t')) : null
+                    Sex = node.Element("Sex") != null ? FromIrisSex(node.Element("Sex").Value.Trim('\r', '\n', '\t')) : null
                 },
 
                 Part1 = new List<Field>()
                 {
-                    new Field()
+                    new WrittenLine()
                     {
                         // Repeated line elements are joined with commas, so each becomes one code
                         // in the later split.
@@ -1498,25 +1477,25 @@ namespace DorisRuleEngine
                         Text = string.Join(",", node.Elements("TextLineIa").Select(y => y.Value.Trim('\r', '\n', '\t')).ToList()),
                         Interval = string.Join(",", node.Elements("IntervalLineIa").Select(y => y.Value.Trim('\r', '\n', '\t')).ToList())
                     },
-                    new Field()
+                    new WrittenLine()
                     {
                         Code = string.Join(",", node.Elements("CodeLineIb").Select(y => y.Value.Trim('\r', '\n', '\t')).ToList()),
                         Text = string.Join(",", node.Elements("TextLineIb").Select(y => y.Value.Trim('\r', '\n', '\t')).ToList()),
                         Interval = string.Join(",", node.Elements("IntervalLineIb").Select(y => y.Value.Trim('\r', '\n', '\t')).ToList())
                     },
-                    new Field()
+                    new WrittenLine()
                     {
                         Code = string.Join(",", node.Elements("CodeLineIc").Select(y => y.Value.Trim('\r', '\n', '\t')).ToList()),
                         Text = string.Join(",", node.Elements("TextLineIc").Select(y => y.Value.Trim('\r', '\n', '\t')).ToList()),
                         Interval = string.Join(",", node.Elements("IntervalLineIc").Select(y => y.Value.Trim('\r', '\n', '\t')).ToList())
                     },
-                    new Field()
+                    new WrittenLine()
                     {
                         Code = string.Join(",", node.Elements("CodeLineId").Select(y => y.Value.Trim('\r', '\n', '\t')).ToList()),
                         Text = string.Join(",", node.Elements("TextLineId").Select(y => y.Value.Trim('\r', '\n', '\t')).ToList()),
                         Interval = string.Join(",", node.Elements("IntervalLineId").Select(y => y.Value.Trim('\r', '\n', '\t')).ToList())
                     },
-                    new Field()
+                    new WrittenLine()
                     {
                         Code = string.Join(",", node.Elements("CodeLineIe").Select(y => y.Value.Trim('\r', '\n', '\t')).ToList()),
                         Text = string.Join(",", node.Elements("TextLineIe").Select(y => y.Value.Trim('\r', '\n', '\t')).ToList()),
@@ -1524,21 +1503,21 @@ namespace DorisRuleEngine
                     }
                 },
 
-                Part2 = new Field()
+                Part2 = new WrittenLine()
                 {
                     Code = string.Join(",", node.Elements("CodeLineII").Select(y => y.Value.Trim('\r', '\n', '\t')).ToList()),
                     Text = string.Join(",", node.Elements("TextLineII").Select(y => y.Value.Trim('\r', '\n', '\t')).ToList()),
                     Interval = string.Join(",", node.Elements("IntervalLineII").Select(y => y.Value.Trim('\r', '\n', '\t')).ToList())
                 },
-                UCStated = new Field
+                UCStated = new Condition
                 {
                     Code = node.Element("UCCode") != null ? node.Element("UCCode").Value.Trim('\r', '\n', '\t') : null,
                     LinearizationURI = node.Element("UCCodeAdditional") != null ? node.Element("UCCodeAdditional").Value.Trim('\r', '\n', '\t') : null
                 },
                 MannerOfDeath = node.Element("MannerOfDeath") != null || node.Element("MainInjury") != null ?
-                            new MannerOfDeath()
+                            new MannerOfDeathStandard()
                             {
-                                MannerOfDeathValue = Convert.ToInt32(node.Element("MannerOfDeath") != null ? Convert.ToInt32(node.Element("MannerOfDeath").Value.Trim('\r', '\n', '\t')) : -1),
+                                MannerOfDeath = Convert.ToInt32(node.Element("MannerOfDeath") != null ? Convert.ToInt32(node.Element("MannerOfDeath").Value.Trim('\r', '\n', '\t')) : -1),
                                 DescriptionExternalCause = string.Join(";", node.Elements("MainInjury").Select(y => y.Value.Trim('\r', '\n', '\t')).ToList())
                             } : null,
                 Surgery = node.Element("ReasonSurgery") != null || node.Element("DateOfSurgery") != null ?
@@ -1563,7 +1542,7 @@ namespace DorisRuleEngine
             };
             // Empty strings become null so that JSON output omits them and ToXMLElement skips
             // them.
-            cert.Part1.ForEach(x =>
+            cert.Part1.SelectMany(f => f.Conditions).Concat(cert.Part2.Conditions).ToList().ForEach(x =>
             {
                 if (x.Interval == "")
                 {
@@ -1578,19 +1557,7 @@ namespace DorisRuleEngine
                     x.Text = null;
                 }
             });
-            cert.Part1 = cert.Part1.Where(x => (x.LinearizationURI != null && x.LinearizationURI != "") || (x.Code != null && x.Code != "")).ToList();
-            if (cert.Part2.Interval == "")
-            {
-                cert.Part2.Interval = null;
-            }
-            if (cert.Part2.Code == "")
-            {
-                cert.Part2.Code = null;
-            }
-            if (cert.Part2.Text == "")
-            {
-                cert.Part2.Text = null;
-            }
+            cert.Part1 = cert.Part1.Where(x => x.Conditions.Any(c => !c.IsEmpty())).ToList();
             if (cert.Comments == "")
             {
                 cert.Comments = null;
@@ -1615,6 +1582,9 @@ namespace DorisRuleEngine
         /// <returns></returns>
         public XElement ToXMLElement(XNamespace myNs = null, bool fakeDate = false)
         {
+            // IRIS writes each line as comma-joined codes, texts and intervals.
+            var Part1 = this.Part1?.Select(f => new WrittenLine(f)).ToList();
+            var Part2 = this.Part2 == null ? null : new WrittenLine(this.Part2);
             XElement xmlCert = new("Certificate");
             if (CertificateKey != null && CertificateKey != "")
             {
@@ -1629,9 +1599,9 @@ namespace DorisRuleEngine
                     xmlCert.Add(new XElement("Age", AdministrativeData.EstimatedAge));
                 }
                 // Only 1, 2 and 9 are written. Anything else gives an empty Sex element.
-                if (AdministrativeData.SexOriginal == 1 || AdministrativeData.SexOriginal == 2 || AdministrativeData.SexOriginal == 9)
+                if (AdministrativeData.Sex == 1 || AdministrativeData.Sex == 2 || AdministrativeData.Sex == 9)
                 {
-                    xmlCert.Add(new XElement("Sex", ToIrisSex(AdministrativeData.SexOriginal)));
+                    xmlCert.Add(new XElement("Sex", ToIrisSex(AdministrativeData.Sex)));
                 }
                 else
                 {
@@ -1836,9 +1806,9 @@ namespace DorisRuleEngine
             }
             if (MannerOfDeath != null)
             {
-                if (MannerOfDeath.MannerOfDeathValue != null)
+                if (MannerOfDeath.MannerOfDeath != null)
                 {
-                    xmlCert.Add(new XElement("MannerOfDeath", MannerOfDeath.MannerOfDeathValue));
+                    xmlCert.Add(new XElement("MannerOfDeath", MannerOfDeath.MannerOfDeath));
                 }
                 if (MannerOfDeath.DescriptionExternalCause != null)
                 {
@@ -1958,6 +1928,248 @@ namespace DorisRuleEngine
             }
             // Every code other than 1 and 2, null included, is written as "3".
             return "3";
+        }
+
+        /// <summary>
+        /// Values outside the standard set during a run (reports, diagrams, rule ids), copied back
+        /// to the standard certificate by CopyOutput.
+        /// </summary>
+        [JsonProperty("ExtraFields", NullValueHandling = NullValueHandling.Ignore)]
+        public Dictionary<string, object> ExtraFields { get; set; } = new Dictionary<string, object>();
+
+        /// <summary>
+        /// Builds the engine's form from a certificate as read from a file. Conditions keep the
+        /// code, URI, text and interval as written; Build or CheckAndBuildConditions resolves them.
+        /// </summary>
+        public DeathCertificateDoris(DeathCertificateStandard standard) : this()
+        {
+            if (standard == null) return;
+            CertificateKey = standard.CertificateKey;
+            Issuer = standard.Issuer;
+            Comments = standard.Comments;
+            FreeText = standard.FreeText;
+            ICDVersion = standard.ICDVersion;
+            ICDMinorVersion = standard.ICDMinorVersion;
+            UCStated = new Condition(standard.UCStated);
+            UCComputed = new UCComputed(standard.UCComputed);
+            AdministrativeData = new AdministrativeData(standard.AdministrativeData);
+            Part1 = standard.Part1 == null ? new List<Field>() : standard.Part1.Select(l => new Field(l)).ToList();
+            Part2 = new Field(standard.Part2);
+            Surgery = standard.Surgery == null ? null : new Surgery(standard.Surgery);
+            Autopsy = standard.Autopsy == null ? null : new Autopsy(standard.Autopsy);
+            MannerOfDeath = standard.MannerOfDeath == null ? null : new MannerOfDeathStandard(standard.MannerOfDeath);
+            FetalOrInfantDeath = standard.FetalOrInfantDeath == null ? null : new FetalOrInfantDeath(standard.FetalOrInfantDeath);
+            MaternalDeath = standard.MaternalDeath == null ? null : new MaternalDeath(standard.MaternalDeath);
+            ExtraFields = standard.ExtraFields == null ? new Dictionary<string, object>() : new Dictionary<string, object>(standard.ExtraFields);
+        }
+
+        /// <summary>
+        /// True when a cause has been computed (UC holds a code, URI or concept).
+        /// </summary>
+        public bool HasUCComputed()
+        {
+            return UCComputed?.UC != null && (UCComputed.UC.Concept != null || !UCComputed.UC.IsEmpty());
+        }
+
+        /// <summary>
+        /// Line of a field as recorded in code modifications: 1 for line a of Part 1, 2 for line b
+        /// and so on, 0 for Part 2, -1 for a field on neither.
+        /// </summary>
+        public int GetFieldPosition(Field field)
+        {
+            if (field == null) return -1;
+            if (field == Part2) return 0;
+            int index = Part1.IndexOf(field);
+            return index < 0 ? -1 : index + 1;
+        }
+
+        /// <summary>
+        /// Resolves one condition as written (code, URI, text, interval) into a condition with its
+        /// concept and postcoordination, keeping the written text and interval and parsing the
+        /// interval into Dur. Null when it is not found; the reasons go to warnings.
+        /// </summary>
+        private static Condition ResolveCondition(EngineSupport engineSupport, Condition written, List<string> warnings, out FormatException intervalError)
+        {
+            intervalError = null;
+            ClassificationHandler classification = engineSupport.Classification;
+            written.LinearizationURI = written.LinearizationURI == null ? "" : written.LinearizationURI.Trim();
+            written.Code = written.Code == null ? "" : written.Code.Trim();
+            // For ICD-11 the URI is derived from the code only when none was given; a given URI
+            // always takes precedence over the code.
+            if (classification.GetClassification == Classification.ICD11 && written.Code != "" && written.LinearizationURI == "")
+            {
+                written.LinearizationURI = ((ICD11Handler)classification).FromCodeToURI(engineSupport, written.Code, warnings, true) ?? "";
+            }
+            var condition = warnings.Count > 0 ? null : classification.GetCondition(engineSupport, written.GetId(), warnings);
+            if (condition == null || condition.Concept == null)
+            {
+                return null;
+            }
+            condition.Text = written.Text ?? "";
+            condition.Interval = written.Interval;
+            condition.Dur = new Duration(written.Interval, out intervalError);
+            return condition;
+        }
+
+        /// <summary>
+        /// CodEdit: resolves every written condition of Part 1 and Part 2 in place and reports the
+        /// ones whose code is not found (high priority) or whose interval is not an ISO 8601
+        /// duration. Unresolved conditions stay on their line without a concept.
+        /// </summary>
+        public List<CodEditReport> CheckAndBuildConditions(EngineSupport engineSupport)
+        {
+            var reports = new List<CodEditReport>();
+            foreach (Field field in Part1.Concat(new[] { Part2 }).Where(f => f != null))
+            {
+                for (int i = 0; i < field.Conditions.Count; i++)
+                {
+                    Condition written = field.Conditions[i];
+                    if (written == null || written.IsEmpty()) continue;
+                    List<string> warnings = new();
+                    Condition resolved = ResolveCondition(engineSupport, written, warnings, out FormatException error);
+                    if (resolved == null)
+                    {
+                        reports.Add(new CodEditReport(null, null, null, new MessageStructure(2, string.Join(" ", warnings), "CE-InvalidCode"), "") { TextualCondition = written.GetId() });
+                        continue;
+                    }
+                    field.Conditions[i] = resolved;
+                    if (error != null)
+                    {
+                        reports.Add(new CodEditReport(new List<Condition> { resolved }, null, null, new MessageStructure(1, string.Format(engineSupport.GetText("CE_InvalidInterval"), written.Interval), "CE-InvalidInterval"), ""));
+                    }
+                }
+            }
+            return reports;
+        }
+
+        /// <summary>
+        /// CodEdit: checks the sex code and the dates, and sets Age from the dates or the estimated
+        /// age.
+        /// </summary>
+        public List<CodEditReport> CheckAndBuildAdministrativeField(EngineSupport engineSupport)
+        {
+            var reports = new List<CodEditReport>();
+            if (AdministrativeData == null) return reports;
+            if (!AdministrativeData.IsValidSexCode(AdministrativeData.Sex))
+            {
+                reports.Add(new CodEditReport(null, null, null, new MessageStructure(1, engineSupport.GetText("RE_W_IV_Sex"), "CE-InvalidSex"), ""));
+            }
+            AdministrativeData.SexDoris = AdministrativeData.GetSexCode(AdministrativeData.Sex);
+            bool hasDates = !string.IsNullOrEmpty(AdministrativeData.DateBirth) && !string.IsNullOrEmpty(AdministrativeData.DateDeath);
+            if (hasDates && !Duration.IsValidInterval(AdministrativeData.DateBirth, AdministrativeData.DateDeath))
+            {
+                reports.Add(new CodEditReport(null, null, null, new MessageStructure(1, string.Format(engineSupport.GetText("CE_InvalidDates"), AdministrativeData.DateBirth, AdministrativeData.DateDeath), "CE-InvalidDates"), ""));
+            }
+            AdministrativeData.EstimatedAge = AdministrativeData.ParseAge(AdministrativeData.EstimatedAge);
+            new Duration(AdministrativeData.EstimatedAge, out FormatException ageError);
+            if (ageError != null && !string.IsNullOrEmpty(AdministrativeData.EstimatedAge))
+            {
+                reports.Add(new CodEditReport(null, null, null, new MessageStructure(1, string.Format(engineSupport.GetText("CE_InvalidAge"), AdministrativeData.EstimatedAge), "CE-InvalidAge"), ""));
+            }
+            AdministrativeData.Age = AdministrativeData.GetComputedAge();
+            return reports;
+        }
+
+        /// <summary>
+        /// CodEdit: a certificate needs at least one condition in Part 1, the sex and an age (dates
+        /// or estimated age).
+        /// </summary>
+        public List<CodEditReport> CheckMinimumMandatoryFields(EngineSupport engineSupport)
+        {
+            var reports = new List<CodEditReport>();
+            if (Part1 == null || Part1.All(f => f.IsCodEditEmpty()))
+            {
+                reports.Add(new CodEditReport(null, null, null, new MessageStructure(2, engineSupport.GetText("CE_MissingPart1"), "CE-MissingPart1"), ""));
+            }
+            if (AdministrativeData == null || !AdministrativeData.Sex.HasValue)
+            {
+                reports.Add(new CodEditReport(null, null, null, new MessageStructure(0, engineSupport.GetText("CE_MissingSex"), "CE-MissingSex"), ""));
+            }
+            if (AdministrativeData == null || (string.IsNullOrEmpty(AdministrativeData.EstimatedAge) && (string.IsNullOrEmpty(AdministrativeData.DateBirth) || string.IsNullOrEmpty(AdministrativeData.DateDeath))))
+            {
+                reports.Add(new CodEditReport(null, null, null, new MessageStructure(0, engineSupport.GetText("CE_MissingAge"), "CE-MissingAge"), ""));
+            }
+            return reports;
+        }
+
+        /// <summary>
+        /// CodEdit: the coded answers of frame B (surgery, autopsy, manner of death, fetal or infant
+        /// death, maternal death) must be one of the values the form allows.
+        /// </summary>
+        public List<CodEditReport> CheckFrameBFields(EngineSupport engineSupport)
+        {
+            var reports = new List<CodEditReport>();
+            void Check(int? value, int[] allowed, string key)
+            {
+                if (value.HasValue && !allowed.Contains(value.Value))
+                    reports.Add(new CodEditReport(null, null, null, new MessageStructure(1, engineSupport.GetText(key), "CE-" + key.Replace("RE_W_IV_", "")), ""));
+            }
+            int[] yesNo = { 0, 1, 9 };
+            Check(Surgery?.WasPerformed, yesNo, "RE_W_IV_SurgeryWasPerformed");
+            Check(Autopsy?.WasRequested, yesNo, "RE_W_IV_AutopsyWasRequested");
+            Check(Autopsy?.Findings, yesNo, "RE_W_IV_AutopsyFindings");
+            Check(MannerOfDeath?.MannerOfDeath, new[] { 0, 1, 2, 3, 4, 5, 6, 9 }, "RE_W_IV_MannerOfDeath");
+            Check(MannerOfDeath?.PlaceOfOccuranceExternalCause, new[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 99 }, "RE_W_IV_MannerOfDeathPlaceOfOccuranceEC");
+            Check(FetalOrInfantDeath?.MultiplePregnancy, yesNo, "RE_W_IV_FetalOrInfantDeathMultiplePregnancy");
+            Check(FetalOrInfantDeath?.Stillborn, yesNo, "RE_W_IV_FetalOrInfantDeathStillborn");
+            Check(MaternalDeath?.WasPregnant, yesNo, "RE_W_IV_MaternalDeathWasPregnant");
+            Check(MaternalDeath?.TimeFromPregnancy, new[] { 0, 1, 2, 9 }, "RE_W_IV_MaternalDeathTimeFromPregnancy");
+            Check(MaternalDeath?.PregnancyContribute, yesNo, "RE_W_IV_MaternalDeathPregnancyContribute");
+            return reports;
+        }
+
+        /// <summary>
+        /// ICD-11 URI of a code; throws with the lookup message when the code is not found, as the
+        /// line-by-line resolution in Build expects.
+        /// </summary>
+        private static string FromCodeToURI(EngineSupport engineSupport, string code)
+        {
+            var errors = new List<string>();
+            var uri = ((ICD11Handler)engineSupport.Classification).FromCodeToURI(engineSupport, code, errors, true);
+            if (uri == null) throw new ArgumentException(string.Join("\n", errors));
+            return uri;
+        }
+
+        /// <summary>
+        /// A certificate line as written: its codes, URIs and texts joined with commas and one
+        /// interval for the line (the form of the IRIS XML lines). Build resolves the ids of such a
+        /// line into Conditions. In Part 2 each condition keeps its own interval in brackets after
+        /// the code or URI, as in "5A11 (P12Y)".
+        /// </summary>
+        private class WrittenLine
+        {
+            public string Code { get; set; }
+            public string LinearizationURI { get; set; }
+            public string Text { get; set; }
+            public string Interval { get; set; }
+            public List<string> CodeSplit { get; set; }
+            public List<string> URISplit { get; set; }
+            public Duration Dur { get; set; }
+            public List<Condition> Conditions { get; set; } = new List<Condition>();
+
+            public WrittenLine()
+            {
+            }
+
+            public WrittenLine(Field field, bool durationsInCodes = false)
+            {
+                var conditions = field?.Conditions?.Where(c => c != null).ToList() ?? new List<Condition>();
+                static string Join(IEnumerable<string> values) => values.All(string.IsNullOrEmpty) ? null : string.Join(",", values);
+                Code = Join(conditions.Select(c => durationsInCodes ? Duration.GetConditionWithDuration(c.Code, c.Interval) : c.Code));
+                LinearizationURI = Join(conditions.Select(c => durationsInCodes ? Duration.GetConditionWithDuration(c.LinearizationURI, c.Interval) : c.LinearizationURI));
+                Text = Join(conditions.Select(c => c.Text));
+                Interval = durationsInCodes ? null : conditions.Select(c => c.Interval).FirstOrDefault(i => !string.IsNullOrEmpty(i));
+            }
+
+            /// <summary>
+            /// The ids to look up: the URIs for ICD-11, the codes otherwise.
+            /// </summary>
+            public List<string> GetIDs(Classification classification)
+            {
+                return (classification == Classification.ICD11 ? URISplit : CodeSplit) ?? new List<string>();
+            }
+
+            public static implicit operator Field(WrittenLine line) => line == null ? null : new Field(new Line(line.Code, line.LinearizationURI, line.Text, line.Interval));
         }
 
         /// <summary>
