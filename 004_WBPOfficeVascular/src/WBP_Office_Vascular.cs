@@ -71,7 +71,7 @@ namespace WBP_Office_Vascular
             // Periodically reads the device ID so the Bluetooth link stays active.
             ConnectionKeep = new Connection.Class.ConnectionKeep(TimeSpan.FromMinutes(1.4), async () =>
             {
-                await SendMessageAsync(SendMessage.ToCommand.deviceIDRead(), null, 3, true).ConfigureAwait(false);
+                await SendMessageAsync(global::WBP_Office_Vascular.SendMessage.ToCommand.deviceIDRead(), null, 3, true).ConfigureAwait(false);
             });
 
             base.InitBLE();

@@ -1,4 +1,5 @@
 using System.Collections;
+using WBP_Office_Vascular.Enum;
 
 namespace WBP_Office_Vascular.Class
 {

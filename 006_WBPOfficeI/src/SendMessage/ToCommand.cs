@@ -7,6 +7,7 @@ using System.Text;
 
 using WBP_Office_I.Class;
 using WBP_Office_I.Enum;
+using Command = WBP_Office_I.Enum.Command;
 
 using static WBP_Office_I.SendMessage.PrivateFunction;
 

@@ -353,5 +353,26 @@ namespace ZENRANIX.Class
                 return ret;
             }
         }
+
+        /// <summary>
+        /// Condition values the program gives readings it converts from other monitors (values
+        /// chosen from the condition list above: 0 a plain reading, 2 battery, 3 a reading whose
+        /// systole field carries an error code, shown as "ER n" by Code).
+        /// </summary>
+        public enum ConditionEnum
+        {
+            ERR_NONE = 0,
+            ERR_L_BATT = 2,
+            ERR_OTHER = 3,
+        }
+
+        /// <summary>
+        /// Error codes carried in the systole field with ConditionEnum.ERR_OTHER; TOO_DIASTOLIC (an
+        /// abnormal result) is chosen as 0x51, which Code shows as "ER A".
+        /// </summary>
+        public enum ConditionEnum2
+        {
+            TOO_DIASTOLIC = 0x51,
+        }
     }
 }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using ZENRANIX.Enum;
+using Command = ZENRANIX.Enum.Command;
 
 namespace ZENRANIX.SendMessage
 {

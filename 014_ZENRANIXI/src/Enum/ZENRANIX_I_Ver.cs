@@ -13,6 +13,7 @@ namespace ZENRANIX_I.Enum
 		/// Zero has no bit set, so it matches no variant when masked.
 		/// </summary>
 		none = 0x00000000,
+		Unknow = none,
 		WH021 = 0x00000001,
 		WH022 = 0x00000002,
 		WH023 = 0x00000004,
