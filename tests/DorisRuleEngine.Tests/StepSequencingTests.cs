@@ -31,4 +31,11 @@ public class StepSequencingTests
         Assert.Equal("CA40.Z", reports[0].NewTentative);
         Assert.Equal("2C25.Z", reports[1].NewTentative);
     }
+
+    [Fact]
+    public void TheComputedCauseIsWrittenWithTheDotOfItsClassification()
+    {
+        Assert.Equal("BA41.Z", _fx.Engine.EngineSupport.Classification.GetFormatedCode("BA41Z"));
+        Assert.Equal("BA41.Z", _fx.Engine.EngineSupport.Classification.GetFormatedCode("BA41.Z"));
+    }
 }

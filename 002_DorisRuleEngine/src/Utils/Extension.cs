@@ -303,8 +303,7 @@ namespace DorisRuleEngine.Utils
             {
                 if (s[p] != c)
                 {
-                    // The dot always goes in at index 3, whatever p and c are.
-                    return s.Insert(3, ".");
+                    return s.Insert(p, c.ToString());
                 }
                 else
                 {
