@@ -27,6 +27,7 @@ namespace UsbHid.Simulation
             DeviceByte = deviceByte;
 
             On(0x04, _ => Ack);                     // Bluetooth disconnect
+            On(0x05, _ => UserInfo());
             On(0x06, WriteUserId);
             On(0x0C, ReadClock);
             On(0x0D, WriteClock);
@@ -45,6 +46,17 @@ namespace UsbHid.Simulation
         public string UserId { get; set; } = "";
         public string SerialNumber { get; set; } = "";
         public string BluetoothName { get; set; } = "";
+
+        public string FirmwareVersion { get; set; } = "";
+        public DateTime FirmwareDate { get; set; } = new DateTime(2020, 1, 1);
+        public int MaxMemory { get; set; }
+        /// <summary>Feature (option) bits of the user-info reply; each family's bits are listed where it sets them.</summary>
+        public byte Features { get; set; }
+        /// <summary>Battery voltage times 10.</summary>
+        public byte Battery { get; set; }
+        /// <summary>Protocol version: decimal digits of the first byte and the second byte (10, 2 is V1.0.2).</summary>
+        public byte[] Protocol { get; set; } = { 10, 0 };
+        public byte ArrhythmiaDisplay { get; set; }
 
         /// <summary>The monitor's clock; null when it has not been set.</summary>
         public DateTime? Clock
@@ -131,6 +143,22 @@ namespace UsbHid.Simulation
         {
             var bytes = frame.Skip(offset).Take(length).TakeWhile(x => x != 0).ToArray();
             return Encoding.ASCII.GetString(bytes);
+        }
+
+        /// <summary>[5..34] user ID, [35..37] firmware, [38..40] firmware date, [41..42] max memory,
+        /// [43] features, [44] battery, [45..46] protocol, [47] arrhythmia display.</summary>
+        private byte[] UserInfo()
+        {
+            var payload = new List<byte>();
+            payload.AddRange(Ascii(UserId, 30));
+            payload.AddRange(Ascii(FirmwareVersion, 3));
+            payload.AddRange(new[] { (byte)(FirmwareDate.Year - 2000), (byte)FirmwareDate.Month, (byte)FirmwareDate.Day });
+            payload.AddRange(Word(MaxMemory));
+            payload.Add(Features);
+            payload.Add(Battery);
+            payload.AddRange(Protocol);
+            payload.Add(ArrhythmiaDisplay);
+            return payload.ToArray();
         }
 
         private byte[] WriteUserId(byte[] frame)

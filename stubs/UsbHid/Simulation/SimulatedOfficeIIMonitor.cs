@@ -21,13 +21,18 @@ namespace UsbHid.Simulation
 
         public SimulatedOfficeIIMonitor() : base(0x42)
         {
+            FirmwareVersion = "C03";
+            FirmwareDate = new DateTime(2023, 2, 14);
+            MaxMemory = 300;
+            Features = 0b0000_0010;             // bit 2 CBP, 1 AFib (the activated options)
+            Battery = 55;
+            Protocol = new byte[] { 10, 1 };
             SerialNumber = "SOF2-000042";
             BluetoothName = "Office 2G";
 
             On(0x00, _ => DataReadAll());
             On(0x01, DataRead);
             On(0x03, _ => { Records.Clear(); return Ack; });
-            On(0x05, _ => UserInfo());
             On(0x07, _ => Settings.ToArray());
             On(0x08, frame => { Settings = frame.Skip(5).Take(15).ToArray(); return Ack; });
             On(0x0B, _ => DeviceId());
@@ -37,14 +42,6 @@ namespace UsbHid.Simulation
 
         public override uint Vid => 0x04D9;
         public override uint Pid => 0xB554;
-
-        public string FirmwareVersion { get; set; } = "C03";
-        public DateTime FirmwareDate { get; set; } = new DateTime(2023, 2, 14);
-        public int MaxMemory { get; set; } = 300;
-        /// <summary>bit 2 CBP, 1 AFib (the activated options).</summary>
-        public byte Features { get; set; } = 0b0000_0010;
-        public byte Battery { get; set; } = 55;
-        public byte[] Protocol { get; set; } = { 10, 1 };
 
         /// <summary>BPM settings as the write frame carries them at [5..19]: auscultation pressure
         /// (2), 2 zero, high inflation pressure (2), switches (bit 0 hide, 1 silent, 2 average
@@ -73,20 +70,6 @@ namespace UsbHid.Simulation
         {
             // Replies and remote-measurement frames go out one whole frame at a time.
             lock (gate) base.OnSerialBytes(bytes);
-        }
-
-        private byte[] UserInfo()
-        {
-            var payload = new List<byte>();
-            payload.AddRange(Ascii(UserId, 30));
-            payload.AddRange(Ascii(FirmwareVersion, 3));
-            payload.AddRange(new[] { (byte)(FirmwareDate.Year - 2000), (byte)FirmwareDate.Month, (byte)FirmwareDate.Day });
-            payload.AddRange(Word(MaxMemory));
-            payload.Add(Features);
-            payload.Add(Battery);
-            payload.AddRange(Protocol);
-            payload.Add(0);
-            return payload.ToArray();
         }
 
         /// <summary>[5] 0, [6..11] ID, [12] connect type, [14..16] measure count, [18..32] five

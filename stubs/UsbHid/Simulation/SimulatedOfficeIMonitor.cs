@@ -15,21 +15,19 @@ namespace UsbHid.Simulation
 
         public SimulatedOfficeIMonitor() : base(0x43)
         {
+            FirmwareVersion = "C03";
+            FirmwareDate = new DateTime(2020, 8, 17);
+            MaxMemory = 99;
+            Features = 0b0001_1011;             // bit 0 device ID, 1 AFib, 2 AFS, 3 ABI, 4 ABI wave, 5 AVGD1; no battery voltage on V2 firmware
+            Protocol = new byte[] { 10, 1 };
             UserId = "OFFICE-I-01";
             SerialNumber = "SOI-000077";
-            On(0x05, _ => UserInfo());
             On(0x0B, _ => DeviceId());
         }
 
         public override uint Vid => 0x04D9;
         public override uint Pid => 0xB554;
 
-        public string FirmwareVersion { get; set; } = "C03";
-        public DateTime FirmwareDate { get; set; } = new DateTime(2020, 8, 17);
-        public int MaxMemory { get; set; } = 99;
-        /// <summary>bit 0 device ID, 1 AFib, 2 AFS, 3 ABI, 4 ABI wave, 5 AVGD1.</summary>
-        public byte Options { get; set; } = 0b0001_1011;
-        public byte[] Protocol { get; set; } = { 10, 1 };
         public byte[] DeviceIdBytes { get; set; } = { 0x0A, 0x11, 0x22, 0x33, 0x44, 0x55 };
         public int MeasureTimesRight { get; set; } = 254;
         public int MeasureTimesLeft { get; set; } = 198;
@@ -121,20 +119,6 @@ namespace UsbHid.Simulation
             else
                 Records.Add(result);
             SendSerialBytes(new byte[] { 0xD3 });
-        }
-
-        private byte[] UserInfo()
-        {
-            var payload = new List<byte>();
-            payload.AddRange(Ascii(UserId, 30));
-            payload.AddRange(Ascii(FirmwareVersion, 3));
-            payload.AddRange(new[] { (byte)(FirmwareDate.Year - 2000), (byte)FirmwareDate.Month, (byte)FirmwareDate.Day });
-            payload.AddRange(Word(MaxMemory));
-            payload.Add(Options);
-            payload.Add(0); // no battery voltage on V2 firmware
-            payload.AddRange(Protocol);
-            payload.Add(0);
-            return payload.ToArray();
         }
 
         /// <summary>[5] 0, [6..11] ID, [12] 0x55, [14..16] right count, [18..32] right error

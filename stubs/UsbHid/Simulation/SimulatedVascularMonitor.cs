@@ -12,13 +12,19 @@ namespace UsbHid.Simulation
     {
         public SimulatedVascularMonitor() : base(0x43)
         {
+            FirmwareVersion = "A12";
+            FirmwareDate = new DateTime(2021, 5, 10);
+            MaxMemory = 300;
+            Features = 0b0001_1110;             // bit 4 PWV, 3 ABI, 2 CBP, 1 AFib
+            Battery = 58;
+            Protocol = new byte[] { 10, 2 };
+            ArrhythmiaDisplay = 1;
             UserId = "VASCULAR-01";
             SerialNumber = "SV43-000123";
             BluetoothName = "Office Vascular";
 
             On(0x00, _ => DataReadAll());
             On(0x03, _ => { Records.Clear(); return Ack; });
-            On(0x05, _ => UserInfo());
             On(0x07, _ => Settings.ToArray());
             On(0x08, frame => { Settings = frame.Skip(5).Take(15).ToArray(); return Ack; });
             On(0x0B, _ => DeviceId());
@@ -27,17 +33,6 @@ namespace UsbHid.Simulation
 
         public override uint Vid => 0x04D9;
         public override uint Pid => 0xB554;
-
-        public string FirmwareVersion { get; set; } = "A12";
-        public DateTime FirmwareDate { get; set; } = new DateTime(2021, 5, 10);
-        public int MaxMemory { get; set; } = 300;
-        /// <summary>bit 4 PWV, 3 ABI, 2 CBP, 1 AFib.</summary>
-        public byte Features { get; set; } = 0b0001_1110;
-        /// <summary>Battery voltage times 10.</summary>
-        public byte Battery { get; set; } = 58;
-        /// <summary>Protocol version: decimal digits of the first byte and the second byte (10, 2 is V1.0.2).</summary>
-        public byte[] Protocol { get; set; } = { 10, 2 };
-        public byte ArrhythmiaDisplay { get; set; } = 1;
 
         /// <summary>BPM settings as the write frame carries them at [5..19]: height, 3 zero, high
         /// inflation pressure (2), switches, 2 zero, rest time (2), interval (2), measure count, 0.</summary>
@@ -63,20 +58,6 @@ namespace UsbHid.Simulation
             new Record { Time = new DateTime(2024, 3, 5, 8, 32, 0), Right = new SideResult { Systole = 124, Diastole = 80, Map = 95, MeanCbp = 93, Pvr = 41, Csbp = 115, Cpp = 35 }, Hr = 70, MeasureNumber = 2, Height = 170 },
             new Record { Time = new DateTime(2024, 3, 6, 19, 5, 0), Right = new SideResult { Systole = 2, Status = 0b0000_0100 }, Hr = 0, MeasureNumber = 1, Height = 170 },
         };
-
-        private byte[] UserInfo()
-        {
-            var payload = new List<byte>();
-            payload.AddRange(Ascii(UserId, 30));
-            payload.AddRange(Ascii(FirmwareVersion, 3));
-            payload.AddRange(new[] { (byte)(FirmwareDate.Year - 2000), (byte)FirmwareDate.Month, (byte)FirmwareDate.Day });
-            payload.AddRange(Word(MaxMemory));
-            payload.Add(Features);
-            payload.Add(Battery);
-            payload.AddRange(Protocol);
-            payload.Add(ArrhythmiaDisplay);
-            return payload.ToArray();
-        }
 
         /// <summary>[5] 0, [6..11] ID, [12] connect type, [14..16] right count, [18..32] five right
         /// error counters (3 bytes each), [33..35] left count, [37..51] five left error counters.</summary>
