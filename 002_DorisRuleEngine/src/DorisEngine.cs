@@ -1136,7 +1136,7 @@ public class DorisEngine
         {
             // Expert-action failures append their message to the existing errors and reject the
             // certificate. The tabular report then holds only this single message.
-            certificate.UCComputed.Errors += Extension.AddNextLine(certificate.UCComputed.Errors, ex.Message);
+            certificate.UCComputed.Errors = Extension.AddNextLine(certificate.UCComputed.Errors, ex.Message);
             certificate.UCComputed.Reject = true;
             try
             {

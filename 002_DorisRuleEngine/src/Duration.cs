@@ -201,7 +201,7 @@ namespace Expressions.DurationNS
                     }
 
                 }
-                else if (s[i] == 'S' || s[i] == 's' || b)
+                else if ((s[i] == 'S' || s[i] == 's') && !b)
                 {
                     if(this.Seconds != 0)
                     {

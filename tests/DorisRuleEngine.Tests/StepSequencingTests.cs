@@ -33,6 +33,36 @@ public class StepSequencingTests
     }
 
     [Fact]
+    public async Task DurationBoundsReadBothEndsAndASavedSequenceKeepsEveryLine()
+    {
+        // The sample rules with rule 2 bounded on both ends and a step that saves the sequence.
+        string folder = Directory.CreateTempSubdirectory().FullName;
+        foreach (var file in Directory.GetFiles(Path.Combine(_fx.DataFolder, "rules")))
+            File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+        string rules = Path.Combine(folder, "Rules.json"), steps = Path.Combine(folder, "MainSteps.json");
+        File.WriteAllText(rules, File.ReadAllText(rules).Replace("\"LessThan\", \"theDuration\": \"P1Y\"", "\"InBetween\", \"theDuration\": \"P1M\", \"theDurationRightBoundary\": \"P1Y\""));
+        File.WriteAllText(steps, File.ReadAllText(steps).TrimEnd().TrimEnd(']') + """
+            , { "name": "Save", "step": "SAVE", "type": "SingleSeq", "breakAfterSatisfied": true, "saveSequence": false,
+                "rules": [ { "name": "SAVE", "description": { "short": { "satisfied": "RE_SHORT_SP2" } },
+                  "ruleConditions": [ { "label": "TUC", "operation": [ "APartOfATimeLine", "UnderlyingCause" ] } ],
+                  "actions": [ { "operation": "SaveSequence", "matchLabel": "TUC", "select": "First" } ] } ] } ]
+            """);
+        var engine = new DorisEngine(Classification.ICD11, _fx.Engine.Ontology);
+        await engine.LoadFromFolderAsync(folder);
+
+        // Diabetes of six months lies between one month and one year: the sequence is rejected.
+        var dc = new DeathCertificate.Doris.DeathCertificateDoris(EngineFixture.Certificate("P66Y", ("BD11", ""), ("BA41.Z", ""), ("GB61.Z", "P3Y"), ("5A11", "P6M")));
+        engine.Compile(dc);
+        Assert.Equal("GB61.Z", dc.UCComputed.UC.Code);
+        Assert.Equal(new[] { "BD11", "BA41.Z", "GB61.Z" }, dc.SavedSequences.Select(f => f.Conditions.Single().Code));
+
+        var bounds = engine.EngineSupport.Rules[Rules.RuleTypeEnum.RejectedSequences].Single(r => r.RuleId == 2).RightDuration;
+        bounds.DurationCheckOperator = Rules.DurationCheckEnum.NotInBetween;
+        Assert.True(Rules.Rule.RuleDurationPass(bounds, new DeathCertificate.Doris.Condition { Dur = new Expressions.DurationNS.Duration("P2Y") }));
+        Assert.False(Rules.Rule.RuleDurationPass(bounds, new DeathCertificate.Doris.Condition { Dur = new Expressions.DurationNS.Duration("P6M") }));
+    }
+
+    [Fact]
     public void TheComputedCauseIsWrittenWithTheDotOfItsClassification()
     {
         Assert.Equal("BA41.Z", _fx.Engine.EngineSupport.Classification.GetFormatedCode("BA41Z"));

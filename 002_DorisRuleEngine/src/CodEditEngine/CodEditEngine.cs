@@ -150,6 +150,7 @@ namespace DorisRuleEngine.CodEditEngine
                 // The language resource is taken from the partial engine, so the full engine uses
                 // the same instance that was used while parsing.
                 EngineSupport.LanguageResource = partialEngine.LanguageResource;
+                IsInitialized = true;
             }
             catch (Exception e)
             {
@@ -632,9 +633,8 @@ namespace DorisRuleEngine.CodEditEngine
                         evaluated_certificates++;
                         var processedCertificate = certOriginal.Key;
 
-					        // Only the flat record is written here. Unlike the Excel path, the
-					        // check results in the converted certificate are not copied into it
-					        // first.
+					        certOriginal.Value.UpdateComputedCodEditValues(processedCertificate);
+					        certOriginal.Value.UpdateProcessedPart1andPart2(processedCertificate);
 					        DeathCertificateFlat.WriteRowCSV(writer, certOriginal.Value);
 
 					        writer.NextRecord();

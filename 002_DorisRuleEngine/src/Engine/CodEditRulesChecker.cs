@@ -373,7 +373,7 @@ public class CodEditRulesChecker
 
         double? totalIntervalP1 = lastPart1Field?.Conditions == null ? null :
                                  lastPart1Field.Conditions.Select(c =>
-                                                                      c?.Dur == null ? (double?)null :
+                                                                      c?.Dur == null || c.Dur.IsEmpty() ? (double?)null :
                                                                       c.Dur.ToTotalSeconds())
                                               .DefaultIfEmpty(null)
                                               .First();

@@ -191,7 +191,7 @@ public class DCReasoner
         // concept was actually computed.
         if (_certificate.HasUCConceptComputed())
         {
-            ProcessPostcoordinationCondition(_certificate.UCComputed.UC);
+            _certificate.UCComputed.UC = ProcessPostcoordinationCondition(_certificate.UCComputed.UC);
         }
 
         if (_certificate.HasUCConceptComputed())
@@ -209,10 +209,10 @@ public class DCReasoner
         {
             string codeString = cond.GetFullCode();
             string newCodeString = ProcessPostcoordinationCodes(codeString);
-            if (codeString == newCodeString) return cond;
-            // The code set is rebuilt from the condition's own code, and the ontology must be
-            // usable as an ILinearization for the cast to hold.
-            var t = PostcoordinationCodeSet.CreateFromCode((ILinearization)_engineSupport.Classification.Ontology, cond.Code, true);
+            if (newCodeString == null || codeString == newCodeString) return cond;
+            // The code set is rebuilt from the merged code, and the ontology must be usable as an
+            // ILinearization for the cast to hold.
+            var t = PostcoordinationCodeSet.CreateFromCode((ILinearization)_engineSupport.Classification.Ontology, newCodeString, true);
             if (t.Error == false) return new Condition(t.PCCS);
             return cond;
         }

@@ -619,8 +619,8 @@ namespace DorisRuleEngine.Engine {
         private static void FilterMainInjuries(EngineSupport engineSupport, Dictionary<string, int> setsNameMapping, List<Field> part1, Field part2) {
             // These are checked in order from the narrowest rank to the broad Injury set. The
             // first set that matches any collected condition decides the filter, then the method
-            // returns. InjuryRank6 is not in this list.
-            List<string> subsettedlist = new List<string>() { "InjuryRank1", "InjuryRank2", "InjuryRank3", "InjuryRank4", "InjuryRank5", "Injury" };
+            // returns.
+            List<string> subsettedlist = new List<string>() { "InjuryRank1", "InjuryRank2", "InjuryRank3", "InjuryRank4", "InjuryRank5", "InjuryRank6", "Injury" };
             foreach (var setname in subsettedlist) {
                 if (Enumerable.Concat(part1, new List<Field>() { part2 }).Any(f => f.Conditions.Any(c => Set.GetSetById(engineSupport.SetsId, setsNameMapping[setname]).OptimizedContains(c)))) {
                     foreach (var f in part1) {

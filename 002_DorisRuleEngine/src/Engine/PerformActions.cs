@@ -1380,7 +1380,7 @@ namespace DorisRuleEngine.Engine
 
                 int posF = sequence.IndexOf(fSelect_match);
 
-                for (int i = 0; i < posF; i++, i++)
+                for (int i = 0; i < posF; i++)
                 {
                     var _f = new Field(sequence[i]);
                     _f.Conditions = _f.Conditions.Select(f => cert.Part1SequencesMapping!=null && cert.Part1SequencesMapping.ContainsKey(f)?cert.Part1SequencesMapping[f]:f).ToList();

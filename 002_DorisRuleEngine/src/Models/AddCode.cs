@@ -54,9 +54,8 @@ namespace DorisRuleEngine.Models
                 if (m[x.Name.Trim()] == null)
                 {
                     s.Append($"Concepts not found for code to file: (Name: {x.Name}, id: {x.Value})" + "\n");
-                    // The builder is never cleared, so each append writes all earlier messages
-                    // again.
                     File.AppendAllText(Path.Combine(Utils.Utils.Logger, "log.txt"), s.ToString());
+                    s.Clear();
                 }
 
             }

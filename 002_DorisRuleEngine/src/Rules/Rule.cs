@@ -374,14 +374,10 @@ namespace DorisRuleEngine.Rules
                     case DurationCheckEnum.GreaterEqualOrNull: return cond.Dur.IsEmpty() || Duration.Compare(cond.Dur, rd.Duration) >= 0;
                     case DurationCheckEnum.Equal: return !cond.Dur.IsEmpty() && Duration.Compare(cond.Dur, rd.Duration) == 0;
                     case DurationCheckEnum.EqualOrNull: return cond.Dur.IsEmpty() || Duration.Compare(cond.Dur, rd.Duration) == 0;
-                    // Between and Out compare against Duration on both ends, not
-                    // DurationRightBoundary, so Between acts as Equal; Out requires a value both
-                    // below and above the same bound and can never pass unless the duration is
-                    // empty for OutOrNull.
-                    case DurationCheckEnum.Between: return !cond.Dur.IsEmpty() && Duration.Compare(cond.Dur, rd.Duration) >= 0 && Duration.Compare(cond.Dur, rd.Duration) <= 0;
-                    case DurationCheckEnum.BetweenOrNull: return cond.Dur.IsEmpty() || (Duration.Compare(cond.Dur, rd.Duration) >= 0 && Duration.Compare(cond.Dur, rd.Duration) <= 0);
-                    case DurationCheckEnum.Out: return !cond.Dur.IsEmpty() && Duration.Compare(cond.Dur, rd.Duration) < 0 && Duration.Compare(cond.Dur, rd.Duration) > 0;
-                    case DurationCheckEnum.OutOrNull: return cond.Dur.IsEmpty() || (Duration.Compare(cond.Dur, rd.Duration) < 0 && Duration.Compare(cond.Dur, rd.Duration) > 0);
+                    case DurationCheckEnum.Between: return !cond.Dur.IsEmpty() && Duration.Compare(cond.Dur, rd.Duration) >= 0 && Duration.Compare(cond.Dur, rd.DurationRightBoundary) <= 0;
+                    case DurationCheckEnum.BetweenOrNull: return cond.Dur.IsEmpty() || (Duration.Compare(cond.Dur, rd.Duration) >= 0 && Duration.Compare(cond.Dur, rd.DurationRightBoundary) <= 0);
+                    case DurationCheckEnum.Out: return !cond.Dur.IsEmpty() && (Duration.Compare(cond.Dur, rd.Duration) < 0 || Duration.Compare(cond.Dur, rd.DurationRightBoundary) > 0);
+                    case DurationCheckEnum.OutOrNull: return cond.Dur.IsEmpty() || Duration.Compare(cond.Dur, rd.Duration) < 0 || Duration.Compare(cond.Dur, rd.DurationRightBoundary) > 0;
                     // IfNot passes only when no duration is recorded, and in the related form when
                     // either side lacks one.
                     case DurationCheckEnum.IfNot: return cond.Dur == null || cond.Dur.IsEmpty();

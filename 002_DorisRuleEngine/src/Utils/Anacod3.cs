@@ -145,7 +145,7 @@ namespace DorisRuleEngine.Utils
         }
 
         /// <summary>
-        /// Maps an age to a bucket key. Empty gives -1. 0 or 1 year gives 0, and 2 to 4 years gives
+        /// Maps an age to a bucket key. Empty gives -1. 0 years gives 0, and 1 to 4 years gives
         /// 1. Otherwise the age rounds down to a multiple of 5 and is capped at 95. For example, 37
         /// gives 35, and both 96 and 120 give 95.
         /// </summary>
@@ -155,7 +155,7 @@ namespace DorisRuleEngine.Utils
                 return -1;
             }
             // neonatal
-            if (age.Years <= 1) {
+            if (age.Years < 1) {
                 return 0;
             }
             //infant

@@ -826,17 +826,13 @@ namespace DorisRuleEngine.DeathCertificate.Doris
             }
             return res;
         }
-        /// <summary>
-        /// OpenOrCreate does not truncate, so a shorter output leaves trailing bytes from an older
-        /// file.
-        /// </summary>
         public void ToJson(string outFile)
         {
             JsonSerializer serializer = new()
             {
                 Formatting = Formatting.Indented
             };
-            using FileStream s = File.Open(outFile, FileMode.OpenOrCreate);
+            using FileStream s = File.Open(outFile, FileMode.Create);
             using StreamWriter sw = new(s);
             using JsonWriter writer = new JsonTextWriter(sw);
             serializer.Serialize(writer, this);
@@ -1177,23 +1173,16 @@ namespace DorisRuleEngine.DeathCertificate.Doris
                     }
                     if (condition != null && condition.Concept != null)
                     {
-                        Part2.Conditions.Add(condition);
-                    }
-                }
-
-                // Durations are matched by index between Conditions and GetIDs. An id that failed
-                // to resolve shifts later conditions onto the wrong duration.
-                for (int i = 0; i < Part2.Conditions.Count; i++)
-                {
-                    _ = Part2.GetIDs(classification.GetClassification)[i];
-                    var regex_dur_match = regex_dur.Match(Part2.GetIDs(classification.GetClassification)[i]);
-                    if (regex_dur_match.Success)
-                    {
-                        Part2.Conditions[i].Dur = new Duration(regex_dur_match.Value, out FormatException duratonError);
-                        if (duratonError != null)
+                        var regex_dur_match = regex_dur.Match(id);
+                        if (regex_dur_match.Success)
                         {
-                            UCComputed.Warnings = UCComputed.Warnings.AddNextLine(duratonError.Message);
+                            condition.Dur = new Duration(regex_dur_match.Value, out FormatException duratonError);
+                            if (duratonError != null)
+                            {
+                                UCComputed.Warnings = UCComputed.Warnings.AddNextLine(duratonError.Message);
+                            }
                         }
+                        Part2.Conditions.Add(condition);
                     }
                 }
                 Part2.Conditions.RemoveAll(x => x == null || x.Concept == null);

@@ -862,9 +862,8 @@ namespace DorisRuleEngine.DeathCertificate.Standard
             }
 
 
-            // Assumes standard.ExtraFields is already non-null after construction. Only lines A to
-            // D are rebuilt here; processed line E is not read. Intervals come from the original
-            // columns, because the processed set has none.
+            // Assumes standard.ExtraFields is already non-null after construction. Intervals come
+            // from the original columns, because the processed set has none.
             if (includeProcessedFields)
             {
                 var ProcessedPart1 = new List<Line>();
@@ -882,6 +881,8 @@ namespace DorisRuleEngine.DeathCertificate.Standard
                 line = new Line(dcf.ProcessedCauseOfDeathCodeC, dcf.ProcessedCauseOfDeathURIC, dcf.ProcessedCauseOfDeathTextC, dcf.IntervalC);
                 ProcessedPart1.Add(line);
                 line = new Line(dcf.ProcessedCauseOfDeathCodeD, dcf.ProcessedCauseOfDeathURID, dcf.ProcessedCauseOfDeathTextD, dcf.IntervalD);
+                ProcessedPart1.Add(line);
+                line = new Line(dcf.ProcessedCauseOfDeathCodeE, dcf.ProcessedCauseOfDeathURIE, dcf.ProcessedCauseOfDeathTextE, dcf.IntervalE);
                 ProcessedPart1.Add(line);
 
                 ProcessedPart2.AddConditions(dcf.ProcessedCauseOfDeathCodePart2, dcf.ProcessedCauseOfDeathURIPart2, dcf.ProcessedCauseOfDeathTextPart2);

@@ -17,11 +17,9 @@ namespace DorisRuleEngine.DeathCertificate.Standard
         /// </summary>
         public static void AddConditions(this Line part2, string? Code, string? LinearizationURI, string? Text)
         {
-            // RemoveEmptyEntries shifts positions: "A,,B" gives two codes, so a later URI or text
-            // can pair with the wrong code.
-            List<string> codes = Code != null ? Code.Split(",", StringSplitOptions.RemoveEmptyEntries).ToList() : new List<string>();
-            List<string> linearizationUri = LinearizationURI != null ? LinearizationURI.Split(",", StringSplitOptions.RemoveEmptyEntries).ToList() : new List<string>();
-            List<string> texts = Text != null ? Text.Split(",", StringSplitOptions.RemoveEmptyEntries).ToList() : new List<string>();
+            List<string> codes = Code != null ? Code.Split(",").ToList() : new List<string>();
+            List<string> linearizationUri = LinearizationURI != null ? LinearizationURI.Split(",").ToList() : new List<string>();
+            List<string> texts = Text != null ? Text.Split(",").ToList() : new List<string>();
 
             part2.Conditions = new List<Condition>();
 

@@ -51,6 +51,7 @@ namespace DorisRuleEngine.DeathCertificate.Doris.Output
             CodeMessage = codeMessage;
             Message = message;
             RefGuide = refGuide;
+            if (!string.IsNullOrEmpty(ruleId)) RuleId = ruleId;
         }
 
         /// <summary>
