@@ -53,10 +53,10 @@ namespace Connection
         /// <summary>Whether Bluetooth LE (the WinRT radio API) can be used here.</summary>
         public static bool WinRT_API_Support => SimulatedBleRadio.IsAvailable;
 
-        /// <summary>Adds <paramref name="key"/> with a one-item list; a key already present throws, as Dictionary.Add does.</summary>
+        /// <summary>Appends <paramref name="value"/> to the list under <paramref name="key"/>, starting the list when the key is new.</summary>
         public static void Add(this Dictionary<string, List<string>> dictionary, string key, string value)
         {
-            dictionary.Add(key, new List<string> { value });
+            if (dictionary.TryGetValue(key, out var list)) list.Add(value); else dictionary.Add(key, new List<string> { value });
         }
     }
 }

@@ -288,9 +288,7 @@ namespace WBP_Office_Vascular
                     }
                     deviceID_and_Info.ID = sb1.ToString().ToUpper();
                     deviceID_and_Info.ConnectType = (Enum_ConnectType)message[12];
-                    // Measurement count weights the first byte by 4096, not 65536, so the high
-                    // byte overlaps the middle byte's range.
-                    deviceID_and_Info.R_Mea_times = message[(12 + 2)] * 4096 + message[(12 + 3)] * 256
+                    deviceID_and_Info.R_Mea_times = message[(12 + 2)] * 65536 + message[(12 + 3)] * 256
                         + message[(12 + 4)];
 
                     index = 0;
@@ -302,7 +300,7 @@ namespace WBP_Office_Vascular
                         index += 1;
                     }
 
-                    deviceID_and_Info.L_Mea_times = message[33] * 4096 + message[34] * 256 + message[35];
+                    deviceID_and_Info.L_Mea_times = message[33] * 65536 + message[34] * 256 + message[35];
 
                     index = 0;
                     while (index < 5)

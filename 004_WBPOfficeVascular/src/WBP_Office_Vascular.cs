@@ -188,6 +188,7 @@ namespace WBP_Office_Vascular
                     {
                         command = ReceiveMessage.Resolve(_temp1);
 
+                        CallOnReceived(command);
                         messageReceiced.Clear();
                         messageLength = 0;
 

@@ -67,6 +67,7 @@ namespace WBP_Home
             // step.
             this.MessageBuffer = (message.DeepClone(), Timeout);
             this.MessageBuffer.Item1.Index = message.Index;
+            messageReceiced.Clear();
             base.Inject_SendMessage(ref message, ref Reset, ref Timeout);
         }
 
@@ -145,8 +146,8 @@ namespace WBP_Home
             if (this.messageReceiced.Count == 0)
                 isFirst = true;
 
-            // Chunks accumulate until a parser succeeds. The buffer is cleared only after a full
-            // result or an empty-data check.
+            // Chunks accumulate until a parser succeeds. The buffer is cleared after a full
+            // result, an empty-data check, or a new send.
             messageReceiced.AddRange(EffectiveByte);
             switch ((Command)command.CMD)
             {

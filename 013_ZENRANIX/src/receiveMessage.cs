@@ -222,7 +222,7 @@ namespace ZENRANIX
                             temp1.Append(Convert.ToString(message[i], 16).PadLeft(2, '0'));
                         temp.ID = temp1.ToString().ToUpper();
                         temp.ConnectType = (Enum.ConnectType)message[12];
-                        temp.Mea_times = (((message[14] * 0x1000) + (message[15] * 0x100) + message[16]));
+                        temp.Mea_times = (((message[14] * 0x10000) + (message[15] * 0x100) + message[16]));
                         // A 34-byte frame carries five error counters, any other length six. Each
                         // counter is big-endian in a 3-byte slot from offset 18 (18, 21, 24, …),
                         // and the slot's third byte is not read.

@@ -49,6 +49,18 @@ namespace Devices.Tests
         }
 
         [Fact]
+        public void Reads_after_a_refused_command_still_succeed()
+        {
+            using (var driver = Connect(new SimulatedHomeMonitor { Model = "BT014" }))
+            {
+                Assert.False(driver.SendMessage(ToCommand.Device_ID_Read()).Result);
+
+                Assert.True(driver.SendMessage(ToCommand.ID_Read()).Result);
+                Assert.True(driver.SendMessage(ToCommand.CasualData_Read()).Result);
+            }
+        }
+
+        [Fact]
         public void ID_write_with_clear_and_date_write_are_seen_by_later_reads()
         {
             var monitor = new SimulatedHomeMonitor();

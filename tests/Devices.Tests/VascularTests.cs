@@ -143,6 +143,30 @@ namespace Devices.Tests
         }
 
         [Fact]
+        public void Counts_above_65535_the_formula_MAP_and_a_HI_pulse_are_decoded()
+        {
+            var (driver, monitor) = Connect();
+            using (driver)
+            {
+                monitor.MeasureTimesRight = 70000;
+                monitor.MeasureTimesLeft = 65536;
+                monitor.Records.Clear();
+                monitor.Records.Add(new SimulatedVascularMonitor.Record
+                {
+                    Time = new DateTime(2024, 3, 5, 8, 30, 0), Hr = 250, MeasureNumber = 1,
+                    Right = new SimulatedVascularMonitor.SideResult { Systole = 128, Diastole = 82, FormulaMap = 93, Map = 97 },
+                });
+
+                var id = Assert.IsType<DeviceID_and_Info>(driver.SendMessage(ToCommand.deviceIDRead()).command.Data);
+                Assert.Equal((70000, 65536), (id.R_Mea_times, id.L_Mea_times));
+
+                var record = Assert.IsType<DRecord>(driver.SendMessage(ToCommand.dataReadAll()).command.Data).MDatas.Single();
+                Assert.Equal((93, 97), (record.R.Formula_MAP, record.R.MAP));
+                Assert.Equal(new[] { "", "HI" }, record.Code["All"]);
+            }
+        }
+
+        [Fact]
         public void A_decrypt_key_is_refused()
         {
             var (driver, _) = Connect();

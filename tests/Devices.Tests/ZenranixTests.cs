@@ -40,6 +40,20 @@ namespace Devices.Tests
         }
 
         [Fact]
+        public void DeviceIDRead_gives_a_count_above_65535()
+        {
+            var monitor = new SimulatedO3Monitor { MeasureTimes = 70000 };
+            using (var driver = Open(monitor))
+            {
+                Assert.True(Wait.Until(() => driver.Connected));
+
+                var id = Assert.IsType<DeviceID_and_Info>(driver.SendMessage(ToCommand.deviceIDRead()).command.Data);
+
+                Assert.Equal(70000, id.Mea_times);
+            }
+        }
+
+        [Fact]
         public void DataReadAll_decodes_the_stored_records()
         {
             var monitor = new SimulatedO3Monitor();

@@ -15,10 +15,7 @@ namespace WBP_Office_Vascular.Class
         public int DiaStole { get => Status.Error ? 0 : _DiaStole; internal set => _DiaStole = value; }
         public Status Status { get; set; }
         private int _Formula_MAP { get; set; }
-        /// <summary>
-        /// The getter returns the shared _MAP field, not _Formula_MAP.
-        /// </summary>
-        public int Formula_MAP { get => Status.Error ? 0 : _MAP; internal set => _Formula_MAP = value; }
+        public int Formula_MAP { get => Status.Error ? 0 : _Formula_MAP; internal set => _Formula_MAP = value; }
 
         /// <summary>
         /// Reads and writes the same field as MAP, so setting either one changes both.

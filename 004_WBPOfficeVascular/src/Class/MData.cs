@@ -53,10 +53,6 @@ namespace WBP_Office_Vascular.Class
 
         public bool MData_Enable_M_PWV { get; set; }
 
-        /// <summary>
-        /// Keys are the side names plus "All", and Dictionary.Add throws on a duplicate. A side
-        /// with two codes, or an ABI entry plus HI/LO, would throw.
-        /// </summary>
         public Dictionary<string, List<string>> Code
         {
             get
