@@ -81,10 +81,7 @@ namespace AnalyticsCore
         {
             var fileInfo = new FileInfo(analyticsFileNameHeader);
             fileCreationDate = DateTime.Now;
-            // "hh" is the 12-hour clock with no AM/PM, so 09:30 and 21:30 give the same name.
-            // Append mode then continues writing into that same file, for example
-            // "src_ab12cd34_2024-05-01-0930.txt".
-            var fileName = fileInfo.FullName + "_" + randomInstanceName + "_" + fileCreationDate.ToString("yyyy-MM-dd-hhmm") + ".txt";
+            var fileName = fileInfo.FullName + "_" + randomInstanceName + "_" + fileCreationDate.ToString("yyyy-MM-dd-HHmm") + ".txt";
             // If this throws in the constructor the error is only logged, and analyticsStream
             // stays null, so later writes fail and log errors.
             analyticsStream = new StreamWriter(fileName, true, Encoding.UTF8);
@@ -256,11 +253,11 @@ namespace AnalyticsCore
                 ret.ICD11ReleaseId = fields[6];
                 // Several formats are tried for the release date; if none of them matches, the
                 // date becomes DateTime.MinValue and the record is not rejected.
-                if (!DateTime.TryParseExact(fields[7], "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var icdReleaseParsed))
+                if (!DateTime.TryParseExact(fields[7], "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out var icdReleaseParsed))
                 {
-                    if (!(DateTime.TryParseExact(fields[7], "M/d/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out icdReleaseParsed)))
+                    if (!(DateTime.TryParseExact(fields[7], "M/d/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out icdReleaseParsed)))
                     {
-                        if (!DateTime.TryParseExact(fields[7], "d/M/yyyy h:mm:ss tt", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out icdReleaseParsed))
+                        if (!DateTime.TryParseExact(fields[7], "d/M/yyyy h:mm:ss tt", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out icdReleaseParsed))
                         {
                             icdReleaseParsed = DateTime.MinValue;
                         }

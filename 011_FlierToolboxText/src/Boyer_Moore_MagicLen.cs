@@ -22,16 +22,13 @@ namespace Flier.Toolbox.Text
 
             var pFinal = pLen - 1;
 
-            // Maps each character of pattern[0..pFinal-1] to pFinal minus the index where it first
+            // Maps each character of pattern[0..pFinal-1] to pFinal minus the index where it last
             // appears. For example, "abca" gives a→3, b→2, c→1. Characters that are absent shift
             // by pLen.
             var badChar = new Dictionary<char, int>(pFinal);
             for (var i = 0; i < pFinal; i++)
             {
-                if (!badChar.ContainsKey(pattern[i]))
-                {
-                    badChar.Add(pattern[i], pFinal - i);
-                }
+                badChar[pattern[i]] = pFinal - i;
             }
 
             char lastPatternChar = pattern[pFinal];
@@ -121,14 +118,11 @@ namespace Flier.Toolbox.Text
             var pFinal = pLen - 1;
 
             var badChar = new Dictionary<char, int>(pFinal);
-            // Runs from the end, so each character keeps its highest index in pattern[1..pFinal],
+            // Runs from the end, so each character keeps its lowest index in pattern[1..pFinal],
             // measured from the pattern start. For example, "abca" gives a→3, c→2, b→1.
             for (var i = pFinal; i >= 1; i--)
             {
-                if (!badChar.ContainsKey(pattern[i]))
-                {
-                    badChar.Add(pattern[i], i);
-                }
+                badChar[pattern[i]] = i;
             }
 
             char lastPatternChar = pattern[0];

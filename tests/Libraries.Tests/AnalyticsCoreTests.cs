@@ -46,7 +46,12 @@ public class AnalyticsCoreTests
             SourceApp = "ct",
         };
 
+        // Afternoon in the local zone, where a 12-hour clock would show in the file name.
+        int offset = 15 - DateTime.UtcNow.Hour;
+        Environment.SetEnvironmentVariable("TZ", "Etc/GMT" + (offset > 14 ? "+9" : offset > 0 ? "-" + offset : "+" + -offset));
+        TimeZoneInfo.ClearCachedData();
         string file;
+        var opened = DateTime.Now;
         using (var processor = new TextFileAnalyticsProcessor(conf, NullLogger<TextFileAnalyticsProcessor>.Instance))
         {
             processor.ProcessServersideAnalytics(server);
@@ -54,19 +59,22 @@ public class AnalyticsCoreTests
             file = processor.CurrentFileName;
         }
 
+        Assert.Contains(Path.GetFileNameWithoutExtension(file)[^15..], new[] { opened, opened.AddMinutes(1) }.Select(t => t.ToString("yyyy-MM-dd-HHmm")));
         var lines = File.ReadAllLines(file);
         Assert.Equal(2, lines.Length);
         Assert.Null(TextFileAnalyticsProcessor.CreateClientsideAnalyticsFromTextFileRecord(lines[0]));
         var readServer = TextFileAnalyticsProcessor.CreateServersideAnalyticsFromTextFileRecord(lines[0]);
         Assert.Equal(server.UniqueSearchId, readServer.UniqueSearchId);
         Assert.Equal(server.CreationDateTime, readServer.CreationDateTime);
-        Assert.Equal(server.ICD11ReleaseDate, readServer.ICD11ReleaseDate);
+        Assert.Equal((server.ICD11ReleaseDate, DateTimeKind.Utc), (readServer.ICD11ReleaseDate, readServer.ICD11ReleaseDate.Kind));
         Assert.Equal("linebreak", readServer.SubtreeFilter);
         Assert.Equal(("cholera", (byte)2, 12.5, true, true), (readServer.SearchText, readServer.APIVersion, readServer.TimeTookInMs, readServer.FlexiSearchUsed, readServer.Found));
 
         var readClient = TextFileAnalyticsProcessor.CreateClientsideAnalyticsFromTextFileRecord(lines[1]);
         Assert.Equal((client.Code, client.URI, client.SelectedSearchResultEntityType, client.SourceApp),
             (readClient.Code, readClient.URI, readClient.SelectedSearchResultEntityType, readClient.SourceApp));
+        Environment.SetEnvironmentVariable("TZ", null);
+        TimeZoneInfo.ClearCachedData();
     }
 
     [Fact]
