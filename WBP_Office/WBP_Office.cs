@@ -14,7 +14,7 @@ namespace WBP_Office
         private const byte Header = 0x4D; //'M
         private const byte Device = 0x42; //'B
 
-        public const string BLEName = "Office 2G";
+        public const string BLEName = "TalleTix Office";
 
         /// <summary>
         /// Long operations get longer waits. StopRemoteMeasurement also presets a result with its

@@ -16,7 +16,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
-using BriveLix.Infrastructure;
 using BriveLix.Lang;
 using BriveLix.Models.DataBase;
 using BriveLix.Services;

@@ -1160,9 +1160,9 @@ namespace BriveLix
                                 // The device's rest and interval times are kept. Restart rewrites
                                 // them, and Finish restores them.
                                 var callback = ConnectionHelper.Office.SendMessage(WBP_Office.SendMessage.ToCommand.settingRead_BPM());
-                                if (callback.IsSuccess)
+                                if (callback.Result)
                                 {
-                                    WBP_Office.Class.Setting_BPM setting_BPM = callback.Command.Data as WBP_Office.Class.Setting_BPM;
+                                    WBP_Office.Class.Setting_BPM setting_BPM = callback.command.Data as WBP_Office.Class.Setting_BPM;
                                     v.OfficeConfigs.Interval = setting_BPM.IntervalTime;
                                     v.OfficeConfigs.CountDown = setting_BPM.RestTime;
                                     v.OfficeConfigs.Office_II_Setting = setting_BPM;
@@ -1212,9 +1212,9 @@ namespace BriveLix
                             v.OfficeConfigs.RepeatWhenError = officeIMeasureView.OfficeIMeasureViewModel.repeatWhenErrorIsChecked;
 
                             var callback = ConnectionHelper.Office_I.SendMessage(WBP_Office_I.SendMessage.ToCommand.Read_VersionAndSettings());
-                            if (callback.IsSuccess)
+                            if (callback.Result)
                             {
-                                v.OfficeConfigs.VersionAndSettings = callback.Command.Data as WBP_Office_I.Class.VersionAndSettings;
+                                v.OfficeConfigs.VersionAndSettings = callback.command.Data as WBP_Office_I.Class.VersionAndSettings;
                             }
 
                             // Running stays false here. The device's StartRemoteMeasurement reply
@@ -1781,10 +1781,10 @@ namespace BriveLix
                         SpinWait.SpinUntil(() => false, 500);
                         var callback = ConnectionHelper.Office_I.SendMessage(WBP_Office_I.SendMessage.ToCommand.Read_SingleMemoryRecords());
 
-                        if (!callback.IsSuccess)
+                        if (!callback.Result)
                             return;
 
-                        Data = callback.Command.Data as WBP_Office_I.Class.Data;
+                        Data = callback.command.Data as WBP_Office_I.Class.Data;
                     }
                     else
                         Data = Office_I_ReceivedError;
@@ -1942,12 +1942,12 @@ namespace BriveLix
                 var callback = ConnectionHelper.Office.SendMessage(WBP_Office.SendMessage.ToCommand.StopRemoteMeasurement());
                 callback = ConnectionHelper.Office.SendMessage(WBP_Office.SendMessage.ToCommand.settingWrite_BPM(v.OfficeConfigs.Office_II_Setting));
                 // 設定寫入失敗時最多再重試三次
-                for (var retry = 0; retry < 3 && !callback.IsSuccess; retry++)
+                for (var retry = 0; retry < 3 && !callback.Result; retry++)
                 {
                     SpinWait.SpinUntil(() => false, 200);
                     callback = ConnectionHelper.Office.SendMessage(WBP_Office.SendMessage.ToCommand.settingWrite_BPM(v.OfficeConfigs.Office_II_Setting));
                 }
-                if (callback.IsSuccess)
+                if (callback.Result)
                 {
                     ConnectionHelper.Office.SendMessage(WBP_Office.SendMessage.ToCommand.StartRemoteMeasurement(WBP_Office.Enum.DataFormat.PVP));
                 }
@@ -1996,7 +1996,7 @@ namespace BriveLix
                 v.OfficeConfigs.StopByAPP = true;
                 var callback = ConnectionHelper.Vascular.SendMessage(WBP_Office_Vascular.SendMessage.ToCommand.StopRemoteMeasurement());
                 // If the stop fails, the run is abandoned without starting again.
-                if (!callback.IsSuccess)
+                if (!callback.Result)
                     return;
 
                 // 設定寫入最多嘗試三次，成功後重新開始量測
@@ -2005,7 +2005,7 @@ namespace BriveLix
                     if (attempt > 0)
                         SpinWait.SpinUntil(() => false, 200);
                     callback = ConnectionHelper.Vascular.SendMessage(WBP_Office_Vascular.SendMessage.ToCommand.settingWrite_BPM(v.OfficeConfigs.Office_Vascular_Setting));
-                    if (callback.IsSuccess)
+                    if (callback.Result)
                     {
                         ConnectionHelper.Vascular.SendMessage(WBP_Office_Vascular.SendMessage.ToCommand.StartRemoteMeasurement(v.OfficeConfigs.HistoryMode, WBP_Office_Vascular.Enum.Enum_DataFormat.PVP));
                         return;

@@ -16,7 +16,7 @@ namespace BriveLix
 	/// Helpers for gender text, images, file copy with verification, screen size, ids and report
 	/// values.
 	/// </summary>
-	public class PrivateFunction
+	public static class PrivateFunction
 	{
         [DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
         public  static extern uint GetUserDefaultLCID();
@@ -107,7 +107,7 @@ namespace BriveLix
 			return false;
 		}
 
-		public static BitmapImage BitmapToImageSource(System.Drawing.Bitmap bitmap)
+		public static BitmapImage BitmapToImageSource(this System.Drawing.Bitmap bitmap)
 		{
 			using (MemoryStream stream = new MemoryStream())
 			{
@@ -129,7 +129,7 @@ namespace BriveLix
 			}
 		}
 
-		public static string GetNoteFromCode(string Code)
+		public static string GetNoteFromCode(this string Code)
 		{
 			// Accepts codes separated by ", " or ","; unknown codes become empty entries, so
 			// positions in the output match the input.
@@ -191,6 +191,10 @@ namespace BriveLix
             return ret;
         }
 
+        /// <summary>Report.ValueToString called on the value.</summary>
+        public static String ValueToString(this double value, string format = "", double[] Except = null, string NewString = "") => Report.ValueToString(value, format, Except, NewString);
+        public static String ValueToString(this int value, string format = "", double[] Except = null, string NewString = "") => Report.ValueToString(value, format, Except, NewString);
+
         #region Report
 
         public static class Report
@@ -200,7 +204,7 @@ namespace BriveLix
 			/// Returns NewString when the value equals a sentinel, by default zero, NaN, infinities
 			/// or the minimum int, float or double values.
 			/// </summary>
-			public static String ValueToString(double value,string format, double[] Except = null, string NewString = "")//如果沒有指示會使用預設值來判斷是否顯示無
+			public static String ValueToString(double value,string format = "", double[] Except = null, string NewString = "")//如果沒有指示會使用預設值來判斷是否顯示無
 			{
 				format = format ?? "";
 				Except = Except ?? new[] { int.MinValue // 0x80000000

@@ -15,16 +15,12 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using System.Runtime.CompilerServices;
 using BriveLix.Models;
-using ZENRANIX.Models.DataBase;
-using ZENRANIX_I.DataBase;
 using WPFLocalizeExtension.Engine;
-using DataBase = WBP_Office_Vascular.Models.DataBase;
 using Lang = BriveLix.Lang;
 using static BriveLix.LocalizeHelper;
 using static BriveLix.ConnectionHelper;
 using System.Threading.Tasks;
 using System.Threading;
-using WBP_Office_Vascular.Models.Hl7_Fhir;
 
 namespace BriveLix
 {

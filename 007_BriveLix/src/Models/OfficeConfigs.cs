@@ -68,6 +68,6 @@ namespace BriveLix.Models
 
         public Enum_HistoryMode HistoryMode { get; set; }
 
-        public List<Data> LastMeasureData { get; set; }
+        public List<Models.DataBase.Data> LastMeasureData { get; set; }
     }
 }

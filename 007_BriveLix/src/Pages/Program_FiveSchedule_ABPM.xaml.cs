@@ -1,6 +1,4 @@
 using Connection.Class;
-using Connection.Class.Base;
-using Connection.Device;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -15,7 +13,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using BriveLix.Pages;
 using BriveLix.Windows;
-using BriveLix.View;
 using WBP_Home;
 using WBP_Office;
 using WBP_Office_I;
@@ -870,12 +867,12 @@ namespace BriveLix.Pages
 
                         ((BackgroundWorker)sender).ReportProgress(40); //進度條
 
-                        clearDataReturn = ConnectionHelper.ZENRANIX_I.ClearData();
+                        clearDataReturn = ConnectionHelper.ZENRANIX_I.ClearData(ZENRANIX_I.Enum.DataPartition.All);
                         for (int i = 0; i < 5; i++)
                         {
                             if (clearDataReturn.Equals(false))
                             {
-                                clearDataReturn = ConnectionHelper.ZENRANIX_I.ClearData();
+                                clearDataReturn = ConnectionHelper.ZENRANIX_I.ClearData(ZENRANIX_I.Enum.DataPartition.All);
                             }
                             else
                             {

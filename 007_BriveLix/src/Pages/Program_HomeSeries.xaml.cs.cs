@@ -21,7 +21,7 @@ namespace BriveLix.Pages
             // Reset so that a repeated click starts the bar from empty.
             PrograssBar_ClearData.Value = 0;
             await ConnectionHelper.Home_Series.SendMessageAsync(
-                commandMSG: SendMessage.ToCommand.ID_WriteAndClearData(userID, isWriteData: true, isClearData: true, isReConnect: false));
+                WBP_Home.SendMessage.ToCommand.ID_WriteAndClearData(userID, clearCasual: true, clearDiag: true, clearNocturnal: true));
             // 切断
             if (!ConnectionHelper.Home_Series.Connected) return;
 

@@ -18,10 +18,9 @@ using BriveLix.Models.DataBase;
 using BriveLix.Models.Enums;
 using BriveLix.Models.Report;
 using BriveLix.Properties;
-using BriveLix.Resources.CustomControl;
 using BriveLix.Services.Report;
 using BriveLix.ViewModels.Converter;
-using BriveLix.Views.Customization;
+using static BriveLix.Views.Customization;
 using BriveLix.Windows;
 using MessageBox = BriveLix.Windows.MessageBox;
 
@@ -1177,7 +1176,9 @@ namespace BriveLix.Pages
 				array[(int)(num / (float)ItemCount_FirstPage_OneRow)] = sb.ToString();
 				sb.Clear();
 			}
-			if (itemcount_OtherpageTemp % itemCount_OtherPage_OneRow != 0)
+			// Whatever is still in sb (at least the average row) is stored, also when the
+			// row count is an exact multiple of the column size.
+			if (sb.Length > 0)
 			{
 				array2[itemcount_OtherpageTemp / itemCount_OtherPage_OneRow] = sb.ToString();
 				sb.Clear();

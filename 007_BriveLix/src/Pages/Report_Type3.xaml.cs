@@ -26,15 +26,13 @@ using TuesPechkin;
 using BriveLix.Models;
 using BriveLix.Models.DataBase;
 using BriveLix.Models.Enums;
-using BriveLix.Models.Interface;
 using BriveLix.Models.Report;
 using BriveLix.Services;
 using BriveLix.Services.Report;
-using BriveLix.Views.Customization;
+using static BriveLix.Views.Customization;
 using BriveLix.Windows;
 using WPFLocalizeExtension.Engine;
 using static BriveLix.PrivateFunction.Report;
-using Doc = BriveLix.Services.Report.Doc;
 using MessageBox = BriveLix.Windows.MessageBox;
 
 #pragma warning disable IDE0060 // 미사용 매개 변수 제거

@@ -1,4 +1,4 @@
-using ConnectionHelper;
+using static BriveLix.ConnectionHelper;
 using GalaSoft.MvvmLight.Messaging;
 using Hl7.Fhir.Model;
 using Hl7.Fhir.Rest;
@@ -23,7 +23,7 @@ using OfficeOpenXml;
 using OfficeOpenXml.Style;
 using BriveLix.Services;
 using BriveLix.ViewModels.Converter;
-using BriveLix.Views.Customization;
+using static BriveLix.Views.Customization;
 
 namespace BriveLix.Pages
 {
@@ -376,8 +376,8 @@ namespace BriveLix.Pages
                     }
                 }
             };
-            device.Type.Add(deviceType);
-            device.DisplayName = "TalleTix Office Vascular";
+            device.Type = deviceType;
+            device.DeviceName.Add(new Hl7.Fhir.Model.Device.DeviceNameComponent() { Name = "TalleTix Office Vascular", Type = DeviceNameType.UserFriendlyName });
             device.Manufacturer = "Vallerix";
             device.Contact = new List<ContactPoint>()
             {
@@ -788,7 +788,7 @@ namespace BriveLix.Pages
         /// patient, then device, then observations. Readings are walked in list order, and two
         /// neighbours with the same Date and IndexOfCycle are treated as one measurement cycle.
         /// </summary>
-        private static void WriteResourceBundleCollection(List<Models.DataBase.Data> Datas,
+        internal static void WriteResourceBundleCollection(List<Models.DataBase.Data> Datas,
             Models.DataBase.Patient modePatient, Physician Physician)
         {
             FhirClient FhirClientTest = new FhirClient("http://hapi.fhir.org/baseR5");
@@ -1215,10 +1215,8 @@ namespace BriveLix.Pages
 
         public Class_AverageBox.Group GetLastMeasure(BodyPart part)
         {
-            // LINQ ordering is stable, and the second OrderBy replaces the first as the primary
-            // key. The result is therefore sorted by ID, with Date only ordering readings that
-            // share an ID. Last() is the valid reading with the highest ID.
-            IOrderedEnumerable<Models.DataBase.Data> datas = Datas.Where(x => x.Part == part).Where(x => x.SYS > 0).OrderBy(x => x.Date).OrderBy(x => x.ID);
+            // Sorted by Date, then ID; Last() is the latest valid reading.
+            IOrderedEnumerable<Models.DataBase.Data> datas = Datas.Where(x => x.Part == part).Where(x => x.SYS > 0).OrderBy(x => x.Date).ThenBy(x => x.ID);
 
             // An empty Group has DateTimeOffset.MinValue, which ReplaceWithGroup prints as an
             // empty date and time.
@@ -1230,7 +1228,7 @@ namespace BriveLix.Pages
         public IEnumerable<Class_AverageBox.Group> GetMeasureList(BodyPart part)
         {
             // Unlike GetLastMeasure, this keeps readings with SYS ≤ 0.
-            IOrderedEnumerable<Models.DataBase.Data> datas = Datas.Where(x => x.Part == part).OrderBy(x => x.Date).OrderBy(x => x.ID);
+            IOrderedEnumerable<Models.DataBase.Data> datas = Datas.Where(x => x.Part == part).OrderBy(x => x.Date).ThenBy(x => x.ID);
 
 
             if (datas.Count() == 0) return new List<Class_AverageBox.Group>();

@@ -21,7 +21,7 @@ using BriveLix.Models.Enums;
 using BriveLix.Models.Report;
 using BriveLix.Properties;
 using BriveLix.Services.Report;
-using BriveLix.Views.Customization;
+using static BriveLix.Views.Customization;
 using BriveLix.Windows;
 
 namespace BriveLix.Pages
@@ -88,7 +88,7 @@ namespace BriveLix.Pages
             App.SettingsReload();
             // Combines the Option flags of all readings, so AFIB can be enabled if any reading
             // supports it.
-            Options = Datas.Or(x => x.Option);
+            Options = (Option)Datas.Or(x => x.Option);
             HideAFIB_IsEnable = Options.HasFlag(Option.AFIB);
             // When no reading supports AFIB, the checkbox is forced to true and the saved setting
             // is ignored.
@@ -895,7 +895,9 @@ namespace BriveLix.Pages
                 Data_Pages_FirstPage[(int)(CountInDataList / ItemCount_FirstPage_OneRow)] = sb.ToString();
                 sb.Clear();
             }
-            if (CountInTable % TableSize != 0)
+            // Whatever is still in sb (at least the average row) is stored, also when the
+            // row count is an exact multiple of the column size.
+            if (sb.Length > 0)
             {
                 Data_Pages_Page[CountInTable / TableSize] = sb.ToString();
                 sb.Clear();

@@ -16,7 +16,7 @@ using BriveLix;
 using BriveLix.Models.DataBase;
 using BriveLix.Models.Report;
 using BriveLix.Services.Report;
-using BriveLix.Views.Customization;
+using static BriveLix.Views.Customization;
 using OfficeOpenXml;
 using OfficeOpenXml.Drawing;
 using TuesPechkin;
@@ -867,7 +867,9 @@ namespace BriveLix.Pages
 				firstPage[(int)(firstPageCount / (float)ItemCount_FirstPage_OneRow)] = sb.ToString();
 				sb.Clear();
 			}
-			if (nextPageCount % rowsPerColumn != 0)
+			// Whatever is still in sb (at least the average row) is stored, also when the
+			// row count is an exact multiple of the column size.
+			if (sb.Length > 0)
 			{
 				nextPage[nextPageCount / rowsPerColumn] = sb.ToString();
 				sb.Clear();

@@ -14,11 +14,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using TuesPechkin;
-using BriveLix.Converters;
 using BriveLix.Models.Enums;
 using BriveLix.Models.Report;
 using BriveLix.Services.Report;
-using BriveLix.Views.Customization;
+using static BriveLix.Views.Customization;
 using BriveLix.Models.DataBase;
 using PropertyChanged;
 using static BriveLix.Services.Report.Tools;
@@ -1056,7 +1055,9 @@ namespace BriveLix.Pages
             }
 
             // Flushes a partly filled column of a later page that has not been added yet.
-            if (itemcount_temp % itemCount != 0)
+            // Whatever is still in sb (at least the average row) is stored, also when the
+            // row count is an exact multiple of the column size.
+            if (sb.Length > 0)
             {
                 Temp2[itemcount_temp / itemCount] = sb.ToString();
                 sb.Clear();

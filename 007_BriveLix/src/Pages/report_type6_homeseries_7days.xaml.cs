@@ -19,9 +19,7 @@ using BriveLix.Models.DataBase;
 using BriveLix.Models.Enums;
 using BriveLix.Models.Report;
 using BriveLix.Services.Report;
-using BriveLix.ViewModels.Report;
-using BriveLix.Views.Customization;
-using BriveLix.VPhysicianModel;
+using static BriveLix.Views.Customization;
 using static BriveLix.ConnectionHelper;
 using MessageBox = BriveLix.Windows.MessageBox;
 

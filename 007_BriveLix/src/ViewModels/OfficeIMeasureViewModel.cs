@@ -3,10 +3,9 @@ using System;
 using System.ComponentModel;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using static BriveLix.Models.Enums;
+using BriveLix.Models.Enums;
 using Svg;
 using System.IO;
-using BriveLix.Data;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 

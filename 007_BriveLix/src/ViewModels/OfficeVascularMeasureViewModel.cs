@@ -15,11 +15,12 @@ using WBP_Office_Vascular;
 using WBP_Office_Vascular.Class;
 using WBP_Office_Vascular.Enum;
 using WBP_Office_Vascular.SendMessage;
-using Enums = BriveLix.Models.Enums;
 
 
 namespace BriveLix.ViewModels
 {
+    using Enums = BriveLix.Models.Enums;
+
     /// <summary>
     /// Holds the choices for one office vascular measurement. It loads the stored device settings
     /// when a device is connected and sends them through the messenger on measure. Every bound

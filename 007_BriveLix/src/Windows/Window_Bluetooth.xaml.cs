@@ -31,6 +31,7 @@ namespace BriveLix.Windows
 
         public enum BLE_Action
         {
+            Cancel,
             Connect,
             Disconnect
         }

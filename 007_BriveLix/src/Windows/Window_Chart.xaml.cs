@@ -17,7 +17,6 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using Line = System.Windows.Shapes.Line;
 using System.Windows.Controls;
-using BriveLix.Windows.PartialWindow;
 
 namespace BriveLix.Windows
 {

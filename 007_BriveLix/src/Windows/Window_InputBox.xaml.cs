@@ -28,7 +28,7 @@ public partial class Window_InputBox : Window, INotifyPropertyChanged
     readonly Delegate button1;
     readonly Delegate button2;
     readonly byte Mode = 0;
-    public Window_InputBox(string Title, string textboxtext, string Text_Button1, string Text_Button2, Delegate button1, Delegate button2)
+    public Window_InputBox(string Title, string textboxtext, string Text_Button1, string Text_Button2, Delegate button1, Delegate button2 = null)
     {
         // DataContext and bound values are set before InitializeComponent so the bindings created
         // while loading the XAML read them straight away.

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using WBP_Office;
 using WBP_Office_Vascular;
 using BriveLix.Lang;
-using static BriveLix.Windows.MainWindow;
 
 namespace BriveLix.Windows {
     /// <summary>
@@ -182,7 +181,7 @@ namespace BriveLix.Windows {
                 case ConnectionHelper.DeviceEnum.Office_II:
                     try {
                         string refkey = "";
-                        string msgtext = LocalizeHelper.GetLocalizedValue<string>("Activate_Text_Message");
+                        string msgtext = LocalizeHelper.GetLocalizedValue<string>("Active_Text_Message");
                         Window_InputBox2 window_InputBox = new Window_InputBox2();
                         refkey = window_InputBox.ShowDialog(this, LocalizeHelper.GetLocalizedValue<string>("Activation"), msgtext, new Window_InputBox2.Button() {
                             Visibility = Visibility.Hidden
@@ -237,7 +236,7 @@ namespace BriveLix.Windows {
                 case ConnectionHelper.DeviceEnum.TalleTixOffice_Vasculr:
                     try {
                         string refkey = "";
-                        string msgtext = LocalizeHelper.GetLocalizedValue<string>("Activate_Text_Message");
+                        string msgtext = LocalizeHelper.GetLocalizedValue<string>("Active_Text_Message");
                         Window_InputBox2 window_InputBox = new Window_InputBox2();
                         refkey = window_InputBox.ShowDialog(this, LocalizeHelper.GetLocalizedValue<string>("Activation"), msgtext, new Window_InputBox2.Button() {
                             Visibility = Visibility.Hidden

@@ -28,7 +28,7 @@ namespace UsbHid.Simulation
             Battery = 55;
             Protocol = new byte[] { 10, 1 };
             SerialNumber = "SOF2-000042";
-            BluetoothName = "Office 2G";
+            BluetoothName = "TalleTix Office";
 
             On(0x00, _ => DataReadAll());
             On(0x01, DataRead);

@@ -12,6 +12,32 @@ namespace BriveLix.Models.Report
 		{
 		}
 
+		/// <summary>
+		/// One reading as a table line, with the columns as the report's DataToGroup fills them
+		/// (OPP from the device MAP, MAP from the formula MAP); zero values stay empty.
+		/// </summary>
+		public Row(DataBase.Data data)
+		{
+			var dateTime = System.DateTimeOffset.FromUnixTimeSeconds(data.Date);
+			Date = dateTime.GetFormatedDateString();
+			Time = dateTime.GetFormatedTimeString();
+			SYS = data.SYS == 0 ? null : (object)data.SYS;
+			DIA = data.DIA == 0 ? null : (object)data.DIA;
+			OPP = data.MAP == 0 ? null : (object)data.MAP;
+			MAP = data.MAPbySWformula == 0 ? null : (object)data.MAPbySWformula;
+			PP = data.PP == 0 ? null : (object)data.PP;
+			HR = data.HR == 0 ? null : (object)data.HR;
+			cSYS = data.CSYS == 0 ? null : (object)data.CSYS;
+			cDIA = data.CDIA == 0 ? null : (object)data.CDIA;
+			cPP = data.CPP == 0 ? null : (object)data.CPP;
+			ABI = data.ABI == 0 ? null : (object)data.ABI;
+			PWV = data.PWV == 0 ? null : (object)data.PWV;
+			AFIB = data.AFIB == 1 ? "★" : null;
+			Posture = ViewModels.Converter.EnumLocalizeTypeConverter.ConvertTo(data.Posture);
+			IndexOfCycle = data.IndexOfCycle;
+			CODE = data.CODE;
+		}
+
 		[Localize("Date")]
 		public object 	Date 		    { get; set; }
 		

@@ -55,7 +55,7 @@ namespace BriveLix.Services.Download
         {
             // Up to three retries. A failed read throws InvalidOperationException and leaves Datas
             // unchanged, while success replaces Datas.
-            var result = (ConnectionHelper.Home_Series.SendMessage(WBP_Home.SendMessage.ToCommand.CasualData_Read(), retryTimes: 3, repeat: true));
+            var result = (ConnectionHelper.Home_Series.SendMessage(WBP_Home.SendMessage.ToCommand.CasualData_Read(), retry: 3));
             if (result.Item1)
             {
                 Datas = CommandToDataList(result.Item2, patient, updateTime, posture);

@@ -1,7 +1,6 @@
 using OfficeOpenXml.FormulaParsing.Utilities;
 using System;
 using System.Collections.Generic;
-using BriveLix.Helper;
 using BriveLix.Models.DataBase;
 using BriveLix.Models.Enums;
 

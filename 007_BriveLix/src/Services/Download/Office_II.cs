@@ -5,11 +5,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using WBP_Office;
-using WBP_Office.ConnectionEvents;
 using WBP_Office.Enum;
 using WBP_Office.SendMessage;
 using static System.Math;
-using static WBP_Office.Struct.Response;
 
 namespace BriveLix.Services.Download
 {
@@ -101,7 +99,7 @@ namespace BriveLix.Services.Download
             return this;
         }
 
-        public override List<Models.DataBase.Data> CommandToDataList(Command command,
+        public override List<Models.DataBase.Data> CommandToDataList(Connection.Class.Command command,
             Models.DataBase.Patient patient,
             DateTimeOffset updateTime,
             Models.Enums.Posture posture,

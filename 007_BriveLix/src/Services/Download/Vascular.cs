@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using WBP_Office_Vascular;
 using WBP_Office_Vascular.Class;
-using WBP_Office_Vascular.ConnectionEvents;
 using WBP_Office_Vascular.Enum;
 using WBP_Office_Vascular.SendMessage;
 using static System.Math;
@@ -125,7 +124,7 @@ namespace BriveLix.Services.Download
             return this;
         }
 
-        public override List<Models.DataBase.Data> CommandToDataList(Command command,
+        public override List<Models.DataBase.Data> CommandToDataList(Connection.Class.Command command,
             Models.DataBase.Patient patient,
             DateTimeOffset updateTime,
             Models.Enums.Posture posture,
@@ -195,7 +194,7 @@ namespace BriveLix.Services.Download
                     Date = MData.Time.ToUnixTimeSeconds(),
                     UpdateTime = (int)updateTime.ToUnixTimeSeconds(),
                     Option = (Models.Enums.Option)((bPMSetting.Enable_AFIB ? 1 : 0) | (bPMSetting.Enable_CBP ? 2 : 0) | (bPMSetting.Enable_PWV ? 4 : 0) | (bPMSetting.Enable_ABI ? 8 : 0)),
-                    CODE = string.Join(",", MData.Code.Concat(new string[] { Data.Status.Side.ToString(), "All" })),
+                    CODE = string.Join(",", new string[] { Data.Status.Side.ToString(), "All" }.Where(MData.Code.ContainsKey).SelectMany(x => MData.Code[x])),
                     Height = MData.Height,
                     Patient = patient,
                     AFIB = MData.InfoStatus.AFIB ? 1 : 0,

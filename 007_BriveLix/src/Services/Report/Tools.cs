@@ -11,12 +11,8 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows;
 using TuesPechkin;
-using BriveLix.Controls.HistoryControls;
-using BriveLix.Controls.PVPControls;
 using BriveLix.Models.DataBase;
 using BriveLix.Models.Enums;
-using BriveLix.Windows.ReportWindows;
-using BriveLix.PrivateFunction;
 using BriveLix.Windows;
 
 namespace BriveLix.Services.Report

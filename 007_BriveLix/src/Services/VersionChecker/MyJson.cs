@@ -34,4 +34,27 @@ namespace BriveLix.Services.VersionChecker
         /// </summary>
         public static T FromJson(string json) { return JsonConvert.DeserializeObject<T>(json, Converter.Settings); }
     }
+
+    /// <summary>
+    /// Reads a bool that the XML-to-JSON step left as a string ("true"/"false"); writes it back
+    /// as such a string.
+    /// </summary>
+    internal class ParseStringConverter : JsonConverter
+    {
+        public override bool CanConvert(Type t) => t == typeof(bool) || t == typeof(bool?);
+
+        public override object ReadJson(JsonReader reader, Type t, object existingValue, JsonSerializer serializer)
+        {
+            if (reader.TokenType == JsonToken.Null) return null;
+            if (reader.TokenType == JsonToken.Boolean) return (bool)reader.Value;
+            if (bool.TryParse(serializer.Deserialize<string>(reader), out bool value)) return value;
+            throw new JsonSerializationException("Cannot unmarshal type bool");
+        }
+
+        public override void WriteJson(JsonWriter writer, object untypedValue, JsonSerializer serializer)
+        {
+            if (untypedValue == null) { serializer.Serialize(writer, null); return; }
+            serializer.Serialize(writer, ((bool)untypedValue) ? "true" : "false");
+        }
+    }
 }

@@ -65,7 +65,7 @@ namespace BriveLix.Services.VersionChecker
             {
 
             }
-            Window_Toast window_Toast = new Window_Toast(LocalizeHelper.GetLocalizedValue<string>("VersionChecker_Downloadisstart"), Toast_Duration:1000);
+            Window_Toast window_Toast = new Window_Toast(LocalizeHelper.GetLocalizedValue<string>("VersionChecker_Downloadisstart"), time_ms:1000);
             window_Toast.Show();
             this.Close();
             

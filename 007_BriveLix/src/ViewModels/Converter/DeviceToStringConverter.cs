@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Data;
-using static ConnectionHelper;
+using static BriveLix.ConnectionHelper;
 
 namespace BriveLix.ViewModels.Converter
 {
