@@ -62,7 +62,7 @@ namespace LiveCharts.Wpf
         private static void OnRangeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var axis = (Axis)d;
-            axis.RangeChanged?.Invoke(new RangeChangedEventArgs { Axis = axis, Range = axis.ActualMaxValue - axis.ActualMinValue });
+            axis.RangeChanged?.Invoke(new RangeChangedEventArgs { Axis = axis });
         }
     }
 
@@ -78,7 +78,6 @@ namespace LiveCharts.Wpf
         }
 
         public Brush Stroke { get; set; }
-        public double StrokeThickness { get; set; } = 1;
     }
 
     /// <summary>A band on an axis, from Value over SectionWidth.</summary>
@@ -87,9 +86,6 @@ namespace LiveCharts.Wpf
         public double Value { get; set; }
         public double SectionWidth { get; set; }
         public Brush Fill { get; set; }
-        public Brush Stroke { get; set; }
-        public double StrokeThickness { get; set; }
-        public string Label { get; set; }
     }
 
     public class SectionsCollection : ObservableCollection<AxisSection>

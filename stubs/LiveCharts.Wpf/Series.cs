@@ -14,14 +14,11 @@ namespace LiveCharts.Wpf
         public Brush Fill { get; set; }
         public Brush Stroke { get; set; }
         public double StrokeThickness { get; set; } = 2;
-        public bool DataLabels { get; set; }
     }
 
     public class LineSeries : Series
     {
         public double LineSmoothness { get; set; } = 0.7;
         public double PointGeometrySize { get; set; } = 8;
-        public Geometry PointGeometry { get; set; }
-        public Brush PointForeground { get; set; }
     }
 }

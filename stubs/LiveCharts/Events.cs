@@ -14,7 +14,6 @@ namespace LiveCharts.Events
     {
         /// <summary>The axis whose range changed.</summary>
         public object Axis { get; set; }
-        public double Range { get; set; }
     }
 
     public delegate void PreviewRangeChangedEventHandler(PreviewRangeChangedEventArgs eventArgs);

@@ -19,10 +19,8 @@ namespace SevenZip
 
     public struct ArchiveFileInfo
     {
-        public int Index { get; set; }
         public string FileName { get; set; }
         public bool IsDirectory { get; set; }
-        public ulong Size { get; set; }
     }
 
     public sealed class SevenZipExtractor : SevenZipBase, IDisposable
@@ -32,12 +30,10 @@ namespace SevenZip
         public SevenZipExtractor(string archiveFullName)
         {
             archive = SevenZipArchive.OpenArchive(archiveFullName);
-            ArchiveFileData = new ReadOnlyCollection<ArchiveFileInfo>(archive.Entries.Select((entry, index) => new ArchiveFileInfo
+            ArchiveFileData = new ReadOnlyCollection<ArchiveFileInfo>(archive.Entries.Select(entry => new ArchiveFileInfo
             {
-                Index = index,
                 FileName = entry.Key,
-                IsDirectory = entry.IsDirectory,
-                Size = (ulong)entry.Size
+                IsDirectory = entry.IsDirectory
             }).ToList());
         }
 

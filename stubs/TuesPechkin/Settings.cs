@@ -122,11 +122,10 @@ namespace TuesPechkin
     {
     }
 
-    /// <summary>One page object: HTML text, or a file or URL, with its load, header and footer settings.</summary>
+    /// <summary>One page object: HTML text with its load, header and footer settings.</summary>
     public class ObjectSettings
     {
         public string HtmlText { get; set; }
-        public string PageUrl { get; set; }
         public LoadSettings LoadSettings { get; set; } = new LoadSettings();
         public HeaderSettings HeaderSettings { get; set; } = new HeaderSettings();
         public FooterSettings FooterSettings { get; set; } = new FooterSettings();
@@ -134,7 +133,7 @@ namespace TuesPechkin
         internal IEnumerable<string> Arguments(Func<string, string> htmlFile)
         {
             yield return "page";
-            yield return PageUrl ?? htmlFile(HtmlText ?? "");
+            yield return htmlFile(HtmlText ?? "");
             if (LoadSettings?.ZoomFactor != null) { yield return "--zoom"; yield return LoadSettings.ZoomFactor.Value.ToString(CultureInfo.InvariantCulture); }
             if (HeaderSettings != null) foreach (var argument in HeaderSettings.Arguments("header")) yield return argument;
             if (FooterSettings != null) foreach (var argument in FooterSettings.Arguments("footer")) yield return argument;
