@@ -139,15 +139,15 @@ namespace BriveLix.DataViewAndReport
 
                     List<Data> temp = ((e.Source as DataGrid).Items.Cast<Data>()).ToList();
 
-                    // A Date 0 row passes the value to the rows after it, up to the next Date 0
-                    // row.
-                    if (((e.Source as DataGrid).CurrentItem as Data).Date == 0)
+                    // A "Day n" header row (Date below SevenDay_DayN, as Reload inserts them)
+                    // passes the value to the rows after it, up to the next header.
+                    if (((e.Source as DataGrid).CurrentItem as Data).Date < ViewModels.Converter.UnixTimeFormatingConverter.SevenDay_DayN)
                     {
                         int selectedIndex = (e.Source as DataGrid).SelectedIndex;
 
                         for (int currentIndex = selectedIndex + 1; currentIndex < temp.Count(); currentIndex++)
                         {
-                            if (temp[currentIndex].Date == 0)
+                            if (temp[currentIndex].Date < ViewModels.Converter.UnixTimeFormatingConverter.SevenDay_DayN)
                                 break;
                             else
                                 temp[currentIndex].Exclude = exclude;
@@ -166,11 +166,11 @@ namespace BriveLix.DataViewAndReport
                         ((Data)(e.Source as DataGrid).SelectedItem).Exclude = exclude;
 
                     bool state = true;
-                    // Walking backwards, each Date 0 row becomes excluded only if every row up to
-                    // the next Date 0 row is excluded. A group with no rows counts as excluded.
+                    // Walking backwards, each day header becomes excluded only if every row up to
+                    // the next header is excluded. A group with no rows counts as excluded.
                     for (int i = temp.Count - 1; i >= 0; i--)
                     {
-                        if (temp[i].Date == 0)
+                        if (temp[i].Date < ViewModels.Converter.UnixTimeFormatingConverter.SevenDay_DayN)
                         {
                             temp[i].Exclude = state;
                             state = true;

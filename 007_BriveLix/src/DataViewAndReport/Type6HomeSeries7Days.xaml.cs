@@ -25,11 +25,9 @@ using SizeF = System.Drawing.SizeF;
 namespace BriveLix.DataViewAndReport
 {
   [DoNotNotify]
-  public class Type6HomeSeries7Days : Page, IDataViewAndReport, IComponentConnector, INotifyPropertyChanged
+  // Partial: the XAML compiler generates InitializeComponent, Connect and the named fields.
+  public partial class Type6HomeSeries7Days : Page, IDataViewAndReport, INotifyPropertyChanged
 	{
-		internal TabablzControl TabControl_RightDown;
-		internal FrameworkElement AFIB;
-		private bool _contentLoaded;
 
 		public IReportPage Frame_Report
 		{
@@ -194,12 +192,12 @@ namespace BriveLix.DataViewAndReport
 			bool exclude1 = !(((System.Windows.Controls.DataGrid) e.Source).CurrentItem as Data).Exclude;
 			List<Data> list = ((IEnumerable) ((System.Windows.Controls.DataGrid) e.Source).Items).Cast<Data>().ToList<Data>();
 			bool exclude2;
-			if ((((System.Windows.Controls.DataGrid) e.Source).CurrentItem as Data).Date == 0L)
+			if ((((System.Windows.Controls.DataGrid) e.Source).CurrentItem as Data).Date < ViewModels.Converter.UnixTimeFormatingConverter.SevenDay_DayN)
 			{
 				int selectedIndex = ((System.Windows.Controls.DataGrid) e.Source).SelectedIndex;
 				for (int index = selectedIndex + 1; index < list.Count<Data>(); ++index)
 				{
-					if (list[index].Date == 0L)
+					if (list[index].Date < ViewModels.Converter.UnixTimeFormatingConverter.SevenDay_DayN)
 						break;
 					list[index].Exclude = exclude1;
 				}
@@ -214,7 +212,7 @@ namespace BriveLix.DataViewAndReport
 			exclude2 = true;
 			for (int index = list.Count - 1; index >= 0; --index)
 			{
-				if (list[index].Date == 0L)
+				if (list[index].Date < ViewModels.Converter.UnixTimeFormatingConverter.SevenDay_DayN)
 				{
 					list[index].Exclude = exclude2;
 					exclude2 = true;
@@ -256,40 +254,6 @@ namespace BriveLix.DataViewAndReport
 				Owner = (Window) this.Parent
 			};
 			windowChart.Show();
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (this._contentLoaded)
-				return;
-			this._contentLoaded = true;
-			Application.LoadComponent((object) this, new Uri("/TalleTix Analyzer;component/dataviewandreport/type6homeseries7days.xaml", UriKind.Relative));
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId) 
-			{
-				case 1:
-					this.TabControl_RightDown = (TabablzControl) target;
-					this.TabControl_RightDown.SelectionChanged += new SelectionChangedEventHandler(this.TabControl_RightDown_SelectionChanged);
-					break;
-				case 2:
-					this.AFIB = (FrameworkElement) target;
-					break;
-				case 3:
-					((System.Windows.Controls.DataGrid) target).MouseLeftButtonUp += new MouseButtonEventHandler(this.DataGrid_MeasureMent_MouseLeftButtonUp);
-					((System.Windows.Controls.DataGrid) target).MouseDoubleClick += new MouseButtonEventHandler(this.DataGrid_MeasureMent_DoubleClick);
-					break;
-				default:
-					this._contentLoaded = true;
-					break;
-			}
 		}
 
 		[field: NonSerialized]

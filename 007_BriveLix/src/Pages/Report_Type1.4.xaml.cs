@@ -8,16 +8,12 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using BriveLix.Models.DataBase;
 using BriveLix.Windows;
-using WBP_Office.Classes;
 using System.Drawing;
 using LiveCharts.Defaults;
 using LiveCharts;
-using BriveLix.Models.HL7FHIRv5;
 using Newtonsoft.Json;
-using static BriveLix.Models.HL7FHIRv5.Observation;
 using static ZENRANIX.Structure.Records;
 using System.Windows.Media;
-using WBP_Office.Export;
 
 namespace BriveLix.Pages
 {
@@ -134,7 +130,7 @@ namespace BriveLix.Pages
                 if (HideAFIB)
                     ws.Column(11).Hidden = true;
                 if (HideOPP)
-                    ws.Column(7).Hidden = true;
+                    ws.Column(5).Hidden = true;
                 ws.Cells[ws.Dimension.Address].AutoFitColumns();
                 //避免有分頁模式干擾自動欄寬
                 ws.View.PageLayoutView = false;
@@ -543,16 +539,17 @@ namespace BriveLix.Pages
         #region GenerateHL7FHIR
         private async void GenerateHL7FHIR()
         {
-            Datas = Datas.Where(x => x.Exclude == false || x.SYS > 0).ToList();
+            Datas = Datas.Where(x => x.Exclude == false && x.SYS > 0).ToList();
             if (Datas.Count(x => x.SYS > 0) == 0)
             {
                 Windows.MessageBox.Show(LocalizeHelper.GetLocalizedValue<string>("Novaliddata"));
                 return;
             }
-            WriteResourceBundleCollection(Datas, patient, Physician);
+            // The bundle writer of Report_Type4 saves to its one fixed path, which is opened here.
+            Report_Type4.WriteResourceBundleCollection(Datas, patient, Physician);
             await Task.Delay(20);
 
-            string filepath = "C:\\vallerix\\BundleResourceCollectionTestO3.xml";
+            string filepath = "C:\\vallerix\\BundleResourceCollectionVascular.xml";
             PrivateFunction.Report.AskOpenfolder(filepath);
         }
         #endregion

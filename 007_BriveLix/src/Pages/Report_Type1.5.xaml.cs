@@ -3,26 +3,17 @@ using System.ComponentModel;
 using System.Net.Http;
 using System.Runtime.CompilerServices;
 using System.Windows.Controls;
-using BriveLix.Data.Language;
-using BriveLix.Events;
-using BriveLix.Models.Atoms;
 using BriveLix.Models.DataBase;
 using BriveLix.Models.Enums;
-using BriveLix.Resources;
 using BriveLix.Services;
-using BriveLix.Utils;
 using BriveLix.ViewModels;
 using Svg;
 
 using LiveCharts.Wpf;
-using BriveLix.ViewModels.Models;
 using LiveCharts.Wpf.Charts.Base;
-using BriveLix.Utils.API;
 using LiveCharts.Defaults;
 using TuesPechkin;
 using System.Windows;
-using BriveLix.Utils.API.FHIR;
-using BriveLix.Config;
 
 namespace BriveLix.Pages
 {

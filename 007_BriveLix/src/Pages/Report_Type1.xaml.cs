@@ -15,9 +15,8 @@ using System.Windows.Controls;
 using BriveLix.Models;
 using BriveLix.Models.DataBase;
 using BriveLix.Models.Enums;
-using BriveLix.Tools;
+using static BriveLix.Views.Customization;
 using BriveLix.Views;
-using BriveLix.Views.Customization;
 using Image = System.Windows.Controls.Image;
 
 namespace BriveLix.Pages

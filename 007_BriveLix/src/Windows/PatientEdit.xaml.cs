@@ -269,12 +269,10 @@ namespace BriveLix.Windows
             // physician ID.
             PhysicianID = ComboBox_Physician.Text;
 
-            // The ID is saved and checked for duplicates trimmed, but it is compared with the
-            // original untrimmed.
             string selectTrim = PatientID.Trim();
             string physicianIDTrim = PhysicianID.Trim();
 
-            if (PatientID.Equals(oriPatientID))
+            if (selectTrim.Equals(oriPatientID))
             {
                 IDTip.Visibility = System.Windows.Visibility.Hidden;
                 Patient_OK_Button.IsEnabled = true;
@@ -387,11 +385,14 @@ namespace BriveLix.Windows
                     }
                     break;
                 case ConnectionHelper.DeviceEnum.TalleTixO3_I:
-                    // The WH033, WH034 and WH035 firmware versions use the five-schedule page.
-                    // Other O3_I versions use the single ABPM page.
+                    // The WH033/034/035 and WH03A/03B/03C firmware versions use the five-schedule
+                    // page. Other O3_I versions use the single ABPM page.
                     if (ConnectionHelper.ZENRANIX_I.ZENRANIX_I_Ver == ZENRANIX_I.Enum.ZENRANIX_I_Ver.WH033
                         || ConnectionHelper.ZENRANIX_I.ZENRANIX_I_Ver == ZENRANIX_I.Enum.ZENRANIX_I_Ver.WH034
-                        || ConnectionHelper.ZENRANIX_I.ZENRANIX_I_Ver == ZENRANIX_I.Enum.ZENRANIX_I_Ver.WH035)
+                        || ConnectionHelper.ZENRANIX_I.ZENRANIX_I_Ver == ZENRANIX_I.Enum.ZENRANIX_I_Ver.WH035
+                        || ConnectionHelper.ZENRANIX_I.ZENRANIX_I_Ver == ZENRANIX_I.Enum.ZENRANIX_I_Ver.WH03A
+                        || ConnectionHelper.ZENRANIX_I.ZENRANIX_I_Ver == ZENRANIX_I.Enum.ZENRANIX_I_Ver.WH03B
+                        || ConnectionHelper.ZENRANIX_I.ZENRANIX_I_Ver == ZENRANIX_I.Enum.ZENRANIX_I_Ver.WH03C)
                     page = new Pages.Program_FiveSchedule_ABPM(this, variable.PatientSelected.ID, variable.O3_1G_ABPM_Obj, variable.O3_2G_ABPM_Obj);
                     else
                     {

@@ -116,6 +116,13 @@ namespace BriveLix.Models.DataBase
 
         public long Date { set; get; }
 
+        /// <summary>
+        /// Time of a medication (pill) memo, which the device stores as a Condition 5 reading;
+        /// 0 for every other reading. Not stored.
+        /// </summary>
+        [Ignore]
+        public long Medication => Condition == 5 ? Date : 0;
+
         public string BPM { set; get; }
 
         #endregion
