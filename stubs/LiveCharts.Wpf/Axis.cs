@@ -1,6 +1,6 @@
 // Stand-in for the chart library LiveCharts.Wpf 0.9 (not served by any registry): a chart axis
-// with its separator and sections. Setting MinValue or MaxValue raises RangeChanged; with no
-// zooming in this stand-in, PreviewRangeChanged is never raised.
+// with its separator and sections. Setting MinValue or MaxValue raises PreviewRangeChanged with
+// the range about to be shown, then RangeChanged once it is.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -17,9 +17,9 @@ namespace LiveCharts.Wpf
         public static readonly DependencyProperty LabelFormatterProperty = DependencyProperty.Register(
             nameof(LabelFormatter), typeof(Func<double, string>), typeof(Axis));
         public static readonly DependencyProperty MinValueProperty = DependencyProperty.Register(
-            nameof(MinValue), typeof(double), typeof(Axis), new PropertyMetadata(double.NaN, OnRangeChanged));
+            nameof(MinValue), typeof(double), typeof(Axis), new PropertyMetadata(double.NaN, OnRangeChanged, (d, value) => ((Axis)d).Preview((double)value, ((Axis)d).MaxValue, value)));
         public static readonly DependencyProperty MaxValueProperty = DependencyProperty.Register(
-            nameof(MaxValue), typeof(double), typeof(Axis), new PropertyMetadata(double.NaN, OnRangeChanged));
+            nameof(MaxValue), typeof(double), typeof(Axis), new PropertyMetadata(double.NaN, OnRangeChanged, (d, value) => ((Axis)d).Preview(((Axis)d).MinValue, (double)value, value)));
 
         private double dataMin = double.NaN;
         private double dataMax = double.NaN;
@@ -57,6 +57,13 @@ namespace LiveCharts.Wpf
         {
             dataMin = values.Count == 0 ? 0 : values.Min();
             dataMax = values.Count == 0 ? 1 : values.Max();
+        }
+
+        /// <summary>Raises PreviewRangeChanged with the range about to be shown; the new value stays as given.</summary>
+        private object Preview(double min, double max, object value)
+        {
+            PreviewRangeChanged?.Invoke(new PreviewRangeChangedEventArgs { Axis = this, PreviewMinValue = min, PreviewMaxValue = max });
+            return value;
         }
 
         private static void OnRangeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
