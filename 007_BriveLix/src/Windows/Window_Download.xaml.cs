@@ -93,7 +93,7 @@ namespace BriveLix.Windows
                 case DeviceEnum.Office_II:
                     var office = Services.Download.Office_II.Build().DownloadBPM(null, updateTime, Posture.Unknown);
                     backgroundWorker.ReportProgress(50, LocalizeHelper.GetLocalizedValue<string>("transferwaveformdata"));
-                    datas.AddRange(office.DownloadPVPWave(WBP_Office.Enum.DataFormat.Full_CBP_raw_data).Datas);
+                    datas.AddRange(office.DownloadPVPWave(WBP_Office.Enum.DataFormat.PVP).Datas);
                     break;
                 case DeviceEnum.TalleTixOffice_Vasculr:
                     var vascular = Services.Download.Vascular.Build().DownloadBPM(null, updateTime, Posture.Unknown);
@@ -103,6 +103,15 @@ namespace BriveLix.Windows
                 case DeviceEnum.TalleTixHome:
                 case DeviceEnum.TalleTixHomeA:
                     datas.AddRange(Services.Download.HomeSeries.Build().DownloadBPM(null, updateTime, Posture.Unknown).Datas);
+                    // The 7-day diagnostic readings form their own set.
+                    var diagnostic = Home_Series.SendMessage(WBP_Home.SendMessage.ToCommand.DiagnosticData_Read(), retry: 3);
+                    if (diagnostic.Item1 && diagnostic.Item2.Data is List<WBP_Home.Class.Data> { Count: > 0 })
+                    {
+                        var diagnosticDevice = device == DeviceEnum.TalleTixHome ? DeviceEnum.TalleTixHome_Diagnostic : DeviceEnum.TalleTixHomeA_Diagnostic;
+                        var diagnosticDatas = Services.Download.HomeSeries.Build().CommandToDataList(diagnostic.Item2, null, updateTime, Posture.Unknown);
+                        diagnosticDatas.ForEach(x => x.Device = (int)diagnosticDevice);
+                        datas.AddRange(diagnosticDatas);
+                    }
                     break;
                 case DeviceEnum.TalleTixOffice_I_AFIB:
                 case DeviceEnum.TalleTixOffice_I_ABI:
