@@ -76,6 +76,8 @@ namespace BriveLix.Pages
             Extension.EventRegister(Messenger.Default, this, Customization.GeneratePDFToken, _ => GeneratePDF(), true);
             Extension.EventRegister(Messenger.Default, this, Customization.GenerateXLSXToken, _ => GenerateXLSX(), true);
             Extension.EventRegister(Messenger.Default, this, Customization.GenerateHL7Token, _ => GenerateHL7FHIR(), true);
+            // The HL7 export is offered for ABPM reports (Report_Type4 offers it for Office Vascular).
+            Customization.EnableButton = true;
             CustomPathOnText();
         }
 
