@@ -253,6 +253,8 @@ namespace BriveLix.Windows
         /// </summary>
         public static Data[] ToData_Office(long folder, Patient patient, WBP_Office_I.Class.Data data, OfficeConfigs officeConfigs)
         {
+            // Both rows of a reading share its time, as the ABI pairing (Date, IndexOfCycle) needs.
+            var now = DateTimeOffset.Now.ToUnixTimeSeconds();
             var rows = new List<Data>();
             if (data.Side != WBP_Office_I.Enum.Side.Right)
                 rows.Add(Row(BodyPart.LeftArm, data.L_SYS, data.L_DIA, data.L_PP, data.L_MAP, data.L_Error));
@@ -276,7 +278,7 @@ namespace BriveLix.Windows
                     ABI = data.ABI,
                     Condition = failed ? (int)error : 0,
                     // The set is the folder time; the reading itself is taken now.
-                    Date = DateTimeOffset.Now.ToUnixTimeSeconds(),
+                    Date = now,
                     UpdateTime = (int)folder,
                     Device = (int)DeviceName,
                     Option = GetOptions(),
