@@ -160,6 +160,8 @@ namespace BriveLix
         {
             while (true)
             {
+                // Waits first, so the windows that call Init can attach their handlers.
+                Thread.Sleep(500);
                 if (DeviceName == DeviceEnum.None && bleIdle.IsSet)
                 {
                     var found = UsbIds.SelectMany(id => DeviceDiscovery.FindHidDevices(new VidPidMatcher(id.Vid, id.Pid)).Select(x => (id.Vid, id.Pid, Path: x.Key))).ToList();
@@ -169,7 +171,6 @@ namespace BriveLix
                     if (device.Path != null)
                         ConnectUsb(device.Vid, device.Pid, device.Path);
                 }
-                Thread.Sleep(500);
             }
         }
 
