@@ -42,6 +42,8 @@ namespace BriveLix.Services.Download
                         PP = x.Systole - x.Diastole,
                         MAP = (x.MAP==0)?(int)Math.Round(x.Diastole + (x.Systole - x.Diastole) / 3.0, 0, MidpointRounding.AwayFromZero):x.MAP,
                         Device = 39,
+                        // A record without a time (the device's summary row) gets MinValue, shown as "---".
+                        Date = (x.MeasureDateTime.HasValue ? new DateTimeOffset(x.MeasureDateTime.Value) : DateTimeOffset.MinValue).ToUnixTimeSeconds(),
                         UpdateTime = (int)updateTime.ToUnixTimeSeconds(),
                         Patient = patient
                     }));
@@ -55,7 +57,7 @@ namespace BriveLix.Services.Download
         {
             // Up to three retries. A failed read throws InvalidOperationException and leaves Datas
             // unchanged, while success replaces Datas.
-            var result = (ConnectionHelper.Home_Series.SendMessage(WBP_Home.SendMessage.ToCommand.CasualData_Read(), retryTimes: 3, repeat: true));
+            var result = (ConnectionHelper.Home_Series.SendMessage(WBP_Home.SendMessage.ToCommand.CasualData_Read(), retry: 3));
             if (result.Item1)
             {
                 Datas = CommandToDataList(result.Item2, patient, updateTime, posture);
