@@ -1,22 +1,14 @@
 using System.Collections.Generic;
 using System.Linq;
-using ICDAPI.Configuration;
 using OCT.Base;
 using OCT.ClaML;
-using OCT.Extensions;
-using OCT.ICD10;
 using OCT.ICD11;
 using OCT.LinearizationsNS;
 using OCT.PostCoordination;
 using OCT.Versioning;
-using static OCT.Base.Constants;
 using static OCT.LinearizationsNS.LinearizationConceptExtensions;
 using ICDAPI.Models;
-using OCT.ICD11.ConceptLogic;
-using OCT.TerminologyViewModels;
-using DorisRuleEngineBase;
 using System;
-using DorisRE.LinearizationConceptRules;
 
 
 namespace ICDAPI { 

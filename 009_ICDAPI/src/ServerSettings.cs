@@ -1,5 +1,4 @@
 using System;
-using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Serilog;
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
@@ -18,14 +17,12 @@ using Microsoft.Extensions.Logging;
 using System.Text.Json.Serialization;
 using System.Linq;
 using Microsoft.OpenApi.Models;
-using ICDAPI.ContentServer;
 using Microsoft.AspNetCore.Routing;
 using System.Collections.Generic;
 using Microsoft.AspNetCore.Server.Kestrel.Core;
 using System.Security.Cryptography;
 using System.Buffers.Text;
 using Microsoft.Extensions.Configuration;
-using OCT.HL7;
 
 namespace ICDAPI
 {

@@ -11,12 +11,8 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
 using OCT.Base;
 using OCT.InMemory;
-using OCT.Models;
 using OCT.NewIndex;
-using OCT.Search;
 using OCT.Versioning;
-using OCT.Xml;
-using OCT.Xml.Serializers;
 using Serilog;
 
 namespace ICDAPI.Controllers

@@ -10,13 +10,10 @@ using Microsoft.Extensions.Primitives;
 using Microsoft.Net.Http.Headers;
 using OCT.Base;
 using OCT.PostCoordination;
-using OCT.Linearization;
 using OCT.Versioning;
-using OCT.Manifest;
 using ICDAPI.Searching;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Configuration;
-using ICDAPI.Models.MDRDB;
 
 namespace ICDAPI.Controllers
 {

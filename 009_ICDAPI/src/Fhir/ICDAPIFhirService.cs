@@ -14,8 +14,6 @@ using Microsoft.AspNetCore.Routing.Template;
 using System;
 using Microsoft.AspNetCore.Http.HttpResults;
 using Serilog;
-using ICD.FhirEndpoints.Helpers;
-using ICDReleases;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Configuration;
 
@@ -198,6 +196,18 @@ namespace ICDAPI.Fhir
                                                 new TerminologyCapabilities.ParameterComponent {Name = "tx-resource"} ];
 
             return System.Threading.Tasks.Task.FromResult<TerminologyCapabilities?>(c);
+        }
+
+        /// <summary>
+        /// The CodeSystem or ValueSet service for one request, made from the request's services; an
+        /// unsupported resource type is refused by its ResourceName setter.
+        /// </summary>
+        public IFhirResourceServiceR4<IServiceProvider> GetResourceService(ModelBaseInputs<IServiceProvider> request, string resourceName)
+        {
+            var service = ActivatorUtilities.CreateInstance<ICDAPIResourceService>(request.ServiceProvider, this);
+            service.ResourceName = resourceName;
+            service.RequestDetails = request;
+            return service;
         }
 
         #region unused

@@ -14,13 +14,11 @@ using Hl7.Fhir.Rest;
 using Hl7.Fhir.Serialization;
 using OCT.LinearizationsNS;
 using OCT.PostCoordination;
-using OCT.PostCoordination.Exceptions;
 using Microsoft.AspNetCore.WebUtilities;
 using Hl7.Fhir.WebApi;
 using Hl7.Fhir.Utility;
 using Microsoft.Net.Http.Headers;
 using Newtonsoft.Json.Linq;
-using FCInfo;
 using ICDAPI.Controllers;
 
 
@@ -841,6 +839,16 @@ namespace ICDAPI.Fhir
         /// The search is sent to the handler for the current resource type. ValueSets are paged by
         /// the source, and CodeSystems are paged here.
         /// </summary>
+        /// <summary>
+        /// The search as the FHIR controller calls it: the page size from _count (default 100) and
+        /// the page start from _offset.
+        /// </summary>
+        public Task<Bundle> Search(IEnumerable<KeyValuePair<string, string>> parameters, int? count, SummaryType summary, string sortby)
+        {
+            string? offset = parameters.LastOrDefault(p => p.Key == "_offset").Value;
+            return Search(parameters.Where(p => p.Key != "_offset"), count ?? MAX_VALUESETEXPANSION, int.TryParse(offset, out int o) ? o : 0, summary);
+        }
+
         public Task<Bundle> Search(IEnumerable<KeyValuePair<String, string>> parameters, int count, int pagesOffset, SummaryType summary)
         {
 

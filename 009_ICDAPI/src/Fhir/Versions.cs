@@ -1,6 +1,5 @@
 using OCT.Base;
 using OCT.InMemory;
-using DorisRuleEngine.RuleExecution;
 using System.Xml.Serialization;
 using System.Text.Json;
 using System.Text.Json.Serialization;

@@ -106,6 +106,9 @@ namespace OCT.Base
 
         /// <summary>Id of the entity the term points to (e.g. an exclusion), or null.</summary>
         string ReferencedEntityId { get; }
+
+        /// <summary>The referenced entity in the ontology or linearization given, or null.</summary>
+        IResource GetReferencedEntity(IOntology ontology);
     }
 
     /// <summary>A plain string value.</summary>

@@ -40,7 +40,7 @@ namespace OCT.ClaML
         private readonly List<Language> _languages = new();
 
         public ClaMLClassification(string path, string ontologyId, string shortName, string majorVersion, string versionIdentifier, int level, ProcessModifiersEnum processModifiers, string cacheFolder = null)
-            : this(path, ontologyId, shortName, majorVersion, versionIdentifier, null)
+            : this(cacheFolder != null && !File.Exists(path) ? Path.Combine(cacheFolder, path) : path, ontologyId, shortName, majorVersion, versionIdentifier, null)
         {
         }
 
@@ -112,7 +112,25 @@ namespace OCT.ClaML
 
         internal InMemoryProperty Property(string id) => _properties[id];
 
-        private void Load(string path, Language defaultLanguage)
+        /// <summary>
+        /// Adds the titles and rubrics of the classes of another ClaML file (another language of the
+        /// same classification) to the classes of this one, with that language's names. Classes that
+        /// this classification lacks are skipped. A file given by name alone is looked for in the
+        /// cache folder.
+        /// </summary>
+        public void LoadOtherLanguageVersionFromFile(string path, string shortName, string longName, string cacheFolder = null)
+        {
+            if (cacheFolder != null && !File.Exists(path))
+            {
+                path = Path.Combine(cacheFolder, path);
+            }
+
+            var language = Load(path, null, true);
+            _shortNames[language] = shortName;
+            _longNames[language] = longName;
+        }
+
+        private Language Load(string path, Language defaultLanguage, bool merge = false)
         {
             if (!File.Exists(path))
             {
@@ -122,10 +140,13 @@ namespace OCT.ClaML
             var root = XDocument.Load(path).Root ?? throw new OCTException("Empty ClaML file: " + path);
             var fileLanguage = Language.GetLanguage(root.Elements("Meta").FirstOrDefault(m => (string)m.Attribute("name") == "lang")?.Attribute("value")?.Value)
                 ?? defaultLanguage ?? Language.EN;
-            _languages.Add(fileLanguage);
+            if (!_languages.Contains(fileLanguage))
+            {
+                _languages.Add(fileLanguage);
+            }
 
             var title = root.Element("Title");
-            if (title != null)
+            if (title != null && !merge)
             {
                 _longNames[fileLanguage] = title.Value.Trim();
                 if (DateTime.TryParse((string)title.Attribute("date"), CultureInfo.InvariantCulture, DateTimeStyles.None, out var d))
@@ -137,11 +158,16 @@ namespace OCT.ClaML
             foreach (var cls in root.Descendants("Class"))
             {
                 var code = (string)cls.Attribute("code") ?? throw new OCTException("ClaML Class without code in " + path);
-                var item = new ClaMLClassItem(this, code, (string)cls.Attribute("kind"))
+                var item = merge ? _byCode.GetValueOrDefault(code) : new ClaMLClassItem(this, code, (string)cls.Attribute("kind"))
                 {
                     SuperClassCode = (string)cls.Element("SuperClass")?.Attribute("code"),
                 };
-                item.SubClassCodes.AddRange(cls.Elements("SubClass").Select(s => (string)s.Attribute("code")));
+                if (item == null)
+                {
+                    continue;
+                }
+
+                item.SubClassCodes.AddRange(merge ? [] : cls.Elements("SubClass").Select(s => (string)s.Attribute("code")));
                 foreach (var rubric in cls.Elements("Rubric"))
                 {
                     var kind = (string)rubric.Attribute("kind");
@@ -161,8 +187,16 @@ namespace OCT.ClaML
                     }
                 }
 
-                _byCode[code] = item;
-                _order.Add(item);
+                if (!merge)
+                {
+                    _byCode[code] = item;
+                    _order.Add(item);
+                }
+            }
+
+            if (merge)
+            {
+                return fileLanguage;
             }
 
             foreach (var item in _order)
@@ -180,6 +214,8 @@ namespace OCT.ClaML
                 children.AddRange(_order.Where(c => c.SuperClass == item && !children.Contains(c)));
                 item.ChildList.AddRange(children);
             }
+
+            return fileLanguage;
         }
     }
 

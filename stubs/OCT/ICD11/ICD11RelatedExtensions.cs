@@ -52,11 +52,23 @@ namespace OCT.ICD11
             return Task.FromResult(SharedIndexRepository.ReadFromFile(path));
         }
 
-        /// <summary>Reads the index description file of that name from the cache folder.</summary>
+        /// <summary>
+        /// Reads the index description file of that name from the cache folder; for a name ending
+        /// in .pbf.zip or .pbf.gz the plain text file with the ending .txt is taken when present.
+        /// </summary>
         public static Task<SharedIndexRepository> CreateIndexFromCloudUsingFileNameAsync(string fileName, string cacheFolder)
         {
             var folder = string.IsNullOrEmpty(cacheFolder) ? DefaultCacheFolder : cacheFolder;
-            return CreateIndexFromLocalZipFile(Path.Combine(folder, fileName));
+            var text = Path.Combine(folder, Regex.Replace(fileName, @"\.pbf\.(zip|gz)$", ".txt"));
+            return CreateIndexFromLocalZipFile(File.Exists(text) ? text : Path.Combine(folder, fileName));
+        }
+
+        /// <summary>Reads the newest index description file (ix_*, by name) of the default cache folder.</summary>
+        public static Task<SharedIndexRepository> CreateIndexFromLatestCloudVersionAsync(string cacheFolder)
+        {
+            var folder = string.IsNullOrEmpty(cacheFolder) ? DefaultCacheFolder : cacheFolder;
+            var latest = Directory.Exists(folder) ? Directory.GetFiles(folder, "ix_*").OrderBy(f => f, StringComparer.Ordinal).LastOrDefault() : null;
+            return CreateIndexFromLocalZipFile(latest ?? throw new FileNotFoundException("No index file (ix_*) in " + folder));
         }
     }
 

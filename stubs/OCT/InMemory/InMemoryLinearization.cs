@@ -101,6 +101,12 @@ namespace OCT.InMemory
             return null;
         }
 
+        /// <summary>The stem code of a (postcoordinated) code string: the part before the first '&amp;' or '/'.</summary>
+        public string GetStemCode(string codeString) => codeString?.Split('&', '/')[0];
+
+        /// <summary>Where the index texts of an entity come from (e.g. IndexAndRelatedExtensions.GetAllIndexTerms); null: its own values.</summary>
+        public Func<ILinearizationConcept, Language, IEnumerable<IPropertyValue>> IndexPropertyValues { get; set; }
+
         public string GetLocalizedLongName(Language language) => InMemoryOntology.Localized(LongNames, language);
 
         public string GetLocalizedShortName(Language language) => InMemoryOntology.Localized(ShortNames, language) ?? GetLocalizedLongName(language);
@@ -195,6 +201,9 @@ namespace OCT.InMemory
         public IEnumerable<IConcept> Children => ChildList;
 
         public IEnumerable<IConcept> Parents => ParentConcept == null ? [] : [ParentConcept];
+
+        public IEnumerable<IConcept> SubclassInclusions =>
+            IsResidualOther || IsResidualUnspecified ? [] : FoundationConcept.ChildList.Where(c => !c.Projections.ContainsKey(Linearization.LinearizationID));
 
         public string GetPreferredTerm(Language language) =>
             IsResidualOther || IsResidualUnspecified ? InMemoryOntology.Localized(ResidualTitles, language) : FoundationConcept.GetPreferredTerm(language);

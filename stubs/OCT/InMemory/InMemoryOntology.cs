@@ -188,7 +188,9 @@ namespace OCT.InMemory
                     ? new PropertyValue(v.Property, conceptId, mapRef(v.ConceptRef), null, null)
                     : v.Property.PropertyType == PropertyTypeEnum.LabelType
                         ? new PropertyValue(v.Property, conceptId, null, new TermValue(v.Text, v.Language, null, referenceOntology), null)
-                        : new PropertyValue(v.Property, conceptId, null, null, new StringValue(v.Text)))
+                        : v.Property.PropertyType == PropertyTypeEnum.LITERAL
+                            ? new PropertyValue(v.Property, conceptId, null, new TermValue(v.Text, v.Language ?? Language.EN, null, referenceOntology), new StringValue(v.Text))
+                            : new PropertyValue(v.Property, conceptId, null, null, new StringValue(v.Text)))
                 .ToList();
         }
     }

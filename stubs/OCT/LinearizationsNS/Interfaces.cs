@@ -52,6 +52,9 @@ namespace OCT.LinearizationsNS
 
         /// <summary>By linearization URI without the release id.</summary>
         ILinearizationConcept GetLinearizationConceptByVersionlessLinUri(string uri);
+
+        /// <summary>The stem code of a (postcoordinated) code string: the part before the first '&amp;' or '/'.</summary>
+        string GetStemCode(string codeString);
     }
 
     /// <summary>A concept of a linearization.</summary>
@@ -75,6 +78,9 @@ namespace OCT.LinearizationsNS
 
         string UriWithoutMinorVersion { get; }
 
+        /// <summary>Foundation children that have no entity of their own in the linearization (folded into this one).</summary>
+        IEnumerable<IConcept> SubclassInclusions { get; }
+
         /// <summary>For blocks and chapters the first and last category codes below, e.g. "BA40-BA6Z"; else the code.</summary>
         string GetRangeString();
 
@@ -82,7 +88,7 @@ namespace OCT.LinearizationsNS
     }
 
     /// <summary>Extension helpers on linearization concepts.</summary>
-    public static class LinearizationConceptExtensions
+    public static partial class LinearizationConceptExtensions
     {
         /// <summary>The chapter the concept belongs to (itself for a chapter), or null.</summary>
         public static ILinearizationConcept GetChapter(this ILinearizationConcept concept)

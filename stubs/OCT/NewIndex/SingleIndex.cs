@@ -41,7 +41,7 @@ namespace OCT.NewIndex
     /// the texts of the indexed properties (Synonym, IndexTerm, Inclusion by default), as
     /// normalized words (lower case, no accents or punctuation, plural 's' dropped).
     /// </summary>
-    public class SingleIndex
+    public partial class SingleIndex
     {
         /// <summary>Part of the index file names.</summary>
         public static string SerializationFormatVersion { get; } = "oct1";
