@@ -51,11 +51,10 @@ namespace ICDAPI
                 o.ConstraintMap["residual"] = typeof(ResidualConstraint);
             });
 
-            services.AddResponseCaching();
             services.AddControllersWithViews(o =>
             {
                 o.CacheProfiles.Add("DefaultCaching", new CacheProfile { Duration = 3600, VaryByHeader = "Accept-Language,API-Version,Accept" });
-                o.CacheProfiles.Add("SearchCaching", new CacheProfile { Duration = 600, VaryByHeader = "Accept-Language,API-Version,Accept", VaryByQueryKeys = ["*"] });
+                o.CacheProfiles.Add("SearchCaching", new CacheProfile { Duration = 600, VaryByHeader = "Accept-Language,API-Version,Accept" });
             });
 
             services.AddSwaggerGen(c =>
@@ -70,7 +69,6 @@ namespace ICDAPI
         {
             app.UseStaticFiles();
             app.UseRouting();
-            app.UseResponseCaching();
             app.UseSwagger();
             app.UseSwaggerUI(c => c.SwaggerEndpoint("/swagger/v2/swagger.json", "ICD API v2"));
             app.UseEndpoints(e => e.MapControllers());

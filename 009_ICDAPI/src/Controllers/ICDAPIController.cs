@@ -233,8 +233,7 @@ namespace ICDAPI.Controllers
 
         /// <summary>
         /// Splits the header on ',' and ';' and skips each '=' value, so "en-US,fr;q=0.8" yields
-        /// "en-US" and "fr" and drops q=0.8. Segments are not trimmed, so " fr" keeps its leading
-        /// space.
+        /// "en-US" and "fr" and drops q=0.8. Segments are trimmed, so "fr, en-GB" yields "en-GB".
         /// </summary>
         public static IEnumerable<StringSegment> GetAcceptedLanguages(StringSegment acceptLanguage)
         {
@@ -256,7 +255,7 @@ namespace ICDAPI.Controllers
                     }
                     else
                     {
-                        yield return new StringSegment(acceptLanguage.Buffer, offset, i - offset);
+                        yield return new StringSegment(acceptLanguage.Buffer, offset, i - offset).Trim();
                     }
                     offset = i + 1;
                 }
@@ -264,7 +263,7 @@ namespace ICDAPI.Controllers
                 {
                     // The final segment has no trailing separator, so it is emitted when the loop
                     // reaches the last character.
-                    yield return new StringSegment(acceptLanguage.Buffer, offset, i + 1 - offset);
+                    yield return new StringSegment(acceptLanguage.Buffer, offset, i + 1 - offset).Trim();
                 }
             }
         }

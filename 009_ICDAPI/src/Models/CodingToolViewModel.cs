@@ -15,13 +15,9 @@ public class CodingToolViewModel
     public IEnumerable<Language> SupportedLanguages { get; set; } = default!;
     public IEnumerable<Language> PrereleaseLanguages { get; set; } = default!;
 
-    /// <summary>
-    /// Codes are compared exactly, so region forms such as "ar-EG" are not treated as
-    /// right-to-left.
-    /// </summary>
     private static String[] RTLLanguages = new string[] { "ar", "he" };
     
     public static bool isRTL(Language language){
-        return (RTLLanguages.Contains(language.LanguageCode));
+        return (RTLLanguages.Contains(language.LanguageCode.Split('-')[0]));
     }
 }

@@ -178,17 +178,20 @@ namespace ICDAPI.Searching
 
         private Dictionary<string, AutoCoding> _autoCodingByKey = new Dictionary<string, AutoCoding>();
         /// <summary>
-        /// Results are cached per ontology, release and language. The plain Dictionary has no
-        /// locking, so concurrent first calls can race.
+        /// Results are cached per ontology, release and language; the cache is locked, so concurrent
+        /// first calls share one instance.
         /// </summary>
         public AutoCoding? GetAutoCoding(OCT.Base.IOntology ont, string? releaseId,
             OCT.Base.Language lang)
         {
             var key = GetAutoCodingKey(ont, releaseId, lang);
-            if (_autoCodingByKey.ContainsKey(key)) return _autoCodingByKey[key];
-            var newAutoCoding = new AutoCoding(GetSingleIndex(ont, releaseId, lang));
-            _autoCodingByKey.Add(key, newAutoCoding);
-            return newAutoCoding;
+            lock (_autoCodingByKey)
+            {
+                if (_autoCodingByKey.ContainsKey(key)) return _autoCodingByKey[key];
+                var newAutoCoding = new AutoCoding(GetSingleIndex(ont, releaseId, lang));
+                _autoCodingByKey.Add(key, newAutoCoding);
+                return newAutoCoding;
+            }
         }
 
         /// <summary>

@@ -58,7 +58,8 @@ namespace OCT.NewIndex
             (IndexEntry Entry, double Score) best = (null, 0);
             foreach (var e in _index.Entries)
             {
-                if (e.Concept is ILinearizationConcept lc && (lc.TheClassKind != ClassKind.category || string.IsNullOrEmpty(lc.TheCode)))
+                var lc = Coded(e.Concept);
+                if (lc == null || lc.TheClassKind != ClassKind.category || string.IsNullOrEmpty(lc.TheCode))
                 {
                     continue;
                 }
@@ -82,12 +83,12 @@ namespace OCT.NewIndex
                 return result;
             }
 
-            var concept = best.Entry.Concept;
+            var concept = Coded(best.Entry.Concept);
             result.MatchingText = best.Entry.Text;
             result.MatchScore = best.Score;
-            result.TheCode = (concept as ILinearizationConcept)?.TheCode ?? concept.ConceptID;
-            result.LinearizationURI = concept is ILinearizationConcept ? concept.URI : null;
-            result.FoundationURI = (concept as ILinearizationConcept)?.TheConcept?.URI ?? concept.URI;
+            result.TheCode = concept.TheCode;
+            result.LinearizationURI = concept.URI;
+            result.FoundationURI = concept.TheConcept?.URI ?? best.Entry.Concept.URI;
 
             if (useFreePostcoordination && concept is IPostcoordinatableLinearizationConcept pc)
             {
@@ -97,6 +98,10 @@ namespace OCT.NewIndex
             result.MatchLevel = result.MatchScore >= GoodMatchThreshold ? MatchLevelEnum.GoodMatch : MatchLevelEnum.PartialMatch;
             return result;
         }
+
+        /// <summary>The linearization entity that codes an indexed entity: itself, or for a foundation entity its own entity in the (first) linearization; null when it has none.</summary>
+        private static ILinearizationConcept Coded(IConcept concept) =>
+            concept as ILinearizationConcept ?? (concept as InMemory.InMemoryConcept)?.Projections.Values.FirstOrDefault();
 
         private static double Score(IReadOnlyCollection<string> query, IReadOnlyList<string> words)
         {
