@@ -1,6 +1,9 @@
 using System.Net;
 using System.Text.Json;
+using Azure.Storage.Blobs;
+using Azure.Storage.Sas;
 using Xunit;
+using Xunit.Abstractions;
 
 namespace ICDAPI.Tests;
 
@@ -109,6 +112,10 @@ public class ICDAPITests : IClassFixture<ServiceFactory>
 [Collection("service")]
 public class AnalyticsTests
 {
+    private readonly ITestOutputHelper _output;
+
+    public AnalyticsTests(ITestOutputHelper output) => _output = output;
+
     [Fact]
     public async Task Search_and_client_records_are_written_and_adisk_lists_them()
     {
@@ -134,6 +141,43 @@ public class AnalyticsTests
         finally
         {
             factory.Dispose();
+            Directory.Delete(factory.AnalyticsFolder, true);
+        }
+    }
+
+    /// <summary>
+    /// With a SAS URI for a blob container, the cloud pusher uploads the record file when the
+    /// service stops. The storage emulator azurite stands in for the storage server; .ci/run starts
+    /// it and sets AZURITE_CONNECTION_STRING, without which the test has nothing to push to.
+    /// </summary>
+    [Fact]
+    public async Task Push_uploads_the_search_records_to_the_blob_container()
+    {
+        var connection = Environment.GetEnvironmentVariable("AZURITE_CONNECTION_STRING");
+        if (string.IsNullOrEmpty(connection))
+        {
+            _output.WriteLine("AZURITE_CONNECTION_STRING is not set: no storage emulator to push to (bash .ci/run starts one).");
+            return;
+        }
+
+        var container = new BlobContainerClient(connection, "analytics-" + Guid.NewGuid().ToString("N"));
+        await container.CreateAsync();
+        var factory = new ServiceFactory();
+        factory.Settings["analyticsAzureBlobSASURI"] = container.GenerateSasUri(BlobContainerSasPermissions.All, DateTimeOffset.UtcNow.AddHours(1)).ToString();
+        try
+        {
+            Assert.Equal(HttpStatusCode.OK, (await factory.Client().GetAsync("icd/entity/search?q=pneumonia")).StatusCode);
+            factory.Dispose();
+
+            var blob = Assert.Single(container.GetBlobs());
+            var text = (await container.GetBlobClient(blob.Name).DownloadContentAsync()).Value.Content.ToString();
+            Assert.Contains("\tpneumonia\t", text);
+            Assert.Empty(Directory.GetFiles(factory.AnalyticsFolder));
+        }
+        finally
+        {
+            factory.Dispose();
+            await container.DeleteAsync();
             Directory.Delete(factory.AnalyticsFolder, true);
         }
     }

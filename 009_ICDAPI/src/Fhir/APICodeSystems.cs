@@ -33,7 +33,7 @@ namespace ICDAPI.Fhir {
             // every other release stays hidden from the FHIR endpoints.
             foreach (var release in conf.ICD11Conf.versions.Where(c => System.Text.RegularExpressions.Regex.IsMatch(c.versionIdentifier, fhirSupportRegex))) {
                 var langs = release.languages.Select(l => Language.GetLanguage(l));
-                var codeSystem = CreateICD11CodeSystem(conf.ICD11Foundation, release.versionIdentifier, langs);
+                var codeSystem = CreateICD11CodeSystem(conf.HistoricalFoundations[release.versionIdentifier], release.versionIdentifier, langs);
                 // Version is already set to this value inside CreateICD11CodeSystem, so this
                 // assignment does not change it.
                 codeSystem.Version = release.versionIdentifier;

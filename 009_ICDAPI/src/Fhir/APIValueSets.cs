@@ -289,9 +289,8 @@ namespace ICDAPI.Fhir
                 }
                 else if(pInQuery.Key == "name")
                 {
-                    // Replaces any earlier selection rather than intersecting with it, so filters
-                    // given before "name" are discarded.
-                    pcvsSelection = GetPostcoordinationValueSetsInfosStartsWithNameOrId(pInQuery.Value);
+                    var byName = GetPostcoordinationValueSetsInfosStartsWithNameOrId(pInQuery.Value);
+                    pcvsSelection = pcvsSelection == null ? byName : pcvsSelection.Intersect(byName);
                 }
                 else if(pInQuery.Key == "url")
                 {

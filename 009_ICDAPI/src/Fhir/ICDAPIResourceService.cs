@@ -841,12 +841,12 @@ namespace ICDAPI.Fhir
         /// </summary>
         /// <summary>
         /// The search as the FHIR controller calls it: the page size from _count (default 100) and
-        /// the page start from _offset.
+        /// the page start from _getpagesoffset, the parameter of the next links.
         /// </summary>
         public Task<Bundle> Search(IEnumerable<KeyValuePair<string, string>> parameters, int? count, SummaryType summary, string sortby)
         {
-            string? offset = parameters.LastOrDefault(p => p.Key == "_offset").Value;
-            return Search(parameters.Where(p => p.Key != "_offset"), count ?? MAX_VALUESETEXPANSION, int.TryParse(offset, out int o) ? o : 0, summary);
+            string? offset = parameters.LastOrDefault(p => p.Key == "_getpagesoffset").Value;
+            return Search(parameters.Where(p => p.Key != "_getpagesoffset"), count ?? MAX_VALUESETEXPANSION, int.TryParse(offset, out int o) ? o : 0, summary);
         }
 
         public Task<Bundle> Search(IEnumerable<KeyValuePair<String, string>> parameters, int count, int pagesOffset, SummaryType summary)
@@ -946,9 +946,8 @@ namespace ICDAPI.Fhir
 
 
             // A next link is added only when more results lie beyond this page. For example, with
-            // total=250, offset=100 and count=100, next offset=200. Code system searches pass
-            // total=-1, so they never get a next link.
-            if (total > pagesOffset + count)
+            // total=250, offset=100 and count=100, next offset=200.
+            if (FilteredBundle.Total > pagesOffset + count)
             {
                 if (QSParamsDict.ContainsKey("_getpagesoffset"))
                 {
