@@ -10,21 +10,21 @@ namespace OCT.Base
         private static readonly Dictionary<string, Language> _byCode = new(StringComparer.OrdinalIgnoreCase);
 
         public static readonly Language EN = Add("en", "English");
-        public static readonly Language AR = Add("ar", "العربية");
-        public static readonly Language CS = Add("cs", "Čeština");
-        public static readonly Language DE = Add("de", "Deutsch");
-        public static readonly Language ES = Add("es", "Español");
-        public static readonly Language FR = Add("fr", "Français");
-        public static readonly Language IT = Add("it", "Italiano");
-        public static readonly Language JA = Add("ja", "日本語");
-        public static readonly Language KO = Add("ko", "한국어");
-        public static readonly Language NL = Add("nl", "Nederlands");
-        public static readonly Language PT = Add("pt", "Português");
-        public static readonly Language RU = Add("ru", "Русский");
-        public static readonly Language SV = Add("sv", "Svenska");
-        public static readonly Language TR = Add("tr", "Türkçe");
-        public static readonly Language UZ = Add("uz", "Oʻzbekcha");
-        public static readonly Language ZH = Add("zh", "中文");
+        internal static readonly Language AR = Add("ar", "العربية");
+        internal static readonly Language CS = Add("cs", "Čeština");
+        internal static readonly Language DE = Add("de", "Deutsch");
+        internal static readonly Language ES = Add("es", "Español");
+        internal static readonly Language FR = Add("fr", "Français");
+        internal static readonly Language IT = Add("it", "Italiano");
+        internal static readonly Language JA = Add("ja", "日本語");
+        internal static readonly Language KO = Add("ko", "한국어");
+        internal static readonly Language NL = Add("nl", "Nederlands");
+        internal static readonly Language PT = Add("pt", "Português");
+        internal static readonly Language RU = Add("ru", "Русский");
+        internal static readonly Language SV = Add("sv", "Svenska");
+        internal static readonly Language TR = Add("tr", "Türkçe");
+        internal static readonly Language UZ = Add("uz", "Oʻzbekcha");
+        internal static readonly Language ZH = Add("zh", "中文");
 
         private Language(string code, string name)
         {
@@ -37,8 +37,6 @@ namespace OCT.Base
 
         /// <summary>The language's own name for itself.</summary>
         public string LanguageName { get; }
-
-        public static IEnumerable<Language> AllLanguages => _byCode.Values;
 
         /// <summary>Returns the language for a code (case-insensitive), or null for an unknown code.</summary>
         public static Language GetLanguage(string code)

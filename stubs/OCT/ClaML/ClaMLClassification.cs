@@ -158,7 +158,7 @@ namespace OCT.ClaML
             foreach (var cls in root.Descendants("Class"))
             {
                 var code = (string)cls.Attribute("code") ?? throw new OCTException("ClaML Class without code in " + path);
-                var item = merge ? _byCode.GetValueOrDefault(code) : new ClaMLClassItem(this, code, (string)cls.Attribute("kind"))
+                var item = merge ? _byCode.GetValueOrDefault(code) : new ClaMLClassItem(this, code)
                 {
                     SuperClassCode = (string)cls.Element("SuperClass")?.Attribute("code"),
                 };
@@ -227,19 +227,15 @@ namespace OCT.ClaML
         internal readonly List<string> SubClassCodes = new();
         internal readonly List<ClaMLClassItem> ChildList = new();
 
-        internal ClaMLClassItem(ClaMLClassification classification, string code, string kind)
+        internal ClaMLClassItem(ClaMLClassification classification, string code)
         {
             TheClassification = classification;
             Code = code;
-            Kind = kind;
         }
 
         public ClaMLClassification TheClassification { get; }
 
-        public string Code { get; }
-
-        /// <summary>chapter, block or category.</summary>
-        public string Kind { get; }
+        internal string Code { get; }
 
         internal string SuperClassCode { get; set; }
 

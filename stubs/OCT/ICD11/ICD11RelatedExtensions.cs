@@ -13,7 +13,7 @@ namespace OCT.ICD11
         /// Folder searched when a caller gives none: the environment variable OCT_CACHE_FOLDER,
         /// else the program's folder.
         /// </summary>
-        public static string DefaultCacheFolder { get; set; } =
+        internal static string DefaultCacheFolder { get; set; } =
             Environment.GetEnvironmentVariable("OCT_CACHE_FOLDER") is { Length: > 0 } f ? f : AppContext.BaseDirectory;
 
         /// <summary>

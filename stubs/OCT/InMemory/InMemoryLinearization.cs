@@ -241,9 +241,6 @@ namespace OCT.InMemory
         public PostcoordinationScale GetPostcoordinationScale(PostcoordinationAxis axis) =>
             axis == null ? null : Scales.GetValueOrDefault(axis.SimplifiedAxisName);
 
-        public PostcoordinationScale GetPostcoordinationScale(string axis) =>
-            GetPostcoordinationScale(Linearization.Ontology.GetPostcoordinationAxis(axis));
-
         public IEnumerable<PostcoordinationScale> GetAllPostcoordinationScales() => Scales.Values;
 
         public IEnumerable<PostcoordinationAxis> GetAllowedAxes() => Scales.Values.Select(s => s.PcAxis);

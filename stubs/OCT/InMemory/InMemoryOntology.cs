@@ -44,9 +44,6 @@ namespace OCT.InMemory
 
         public DateTime Date { get; set; }
 
-        /// <summary>The file the ontology was read from.</summary>
-        public string SourcePath { get; internal set; }
-
         public IEnumerable<Language> SupportedLanguages { get; }
 
         public IEnumerable<IConcept> RootConcepts => ConceptsInOrder.Where(c => c.ParentList.Count == 0);
@@ -54,8 +51,6 @@ namespace OCT.InMemory
         public IEnumerable<IProperty> Properties => PropertiesById.Values.Where(p => !p.IsLinerizationSpecificProperty);
 
         public IEnumerable<ILinearization> Linearizations => LinearizationList;
-
-        public IEnumerable<PostcoordinationAxis> PostcoordinationAxes => AxesByName.Values;
 
         /// <summary>Reads an ontology file of the stand-in's format; gzip-compressed files (e.g. *.pbf.gz) are unpacked on the fly.</summary>
         public static InMemoryOntology ProtoCreateFromSerialization(string path) => OntologyFileReader.Read(path);

@@ -15,7 +15,7 @@ namespace OCT.InMemory
     /// <list type="bullet">
     /// <item>@ontology id — uri (base of concept URIs), majorVersion, release (e.g. 2025-01), date, languages, Title@xx, ShortTitle@xx, Description@xx.</item>
     /// <item>@linearization ID (e.g. MMS; the first one holds the codes) — languages, prerelease, Title@xx, ShortTitle@xx.</item>
-    /// <item>@axis simplifiedName — uri (default http://who.int/icd#name), multiple: yes|no, inverse: axis stating the link the other way round, Title@xx.</item>
+    /// <item>@axis simplifiedName — uri (default http://who.int/icd#name), multiple: yes|no, Title@xx.</item>
     /// <item>@property Id — type: label|concept|string|literal|uri, multiple: yes|no, linearization: ID (a linearization-specific property).</item>
     /// <item>@entity foundationId — parent: ids; code (the entity is in the linearization with this code); kind: chapter|block|category|window
     /// (a block has no code); linParent: id (else the nearest ancestor in the linearization); pc.axis: ids of the value roots of the
@@ -46,9 +46,7 @@ namespace OCT.InMemory
                 throw new FileNotFoundException("Ontology file not found: " + path, path);
             }
 
-            var ontology = Build(Parse(ReadAllText(path), path), path);
-            ontology.SourcePath = path;
-            return ontology;
+            return Build(Parse(ReadAllText(path), path), path);
         }
 
         /// <summary>The text of a file, unpacking it when it is gzip-compressed.</summary>
@@ -164,10 +162,7 @@ namespace OCT.InMemory
 
             foreach (var r in records.Where(r => r.Kind == "axis"))
             {
-                var axis = new PostcoordinationAxis(r.Get("uri") ?? "http://who.int/icd#" + r.Name, r.Name, IsYes(r.Get("multiple")))
-                {
-                    InverseAxisName = r.Get("inverse"),
-                };
+                var axis = new PostcoordinationAxis(r.Get("uri") ?? "http://who.int/icd#" + r.Name, r.Name, IsYes(r.Get("multiple")));
                 foreach (var t in r.Texts("Title"))
                 {
                     axis.SetTitle(t.Language, t.Value);

@@ -4,7 +4,7 @@ using OCT.Base;
 namespace OCT.InMemory
 {
     /// <summary>A property declared in an ontology file (or the built-in Title).</summary>
-    public class InMemoryProperty : IProperty
+    internal class InMemoryProperty : IProperty
     {
         public InMemoryProperty(string id, PropertyTypeEnum type, PropertyCardinalities cardinality, string linearizationId, string description)
         {
@@ -64,7 +64,7 @@ namespace OCT.InMemory
         public override string ToString() => Label;
     }
 
-    public class PropertyValue : IPropertyValue
+    internal class PropertyValue : IPropertyValue
     {
         public PropertyValue(IProperty property, string conceptId, string conceptValueId, ITermValue termValue, StringValue stringValue)
         {

@@ -45,8 +45,6 @@ namespace LanguageResourceNS
             }
         }
 
-        public IEnumerable<string> Keys => _texts.Keys;
-
         public string GetText(string key, Language language) => GetText(key, language?.LanguageCode);
 
         public string GetText(string key, string languageCode)

@@ -91,7 +91,7 @@ namespace OCT.LinearizationsNS
     public static partial class LinearizationConceptExtensions
     {
         /// <summary>The chapter the concept belongs to (itself for a chapter), or null.</summary>
-        public static ILinearizationConcept GetChapter(this ILinearizationConcept concept)
+        internal static ILinearizationConcept GetChapter(this ILinearizationConcept concept)
         {
             var c = concept;
             while (c != null && c.TheClassKind != ClassKind.chapter)

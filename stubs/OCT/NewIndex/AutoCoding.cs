@@ -43,7 +43,7 @@ namespace OCT.NewIndex
         }
 
         /// <summary>A score at least this high is a good match.</summary>
-        public static double GoodMatchThreshold { get; set; } = 0.75;
+        internal static double GoodMatchThreshold { get; set; } = 0.75;
 
         public AutoCodingSearchResult GetBestMatch(string text, IEnumerable<string> subtreeFilter, bool useFreePostcoordination, int maxPostcoordinationValues = 3, double? matchThreshold = null)
         {

@@ -87,7 +87,7 @@ namespace OCT.NewIndex
     public partial class SingleIndex
     {
         /// <summary>At most this many entities are returned.</summary>
-        public static int MaxResults { get; set; } = 100;
+        internal static int MaxResults { get; set; } = 100;
 
         /// <summary>
         /// Finds the entities whose texts in the searched properties hold the words of q: every

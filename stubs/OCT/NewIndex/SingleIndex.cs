@@ -47,7 +47,7 @@ namespace OCT.NewIndex
         public static string SerializationFormatVersion { get; } = "oct1";
 
         /// <summary>The properties whose texts are indexed besides the titles.</summary>
-        public static IReadOnlyList<string> IndexedProperties { get; } = ["Synonym", "IndexTerm", "Inclusion"];
+        internal static IReadOnlyList<string> IndexedProperties { get; } = ["Synonym", "IndexTerm", "Inclusion"];
 
         private static readonly HashSet<string> StopWords = ["of", "the", "a", "an"];
 
@@ -67,10 +67,10 @@ namespace OCT.NewIndex
 
         public Language TheLanguage { get; }
 
-        public string ReleaseId { get; }
+        internal string ReleaseId { get; }
 
         /// <summary>"MMS", or "foundation" for the foundation index.</summary>
-        public string LinearizationId { get; }
+        internal string LinearizationId { get; }
 
         public IReadOnlyList<IndexEntry> Entries => _entries;
 
@@ -155,8 +155,6 @@ namespace OCT.NewIndex
     {
         private readonly List<(string Release, string LinearizationId, Language Language)> _wanted = new();
         private readonly List<SingleIndex> _indexes = new();
-
-        public IReadOnlyList<SingleIndex> Indexes => _indexes;
 
         internal static SharedIndexRepository ReadFromFile(string path)
         {

@@ -21,20 +21,21 @@ namespace OCT.PostCoordination
     /// A stem concept of a linearization with postcoordination values, each value itself a code set
     /// assigned to one axis of the stem. Code strings have the form "stem&amp;ext/stem2&amp;ext2":
     /// '&amp;' adds an extension code (chapter X) to the stem before it, '/' adds another stem code.
-    /// Each value goes to the axis whose scale holds it; a stem that is not on any axis of the first
-    /// stem may still go to the inverse axis when the first stem is on one of its axes (e.g. a
-    /// causing condition written first gets its manifestation on hasManifestation).
+    /// Each value goes to the axis whose scale holds it.
     /// </summary>
     public class PostcoordinationCodeSet
     {
         private readonly Dictionary<string, List<PostcoordinationCodeSet>> _axisToValues = new();
         private readonly List<(string Axis, PostcoordinationCodeSet Value)> _values = new();
 
-        /// <summary>A code set with a stem and no values. The stem id may be a linearization URI or id, or a foundation id (projected into the linearization).</summary>
+        /// <summary>
+        /// A code set with a stem and no values. The stem id may be a linearization URI or id, or a
+        /// foundation id (projected into the linearization). The source (where the stem was chosen)
+        /// is not kept by the stand-in.
+        /// </summary>
         public PostcoordinationCodeSet(ILinearization linearization, string stemId, PCCSSourceEnum? source = null)
         {
             TheLinearization = linearization ?? throw new ArgumentNullException(nameof(linearization));
-            Source = source ?? PCCSSourceEnum.UserSelection;
             Stem = linearization.GetLinearizationConcept(stemId);
             if (Stem == null && linearization.TheOntology?.GetConcept(stemId) is InMemory.InMemoryConcept fc)
             {
@@ -47,14 +48,11 @@ namespace OCT.PostCoordination
             }
         }
 
-        private PostcoordinationCodeSet(ILinearization linearization, ILinearizationConcept stem, PCCSSourceEnum source)
+        private PostcoordinationCodeSet(ILinearization linearization, ILinearizationConcept stem)
         {
             TheLinearization = linearization;
             Stem = stem;
-            Source = source;
         }
-
-        public PCCSSourceEnum Source { get; }
 
         public ILinearization TheLinearization { get; }
 
@@ -121,7 +119,7 @@ namespace OCT.PostCoordination
                 clusters.Add(cluster);
             }
 
-            return Assemble(lin, clusters, validate, PCCSSourceEnum.CodeString);
+            return Assemble(lin, clusters, validate);
         }
 
         /// <summary>Parses a URI string: linearization URIs joined like a code string, e.g. ".../mms/123&amp;.../mms/456/http://.../mms/789".</summary>
@@ -155,7 +153,7 @@ namespace OCT.PostCoordination
                 clusters.Add(cluster);
             }
 
-            return Assemble(lin, clusters, validate, PCCSSourceEnum.UriString);
+            return Assemble(lin, clusters, validate);
         }
 
         public string GetTheCodeString(bool forceTerminal = false) =>
@@ -241,12 +239,12 @@ namespace OCT.PostCoordination
             return c.Children.OfType<ILinearizationConcept>().FirstOrDefault(ch => ch.IsResidualUnspecified) ?? c;
         }
 
-        private static PostcoordinationCodeSetResult Assemble(ILinearization lin, List<List<ILinearizationConcept>> clusters, bool validate, PCCSSourceEnum source)
+        private static PostcoordinationCodeSetResult Assemble(ILinearization lin, List<List<ILinearizationConcept>> clusters, bool validate)
         {
-            var main = new PostcoordinationCodeSet(lin, clusters[0][0], source);
+            var main = new PostcoordinationCodeSet(lin, clusters[0][0]);
             foreach (var ext in clusters[0].Skip(1))
             {
-                var error = main.AddValue(new PostcoordinationCodeSet(lin, ext, source), validate);
+                var error = main.AddValue(new PostcoordinationCodeSet(lin, ext), validate);
                 if (error != null)
                 {
                     return PostcoordinationCodeSetResult.Fail(error);
@@ -255,10 +253,10 @@ namespace OCT.PostCoordination
 
             foreach (var cluster in clusters.Skip(1))
             {
-                var value = new PostcoordinationCodeSet(lin, cluster[0], source);
+                var value = new PostcoordinationCodeSet(lin, cluster[0]);
                 foreach (var ext in cluster.Skip(1))
                 {
-                    var extValue = new PostcoordinationCodeSet(lin, ext, source);
+                    var extValue = new PostcoordinationCodeSet(lin, ext);
 
                     // An extension that does not fit the stem it follows may still belong to the first stem.
                     if (value.AddValue(extValue, true) != null)
@@ -298,20 +296,6 @@ namespace OCT.PostCoordination
                     }
 
                     fullAxis = name;
-                }
-            }
-
-            // The link stated the other way round: the first stem is on an axis of the value's stem.
-            if (value.Stem is IPostcoordinatableLinearizationConcept pvalue && TheOntology is IPostcoordinationSupportingOntology ps)
-            {
-                foreach (var scale in pvalue.GetAllPostcoordinationScales().Where(s => s.PcAxis.InverseAxisName != null && s.Contains(linId, Stem)))
-                {
-                    var inverse = ps.GetPostcoordinationAxisBySimplifiedName(scale.PcAxis.InverseAxisName);
-                    if (inverse != null && (inverse.AllowMultipleValues || !_axisToValues.ContainsKey(inverse.SimplifiedAxisName)))
-                    {
-                        Put(inverse.SimplifiedAxisName, value);
-                        return null;
-                    }
                 }
             }
 

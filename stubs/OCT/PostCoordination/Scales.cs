@@ -16,8 +16,6 @@ namespace OCT.PostCoordination
     {
         ReuseFoundation,
         UserSelection,
-        CodeString,
-        UriString,
     }
 
     /// <summary>A postcoordination axis, e.g. http://who.int/icd#hasCausingCondition.</summary>
@@ -32,37 +30,31 @@ namespace OCT.PostCoordination
             AllowMultipleValues = allowMultipleValues;
         }
 
-        public string AxisUri { get; }
+        internal string AxisUri { get; }
 
         /// <summary>e.g. "hasCausingCondition".</summary>
         public string SimplifiedAxisName { get; }
 
         public bool AllowMultipleValues { get; }
 
-        /// <summary>Simplified name of the axis that states the same link the other way round (hasCausingCondition / hasManifestation), or null.</summary>
-        public string InverseAxisName { get; set; }
-
         /// <summary>English title, e.g. "Has causing condition".</summary>
         public string ReadableAxisName => GetTitle(Language.EN) ?? SimplifiedAxisName;
 
-        public string GetTitle(Language language) =>
+        internal string GetTitle(Language language) =>
             language != null && _titles.TryGetValue(language, out var t) ? t : _titles.GetValueOrDefault(Language.EN);
 
-        public void SetTitle(Language language, string title) => _titles[language] = title;
+        internal void SetTitle(Language language, string title) => _titles[language] = title;
 
         public override string ToString() => SimplifiedAxisName;
     }
 
-    /// <summary>A value of a scale: a foundation entity and its concept in the linearization that hosts the scale.</summary>
+    /// <summary>A value of a scale: its concept in the linearization that hosts the scale.</summary>
     public class ScaleEntity
     {
-        public ScaleEntity(IConcept foundationEntity, ILinearizationConcept entityInHostingLinearization)
+        internal ScaleEntity(ILinearizationConcept entityInHostingLinearization)
         {
-            FoundationEntity = foundationEntity;
             EntityInHostingLinearization = entityInHostingLinearization;
         }
-
-        public IConcept FoundationEntity { get; }
 
         public ILinearizationConcept EntityInHostingLinearization { get; }
     }
@@ -87,7 +79,7 @@ namespace OCT.PostCoordination
         public PostcoordinationAxis PcAxis { get; }
 
         /// <summary>Foundation ids of the value roots.</summary>
-        public IReadOnlyList<string> ValueRootIds { get; }
+        internal IReadOnlyList<string> ValueRootIds { get; }
 
         public bool Required { get; }
 
@@ -102,7 +94,7 @@ namespace OCT.PostCoordination
                 var lc = lin?.GetLinearizationConcept(id);
                 if (lc != null)
                 {
-                    yield return new ScaleEntity(lc.TheConcept, lc);
+                    yield return new ScaleEntity(lc);
                 }
             }
         }
@@ -122,7 +114,7 @@ namespace OCT.PostCoordination
                 {
                     if (seen.Add(d))
                     {
-                        yield return new ScaleEntity(d.TheConcept, d);
+                        yield return new ScaleEntity(d);
                     }
                 }
             }
@@ -144,8 +136,6 @@ namespace OCT.PostCoordination
     /// <summary>An ontology that defines postcoordination axes.</summary>
     public interface IPostcoordinationSupportingOntology
     {
-        IEnumerable<PostcoordinationAxis> PostcoordinationAxes { get; }
-
         /// <summary>By axis URI (e.g. http://who.int/icd#hasCausingCondition) or simplified name; null if unknown.</summary>
         PostcoordinationAxis GetPostcoordinationAxis(string axisUri);
 
@@ -157,9 +147,6 @@ namespace OCT.PostCoordination
     {
         /// <summary>The scale for the axis, or null when the concept has none on it.</summary>
         PostcoordinationScale GetPostcoordinationScale(PostcoordinationAxis axis);
-
-        /// <summary>By axis URI or simplified name.</summary>
-        PostcoordinationScale GetPostcoordinationScale(string axis);
 
         IEnumerable<PostcoordinationScale> GetAllPostcoordinationScales();
 

@@ -4,7 +4,7 @@ namespace OCT.StringStreamNS
     public class ArrayStringHolder
     {
         /// <summary>Whether strings may still be added (until <see cref="EditingFinished"/>).</summary>
-        public bool IsEditable { get; private set; } = true;
+        internal bool IsEditable { get; private set; } = true;
 
         public void EditingFinished() => IsEditable = false;
     }

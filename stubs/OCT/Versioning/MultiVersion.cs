@@ -45,9 +45,9 @@ namespace OCT.InMemory
             LinearizationId = linearizationId;
         }
 
-        public string MajorVersion { get; }
+        private string MajorVersion { get; }
 
-        public string LinearizationId { get; }
+        private string LinearizationId { get; }
 
         public string URI => $"http://id.who.int/icd/release/{MajorVersion}" + (LinearizationId == null ? "" : "/" + LinearizationId.ToLowerInvariant());
 
@@ -76,30 +76,5 @@ namespace OCT.InMemory
         public void SetLocalizedTitle(Language language, string title) => _titles[language] = title;
 
         public string GetLocalizedTitle(Language language) => InMemoryOntology.Localized(_titles, language);
-
-        /// <summary>The entity (id or code) across the releases that hold it, or null when none does.</summary>
-        public IMultiVersionConcept GetMultiVersionConcept(string id)
-        {
-            var versions = Versions.Select(v => v.GetConcept(id)).Where(c => c != null).ToList();
-            return versions.Count == 0 ? null : new InMemoryMultiVersionConcept(this, id, versions);
-        }
-    }
-
-    public class InMemoryMultiVersionConcept : IMultiVersionConcept
-    {
-        internal InMemoryMultiVersionConcept(InMemoryMultiVersionOntology ontology, string id, List<IConcept> versions)
-        {
-            MultiVersionOntology = ontology;
-            URI = ontology.URI + "/" + id;
-            Versions = versions;
-        }
-
-        public IMultiVersionOntology MultiVersionOntology { get; }
-
-        public string URI { get; }
-
-        public IEnumerable<IConcept> Versions { get; }
-
-        public IConcept LatestConcept => Versions.FirstOrDefault(c => c.TheOntology == MultiVersionOntology.LatestOntology) ?? Versions.Last();
     }
 }
