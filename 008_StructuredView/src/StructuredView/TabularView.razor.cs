@@ -58,7 +58,7 @@ namespace StructuredView
             selectedReport = null;
         }
 
-        protected override void OnInitialized()
+        protected override void OnParametersSet()
         {
             GroupedMarkdownReports = GroupConsecutiveFalseReports(MarkdownReports);
         }
@@ -213,13 +213,13 @@ namespace StructuredView
             {
                 switch (mcm.Target?.Operation)
                 {
-                    case OperationType.Replace:
+                    case OperationType.Substitution:
                         return $"({L("DORIS_UI_ReplaceCondition")}) {mcm.Target.Code}";
-                    case OperationType.Disregard:
+                    case OperationType.Remove:
                         return $"({L("DORIS_UI_DisregardCondition")}) {mcm.Target.Code}";
                 }
 
-                // Operations other than Replace and Disregard fall back to their untranslated enum
+                // Operations other than Substitution and Remove fall back to their untranslated enum
                 // name.
                 return $"{mcm.Target?.Operation} {mcm.Target?.Code}";
             }

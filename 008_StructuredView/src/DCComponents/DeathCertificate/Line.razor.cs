@@ -139,7 +139,7 @@ public partial class Line
         newCond.Text = await DCComponentDependency.GetTitleFromCode(newCond.Code);
         newCond.LinearizationURI = await DCComponentDependency.GetLinearizationURIFromCode(newCond.Code);
 
-        if (newCond.LinearizationURI == null || newCond.Text == null)
+        if (string.IsNullOrEmpty(newCond.LinearizationURI) || string.IsNullOrEmpty(newCond.Text))
         {
             ErrorMessage = string.Format(L("DORIS_RE_E_ComputationalError"), newCond.Code);
             return false;
