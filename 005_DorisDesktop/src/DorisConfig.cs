@@ -1,3 +1,5 @@
+using DorisConfig;
+using DorisRuleEngine.CodEditEngine;
 using OCT.Base;
 using OCT.Base.Helpers;
 using OCT.ICD11.DownloadHelper.AzureBlobStorageAccess;
@@ -28,6 +30,8 @@ public class DorisConfig : IDorisConfig
     /// </summary>
     private int Initializing = 0;
     public DorisRuleEngine.DorisEngine TheDorisEngine { get; private set; }
+    public CodEditEngine TheCodEditEngine { get; private set; }
+    public bool UseFreePostcoordinationMatch { get; set; }
     public ILanguageResource TheLanguageResource { get; private set; }
     public bool Initialized { get; private set; } = false;
     public bool BasicInitialized { get; private set; } = false;
@@ -207,7 +211,7 @@ public class DorisConfig : IDorisConfig
 
         OnLanguageInitialized?.Invoke(this, new EventArgs());
 
-        if (SupportedICDLanguages.Contains(language))
+        if (IsSupportedICDLanguage)
         {
             // This call is not awaited, so ChangeLanguage returns while the data is still loading.
             // Callers learn it has finished only through OnInitialized.
@@ -230,7 +234,7 @@ public class DorisConfig : IDorisConfig
         if(SupportedICDVersions.Contains (version))
         {
             ICDVersion = version;
-            if (SupportedICDLanguagesByVersion(version).Contains(TheLanguage))
+            if (IsSupportedICDLanguage)
             {
                 InitializeICDResourcesAsync(TheLanguage).ConfigureAwait(false);
             }
@@ -295,13 +299,14 @@ public class DorisConfig : IDorisConfig
             _mms = (InMemoryLinearization)_icd11.GetLinearization("MMS");
             if (_mms == null)
                 return false;
-            TheDorisEngine = new DorisRuleEngine.DorisEngine(DorisRuleEngine.Classification.UnderlyingCause, _icd11, null, null, null);
+            TheDorisEngine = new DorisRuleEngine.DorisEngine(DorisRuleEngine.Classification.ICD11, _icd11, null, null, null);
 
 
             await TheDorisEngine.LoadFromFolderAsync(FileSystem.Current.AppDataDirectory).ConfigureAwait(false);
 
             TheDorisEngine.EngineSupport.LanguageResource = this.TheLanguageResource;
             TheDorisEngine.EngineSupport.Language = this.TheLanguage;
+            TheCodEditEngine = new CodEditEngine(TheDorisEngine);
             initlog.WriteLine("created DORIS Engine object");
             initlog.Flush();
 

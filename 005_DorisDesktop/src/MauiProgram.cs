@@ -1,4 +1,5 @@
 using CommunityToolkit.Maui;
+using DorisConfig;
 using Microsoft.Extensions.DependencyInjection;
 using OCT.Base;
 using Radzen;

@@ -4,8 +4,6 @@ using Microsoft.Maui.ApplicationModel;
 using Radzen;
 using Radzen.Blazor;
 
-using Doris.Models;
-using DorisRuleEngine.Base;
 using OCT;
 using OCT.Base;
 using DorisConfig;

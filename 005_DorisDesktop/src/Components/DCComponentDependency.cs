@@ -1,4 +1,5 @@
 using DCComponent;
+using DorisConfig;
 using System;
 using System.Threading.Tasks;
 
@@ -6,12 +7,12 @@ namespace DorisDesktop.Components;
 
 public class DCComponentDependency : IDCComponentDependency
 {
-    private DorisConfig.IDorisConfig TheDorisConfig;
+    private IDorisConfig TheDorisConfig;
     private DorisLocalDb.DbDeathCertificateProvider DbDCProvider;
     private DorisLocalDb.DeathCertificateEntity TheDeathCertificateEntity;
 
 
-    public DCComponentDependency(DorisConfig.IDorisConfig dorisConfig, DorisLocalDb.DbDeathCertificateProvider dbDeathCertificateProvider, DorisLocalDb.DeathCertificateEntity deathCertificateEntity)
+    public DCComponentDependency(IDorisConfig dorisConfig, DorisLocalDb.DbDeathCertificateProvider dbDeathCertificateProvider, DorisLocalDb.DeathCertificateEntity deathCertificateEntity)
     {
         TheDorisConfig = dorisConfig;
         DbDCProvider = dbDeathCertificateProvider;
@@ -137,20 +138,19 @@ public class DCComponentDependency : IDCComponentDependency
     public void Preprocess(DorisRuleEngine.DeathCertificate.Standard.DeathCertificateFlat entity)
     {
         var dcs = DorisRuleEngine.DeathCertificate.Standard.DeathCertificateFlat.FromDeathCertificateFlat(entity, TheDorisConfig.TheDorisEngine.EngineSupport);
-        TheDorisConfig.TextToCodeConverter.AddCodeUsingTextualFields(dcs, TheDorisConfig.TheLanguage);
+        TheDorisConfig.TextToCodeConverter.AddCodeUsingTextualFields(dcs, TheDorisConfig.TheLanguage, TheDorisConfig.UseFreePostcoordinationMatch);
 
         // Update the current ones
         entity.UpdateProcessedPart1andPart2(dcs);
     }
 
     /// <summary>
-    /// Compiles a converted copy with the expected death flag computed, then writes the computed
-    /// values back into dcf.
+    /// Compiles a converted copy afresh, then writes the computed values back into dcf.
     /// </summary>
     public void Process(DorisRuleEngine.DeathCertificate.Standard.DeathCertificateFlat dcf)
     {
         var dcs = DorisRuleEngine.DeathCertificate.Standard.DeathCertificateFlat.FromDeathCertificateFlat(dcf, TheDorisConfig.TheDorisEngine.EngineSupport);
-        TheDorisConfig.TheDorisEngine.Compile(dcs, computeExpectedDeathFlag: true);
-        dcf.UpdateComputedValues(dcs);
+        TheDorisConfig.TheDorisEngine.Compile(dcs);
+        dcf.UpdateComputedDorisValues(dcs);
     }
 }

@@ -9,7 +9,6 @@ using OCT.Base;
 using Microsoft.AspNetCore.Components.Web;
 using OCT;
 using DorisLocalDb;
-using OCT.Models;
 
 namespace DorisDesktop.Components
 {

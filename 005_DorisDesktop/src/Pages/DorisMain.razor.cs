@@ -287,7 +287,7 @@ namespace DorisDesktop.Pages
                     }
                   
                     string fn = result.FullPath;
-                    FileInfo fileInfo = new FileInfo(fn);
+                    System.IO.FileInfo fileInfo = new System.IO.FileInfo(fn);
                     string fileNameAndExtension = fileInfo.Name;
                     // Strips the extension, including its dot, from the picked file name to
                     // suggest a dataset name. Example: "deaths.csv" has an extension length of 4,
@@ -344,6 +344,7 @@ namespace DorisDesktop.Pages
                         Timer t = TimerBasedRefresh(1000);
                         await DbDCProvider.ImportFromJsonAsync(result.FullPath);
                         GridCount = DbDCProvider.Count;
+                        FilteredRowCount = GridCount;
 
                         await InvokeAsync(() => { StateHasChanged(); });
                         await Task.Delay(300);
@@ -519,6 +520,7 @@ namespace DorisDesktop.Pages
             }
             if (await CheckProcessed())
             {
+                Timer t = null;
                 try
                 {
                     FolderPickerResult res = await FolderPicker.PickAsync(
@@ -567,7 +569,7 @@ namespace DorisDesktop.Pages
                         }
                         while (fileNotSet);
 
-                        var t = TimerBasedRefresh(1000);
+                        t = TimerBasedRefresh(1000);
                         Exporting = true;
                         switch (fileFormat)
                         {
@@ -625,8 +627,6 @@ namespace DorisDesktop.Pages
                                 throw new Exception("Unknown export option");
                         }
 
-                        // These lines are reached only when the export succeeds. If an export
-                        // throws, the catch does not clear Exporting or dispose the timer.
                         Exporting = false;
                         t.Dispose();
                         await InvokeAsync(() => { StateHasChanged(); });
@@ -645,6 +645,8 @@ namespace DorisDesktop.Pages
                 {
                     SaveExceptionDetails(ex);
                     Error = L("DORIS_UI_ProblemExportingFile");
+                    Exporting = false;
+                    t?.Dispose();
                     _ = JSRuntime.InvokeVoidAsync("console.log", "file picker exception" + ex.Message);
                 }
             }
@@ -1196,7 +1198,7 @@ namespace DorisDesktop.Pages
                     determinate ? DbDCProvider.RecordsInFileBeingExported * 100 / DbDCProvider.Count : 100,
                     determinate, ExportingProgressBarMode);
                 builder.AddContent(90, "(");
-                builder.AddContent(91, DbDCProvider.ProcessedCertificates.ToString("N0", numberCulture));
+                builder.AddContent(91, DbDCProvider.RecordsInFileBeingExported.ToString("N0", numberCulture));
                 builder.AddContent(92, ")");
             }
 
@@ -1228,7 +1230,7 @@ namespace DorisDesktop.Pages
         {
             // The cast means this footer works only with the concrete DorisConfig class behind
             // IDorisConfig.
-            if (!((DorisConfig.DorisConfig)TheDorisConfig).BasicInitialized)
+            if (!((DorisDesktop.DorisConfig)TheDorisConfig).BasicInitialized)
             {
                 builder.AddMarkupContent(sequence, "<img src=\"loading.gif\"> ");
                 builder.OpenElement(sequence + 1, "span");
