@@ -145,7 +145,7 @@ namespace DorisLocalDb
             var converter = TheDorisConfig.TextToCodeConverter;
             bool preprocess = ContainsTextualData && TheDorisConfig.MmsIndex != null;
             var entities = _db.DeathCertificates.ToList()
-                .Where(e => forceReprocess || string.IsNullOrEmpty(e.Reject) || e.Edited).ToList();
+                .Where(e => forceReprocess || string.IsNullOrEmpty(e.Timestamp) || e.Edited).ToList();
             Parallel.ForEach(entities, e =>
             {
                 if (preprocess)

@@ -28,6 +28,11 @@ namespace DorisLocalDb
 
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
+            // Every text column may be empty (the flat certificate declares some as non-nullable).
+            foreach (var property in typeof(DeathCertificateEntity).GetProperties().Where(p => p.PropertyType == typeof(string)))
+            {
+                modelBuilder.Entity<DeathCertificateEntity>().Property(property.Name).IsRequired(false);
+            }
             // Extra columns of the input and the engine's reports are kept as one JSON text.
             modelBuilder.Entity<DeathCertificateEntity>()
                 .Property(e => e.ExtraFields)
