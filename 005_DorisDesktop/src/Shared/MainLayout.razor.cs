@@ -5,8 +5,8 @@ using Radzen.Blazor;
 namespace DorisDesktop.Shared
 {
     /// <summary>
-    /// The layout of every page: the page itself and Radzen's dialog, notification, context-menu
-    /// and tooltip hosts, which DialogService needs to show its dialogs.
+    /// The layout of every page: the page itself and Radzen's dialog host, through which the
+    /// program's DialogService (the one Radzen service MauiProgram registers) shows its dialogs.
     /// </summary>
     public class MainLayout : LayoutComponentBase
     {
@@ -15,7 +15,7 @@ namespace DorisDesktop.Shared
             builder.OpenElement(0, "main");
             builder.AddContent(1, Body);
             builder.CloseElement();
-            builder.OpenComponent<RadzenComponents>(2);
+            builder.OpenComponent<RadzenDialog>(2);
             builder.CloseComponent();
         }
     }
