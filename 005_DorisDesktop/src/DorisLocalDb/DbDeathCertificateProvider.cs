@@ -141,31 +141,46 @@ namespace DorisLocalDb
         {
             ProcessingStatus = ProcessingStatusEnum.beingProcessed;
             _processedCertificates = 0;
-            var engine = TheDorisConfig.TheDorisEngine;
-            var converter = TheDorisConfig.TextToCodeConverter;
             bool preprocess = ContainsTextualData && TheDorisConfig.MmsIndex != null;
             var entities = _db.DeathCertificates.ToList()
                 .Where(e => forceReprocess || string.IsNullOrEmpty(e.Timestamp) || e.Edited).ToList();
+            int failed = 0;
             Parallel.ForEach(entities, e =>
             {
-                if (preprocess)
+                try
                 {
-                    var toCode = DeathCertificateFlat.FromDeathCertificateFlat(e, engine.EngineSupport);
-                    converter.AddCodeUsingTextualFields(toCode, TheDorisConfig.TheLanguage, TheDorisConfig.UseFreePostcoordinationMatch);
-                    e.UpdateProcessedPart1andPart2(toCode);
-                    e.SetTextMatchHasIssuesField();
+                    ProcessOne(e, preprocess);
                 }
-                var dcs = DeathCertificateFlat.FromDeathCertificateFlat(e, engine.EngineSupport,
-                    readProcessedValuesIntoMain: preprocess || DataPreprocessed, includeComputed: false);
-                engine.Compile(dcs);
-                e.UpdateComputedDorisValues(dcs);
+                catch (Exception ex)
+                {
+                    // The certificate keeps no result, so the next run takes it up again.
+                    e.Errors = ex.Message;
+                    Interlocked.Increment(ref failed);
+                }
                 Interlocked.Increment(ref _processedCertificates);
             });
             DataPreprocessed |= preprocess;
-            ProcessingStatus = ProcessingStatusEnum.Processed;
+            ProcessingStatus = failed == 0 ? ProcessingStatusEnum.Processed : ProcessingStatusEnum.partiallyProcessed;
             _info.ProcessingStatus = ProcessingStatus;
             SaveInfo();
             _db.SaveChanges();
+        }
+
+        /// <summary>Codes the texts of one certificate (when asked) and computes its underlying cause.</summary>
+        private void ProcessOne(DeathCertificateEntity e, bool preprocess)
+        {
+            var engine = TheDorisConfig.TheDorisEngine;
+            if (preprocess)
+            {
+                var toCode = DeathCertificateFlat.FromDeathCertificateFlat(e, engine.EngineSupport);
+                TheDorisConfig.TextToCodeConverter.AddCodeUsingTextualFields(toCode, TheDorisConfig.TheLanguage, TheDorisConfig.UseFreePostcoordinationMatch);
+                e.UpdateProcessedPart1andPart2(toCode);
+                e.SetTextMatchHasIssuesField();
+            }
+            var dcs = DeathCertificateFlat.FromDeathCertificateFlat(e, engine.EngineSupport,
+                readProcessedValuesIntoMain: preprocess || DataPreprocessed, includeComputed: false);
+            engine.Compile(dcs);
+            e.UpdateComputedDorisValues(dcs);
         }
 
         /// <summary>The certificates for the grid to filter, sort and page on the database.</summary>

@@ -12,11 +12,12 @@ namespace DorisDesktop.Shared
     {
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            builder.OpenElement(0, "main");
-            builder.AddContent(1, Body);
-            builder.CloseElement();
-            builder.OpenComponent<RadzenDialog>(2);
+            // The dialog host comes first: a side dialog is placed where its host stands.
+            builder.OpenComponent<RadzenDialog>(0);
             builder.CloseComponent();
+            builder.OpenElement(1, "main");
+            builder.AddContent(2, Body);
+            builder.CloseElement();
         }
     }
 }
