@@ -4,6 +4,7 @@
 // host's own, preferences in a JSON file there, app package files beside the program. There is no
 // file dialog: the file and folder pickers answer with the paths a host setting lists (see Pick).
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text.Json;
 using CommunityToolkit.Maui.Storage;
 using Microsoft.Maui.ApplicationModel;
@@ -67,13 +68,14 @@ public static class Essentials
         public async Task<IEnumerable<FileResult>?> PickMultipleAsync(PickOptions? options = null) =>
             (await PickAsync(options)) is { } file ? [file] : null;
 
-        // The requested types by platform (".csv" for Windows, "csv" for Mac); the platform here is none of them.
-        private static HashSet<string> Extensions(FilePickerFileType? types)
-        {
-            var byPlatform = typeof(FilePickerFileType).GetField("fileTypes", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(types) as System.Collections.IEnumerable;
-            return byPlatform?.Cast<KeyValuePair<Microsoft.Maui.Devices.DevicePlatform, IEnumerable<string>>>()
-                .SelectMany(p => p.Value).Select(e => e.TrimStart('.').ToLowerInvariant()).ToHashSet() ?? [];
-        }
+        // The requested types by platform (".csv" for Windows, "csv" for Mac); the platform here is
+        // none of them. Read without reflection, which would run the type's static constructor,
+        // which throws on plain net10.0.
+        private static HashSet<string> Extensions(FilePickerFileType? types) =>
+            types == null ? [] : FileTypes(types).SelectMany(p => p.Value).Select(e => e.TrimStart('.').ToLowerInvariant()).ToHashSet();
+
+        [UnsafeAccessor(UnsafeAccessorKind.Field, Name = "fileTypes")]
+        private static extern ref IDictionary<Microsoft.Maui.Devices.DevicePlatform, IEnumerable<string>> FileTypes(FilePickerFileType types);
     }
 
     private class HostFileSystem(string folder) : IFileSystem
