@@ -707,7 +707,7 @@ namespace DorisDesktop.Pages
                 .FirstOrDefault();
             // The match is on the Property name, so this fails if no column is bound to
             // TextMatchHasIssues.
-            column1.SetFilterValue("true");
+            column1.SetFilterValue(true);
             column1.SetFilterOperator(FilterOperator.Equals);
             await TheRadzenGrid.Reload();
         }
