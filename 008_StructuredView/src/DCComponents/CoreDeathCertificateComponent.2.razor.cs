@@ -139,8 +139,9 @@ namespace DCComponents
 
         /// <summary>
         /// The conditions of one line from its comma-separated columns, zipped by position as the
-        /// engine reads them: a short interval list repeats its last value. A condition with a URI
-        /// and no code gets its code from the URI.
+        /// engine reads them: a short interval list repeats its last value. Entries with neither
+        /// code nor URI are no conditions; a condition with a URI and no code gets its code from
+        /// the URI.
         /// </summary>
         private async Task<List<Condition>> GetConditionsAsync(string? codes, string? uris, string? titles, string? intervals)
         {
@@ -155,7 +156,7 @@ namespace DCComponents
                     cond.Code = await DCComponentDependency.GetCodeFromURI(cond.LinearizationURI);
                 }
             }
-            return line.Conditions;
+            return line.Conditions.Where(c => !c.IsEmpty()).ToList();
         }
 
         /// <summary>
