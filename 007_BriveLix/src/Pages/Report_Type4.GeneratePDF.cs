@@ -85,8 +85,8 @@ namespace BriveLix.Pages
             html_Page = Regex.Replace(html_Page, @"\{@\w+_Class@\}", "");
 
             DicInit();
-            html_Page = ReplaceDictionary(App.FR.ReplaceAll(html_Page));
-            html_header = ReplaceDictionary(ReplaceDeviceInfo(App.FR.ReplaceAll(html_header), Datas[0].Device));
+            html_Page = Tools.ReplaceString(dictionary, App.FR.ReplaceAll(html_Page));
+            html_header = Tools.ReplaceString(dictionary, ReplaceDeviceInfo(App.FR.ReplaceAll(html_header), Datas[0].Device));
             html_Page = pdfFooterSupport.ReplaceFooterInfo(html_Page.Replace("{@Miretix_Logo@}", Properties.Resources.Logo));
             html_Page = html_Page.Replace("{$bootstrap$}", html_bootstrap).Replace("{$style$}", html_style);
             html_header = html_header.Replace("{$bootstrap$}", html_bootstrap).Replace("{$style$}", html_style);
@@ -105,7 +105,7 @@ namespace BriveLix.Pages
             }
             // Only the header carries patient details, so only it is built again.
             DicInitForTitle(false);
-            string html_headerAnonymous = ReplaceDictionary(ReplaceDeviceInfo(App.FR.ReplaceAll(Read("HtmlTemplate_Header.html")), Datas[0].Device));
+            string html_headerAnonymous = Tools.ReplaceString(dictionary, ReplaceDeviceInfo(App.FR.ReplaceAll(Read("HtmlTemplate_Header.html")), Datas[0].Device));
             html_headerAnonymous = html_headerAnonymous.Replace("{$bootstrap$}", html_bootstrap).Replace("{$style$}", html_style);
             File.WriteAllBytes(filepathAnonymous, ConvertToPdf(html_headerAnonymous, html_Page));
             PrivateFunction.Report.AskOpenfolder(filepath);
@@ -127,12 +127,6 @@ namespace BriveLix.Pages
                 case BodyPart.RightLeg: return AverageBox.RightLeg;
                 default: return AverageBox.LeftLeg;
             }
-        }
-
-        private string ReplaceDictionary(string html)
-        {
-            foreach (var item in dictionary) html = html.Replace(item.Key, item.Value);
-            return html;
         }
 
         /// <summary>
