@@ -34,13 +34,7 @@ namespace TuesPechkin
         public string Path => physical.Path;
     }
 
-    public interface IToolset
-    {
-        IDeployment Deployment { get; }
-        byte[] Convert(IDocument document);
-    }
-
-    public class PdfToolset : IToolset
+    public class PdfToolset
     {
         public PdfToolset(IDeployment deployment)
         {
@@ -97,12 +91,12 @@ namespace TuesPechkin
 
     public class StandardConverter : IConverter
     {
-        public StandardConverter(IToolset toolset)
+        public StandardConverter(PdfToolset toolset)
         {
             Toolset = toolset;
         }
 
-        public IToolset Toolset { get; }
+        public PdfToolset Toolset { get; }
 
         public byte[] Convert(IDocument document) => Toolset.Convert(document);
     }

@@ -28,8 +28,6 @@ namespace TuesPechkin
 
     public enum Unit
     {
-        Inches,
-        Millimeters,
         Centimeters
     }
 
@@ -39,10 +37,9 @@ namespace TuesPechkin
         public double Bottom { get; set; }
         public double Left { get; set; }
         public double Right { get; set; }
-        public Unit Unit { get; set; } = Unit.Inches;
+        public Unit Unit { get; set; }
 
-        internal string Length(double value) =>
-            value.ToString(CultureInfo.InvariantCulture) + (Unit == Unit.Inches ? "in" : Unit == Unit.Millimeters ? "mm" : "cm");
+        internal string Length(double value) => value.ToString(CultureInfo.InvariantCulture) + "cm";
     }
 
     /// <summary>A paper size as width and height with their units, e.g. "210mm".</summary>
@@ -50,11 +47,7 @@ namespace TuesPechkin
     {
         private static readonly Dictionary<PaperKind, (string Width, string Height)> sizes = new Dictionary<PaperKind, (string, string)>
         {
-            [PaperKind.A3] = ("297mm", "420mm"),
-            [PaperKind.A4] = ("210mm", "297mm"),
-            [PaperKind.A5] = ("148mm", "210mm"),
-            [PaperKind.Letter] = ("8.5in", "11in"),
-            [PaperKind.Legal] = ("8.5in", "14in")
+            [PaperKind.A4] = ("210mm", "297mm")
         };
 
         public PechkinPaperSize(string width, string height)
@@ -75,8 +68,7 @@ namespace TuesPechkin
     {
         public enum DocumentColorMode
         {
-            Color,
-            Grayscale
+            Color
         }
 
         public int? DPI { get; set; }
@@ -92,7 +84,6 @@ namespace TuesPechkin
             if (DPI != null) { yield return "--dpi"; yield return DPI.ToString(); }
             if (ImageDPI != null) { yield return "--image-dpi"; yield return ImageDPI.ToString(); }
             if (ProduceOutline != null) yield return ProduceOutline.Value ? "--outline" : "--no-outline";
-            if (ColorMode == DocumentColorMode.Grayscale) yield return "--grayscale";
             if (DocumentTitle != null) { yield return "--title"; yield return DocumentTitle; }
             if (PaperSize != null) foreach (var argument in new[] { "--page-width", PaperSize.Width, "--page-height", PaperSize.Height }) yield return argument;
             foreach (var argument in new[] { "--margin-top", Margins.Length(Margins.Top), "--margin-bottom", Margins.Length(Margins.Bottom),
