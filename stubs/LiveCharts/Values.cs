@@ -40,19 +40,13 @@ namespace LiveCharts
 
     public enum LegendLocation
     {
-        None,
-        Top,
-        Bottom,
-        Left,
-        Right
+        None
     }
 
     public enum ZoomingOptions
     {
         None,
-        X,
-        Y,
-        Xy
+        X
     }
 }
 
@@ -61,10 +55,6 @@ namespace LiveCharts.Defaults
     /// <summary>A value at a moment in time.</summary>
     public class DateTimePoint
     {
-        public DateTimePoint()
-        {
-        }
-
         public DateTimePoint(DateTime dateTime, double value)
         {
             DateTime = dateTime;
