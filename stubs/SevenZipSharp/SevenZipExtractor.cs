@@ -11,10 +11,10 @@ namespace SevenZip
 {
     public abstract class SevenZipBase
     {
-        /// <summary>Where the native 7z library lies; kept only, as SharpCompress needs none.</summary>
-        public static string LibraryPath { get; private set; }
-
-        public static void SetLibraryPath(string libraryPath) => LibraryPath = libraryPath;
+        /// <summary>Where the native 7z library lies; unused, as SharpCompress needs none.</summary>
+        public static void SetLibraryPath(string libraryPath)
+        {
+        }
     }
 
     public struct ArchiveFileInfo
