@@ -12,7 +12,6 @@ using System.Threading;
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://wpflocalizeextension.codeplex.com", "WPFLocalizeExtension.Extensions")]
-[assembly: XmlnsDefinition("http://wpflocalizeextension.codeplex.com", "WPFLocalizeExtension.Engine")]
 [assembly: XmlnsPrefix("http://wpflocalizeextension.codeplex.com", "lex")]
 
 namespace WPFLocalizeExtension.Engine
