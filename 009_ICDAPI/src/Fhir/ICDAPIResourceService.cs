@@ -836,10 +836,6 @@ namespace ICDAPI.Fhir
 
 
         /// <summary>
-        /// The search is sent to the handler for the current resource type. ValueSets are paged by
-        /// the source, and CodeSystems are paged here.
-        /// </summary>
-        /// <summary>
         /// The search as the FHIR controller calls it: the page size from _count (default 100) and
         /// the page start from _getpagesoffset, the parameter of the next links.
         /// </summary>
@@ -849,6 +845,10 @@ namespace ICDAPI.Fhir
             return Search(parameters.Where(p => p.Key != "_getpagesoffset"), count ?? MAX_VALUESETEXPANSION, int.TryParse(offset, out int o) ? o : 0, summary);
         }
 
+        /// <summary>
+        /// The search is sent to the handler for the current resource type. ValueSets are paged by
+        /// the source, and CodeSystems are paged here.
+        /// </summary>
         public Task<Bundle> Search(IEnumerable<KeyValuePair<String, string>> parameters, int count, int pagesOffset, SummaryType summary)
         {
 
