@@ -13,31 +13,20 @@ namespace ICDAPI.Models
     /// text in a language is written as {"@language": "en", "@value": "..."}, a nested node as an
     /// object.
     /// </summary>
+    /// <remarks>The id, language, settings and API version its callers hand in are not needed to write it: the id is among the values.</remarks>
     [JsonConverter(typeof(SimpleNodeJsonConverter))]
     public class SimpleNode
     {
         public SimpleNode(IEnumerable<IServicePropertyValue> values, string? id, Language? lang, object? source, ServiceConfig serviceConfig, APIVersion apiVersion)
         {
             Values = values.ToList();
-            Id = id;
-            TheLanguage = lang;
             Source = source;
-            ServiceConfig = serviceConfig;
-            APIVersion = apiVersion;
         }
 
         public List<IServicePropertyValue> Values { get; }
 
-        public string? Id { get; }
-
-        public Language? TheLanguage { get; }
-
         /// <summary>The object the node describes (concept, ontology, code set, axis), or null for a term.</summary>
         public object? Source { get; }
-
-        public ServiceConfig ServiceConfig { get; }
-
-        public APIVersion APIVersion { get; }
 
         /// <summary>The JSON-LD context of a top-level node, chosen by what it describes.</summary>
         public string? Context => Source switch

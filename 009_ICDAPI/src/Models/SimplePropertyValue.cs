@@ -2,7 +2,7 @@ using OCT.Base;
 
 namespace ICDAPI.Models
 {
-    /// <summary>One plain value of a node: a string (a text when it has a language) or a boolean, with an optional label (e.g. a child's title).</summary>
+    /// <summary>One plain value of a node: a string (a text when it has a language) or a boolean. A label its callers give (e.g. a release's id) is not written.</summary>
     public class SimplePropertyValue : IServicePropertyValue
     {
         public SimplePropertyValue(string property, object? value, PropertyCardinalities cardinality = PropertyCardinalities.SINGLEVALUE, Language? language = null, string? label = null)
@@ -11,7 +11,6 @@ namespace ICDAPI.Models
             Value = value;
             PropertyCardinality = cardinality;
             Language = language;
-            Label = label;
             Type = value is bool ? SimplePropertyTypeEnum.Boolean : SimplePropertyTypeEnum.String;
         }
 
@@ -22,8 +21,6 @@ namespace ICDAPI.Models
         public PropertyCardinalities PropertyCardinality { get; set; }
 
         public Language? Language { get; }
-
-        public string? Label { get; }
 
         public SimplePropertyTypeEnum Type { get; }
     }
