@@ -1,12 +1,10 @@
-// Stand-in for the ontology library (OCT): the shared string store of the loaders. The stand-in's loaders keep plain .NET strings, so sharing is only switched on and off.
+// Stand-in for the ontology library (OCT): the shared string store of the loaders. The stand-in's loaders keep plain .NET strings, so sharing is only switched on.
 namespace OCT.StringStreamNS
 {
     public class ArrayStringHolder
     {
-        /// <summary>Whether strings may still be added (until <see cref="EditingFinished"/>).</summary>
-        internal bool IsEditable { get; private set; } = true;
-
-        public void EditingFinished() => IsEditable = false;
+        /// <summary>The loaders are done adding strings; plain strings need nothing closed.</summary>
+        public void EditingFinished() { }
     }
 
     public class SharedStringHolder<T>
