@@ -100,7 +100,7 @@ namespace OCT.NewIndex
         }
 
         /// <summary>The linearization entity that codes an indexed entity: itself, or for a foundation entity its own entity in the (first) linearization; null when it has none.</summary>
-        private static ILinearizationConcept Coded(IConcept concept) =>
+        internal static ILinearizationConcept Coded(IConcept concept) =>
             concept as ILinearizationConcept ?? (concept as InMemory.InMemoryConcept)?.Projections.Values.FirstOrDefault();
 
         private static double Score(IReadOnlyCollection<string> query, IReadOnlyList<string> words)

@@ -120,7 +120,7 @@ namespace OCT.NewIndex
             var matches = new List<(IConcept Concept, SearchResultEntity Entity)>();
             foreach (var c in TheOntology.TraversableConcepts())
             {
-                var projection = c as ILinearizationConcept ?? (c as InMemoryConcept)?.Projections.Values.FirstOrDefault();
+                var projection = AutoCoding.Coded(c);
                 if ((constrainToLinearizationMembers && projection == null) || (subtrees != null && !InSubtrees(c, subtrees)))
                 {
                     continue;
