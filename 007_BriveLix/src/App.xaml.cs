@@ -256,6 +256,9 @@ namespace BriveLix
             public static void init(string dbPath)
             {
                 path = dbPath;
+                // sqlite-net's static constructor sets the plain SQLite provider; it runs first,
+                // so Batteries_V2.Init() below leaves SQLite3MC (the cipher) as the provider.
+                System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SQLiteConnection).TypeHandle);
                 if (File.Exists(dbPath))
                 {
                     SQLitePCL.Batteries_V2.Init();

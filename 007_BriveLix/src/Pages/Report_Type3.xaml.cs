@@ -118,8 +118,8 @@ namespace BriveLix.Pages
         void Init()
         {
             Customization = new Property();
-            Messenger.Default.EventRegister(this, Customization.GeneratePDFToken, (message) => GeneratePDF());
-            Messenger.Default.EventRegister(this, Customization.GenerateXLSXToken, (message) => GenerateXLSX());
+            Messenger.Default.EventRegister(this, Customization.GeneratePDFToken, (message) => GeneratePDF(), true);
+            Messenger.Default.EventRegister(this, Customization.GenerateXLSXToken, (message) => GenerateXLSX(), true);
             CustomPathOnText();
 
         }

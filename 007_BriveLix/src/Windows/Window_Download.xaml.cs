@@ -32,6 +32,12 @@ namespace BriveLix.Windows
         private readonly string patientUUID;
 
         /// <summary>
+        /// The O3's five-schedule program that MainWindow read on connection (firmware 1.0.5 or
+        /// later); null for older firmware and other devices.
+        /// </summary>
+        private readonly ZENRANIX.ABPM_5ScheduleObj fiveSchedule;
+
+        /// <summary>
         /// Stores the data for the selected patient.
         /// </summary>
         public Window_Download(Window mainWindow, Patient patient) : this(mainWindow, patient, patient.ID, null)
@@ -48,6 +54,7 @@ namespace BriveLix.Windows
             this.patient = patient;
             this.userID = string.IsNullOrEmpty(userID) ? patientID : userID;
             this.patientUUID = patientUUID;
+            fiveSchedule = (mainWindow as MainWindow)?.v.O3_2G_ABPM_Obj;
             backgroundWorker.DoWork += BackgroundWorker_DoWork;
             backgroundWorker.ProgressChanged += (s, e) =>
             {
@@ -126,7 +133,7 @@ namespace BriveLix.Windows
                     if (!all.Item1) throw new InvalidOperationException();
                     // Manual readings of the O3 form their own set.
                     datas.AddRange(((List<ZENRANIX.Class.MData>)all.Item2.Data).Select(x =>
-                        O3ToData(x, x.ABPM == ZENRANIX.Enum.ABPM.NonABPM ? DeviceEnum.TalleTixO3_II_Manua : DeviceEnum.TalleTixO3_II, updateTime)));
+                        O3ToData(x, x.ABPM == ZENRANIX.Enum.ABPM.NonABPM ? DeviceEnum.TalleTixO3_II_Manua : DeviceEnum.TalleTixO3_II, updateTime, fiveSchedule)));
                     break;
                 case DeviceEnum.TalleTixO3_I:
                     // The O3 I keeps ABPM, casual and 7-day diagnostic readings apart; summary
@@ -209,9 +216,11 @@ namespace BriveLix.Windows
 
         /// <summary>
         /// One O3 reading as a row. The awake/asleep hours and intervals are the programmed ABPM
-        /// settings MainWindow read from the device on connection.
+        /// settings MainWindow read from the device on connection. A five-schedule program goes to
+        /// O3_5Sch_Setting as start;end;interval of periods 1 to 5 (255 for an unused period), the
+        /// layout Report_Type1 reads.
         /// </summary>
-        private static Data O3ToData(ZENRANIX.Class.MData x, DeviceEnum device, DateTimeOffset updateTime)
+        private static Data O3ToData(ZENRANIX.Class.MData x, DeviceEnum device, DateTimeOffset updateTime, ZENRANIX.ABPM_5ScheduleObj fiveSchedule = null)
         {
             var setting = App.Settings.Default.Program_ABPM;
             return new Data
@@ -240,6 +249,7 @@ namespace BriveLix.Windows
                 Interval1C = setting.Interval_DayC,
                 Interval2C = setting.Interval_NightC,
                 PeriodAwakeAsleepTime = $"{setting.AwakeTime},{setting.AsleepTime}",
+                O3_5Sch_Setting = fiveSchedule == null ? null : string.Join(";", new[] { fiveSchedule.ABPM_period_1, fiveSchedule.ABPM_period_2, fiveSchedule.ABPM_period_3, fiveSchedule.ABPM_period_4, fiveSchedule.ABPM_period_5 }.Select(p => $"{p.start};{p.end};{p.interval}")),
                 DeviceFwVersion = App.Settings.AnalyzerVersionForTeam.DeviceFWVersion,
                 DeviceSN = App.Settings.AnalyzerVersionForTeam.DeviceSerialNumber,
                 DeviceID = App.Settings.AnalyzerVersionForTeam.DeviceID,
@@ -248,18 +258,24 @@ namespace BriveLix.Windows
 
         /// <summary>
         /// One Office I record as one row per measured side (two for both arms; in ABI mode the
-        /// second side is the ankle). A side error becomes the row's Condition (0x42 = empty
-        /// battery) with no values.
+        /// second side is the ankle). The rows carry the limbs of the part chosen for the
+        /// measurement: its arm (the left one of both arms) on the first side, its other limb on
+        /// the second, a single arm on either. Without a chosen part (download) they are the left
+        /// arm and the left leg (ABI) or right arm. A side error becomes the row's Condition
+        /// (0x42 = empty battery) with no values.
         /// </summary>
         public static Data[] ToData_Office(long folder, Patient patient, WBP_Office_I.Class.Data data, OfficeConfigs officeConfigs)
         {
             // Both rows of a reading share its time, as the ABI pairing (Date, IndexOfCycle) needs.
             var now = DateTimeOffset.Now.ToUnixTimeSeconds();
+            var part = officeConfigs.Part;
+            var first = part == BodyPart.None || part.HasFlag(BodyPart.LeftArm) ? BodyPart.LeftArm : BodyPart.RightArm;
+            var second = part == BodyPart.None ? (data.Mode == WBP_Office_I.Enum.Mode.ABI ? BodyPart.LeftLeg : BodyPart.RightArm) : part == first ? first : part & ~first;
             var rows = new List<Data>();
             if (data.Side != WBP_Office_I.Enum.Side.Right)
-                rows.Add(Row(BodyPart.LeftArm, data.L_SYS, data.L_DIA, data.L_PP, data.L_MAP, data.L_Error));
+                rows.Add(Row(first, data.L_SYS, data.L_DIA, data.L_PP, data.L_MAP, data.L_Error));
             if (data.Side != WBP_Office_I.Enum.Side.Left)
-                rows.Add(Row(data.Mode == WBP_Office_I.Enum.Mode.ABI ? BodyPart.LeftLeg : BodyPart.RightArm, data.R_SYS, data.R_DIA, data.R_PP, data.R_MAP, data.R_Error));
+                rows.Add(Row(second, data.R_SYS, data.R_DIA, data.R_PP, data.R_MAP, data.R_Error));
             return rows.ToArray();
 
             Data Row(BodyPart part, int sys, int dia, int pp, int map, WBP_Office_I.Enum.Error error)
