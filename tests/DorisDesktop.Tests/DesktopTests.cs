@@ -70,10 +70,11 @@ public class DesktopTests : BunitContext
     }
 
     [Fact]
-    public async Task Editor_adds_a_code_to_a_line_and_computes()
+    public async Task Editor_adds_a_code_to_a_line_and_computes_and_only_Save_stores_it()
     {
         await _fx.ImportAndProcessCsvAsync("editor");
         var entity = _fx.Provider.GetDeathCertificateEntities().Single(e => e.CertificateKey == "add-code");
+        DeathCertificateEntity Stored() => _fx.Provider.GetDeathCertificateEntities().Single(e => e.CertificateKey == "add-code");
 
         var editor = Render<DeathCertificateComponent>(p => p.Add(c => c.TheDeathCertificateEntity, entity));
         editor.Find("button.rz-toggle-button").Click();
@@ -83,6 +84,15 @@ public class DesktopTests : BunitContext
 
         editor.WaitForAssertion(() => Assert.Equal("CA40.Z", entity.CauseOfDeathCodeB));
         Assert.False(string.IsNullOrEmpty(entity.UnderlyingCauseOfDeathComputed));
+
+        // Closed without Save: processing the dataset leaves the stored certificate as it was.
+        _fx.Provider.Process(false);
+        Assert.NotEqual("CA40.Z", Stored().CauseOfDeathCodeB);
+
+        editor.FindAll("button").First(b => b.TextContent.Contains("Save")).Click();
+        editor.WaitForAssertion(() => Assert.Equal("CA40.Z", Stored().CauseOfDeathCodeB));
+        _fx.Provider.Process(false);
+        Assert.Equal("CA40.Z", Stored().CauseOfDeathCodeB);
     }
 
     [Fact]

@@ -164,6 +164,7 @@ namespace DorisLocalDb
             _info.ProcessingStatus = ProcessingStatus;
             SaveInfo();
             _db.SaveChanges();
+            _db.ChangeTracker.Clear();
         }
 
         /// <summary>Codes the texts of one certificate (when asked) and computes its underlying cause.</summary>
@@ -183,10 +184,13 @@ namespace DorisLocalDb
             e.UpdateComputedDorisValues(dcs);
         }
 
-        /// <summary>The certificates for the grid to filter, sort and page on the database.</summary>
+        /// <summary>
+        /// The certificates for the grid to filter, sort and page on the database. They are not
+        /// tracked: the editor changes them, and only its Save (EntryEdited) writes a change.
+        /// </summary>
         public IQueryable<DeathCertificateEntity> GetDeathCertificateEntities()
         {
-            return _db.DeathCertificates.OrderBy(e => e.Id);
+            return _db.DeathCertificates.AsNoTracking().OrderBy(e => e.Id);
         }
 
         /// <summary>Marks an entity changed outside the grid's query (the editor) for the next save.</summary>
@@ -200,6 +204,9 @@ namespace DorisLocalDb
             _info.ProcessingStatus = ProcessingStatus;
             SaveInfo();
             await _db.SaveChangesAsync();
+            // Nothing stays tracked after a save, so an entity saved once is written again only
+            // through the next EntryEdited.
+            _db.ChangeTracker.Clear();
         }
 
         public async Task<string> ExportToCsv(string folder, string fileName)
@@ -275,6 +282,10 @@ namespace DorisLocalDb
             if (_info.Id == 0)
             {
                 _db.Info.Add(_info);
+            }
+            else
+            {
+                _db.Info.Update(_info);
             }
         }
 
