@@ -1704,9 +1704,9 @@ namespace BriveLix
 
                     switch ((int)v.OfficeConfigs.Part)
                     {
-                        case (int)WBP_Office_I.Enum.Part.LeftArm:
-                        case (int)WBP_Office_I.Enum.Part.RightArm:
-                        case (int)WBP_Office_I.Enum.Part.BothArm:
+                        case (int)Models.Enums.BodyPart.LeftArm:
+                        case (int)Models.Enums.BodyPart.RightArm:
+                        case (int)Models.Enums.BodyPart.BothArm:
                             // Arm parts count down the rest time before the first measurement and
                             // the interval after it. Other parts always show 15.
                             CountDown = v.OfficeConfigs.MeasuringNumber == 1 ? v.OfficeConfigs.CountDown : v.OfficeConfigs.Interval;
@@ -1906,13 +1906,13 @@ namespace BriveLix
 
             switch ((int)officeConfigs.Part)
             {
-                case (int)WBP_Office_I.Enum.Part.LeftArm:
+                case (int)Models.Enums.BodyPart.LeftArm:
                     await ConnectionHelper.Office_I.SendMessageAsync(WBP_Office_I.SendMessage.ToCommand.SelectPart(WBP_Office_I.Enum.Part.LeftArm));
                     break;
-                case (int)WBP_Office_I.Enum.Part.RightArm:
+                case (int)Models.Enums.BodyPart.RightArm:
                     await ConnectionHelper.Office_I.SendMessageAsync(WBP_Office_I.SendMessage.ToCommand.SelectPart(WBP_Office_I.Enum.Part.RightArm));
                     break;
-                case (int)WBP_Office_I.Enum.Part.BothArm:
+                case (int)Models.Enums.BodyPart.BothArm:
                     await ConnectionHelper.Office_I.SendMessageAsync(WBP_Office_I.SendMessage.ToCommand.SelectPart(WBP_Office_I.Enum.Part.BothArm));
                     break;
                 // Any part other than the three arm choices is sent as ArmAndLeg.
