@@ -8,8 +8,8 @@ using System.Linq;
 namespace AnalyticsCore
 {
     /// <summary>
-    /// Protobuf wrapper for a list of merged records. The parameterless constructor leaves
-    /// AllAnalytics null.
+    /// Protobuf wrapper for a list of merged records. The parameterless constructor starts
+    /// AllAnalytics as an empty list.
     /// </summary>
     [ProtoContract]
     public class ICDAPISearchAnalyticsBundle
@@ -19,7 +19,7 @@ namespace AnalyticsCore
 
         public ICDAPISearchAnalyticsBundle()
         {
-
+            AllAnalytics = new List<MergedICDAPISearchAnalytics>();
         }
         /// <summary>
         /// A List passed in is stored as-is, not copied, so later changes by the caller show
