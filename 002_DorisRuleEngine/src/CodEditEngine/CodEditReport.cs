@@ -58,10 +58,10 @@ namespace DorisRuleEngine.CodEditEngine
             // The message is escaped against ';', '|' and ',' because its text sits inside the ';'
             // line and may itself be split on the other two.
             return this.ReportMessage.Serialize(new List<char> { ';', OtherChoicesSep, ',' }) + Sep.ToString() +
-                (allConditions != null && allConditions.Count > 0 ? string.Join(", ", allConditions): this.TextualCondition) + Sep.ToString() +
-                (this.ConditionRecommendation != null && this.ConditionRecommendation.PostcoordinationCode != null ? this.ConditionRecommendation.PostcoordinationCode.GetTheCodeString(false) : this.TextualConditionRecommendation != null ? this.TextualConditionRecommendation : "") + Sep.ToString() +
+                Utils.Utils.SerializeString((allConditions != null && allConditions.Count > 0 ? string.Join(", ", allConditions): this.TextualCondition) ?? "", new List<char> { CodEditReport.Sep }) + Sep.ToString() +
+                Utils.Utils.SerializeString(this.ConditionRecommendation != null && this.ConditionRecommendation.PostcoordinationCode != null ? this.ConditionRecommendation.PostcoordinationCode.GetTheCodeString(false) : this.TextualConditionRecommendation != null ? this.TextualConditionRecommendation : "", new List<char> { CodEditReport.Sep }) + Sep.ToString() +
                 String.Join(OtherChoicesSep.ToString(), this.OtherChoices.Select(oc => Utils.Utils.SerializeString(oc, new List<char> { CodEditReport.Sep, OtherChoicesSep }))) + Sep.ToString() +
-                this.RefGuide;
+                Utils.Utils.SerializeString(this.RefGuide ?? "", new List<char> { CodEditReport.Sep });
         }
         /// <summary>
         /// Codes are not rebuilt: Conditions and ConditionRecommendation stay null and only the
