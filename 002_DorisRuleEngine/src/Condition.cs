@@ -15,12 +15,11 @@ namespace DorisRuleEngine
     public class Condition
     {
         /// <summary>
-        /// Each of these three getters reads Concept.TheOntology before the null test on Concept,
-        /// so a null Concept throws rather than returning "null".
+        /// Each of these three getters returns "null" for a null Concept.
         /// </summary>
         public string GetFullConditionId()
         {
-            if (Concept.TheOntology.MajorVersion == "11")
+            if (Concept != null && Concept.TheOntology.MajorVersion == "11")
             {
                 if (this.PostcoordinationCode != null)
                 {
@@ -32,7 +31,7 @@ namespace DorisRuleEngine
         }
         public string GetCode()
         {
-            if (Concept.TheOntology.MajorVersion == "11")
+            if (Concept != null && Concept.TheOntology.MajorVersion == "11")
             {
                 if (this.PostcoordinationCode != null)
                 {
@@ -46,7 +45,7 @@ namespace DorisRuleEngine
         }
         public string GetFullCode()
         {
-            if (Concept.TheOntology.MajorVersion == "11")
+            if (Concept != null && Concept.TheOntology.MajorVersion == "11")
             {
                 if (this.PostcoordinationCode != null)
                 {
