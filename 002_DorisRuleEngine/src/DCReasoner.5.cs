@@ -364,6 +364,10 @@ namespace DorisRuleEngine
                                     case CauseUnaryOperation.AgeOutOfRange:
                                         operationResult = operationResult && AgeRelated.IsConditionIntervalNotInRange(_ageRelated, cert.AdministrativeData.Age, cond);
                                         break;
+                                    case CauseUnaryOperation.AllOfP1:
+                                    case CauseUnaryOperation.AllOfP2:
+                                    case CauseUnaryOperation.AllOfP1P2:
+                                        break;
                                     default:
                                         // An unrecognised operation value is reported as an error
                                         // in this loop only.
@@ -384,13 +388,13 @@ namespace DorisRuleEngine
             //Remove the target if sequence conditions was not matched
             foreach (var unaryOp in ruleCond.Operation)
             {
-                // Every condition in every sequence field must carry the label, including disabled
-                // ones, which the loops above never label. If any lacks it, the label is stripped
+                // Every enabled condition in every sequence field must carry the label. If any
+                // lacks it, the label is stripped
                 // from the whole sequence and the rule condition fails.
                 if (unaryOp == CauseUnaryOperation.AllOfP1)
                 {
                     if (!sequence.All(f =>
-                        f.Conditions.All(c => fieldsLabel[f][c].Contains(ruleCond.Label))))
+                        f.Conditions.Where(c => c.Disabled == false).All(c => fieldsLabel[f][c].Contains(ruleCond.Label))))
                     {
                         sequence.ForEach(f => f.Conditions.ForEach(c => fieldsLabel[f][c].Remove(ruleCond.Label)));
                         ret = false;
@@ -401,7 +405,7 @@ namespace DorisRuleEngine
                 // untouched.
                 if (unaryOp == CauseUnaryOperation.AllOfP2)
                 {
-                    if (!_certificate.Part2.Conditions.All(c => fieldsLabel[_certificate.Part2][c].Contains(ruleCond.Label)))
+                    if (!_certificate.Part2.Conditions.Where(c => c.Disabled == false).All(c => fieldsLabel[_certificate.Part2][c].Contains(ruleCond.Label)))
                     {
                         _certificate.Part2.Conditions.ForEach(c => fieldsLabel[_certificate.Part2][c].Remove(ruleCond.Label));
                         ret = false;
@@ -412,8 +416,8 @@ namespace DorisRuleEngine
                 // parts, even if one of them was complete.
                 if (unaryOp == CauseUnaryOperation.AllOfP1P2)
                 {
-                    if (!(sequence.All(f => f.Conditions.All(c => fieldsLabel[f][c].Contains(ruleCond.Label))) &&
-                        _certificate.Part2.Conditions.All(c => fieldsLabel[_certificate.Part2][c].Contains(ruleCond.Label))))
+                    if (!(sequence.All(f => f.Conditions.Where(c => c.Disabled == false).All(c => fieldsLabel[f][c].Contains(ruleCond.Label))) &&
+                        _certificate.Part2.Conditions.Where(c => c.Disabled == false).All(c => fieldsLabel[_certificate.Part2][c].Contains(ruleCond.Label))))
                     {
                         sequence.ForEach(f => f.Conditions.ForEach(c => fieldsLabel[f][c].Remove(ruleCond.Label)));
                         _certificate.Part2.Conditions.ForEach(c => fieldsLabel[_certificate.Part2][c].Remove(ruleCond.Label));
@@ -425,7 +429,7 @@ namespace DorisRuleEngine
             //The conditions was matched, continue executing the select
             if (ruleCond.Select != null && ruleCond.Select != SelectOrder.All)
             {
-                // A field is added once per labelled condition, so it can appear several times.
+                // A field is added once if any of its conditions is labelled.
                 // The order follows the enumeration order of fieldsLabel.
                 List<Field> selected = new List<Field>(); //hold the selected fields in order
                 // The priority match is the first labelled enabled condition of the last sequence
@@ -441,6 +445,7 @@ namespace DorisRuleEngine
                         if (item2.Value.Contains(ruleCond.Label))
                         {
                             selected.Add(item.Key);
+                            break;
                         }
                     }
                 }
