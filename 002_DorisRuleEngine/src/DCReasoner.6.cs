@@ -732,23 +732,21 @@ namespace DorisRuleEngine
 
 
 
-                // A field is in selected1 only if one of its conditions holds the label, so its
-                // Conditions list is not empty. That keeps the GetRange counts below at zero or
-                // more.
+                // A field is in selected1 only if one of its conditions holds the label, so the
+                // kept index below is always found.
                 if (selected1.Count >= 1)
                 {
-                    // Keeps the label only on condition 0 of the first field in selected1, and
-                    // removes it from every other condition there and in the other fields.
-                    // Condition 0 is kept even if the label was held by a later condition, in
-                    // which case the label disappears entirely.
+                    // Keeps the label only on the first condition holding it in the first field
+                    // in selected1, and removes it from every other condition there and in the
+                    // other fields.
                     if (cond.Select == SelectOrder.First)
                     {
                         // The ForEach lambda indexes by position through ci rather than using c.
-                        // ci must therefore start at the first index of the range: 1 here, 0 in
-                        // the loop below. For example, with three conditions GetRange(1, 2) visits
-                        // indices 1 and 2.
-                        int ci = 1;
-                        selected1[0].Conditions.GetRange(1, selected1[0].Conditions.Count - 1).ForEach(c => { fieldsLabel[selected1[0]][selected1[0].Conditions[ci++]].Remove(cond.LabelOp1); });
+                        // ci must therefore start at the first index visited, which is 0 here and
+                        // in the loop below.
+                        int ci = 0;
+                        int keep = selected1[0].Conditions.FindIndex(c => fieldsLabel[selected1[0]][c].Contains(cond.LabelOp1));
+                        selected1[0].Conditions.ForEach(c => { if (ci != keep) fieldsLabel[selected1[0]][selected1[0].Conditions[ci]].Remove(cond.LabelOp1); ci++; });
                         for (int i = 1; i < selected1.Count; i++)
                         {
                             ci = 0;
@@ -759,7 +757,8 @@ namespace DorisRuleEngine
                     else if (cond.Select == SelectOrder.Last)
                     {
                         int ci = 0;
-                        selected1[selected1.Count - 1].Conditions.GetRange(0, selected1[selected1.Count - 1].Conditions.Count - 1).ForEach(c => { fieldsLabel[selected1[selected1.Count - 1]][selected1[selected1.Count - 1].Conditions[ci++]].Remove(cond.LabelOp1); });
+                        int keep = selected1[selected1.Count - 1].Conditions.FindLastIndex(c => fieldsLabel[selected1[selected1.Count - 1]][c].Contains(cond.LabelOp1));
+                        selected1[selected1.Count - 1].Conditions.ForEach(c => { if (ci != keep) fieldsLabel[selected1[selected1.Count - 1]][selected1[selected1.Count - 1].Conditions[ci]].Remove(cond.LabelOp1); ci++; });
                         for (int i = selected1.Count - 2; i >= 0; i--)
                         {
                             ci = 0;
@@ -796,8 +795,9 @@ namespace DorisRuleEngine
                 {
                     if (cond.Select == SelectOrder.First)
                     {
-                        int ci = 1;
-                        selected2[0].Conditions.GetRange(1, selected2[0].Conditions.Count - 1).ForEach(c => { fieldsLabel[selected2[0]][selected2[0].Conditions[ci++]].Remove(cond.LabelOp2); });
+                        int ci = 0;
+                        int keep = selected2[0].Conditions.FindIndex(c => fieldsLabel[selected2[0]][c].Contains(cond.LabelOp2));
+                        selected2[0].Conditions.ForEach(c => { if (ci != keep) fieldsLabel[selected2[0]][selected2[0].Conditions[ci]].Remove(cond.LabelOp2); ci++; });
                         for (int i = 1; i < selected2.Count; i++)
                         {
                             ci = 0;
@@ -807,7 +807,8 @@ namespace DorisRuleEngine
                     else if (cond.Select == SelectOrder.Last)
                     {
                         int ci = 0;
-                        selected2[selected2.Count - 1].Conditions.GetRange(0, selected2[selected2.Count - 1].Conditions.Count - 1).ForEach(c => { fieldsLabel[selected2[selected2.Count - 1]][selected2[selected2.Count - 1].Conditions[ci++]].Remove(cond.LabelOp2); });
+                        int keep = selected2[selected2.Count - 1].Conditions.FindLastIndex(c => fieldsLabel[selected2[selected2.Count - 1]][c].Contains(cond.LabelOp2));
+                        selected2[selected2.Count - 1].Conditions.ForEach(c => { if (ci != keep) fieldsLabel[selected2[selected2.Count - 1]][selected2[selected2.Count - 1].Conditions[ci]].Remove(cond.LabelOp2); ci++; });
                         for (int i = selected2.Count - 2; i >= 0; i--)
                         {
                             ci = 0;
@@ -841,8 +842,9 @@ namespace DorisRuleEngine
                 {
                     if (cond.Select == SelectOrder.First)
                     {
-                        int ci = 1;
-                        selected3[0].Conditions.GetRange(1, selected3[0].Conditions.Count - 1).ForEach(c => { fieldsLabel[selected3[0]][selected3[0].Conditions[ci++]].Remove(cond.LabelOpPairAddCode); });
+                        int ci = 0;
+                        int keep = selected3[0].Conditions.FindIndex(c => fieldsLabel[selected3[0]][c].Contains(cond.LabelOpPairAddCode));
+                        selected3[0].Conditions.ForEach(c => { if (ci != keep) fieldsLabel[selected3[0]][selected3[0].Conditions[ci]].Remove(cond.LabelOpPairAddCode); ci++; });
                         for (int i = 1; i < selected3.Count; i++)
                         {
                             ci = 0;
@@ -852,7 +854,8 @@ namespace DorisRuleEngine
                     else if (cond.Select == SelectOrder.Last)
                     {
                         int ci = 0;
-                        selected3[selected3.Count - 1].Conditions.GetRange(0, selected3[selected3.Count - 1].Conditions.Count - 1).ForEach(c => { fieldsLabel[selected3[selected3.Count - 1]][selected3[selected3.Count - 1].Conditions[ci++]].Remove(cond.LabelOpPairAddCode); });
+                        int keep = selected3[selected3.Count - 1].Conditions.FindLastIndex(c => fieldsLabel[selected3[selected3.Count - 1]][c].Contains(cond.LabelOpPairAddCode));
+                        selected3[selected3.Count - 1].Conditions.ForEach(c => { if (ci != keep) fieldsLabel[selected3[selected3.Count - 1]][selected3[selected3.Count - 1].Conditions[ci]].Remove(cond.LabelOpPairAddCode); ci++; });
                         for (int i = selected3.Count - 2; i >= 0; i--)
                         {
                             ci = 0;
