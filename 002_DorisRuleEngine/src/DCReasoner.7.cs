@@ -569,9 +569,9 @@ namespace DorisRuleEngine
                 });
             }
 
-            // This check runs only after NewCodes has been added. If NewCodes is in fields, the
-            // list is never empty, even when nothing in Part 1 or Part 2 matched.
-            if (seqAndPart2.Count == 0) //If there is no condition corresponding to that match label
+            // This check uses the matches collected before the labelling above, so added codes
+            // count only when they already carried matchLabel.
+            if (condMatch.Count == 0) //If there is no condition corresponding to that match label
                 return;
 
             Field selectedField = null;
@@ -581,8 +581,7 @@ namespace DorisRuleEngine
             {
                 case SelectOrder.First:
                     // condMatch lists Part 1 matches in field order, then Part 2, then NewCodes.
-                    // First and Last index into that order and ignore Disabled. An empty condMatch
-                    // throws here.
+                    // First and Last index into that order and ignore Disabled.
                     selectedField = seqAndPart2.FirstOrDefault(f => f.Conditions.Contains(condMatch[0]));
                     selectedPos = selectedField.Conditions.IndexOf(condMatch[0]);
                     break;
@@ -591,10 +590,18 @@ namespace DorisRuleEngine
                     selectedPos = selectedField.Conditions.IndexOf(condMatch[condMatch.Count - 1]);
                     break;
                 case SelectOrder.Priority:
+                    if (selectedPriority == null)
+                    {
+                        return;
+                    }
                     selectedField = seqAndPart2.FirstOrDefault(f => f.Conditions.Contains(selectedPriority));
                     selectedPos = selectedField.Conditions.IndexOf(selectedPriority);
                     break;
                 default:
+                    if (selectedPriority == null)
+                    {
+                        return;
+                    }
                     selectedField = seqAndPart2.FirstOrDefault(f => f.Conditions.Contains(selectedPriority));
                     selectedPos = selectedField.Conditions.IndexOf(selectedPriority);
                     break;
