@@ -484,6 +484,7 @@ namespace DorisRuleEngine
                     {
                         Condition newCondition = new Condition(_addCodes["DeathFromAnyObstetricCauseOccurringMoreThan42Days"]);
                         AddNewConditionAndSetUCOD(newCondition);
+                        AddPostcoordination(_certificate.UCComputed.UC.GetFirstCondition(), "MaternalWithin_42_Days");
                         _certificate.UCComputed.ReportShort = _certificate.UCComputed.ReportShort.AddNextLine($"The deceased was pregnant between 42 days and 1 year. The TUC was recoded to - {_certificate.UCComputed.UC.GetFirstConcept().TheCode()} - and post coordinated with all the conditions JA00 to JB4Z, 1C14 reported.");
                         _certificate.UCComputed.ReportFull = _certificate.UCComputed.ReportFull.AddNextLine($"The deceased was pregnant between 42 days and 1 year. The TUC was recoded to - {_certificate.UCComputed.UC.GetFirstConcept().TheCode()} - and post coordinated with all the conditions JA00 to JB4Z, 1C14 reported.");
                         return;
