@@ -334,6 +334,10 @@ namespace DorisRuleEngine {
             }
             else if (order == SelectOrder.Priority)
             {
+                if (selectedPriority == null)
+                {
+                    return;
+                }
                 selectedPriority.Disabled = true;
                 selectedPriority.IsPotentialUCOD = false;
                 ruleLogger.Candidate = selectedPriority.Concept.GetReadableId(_classification.GetClassification);
