@@ -27,7 +27,7 @@ namespace DorisRuleEngine.DeathCertificate.Doris
                 foreach (var item in list)
                 {
                     // Escape internal quotes by doubling them per RFC 4180.
-                    string escapedMessage = item.Message.Replace("\"", "\"\"");
+                    string escapedMessage = (item.Message ?? string.Empty).Replace("\"", "\"\"");
                     // Replace newline characters with the literal string "\n".
                     escapedMessage = escapedMessage.Replace("\n", "\\n").Replace(";", "\\;");
                     // Wrap the message in quotes.
