@@ -349,6 +349,7 @@ namespace DorisRuleEngine
             dcf.ICDVersion = dc.ICDVersion;
             dcf.ICDMinorVersion = dc.ICDMinorVersion;
             dcf.Reject = dc.UCComputed!=null? dc.UCComputed.Reject : false;
+            dcf.Timestamp = dc.UCComputed != null ? dc.UCComputed.Timestamp : "";
             dcf.Report = dc.UCComputed != null ? dc.UCComputed.Report : "";
             dcf.Errors = dc.UCComputed != null ? dc.UCComputed.Errors : "";
             dcf.Warnings = dc.UCComputed != null ? dc.UCComputed.Warnings : "";
