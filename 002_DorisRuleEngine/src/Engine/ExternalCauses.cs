@@ -248,8 +248,9 @@ namespace DorisRuleEngine.Engine {
             if (certificate.MannerOfDeath is null || certificate.MannerOfDeath.MannerOfDeath is null) return;
             else {
                 switch (certificate.MannerOfDeath.MannerOfDeath) {
-                    // Disease and the undetermined or pending cases pass no injury set. For these,
-                    // any underlying cause outside the expected set raises the warning.
+                    // Disease and the pending case pass no injury set. For these, any underlying
+                    // cause outside the expected set raises the warning. For the undetermined and
+                    // unknown cases, an underlying cause inside the implausible set raises it.
                     case 0: //mod disease
                         manner = engineSupport.GetText("DC_MOD_Disease");
                         SelectExternalCauseFromMannerOfDeath(engineSupport, reasonerSupport, certificate, action, setsNameMapping["Disease"], manner);
@@ -278,7 +279,7 @@ namespace DorisRuleEngine.Engine {
                         break;
                     case 6: //mod could not be determined
                         manner = engineSupport.GetText("DC_MOD_CouldNotBeDetermined");
-                        SelectExternalCauseFromMannerOfDeath(engineSupport, reasonerSupport, certificate, action, setsNameMapping["CouldNotBeDeterminedImplausible"], manner);
+                        WarnIfUcInImplausibleSet(engineSupport, certificate, setsNameMapping["CouldNotBeDeterminedImplausible"], manner);
                         break;
                     case 7: //mod pending investigation
                         manner = engineSupport.GetText("DC_MOD_PendingInvestigation");
@@ -286,7 +287,7 @@ namespace DorisRuleEngine.Engine {
                         break;
                     case 9: //mod unknown
                         manner = engineSupport.GetText("DC_General_Unknown");
-                        SelectExternalCauseFromMannerOfDeath(engineSupport, reasonerSupport, certificate, action, setsNameMapping["CouldNotBeDeterminedImplausible"], manner);
+                        WarnIfUcInImplausibleSet(engineSupport, certificate, setsNameMapping["UnknownImplausible"], manner);
                         break;
                     // Natural gets no check. Any value not listed here also passes without a
                     // warning.
@@ -378,6 +379,13 @@ namespace DorisRuleEngine.Engine {
                 certificate.UCComputed.Warnings = Extension.AddNextLine(certificate.UCComputed.Warnings, string.Format(engineSupport.GetText("RE_W_EC_ConsistencyBetweenMannerAndTUC"), certificate.UCComputed.UC.GetCode(), manner));
                 certificate.UCComputed.RuleId = Extension.AddNextLine(certificate.UCComputed.RuleId, "BER-DRS-37");
             }
+        }
+
+        private static void WarnIfUcInImplausibleSet(EngineSupport engineSupport, DeathCertificateDoris certificate, int implausibleSet, string manner) {
+            // Being in the implausible set raises the warning; anything else passes.
+            if (!ReasonerUtil.IsUcInSet(certificate, engineSupport, implausibleSet)) return;
+            certificate.UCComputed.Warnings = Extension.AddNextLine(certificate.UCComputed.Warnings, string.Format(engineSupport.GetText("RE_W_EC_ConsistencyBetweenMannerAndTUC"), certificate.UCComputed.UC.GetCode(), manner));
+            certificate.UCComputed.RuleId = Extension.AddNextLine(certificate.UCComputed.RuleId, "BER-DRS-37");
         }
 
         /// <summary>
