@@ -45,7 +45,7 @@ namespace DorisRuleEngine.Helper
 			{
 				if (Path.GetExtension(filePath) == ".csv" || Path.GetExtension(filePath) == ".txt")
 				{
-					List<string> inList = FromFile(Path.Combine(path, filePath));
+					List<string> inList = FromFile(filePath);
 					var outFilePath = Path.Combine(outPath, Path.GetFileName(filePath));
 					if (File.Exists(outFilePath))
 					{
@@ -79,7 +79,7 @@ namespace DorisRuleEngine.Helper
 			{
 				if (Path.GetExtension(filePath) == ".csv" || Path.GetExtension(filePath) == ".txt")
 				{
-					List<string> inList = FromFile(Path.Combine(pathIn, filePath));
+					List<string> inList = FromFile(filePath);
 					var outFilePath = Path.Combine(outPath, Path.GetFileName(filePath));
 					if (File.Exists(outFilePath))
 					{
@@ -286,7 +286,11 @@ namespace DorisRuleEngine.Helper
 				NewRule.Description = rule.Description;
 				NewRule.CodeTo = rule.CodeTo != null ? MapICD11URIToICD11Codes(new List<string> { rule.CodeTo }).First() : null;
 				NewRule.Description = rule.Description;
+				NewRule.RefGuideReference = rule.RefGuideReference;
+				NewRule.Tags = rule.Tags;
 
+				if (rule.LeftSet != null)
+				{
 				NewRule.LeftSet = new Set();
 				NewRule.LeftSet.Name = rule.LeftSet.Name;
 				NewRule.LeftSet.Description = rule.LeftSet.Description;
@@ -301,7 +305,10 @@ namespace DorisRuleEngine.Helper
 				{
 					NewRule.LeftSet.Exclude = MapICD11URIToICD11Codes(rule.LeftSet.Exclude.ToList());
 				}
+				}
 
+				if (rule.RightSet != null)
+				{
 				NewRule.RightSet = new Set();
 				NewRule.RightSet.Name = rule.RightSet.Name;
 				NewRule.RightSet.Description = rule.RightSet.Description;
@@ -315,6 +322,7 @@ namespace DorisRuleEngine.Helper
 				if (rule.RightSet.Exclude != null)
 				{
 					NewRule.RightSet.Exclude = MapICD11URIToICD11Codes(rule.RightSet.Exclude.ToList());
+				}
 				}
 				RulesToAdd.Add(NewRule);
 			}
@@ -368,6 +376,7 @@ namespace DorisRuleEngine.Helper
 				newSet.Tags = set.Tags;
 				newSet.IncludeSets = set.IncludeSets;
 				newSet.ExcludeSets = set.ExcludeSets;
+				newSet.ValueSetId = set.ValueSetId;
 				if (set.Include != null)
 				{
 					newSet.Include = MapICD11CodesToICD11URI(set.Include.ToList()).Select(x=>x.Concept.ConceptID).ToList();
@@ -412,8 +421,7 @@ namespace DorisRuleEngine.Helper
 			foreach (var set in sets)
 			{
 				// A new name set for each root means the same set may be reached again from
-				// another root. This throws only on a cycle or a repeated visit within one
-				// traversal.
+				// another root. This throws only on a cycle along one import path.
 				GetTagsRecursive(d_sets, set, new List<string>(), new HashSet<string>());
 			}
 		}
@@ -448,6 +456,7 @@ namespace DorisRuleEngine.Helper
 					GetTagsRecursive(d_sets, d_sets[childId], tags, names);
 				}
 			}
+			names.Remove(set.Name);
 		}
 
 
@@ -777,9 +786,8 @@ namespace DorisRuleEngine.Helper
 						}
 					}
 				}
-				// The comparer returns only -1 or 0, never 1, so it is not a consistent ordering
-				// and List.Sort may leave entries out of order.
-				rangeCompactList.Sort(delegate (List<Condition> t1, List<Condition> t2) { return IsConceptBefore(t1[0].Concept, t2[0].Concept) ? -1 : 0; });
+				// The entries are sorted by the position of their first concept.
+				rangeCompactList.Sort(delegate (List<Condition> t1, List<Condition> t2) { return IsConceptBefore(t1[0].Concept, t2[0].Concept) ? -1 : (IsConceptBefore(t2[0].Concept, t1[0].Concept) ? 1 : 0); });
 				Console.WriteLine(string.Join(", ", rangeCompactList.Select(l => string.Join("-", l.Select(c=>((ILinearizationConcept)c.Concept).TheCode)))));
 				int i = 0;
 				// Each entry is [start] or [start, end] in leaf terms. Entries contained in the
@@ -1006,7 +1014,7 @@ namespace DorisRuleEngine.Helper
 				switch (range.Count)
                 {
                     case 1:
-                        IConcept referencedCondition = engineSupport.Classification.GetConcept(engineSupport, codeLocal, errors);
+                        IConcept referencedCondition = engineSupport.Classification.GetConcept(engineSupport, range[0], errors);
                         if (referencedCondition != null)
                         {
                             outConcepts.Add(referencedCondition);
