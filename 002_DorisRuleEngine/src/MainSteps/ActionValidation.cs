@@ -33,11 +33,11 @@ namespace DorisRuleEngine.MainSteps
                 }
                 else
                 {
-                    if (Context.Operation == ActionOperation.Select)
+                    if (Context.Operation == ActionOperation.AddCode)
                     {
                         // Registers the label even when the Value check below fails, so this
-                        // getter changes the map as well as reading it. A null Label throws here
-                        // because dictionary keys cannot be null.
+                        // getter changes the map as well as reading it. An AddCode label is never
+                        // null here.
                         _environment[Context.Label] = true;
                     }
                     // True only when the action has a MatchLabel and that label is already in the
@@ -65,8 +65,7 @@ namespace DorisRuleEngine.MainSteps
             {
                 throw new ValidationException($"Error on Value missing on \"Select\" Name: {Context.Operation}");
             }
-            // Only AddCode adds a label here, unlike the getter above, which registers Select
-            // labels.
+            // Only AddCode adds a label here, as in the getter above.
             if (Context.Operation == ActionOperation.AddCode)
             {
                 _environment[Context.Label] = true;
