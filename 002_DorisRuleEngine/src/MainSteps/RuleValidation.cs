@@ -28,7 +28,7 @@ namespace DorisRuleEngine.MainSteps
         {
             get
             {
-                return string.Format("Pre rules: {0}, {1}, Priorities rules: {2} {3}, Post rules: {4} {5}.",
+                return string.Format("Rules valid: {0}, errors: {1}.",
                         Array.TrueForAll(this.Context.Rules, element => new RuleValidation(element).IsValid),
                         string.Join(", ", this.Context.Rules.Where(x => !new RuleValidation(x).IsValid).Select(x => new RuleValidation(x).Message))
                     );
@@ -64,7 +64,7 @@ namespace DorisRuleEngine.MainSteps
         /// </summary>
         public override void RequirementValidation()
         {
-            foreach (var ruleCondition in this.Context.RuleConditions)
+            foreach (var ruleCondition in this.Context.RuleConditions ?? Enumerable.Empty<StepRuleCondition>())
             {
                 if (ruleCondition is UnaryRuleCondition)
                 {
@@ -193,7 +193,7 @@ namespace DorisRuleEngine.MainSteps
         {
            if (this.Context.Label == null || this._environment.ContainsKey(this.Context.Label))
                 throw new ValidationException(string.Format("Error on Label: {0}", this.Context.Label));
-            if (this.Context.MatchSet == null && this.Context.MatchSet.Length <= 0)
+            if (this.Context.MatchSet != null && this.Context.MatchSet.Length <= 0)
                 throw new ValidationException(string.Format("Error on Match: {0}", this.Context.MatchSet));
             this._environment[Context.Label] = true;
         }
@@ -246,9 +246,9 @@ namespace DorisRuleEngine.MainSteps
                 throw new ValidationException(string.Format("Error on Label: {0}", this.Context.LabelOp1));
             if (this.Context.LabelOp2 == null || this._environment.ContainsKey(this.Context.LabelOp2))
                 throw new ValidationException(string.Format("Error on Label: {0}", this.Context.LabelOp2));
-            if (this.Context.MatchLabel1 == null && this.Context.MatchLabel1.Length <= 0)
+            if (this.Context.MatchLabel1 == null || !this._environment.ContainsKey(this.Context.MatchLabel1))
                 throw new ValidationException(string.Format("Error on Match: {0}", this.Context.MatchLabel1));
-            if (this.Context.MatchLabel2 == null && this.Context.MatchLabel2.Length <= 0)
+            if (this.Context.MatchLabel2 == null || !this._environment.ContainsKey(this.Context.MatchLabel2))
                 throw new ValidationException(string.Format("Error on Match: {0}", this.Context.MatchLabel2));
             this._environment[this.Context.LabelOp1] = true;
             this._environment[this.Context.LabelOp2] = true;
@@ -299,9 +299,9 @@ namespace DorisRuleEngine.MainSteps
 
         public override void RequirementValidation()
         {
-            if (this.Context.Name == null && this.Context.Name != "")
+            if (this.Context.Name == null || this.Context.Name == "")
                 throw new ValidationException(string.Format("Error on Name: {0}", this.Context.Name));
-            if (this.Context.Type == null && this.Context.Type != "MultipleChoises")
+            if (this.Context.Type == null || this.Context.Type != "MultipleChoises")
                 throw new ValidationException(string.Format("Error on Type: {0}", this.Context.Type));
             if (this.Context.Value == null || this.Context.Value.Length == 0)
                 throw new ValidationException(string.Format("Error on Value: {0}", this.Context.Value));
@@ -333,9 +333,9 @@ namespace DorisRuleEngine.MainSteps
 
         public override void RequirementValidation()
         {
-            if (this.Context.Name == null && this.Context.Name != "")
+            if (this.Context.Name == null || this.Context.Name == "")
                 throw new ValidationException(string.Format("Error on Name: {0}", this.Context.Name));
-            if (this.Context.Type == null && this.Context.Type != "Numerical")
+            if (this.Context.Type == null || this.Context.Type != "Numerical")
                 throw new ValidationException(string.Format("Error on Type: {0}", this.Context.Type));
         }
 
