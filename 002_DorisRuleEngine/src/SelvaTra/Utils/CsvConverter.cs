@@ -264,7 +264,7 @@ namespace SelvaTra.Utils
                 vs.Right = csv.GetField<int>("Right");
             }
             if (csv.Context.Reader.HeaderRecord.Contains("AdditionalConditionCheckRight"))
-                vs.AdditionalConditionCheckRight = ParseNullableEnum<CauseUnaryOperation>(csv.GetField<string>("AdditionalConditionCheckRight").Trim());
+                vs.AdditionalConditionCheckRight = ParseNullableEnum<CauseUnaryOperation>(csv.GetField<string>("AdditionalConditionCheckRight"));
             else
                 vs.AdditionalConditionCheckRight = CauseUnaryOperation.NonMissing;
 
