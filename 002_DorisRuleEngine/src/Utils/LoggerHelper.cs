@@ -571,7 +571,8 @@ namespace DorisRuleEngine.Utils
                 }
                 else
                 {
-                  chapterUCOD[root][codes.Key] = new int[] { 0, codes.Value[i], 0 };
+                  chapterUCOD[root][codes.Key] = new int[3];
+                  chapterUCOD[root][codes.Key][i] = codes.Value[i];
                 }
               }
 
