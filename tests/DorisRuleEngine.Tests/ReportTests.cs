@@ -64,7 +64,7 @@ public class ReportTests
     [Fact]
     public void TheRuleProgressionHasOneParticipantPerSatisfiedStep()
     {
-        var reports = new List<MarkdownReport> { Step("SP2", "", "CA40.Z", "start"), Step("SP3", "CA40.Z", "2C25.Z", "rejected") };
+        var reports = new List<MarkdownReport> { Step("SP2", "", "CA40.Z", "start"), Step("SP3", "CA40.Z", "2C25.Z", "age < \"1\"") };
 
         string progression = new MermaidStructureHandler(new MermaidStructureGeneratorFactory()).GenerateStructure("RuleProgression", reports, t => t, true);
 
@@ -73,5 +73,6 @@ public class ReportTests
         Assert.Contains("participant SP3", progression);
         Assert.Contains("SP3->>UCOD: TSP: 2C25.Z", progression);
         Assert.Contains("DORIS_RE_R_MS_RuleFlow_UCOD", progression);
+        Assert.Contains("Note over SP3: age #60; #34;1#34;\n", progression);
     }
 }

@@ -16,22 +16,24 @@ public static class MermaidSanitizer
         if (string.IsNullOrEmpty(text))
             return string.Empty;
 
-        // Line breaks are unified first so that \r\n becomes one break, not two. & is escaped
-        // before the other entities so the & they add is not escaped again.
+        // Line breaks are unified first so that \r\n becomes one break, not two. Each character
+        // becomes a Mermaid entity code in a single pass, so no raw ; or # is left to end the
+        // text and the codes added are not escaped again.
         var result = text;
 
         // Normalize line breaks
         result = result.Replace("\r\n", "\n").Replace("\r", "\n");
 
-        // Escape HTML entities
-        result = result.Replace("&", "&amp;")
-                      .Replace("<", "&lt;")
-                      .Replace(">", "&gt;")
-                      .Replace("\"", "&quot;");
-
-        // Escape Mermaid-sensitive characters
-        result = result.Replace("#", "#35;")
-                      .Replace(";", "#59;");
+        // Escape HTML entities and Mermaid-sensitive characters
+        result = Regex.Replace(result, "[&<>\"#;]", m => m.Value switch
+        {
+            "&" => "#38;",
+            "<" => "#60;",
+            ">" => "#62;",
+            "\"" => "#34;",
+            "#" => "#35;",
+            _ => "#59;"
+        });
 
         // Handle line breaks
         if (preserveLineBreaks)
