@@ -253,6 +253,7 @@ public static class Utils
             List<string> code = new();
             List<string> codeTC = new();
             List<string> codeT = new();
+            if (fieldsLabel != null)
             foreach (var kv in fieldsLabel.Values)
             {
                 foreach (var kv2 in kv)
