@@ -124,8 +124,9 @@ namespace DorisRuleEngine
                 if (Context.Name != null && Context.Name.Length <= 0)
                     return false;
 
-                // Reading Requirement writes labels into _environment, so a second read of IsValid
-                // on the same instance sees its own labels as duplicates and fails.
+                // Reading Requirement rebuilds the labels in _environment, so repeated reads of
+                // IsValid on the same instance agree.
+                _environment.Clear();
                 if (Context.RuleConditions != null && !Array.TrueForAll(Context.RuleConditions, element => CheckCondition(element, _environment)))
                     return false;
 
@@ -140,9 +141,9 @@ namespace DorisRuleEngine
         }
         public override void RequirementValidation()
         {
-            // RuleConditions and Actions are not null-checked here, unlike OtherCondition, so a
-            // null array throws.
-            foreach (RuleCondition cond in Context.RuleConditions)
+            // A null RuleConditions or Actions array is treated as empty, as in Requirement.
+            _environment.Clear();
+            foreach (RuleCondition cond in Context.RuleConditions ?? new RuleCondition[0])
             {
                 if (cond is UnaryRuleCondition)
                 {
@@ -167,7 +168,7 @@ namespace DorisRuleEngine
                     }
                 }
             }
-            foreach (Action action in Context.Actions)
+            foreach (Action action in Context.Actions ?? new Action[0])
             {
                 new ActionValidation(action, _environment).Validate();
             }
@@ -280,7 +281,7 @@ namespace DorisRuleEngine
             if (Context.Label == null || _environment.ContainsKey(Context.Label))
                 throw new ValidationException(String.Format("Error on Label: {0}", Context.Label));
 
-            if (Context.MatchSet == null && Context.MatchSet.Length <= 0)
+            if (Context.MatchSet != null && Context.MatchSet.Length <= 0)
                 throw new ValidationException(String.Format("Error on Match: {0}", Context.MatchSet));
 
             _environment[Context.Label] = true;
@@ -339,16 +340,18 @@ namespace DorisRuleEngine
             if (Context.LabelOpPairAddCode != null && Context.PairMatch == null)
                 throw new ValidationException(String.Format("Error on LabelOpPairAddCode, checkPairInExternalFile is missing: {0}", Context.LabelOpPairAddCode));
 
-            if (Context.MatchLabel1 == null && Context.MatchLabel1.Length <= 0)
+            if (Context.MatchLabel1 == null || Context.MatchLabel1.Length <= 0 || !_environment.ContainsKey(Context.MatchLabel1))
                 throw new ValidationException(String.Format("Error on Match: {0}", Context.MatchLabel1));
 
-            if (Context.MatchLabel2 == null && Context.MatchLabel2.Length <= 0)
+            if (Context.MatchLabel2 == null || Context.MatchLabel2.Length <= 0 || !_environment.ContainsKey(Context.MatchLabel2))
                 throw new ValidationException(String.Format("Error on Match: {0}", Context.MatchLabel2));
             
 
-            // LabelOpPairAddCode is not recorded here, unlike in Requirement.
+            // LabelOpPairAddCode is recorded here as in Requirement.
             _environment[Context.LabelOp1] = true;
             _environment[Context.LabelOp2] = true;
+            if (Context.LabelOpPairAddCode != null)
+                _environment[Context.LabelOpPairAddCode] = true;
         }
 
         public override string Message
@@ -408,10 +411,10 @@ namespace DorisRuleEngine
 
         public override void RequirementValidation()
         {
-            if (Context.Name == null && Context.Name != "")
+            if (Context.Name == null || Context.Name == "")
                 throw new ValidationException(String.Format("Error on Name: {0}", Context.Name));
 
-            if (Context.Type == null && Context.Type != "MultipleChoises")
+            if (Context.Type == null || Context.Type != "MultipleChoises")
                 throw new ValidationException(String.Format("Error on Type: {0}", Context.Type));
 
             if (Context.Value == null || Context.Value.Length == 0)
@@ -446,10 +449,10 @@ namespace DorisRuleEngine
 
         public override void RequirementValidation()
         {
-            if (Context.Name == null && Context.Name != "")
+            if (Context.Name == null || Context.Name == "")
                 throw new ValidationException(String.Format("Error on Name: {0}", Context.Name));
 
-            if (Context.Type == null && Context.Type != "Numerical")
+            if (Context.Type == null || Context.Type != "Numerical")
                 throw new ValidationException(String.Format("Error on Type: {0}", Context.Type));
         }
 
@@ -478,8 +481,8 @@ namespace DorisRuleEngine
                 // AddCode needs a label to register.
                 if (Context.Operation == ActionOperation.AddCode && Context.Label == null)
                     return false;
-                // A Select action registers its Label before its own MatchLabel is looked up.
-                if (Context.Operation == ActionOperation.Select)
+                // An AddCode action registers its Label before its own MatchLabel is looked up.
+                if (Context.Operation == ActionOperation.AddCode)
                     _environment[Context.Label] = true;
 
                 // Select is valid only with Value "potentialUCOD" or "UCOD"; every operation then
