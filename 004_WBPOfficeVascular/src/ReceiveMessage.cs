@@ -222,10 +222,10 @@ namespace WBP_Office_Vascular
                     userInfo.FMVersion = sb.ToString().Replace('\0', ' ').TrimEnd();
 
                     // A zero month means no firmware date; the value then holds the local UTC
-                    // offset as ticks rather than a calendar date.
+                    // offset as ticks (zero when the offset is negative) rather than a calendar date.
                     if (message[(30 + 5 + 3 + 1)] == 0)
                     {
-                        userInfo.FMDate = new DateTime(TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).Ticks);
+                        userInfo.FMDate = new DateTime(Math.Max(0L, TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).Ticks));
                     }
                     else
                     {
