@@ -354,11 +354,13 @@ public class DorisConfig : IDorisConfig
         {
             initlog.WriteLine("Error:" + e.Message);
             initlog.Flush();
+            return false;
         }
         finally
         {
             // When the last overlapping run finishes, Initialized becomes true even if the load
-            // failed or stopped early. The early returns of false also reach this point.
+            // failed or stopped early, so the pages waiting on it go on. The early returns of
+            // false also reach this point.
             Initializing--;
             if (Initializing == 0)
             {
