@@ -171,6 +171,7 @@ namespace BriveLix
             WPFLocalizeExtension.Engine.LocalizeDictionary.Instance.Culture = newCulture;
             // English is loaded first and the chosen language overwrites it. Keys the chosen file
             // lacks keep their English text.
+            _dictionary.Clear();
             if (lang != Lang.en_US) LoadFastReplaceDictionary(Lang.en_US);
             LoadFastReplaceDictionary(lang);
             FR = new FastReplace(_dictionary);
