@@ -41,8 +41,8 @@ namespace BriveLix.Models.DataBase
         [Ignore]
         public IEnumerable<double> Points
         {
-            // Throws if PointsBlobbed is null, and an empty string fails to parse as a number.
-            get { return PointsBlobbed.Split(',').Select(x => stringToDouble(x)); }
+            // Throws if PointsBlobbed is null; empty entries are skipped.
+            get { return PointsBlobbed.Split(new[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries).Select(x => stringToDouble(x)); }
             // A null sequence makes string.Join receive null and throw.
             set { PointsBlobbed = string.Join(",", ConvertToString(value)); }
         }
