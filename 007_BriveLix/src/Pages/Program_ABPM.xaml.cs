@@ -404,8 +404,9 @@ namespace BriveLix.Pages
                         break;
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                failMsg.AppendLine(ex.GetBaseException().Message);
             }
             // An empty builder is the success signal for RunWorkerCompleted.
             e.Result = failMsg;
