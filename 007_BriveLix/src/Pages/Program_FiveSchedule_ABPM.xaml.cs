@@ -913,8 +913,9 @@ namespace BriveLix.Pages
                         break;
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                sb.AppendLine(ex.Message);
             }
             // Result is assigned after the try/catch, so RunWorkerCompleted always receives a
             // StringBuilder. An empty one means success.
