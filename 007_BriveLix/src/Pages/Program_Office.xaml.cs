@@ -144,7 +144,7 @@ namespace BriveLix.Pages
                             MessageBox.Show(Window.GetWindow(this), sb.ToString());
                     }
                 }
-                catch { }
+                catch (Exception ex) { MessageBox.Show(Window.GetWindow(this), ex.Message); }
                 this.Cursor = null;
             }
         }
