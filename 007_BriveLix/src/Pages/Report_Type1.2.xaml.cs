@@ -64,10 +64,10 @@ namespace BriveLix.Pages
             // counted from this hour.
             List<DateTime> list = new List<DateTime>(4) { new DateTime(ChartValues_SYS.First().DateTime.Ticks / (36000000000) * (36000000000)) }; //x軸要先求大致的第一區間，再加上該符合的值
             int firstSpan;
-            // Both differences are negative only when both boundaries lie earlier in the day. Each
+            // Both differences are at most zero only when neither boundary lies later in the day. Each
             // is then moved to the next day with +24, and the nearer one wins. With awake 6,
             // asleep 22 and hour 23 this gives min(7, 23) = 7.
-            if (AwakeTime - FirstTime.Hour < 0 && AsleepTime - FirstTime.Hour < 0)
+            if (AwakeTime - FirstTime.Hour <= 0 && AsleepTime - FirstTime.Hour <= 0)
             {
                 firstSpan = Math.Min(AwakeTime + 24 - FirstTime.Hour, AsleepTime + 24 - FirstTime.Hour);
             }
