@@ -720,7 +720,15 @@ namespace BriveLix.Pages
 
             // Conversion runs synchronously on the UI thread. The named PDF is written first, so
             // it exists even if the anonymous step below is skipped or throws.
-            byte[] result = converter.Convert(document);
+            byte[] result;
+            try
+            {
+                result = converter.Convert(document);
+            }
+            finally
+            {
+                File.Delete(headerPath);
+            }
             // The per-patient folder is Report\<patient ID> under App.BasePath. CreateDirectory
             // does nothing if the folder already exists.
             string folder = Path.Combine(Path.Combine(App.BasePath, "Report"), patient.ID);
@@ -894,7 +902,15 @@ namespace BriveLix.Pages
                     }
                 }
 
-                byte[] resultAnonymous = converterAnonymous.Convert(documentAnonymous);
+                byte[] resultAnonymous;
+                try
+                {
+                    resultAnonymous = converterAnonymous.Convert(documentAnonymous);
+                }
+                finally
+                {
+                    File.Delete(headerPathAnonymous);
+                }
                 File.WriteAllBytes(filepathAnonymous, resultAnonymous);
 
                 Cursor = null;
