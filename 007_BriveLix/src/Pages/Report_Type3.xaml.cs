@@ -327,7 +327,7 @@ namespace BriveLix.Pages
             Physician = App.DataBase.CN.Table<Models.DataBase.Physician>().Where(x => x.ID == patient.Physician).FirstOrDefault();
 
             Customization.PatientID = patient.ID;
-            Customization.Physician = Physician.ID;
+            Customization.Physician = Physician?.ID;
             Customization.CentreHospital = App.Settings.Report.Hospital;
             Customization.CustomizedLogo = App.Settings.Report.LogoPath;
 
