@@ -924,9 +924,10 @@ namespace BriveLix.Pages
             string XMLre = XMLparser(serializer.SerializeToString(bundleFHIR, SummaryType.False));
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.LoadXml(XMLre);
-            // The target directory must exist, or XmlDocument.Save throws
-            // DirectoryNotFoundException. An existing file is overwritten. GenerateHL7FHIR opens
+            // The target directory is created when it is missing. An existing file is
+            // overwritten. GenerateHL7FHIR opens
             // the same path, so change the two together.
+            Directory.CreateDirectory("C:\\vallerix");
             xmlDoc.Save("C:\\vallerix\\BundleResourceCollectionVascular.xml");
         }
         //生成 UUID
@@ -1778,7 +1779,7 @@ namespace BriveLix.Pages
             }
             // The bundle is written synchronously on the UI thread; the delay only yields once
             // before the folder prompt.
-            WriteResourceBundleCollection(Datas, patient, Physician);
+            WriteResourceBundleCollection(Datas, patient, Physician ?? new Physician());
             await System.Threading.Tasks.Task.Delay(20);
             // This must match the path WriteResourceBundleCollection saves to.
             string filepath = @"C:\vallerix\BundleResourceCollectionVascular.xml";            
