@@ -156,8 +156,8 @@ namespace BriveLix
 			// instead.
 			if(ScreenIndex + 1 > System.Windows.Forms.Screen.AllScreens.Length) throw new ArgumentException("ScreenIndex");
 			var screen = System.Windows.Forms.Screen.AllScreens[ScreenIndex];
-            var dpiXProperty = screen.GetType().GetProperty("DpiX", BindingFlags.NonPublic | BindingFlags.Static);
-            var dpiYProperty = screen.GetType().GetProperty("Dpi", BindingFlags.NonPublic | BindingFlags.Static);
+            var dpiXProperty = typeof(SystemParameters).GetProperty("DpiX", BindingFlags.NonPublic | BindingFlags.Static);
+            var dpiYProperty = typeof(SystemParameters).GetProperty("Dpi", BindingFlags.NonPublic | BindingFlags.Static);
             var dpiX = (int)dpiXProperty.GetValue(null, null);
             var dpiY = (int)dpiYProperty.GetValue(null, null);
 
@@ -248,7 +248,7 @@ namespace BriveLix
 				if (string.IsNullOrEmpty(data))
 				{
 					Object[,] cache = obj as Object[,];
-					if (cache != null && cache.GetLength(0) > 0 && cache.GetLength(1) > 0) data = cache[0,0] as String;
+					if (cache != null && cache.GetLength(0) > 0 && cache.GetLength(1) > 0) obj = cache[0,0];
 				}
 				if (string.IsNullOrEmpty(data) && obj != null) data = obj.ToString();
 				return data;
