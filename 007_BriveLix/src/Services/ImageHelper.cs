@@ -71,6 +71,7 @@ namespace BriveLix.Services
         public static System.Drawing.Image FrameworkElementToImage(FrameworkElement visual, ImageEncode encode, double width, double heigh, double dpiX, double dpiY)
         {
             var stream = FrameworkElementToStream(visual, encode, width, heigh, dpiX, dpiY);
+            stream.Position = 0;
             // The stream is not disposed here because GDI+ requires the stream to stay open for
             // the Image's lifetime.
             return System.Drawing.Image.FromStream(stream);
