@@ -63,7 +63,9 @@ namespace BriveLix.Services.VersionChecker
         }
         public static void CheckVersionAndShowDialog(VersionMessage versionMessage)
         {
-            System.Version NewstVersion = new System.Version(versionMessage.Item.Version);
+            System.Version NewstVersion;
+            if (versionMessage?.Item == null || !System.Version.TryParse(versionMessage.Item.Version, out NewstVersion))
+                return;
             System.Version NowVersion = System.Reflection.Assembly.GetEntryAssembly().GetName().Version;
             int compareResult = NowVersion.CompareTo(NewstVersion);
             // A skipped version hides the prompt until a strictly newer one appears. With 1.2.0
