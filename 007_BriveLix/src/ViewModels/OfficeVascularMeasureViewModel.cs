@@ -74,8 +74,9 @@ namespace BriveLix.ViewModels
                 height = set.Height;
                 measureCount = set.AutoMeasureNumber;
                 cbpIsChecked = set.SW_CBP;
-                // IndexOf gives -1 when the stored time is not one of the listed values.
-                intervalIndex = intervalSource.ToList().IndexOf(set.IntervalTime);
+                // IndexOf gives -1 when the stored time is not one of the listed values; the first
+                // entry is then selected.
+                intervalIndex = Math.Max(0, intervalSource.ToList().IndexOf(set.IntervalTime));
 
                 // A stored 0 means child mode is off. The dropdown still gets _180, so checking
                 // the box again shows a value instead of an empty selection.
@@ -86,7 +87,7 @@ namespace BriveLix.ViewModels
                     childMode = (int)set.HI_infPressure;
 
 
-                countdownIndex = Array.IndexOf(countdownSource, set.RestTime);
+                countdownIndex = Math.Max(0, Array.IndexOf(countdownSource, set.RestTime));
                 measureCount = set.AutoMeasureNumber;
                 bpReadingHide = set.SW_hide;
                 firstExclude = set.SW_AVG_no_include_first;
