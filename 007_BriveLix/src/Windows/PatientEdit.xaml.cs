@@ -255,7 +255,7 @@ namespace BriveLix.Windows
                 return;
             }
 
-            if (PhysicianID == null && string.IsNullOrWhiteSpace(ComboBox_Physician.Text))
+            if (string.IsNullOrWhiteSpace(ComboBox_Physician.Text))
             {
                 MessageBox.Show(this, LocalizeHelper.GetLocalizedValue<string>("PhysicianIDcantbenull").ToString());
                 return;
