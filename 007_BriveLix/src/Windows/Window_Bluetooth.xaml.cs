@@ -177,7 +177,7 @@ namespace BriveLix.Windows
         /// </summary>
         private void OnDeviceAdded(object sender, DeviceAddedEventArgs e)
         {
-            Collection_All.Add(new WatcherDeviceUI(e.Device));
+            Dispatcher.Invoke(() => Collection_All.Add(new WatcherDeviceUI(e.Device)));
         }
         /// <summary>
         /// Only IsConnected is refreshed from the update. Other fields keep the values copied when
@@ -185,9 +185,12 @@ namespace BriveLix.Windows
         /// </summary>
         private void OnDeviceUpdated(object sender, DeviceUpdatedEventArgs e)
         {
-            var ret = Collection_All.Where(x => x.Id == e.Device.Id);
-            if (ret.Count() > 0)
-                ret.First().IsConnected = e.Device.IsConnected;
+            Dispatcher.Invoke(() =>
+            {
+                var ret = Collection_All.Where(x => x.Id == e.Device.Id);
+                if (ret.Count() > 0)
+                    ret.First().IsConnected = e.Device.IsConnected;
+            });
         }
         /// <summary>
         /// Remove the device from both lists so it cannot be re-added to Collection from
@@ -304,13 +307,17 @@ namespace BriveLix.Windows
         }
 
         /// <summary>
-        /// Stop scanning and detach from the static ConnectionHelper events so a closed window no
-        /// longer receives connection callbacks.
+        /// Stop scanning and detach from the static BLE_Scanner and ConnectionHelper events so a
+        /// closed window no longer receives scanner or connection callbacks.
         /// </summary>
         protected override void OnClosing(CancelEventArgs e)
         {
             base.OnClosing(e);
             BLE_Scanner.StopScan();
+            BLE_Scanner.DeviceAdded -= OnDeviceAdded;
+            BLE_Scanner.DeviceRemoved -= OnDeviceRemoved;
+            BLE_Scanner.DeviceUpdated -= OnDeviceUpdated;
+            BLE_Scanner.SignalStrengthUpdated -= _DeviceWatcher_SignalStrengthUpdated;
             ConnectionHelper.OnDisConnected -= HidDevice_OnDisConnected;
             ConnectionHelper.OnConnected -= HidDevice_OnConnected;
         }
