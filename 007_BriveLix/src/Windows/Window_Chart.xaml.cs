@@ -117,12 +117,11 @@ namespace BriveLix.Windows
                             indexOfMax = list.IndexOf(max);
                             // The minimum is searched only before the peak, which places the
                             // diastolic mark ahead of the systolic one. If the peak is the first
-                            // sample, this prefix is empty and Min throws
-                            // InvalidOperationException.
-                            var min = list.Take((int)indexOfMax).Min();
+                            // sample, the prefix holds that sample alone.
+                            var min = list.Take(Math.Max(1, (int)indexOfMax)).Min();
                             // LastIndexOf picks the latest of equal minima, the one nearest the
                             // peak.
-                            indexOfMin = list.Take((int)indexOfMax).ToList().LastIndexOf(min);
+                            indexOfMin = list.Take(Math.Max(1, (int)indexOfMax)).ToList().LastIndexOf(min);
 
                             // Only the two marked samples get a red fill and stroke. A null brush
                             // leaves the series default for every other point.
