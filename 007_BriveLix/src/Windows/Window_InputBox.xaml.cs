@@ -60,6 +60,7 @@ public partial class Window_InputBox : Window, INotifyPropertyChanged
         {
             // DynamicInvoke passes exactly one argument, so button1 must take a single parameter
             // that accepts a string, or the click throws.
+            OutputString = TextBox_Text;
             button1?.DynamicInvoke(OutputString);
             // Setting DialogResult works only for a window opened with ShowDialog; after Show it
             // throws InvalidOperationException.
