@@ -54,7 +54,7 @@ namespace DCComponents
         /// This flag drives the one-time skip in UIAutoUpdateOccurred. It is true only while the
         /// next auto update is to be ignored.
         /// </summary>
-        private bool UIAutoUpdateFirstLoad = false;
+        private bool UIAutoUpdateFirstLoad = true;
         [Parameter]
         public bool UIAutoUpdateCertificate
         {
