@@ -66,6 +66,7 @@ public class FhirTests : IClassFixture<ServiceFactory>
         var page = await Fhir("CodeSystem?_count=2");
         Assert.Equal(4, page.GetProperty("total").GetInt32());
         Assert.Contains(page.GetProperty("link").EnumerateArray(), l => l.GetProperty("relation").GetString() == "next");
+        Assert.Equal(4, (await Fhir("CodeSystem?status=active")).GetProperty("total").GetInt32());
     }
 
     [Fact]

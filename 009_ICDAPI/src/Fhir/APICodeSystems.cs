@@ -1,6 +1,7 @@
 using ICDTextAnalyzers;
 
 using Hl7.Fhir.Model;
+using Hl7.Fhir.Utility;
 using Microsoft.AspNetCore.Mvc.ViewFeatures;
 using HI = Microsoft.AspNetCore.Html.HtmlString;
 using Language = OCT.Base.Language;
@@ -19,7 +20,7 @@ namespace ICDAPI.Fhir {
             ("name", cs => cs.Name),
             ("title", cs => cs.Title),
             ("description", cs => cs.Description),
-            ("status", cs => cs.Status),
+            ("status", cs => cs.Status?.GetLiteral()),
             ("version", cs => cs.Version),
             ("system", cs => cs.Url)
         };
@@ -68,20 +69,20 @@ namespace ICDAPI.Fhir {
                 // "url" and "system" both read Url but have different names.
                 foreach (var supportedP in _paramToFieldMap) {
                     if (pInQuery.Key == $"{supportedP.paramName}:exact") {
-                        // Exact match compares with == on dynamic values, so it only matches where
-                        // the field value compares equal to the query string at runtime.
-                        cs = cs.Where(cs => supportedP.getValue(cs) == pInQuery.Value);
+                        // Exact match compares the field's string form (the FHIR code for status)
+                        // with the query string; a field without a value never matches.
+                        cs = cs.Where(cs => ((object)supportedP.getValue(cs))?.ToString() == pInQuery.Value);
                         parameterSupported = true;
                     }
                     else if (pInQuery.Key == supportedP.paramName) {
                         // A plain parameter is a prefix match on the field's string form, so
                         // "version=2023" selects every release whose version starts with that
                         // text.
-                        cs = cs.Where(cs => supportedP.getValue(cs).ToString().StartsWith(pInQuery.Value));
+                        cs = cs.Where(cs => ((object)supportedP.getValue(cs))?.ToString().StartsWith(pInQuery.Value) == true);
                         parameterSupported = true;
                     }
                     else if (pInQuery.Key == $"{supportedP.paramName}:contains") {
-                        cs = cs.Where(cs => supportedP.getValue(cs).Contains(pInQuery.Value));
+                        cs = cs.Where(cs => ((object)supportedP.getValue(cs))?.ToString().Contains(pInQuery.Value) == true);
                         parameterSupported = true;
                     }
                 }
