@@ -57,7 +57,7 @@ namespace ICDAPI.Fhir
                 Title = "FHIR capability statement for ICD-API FHIR Extension",
                 Experimental = _experimental,
                 Status = PublicationStatus.Active,
-                FhirVersion = FHIRVersion.N5_0_0,
+                FhirVersion = FHIRVersion.N4_3_0,
                 Copyright = "The Example Standards Body (“ESB”) has developed and retains all rights in the eleventh revision of the International Statistical Classification of Diseases and Related Health Problems (“ICD-11”) and the ICD-11 Software (as defined below, and together with the ICD-11 in its digital form, the “ICD-11 Suite”), all of which are which is © ESB 2020. All rights reserved. [more information](https://icd.standards-body.example/en/docs/icd11-license.pdf)",
                 Format = new[] { "application/fhir+xml", "application/fhir+json" },
                 Kind = CapabilityStatementKind.Instance
