@@ -92,12 +92,12 @@ namespace Hl7.Fhir.WebApi
             base.WriteResponseHeaders(context);
         }
 
-        public override System.Threading.Tasks.Task WriteResponseBodyAsync(OutputFormatterWriteContext context, Encoding selectedEncoding)
+        public override async System.Threading.Tasks.Task WriteResponseBodyAsync(OutputFormatterWriteContext context, Encoding selectedEncoding)
         {
             if (context == null) throw new ArgumentNullException(nameof(context));
             if (selectedEncoding == null) throw new ArgumentNullException(nameof(selectedEncoding));
 
-            if (context.ObjectType == null) return Task.CompletedTask;   //Seen a null ref when doing 415 and causing null content type
+            if (context.ObjectType == null) return;   //Seen a null ref when doing 415 and causing null content type
             XmlWriterSettings settings = null;
             // No BOM and no XML declaration. Entitize writes newlines inside text as character
             // entities, so the indentation cannot alter them. CloseOutput means disposing the
@@ -153,8 +153,8 @@ namespace Hl7.Fhir.WebApi
                     serializer.Serialize(resource, writer, summary);
                 }
 
-                //Immediately return, we're doing this asynchronously from the main thread.
-                return writer.FlushAsync();
+                // Wait for the flush to finish before the writer and response body are disposed.
+                await writer.FlushAsync();
             }
         }
     }
