@@ -317,7 +317,7 @@ namespace ICDAPI {
                     } else if (p.GetPropertTypeEnum() == PropertyTypeEnum.URI_CODE)
                     {
                         // Referenced concepts that cannot be found are left out without notice. A
-                        // null label is still emitted, tagged as English.
+                        // missing label falls back to the English term.
                         IConcept refDentity = c.TheOntology.GetConcept(pv.ConceptValueId);
                         if (refDentity != null) {
                             string lab = refDentity.GetPreferredTerm(lang);
@@ -327,7 +327,7 @@ namespace ICDAPI {
                                 yield return new SimplePropertyValue(pId, lab, p.PropertyCardinality, lang);
                             } else
                             {
-                                yield return new SimplePropertyValue(pId, lab, p.PropertyCardinality, Language.EN);
+                                yield return new SimplePropertyValue(pId, refDentity.GetPreferredTerm(Language.EN), p.PropertyCardinality, Language.EN);
                             }
                             
                         }
