@@ -127,11 +127,11 @@ namespace ZENRANIX.Class
         /// </summary>
         public int Mean_CBP_data
         {
-            // Condition 1 with both raw values 0xFFFF marks CBP data as absent, and all CBP
-            // getters then return 0.
+            // Condition 1 or a CBP-error condition with both raw values 0xFFFF marks CBP data as
+            // absent, and all CBP getters then return 0.
             get
             {
-                return (Condition == 1 && _mean_CBP_data == 0xFFFF && _PVR_length == 0xFFFF) ? 0 : _mean_CBP_data; 
+                return CBP_Error ? 0 : _mean_CBP_data; 
             }
             internal set => _mean_CBP_data = value; 
         }
@@ -144,7 +144,7 @@ namespace ZENRANIX.Class
         {
             get
             {
-                return (Condition == 1 && _mean_CBP_data == 0xFFFF && _PVR_length == 0xFFFF) ? 0 : _PVR_length;
+                return CBP_Error ? 0 : _PVR_length;
             }
             internal set => _PVR_length = value;
         }
@@ -157,7 +157,7 @@ namespace ZENRANIX.Class
         {
             get
             {
-                return Condition == 1 && _mean_CBP_data == 0xFFFF && _PVR_length == 0xFFFF;
+                return (Condition == 1 || Condition == (int)Connection.Class.Message.ReCodeCondition.mease_Error_CBP || Condition == (int)Connection.Class.Message.ReCodeCondition.wave_Error_CBP) && _mean_CBP_data == 0xFFFF && _PVR_length == 0xFFFF;
             }
         }
 
@@ -170,7 +170,7 @@ namespace ZENRANIX.Class
         { 
             get 
             {
-                return (Condition == 1 && _mean_CBP_data == 0xFFFF && _PVR_length == 0xFFFF) ? 0 : _CSBP;
+                return CBP_Error ? 0 : _CSBP;
             }
             internal set => _CSBP = value; 
         }
