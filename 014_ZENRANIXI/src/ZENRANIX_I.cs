@@ -941,7 +941,7 @@ ZENRANIX_I_Ver == Enum.ZENRANIX_I_Ver.WH03A ||
         /// <summary>
         /// 計時器
         /// </summary>
-        private static System.Timers.Timer timer;
+        private System.Timers.Timer timer;
 
         /// <summary>
         /// USBID的設置
@@ -1808,7 +1808,7 @@ ZENRANIX_I_Ver == Enum.ZENRANIX_I_Ver.WH03A ||
 
             SpinWait.SpinUntil(() => false, 200);
             SpinWait.SpinUntil(() => setDatetimeFinish || Flags.isTimeOut, 1000);
-            if (Flags.isTimeOut)
+            if (Flags.isTimeOut || !setDatetimeFinish)
             {
                 Flags.isTimeOut = false;
                 setDatetimeCount = 0;
@@ -1827,7 +1827,7 @@ ZENRANIX_I_Ver == Enum.ZENRANIX_I_Ver.WH03A ||
 
             SpinWait.SpinUntil(() => false, 200);
             SpinWait.SpinUntil(() => setABPDataFinish || Flags.isTimeOut, 1000);
-            if (Flags.isTimeOut)
+            if (Flags.isTimeOut || !setABPDataFinish)
             {
                 Flags.isTimeOut = false;
                 setABPDataCount = 0;
@@ -1859,7 +1859,7 @@ ZENRANIX_I_Ver == Enum.ZENRANIX_I_Ver.WH03A ||
             SpinWait.SpinUntil(() => false, 200);
 
             SpinWait.SpinUntil(() => setIDFinish || Flags.isTimeOut, 5000);
-            if (Flags.isTimeOut)
+            if (Flags.isTimeOut || !setIDFinish)
             {
                 Flags.isTimeOut = false;
                 setIDOrClearDataCount = 0;
@@ -1880,8 +1880,8 @@ ZENRANIX_I_Ver == Enum.ZENRANIX_I_Ver.WH03A ||
             SendMessage(Command.DoCommand(0xF5));
 
             SpinWait.SpinUntil(() => false, 200);
-            SpinWait.SpinUntil(() => this.set5ScheduleDataFinish || Flags.isTimeOut);
-            if (Flags.isTimeOut)
+            SpinWait.SpinUntil(() => this.set5ScheduleDataFinish || Flags.isTimeOut, 8000);
+            if (Flags.isTimeOut || !this.set5ScheduleDataFinish)
             {
                 Flags.isTimeOut = false;
                 set5ScheduleDataCount = 0;
