@@ -489,14 +489,13 @@ namespace DorisRuleEngine
                 // unchanged.
                 if (selected.Count >= 1)
                 {
-                    // Only the first condition of the first selected field keeps the label. For
-                    // example, with labels on a field's conditions 0 and 2 and on another field,
-                    // only condition 0 of the first field stays labelled.
+                    // Only the first labelled condition of the first selected field keeps the
+                    // label. For example, with labels on a field's conditions 1 and 2 and on
+                    // another field, only condition 1 of the first field stays labelled.
                     if (ruleCond.Select == SelectOrder.First)
                     {
-                        // The GetRange count of Count-1 from index 1 covers every condition after
-                        // position 0. Position 0 keeps the label even if it never had it.
-                        selected[0].Conditions.GetRange(1, selected[0].Conditions.Count - 1).ForEach(c => fieldsLabel[selected[0]][c].Remove(ruleCond.Label));
+                        Condition keep = selected[0].Conditions.First(c => fieldsLabel[selected[0]][c].Contains(ruleCond.Label));
+                        selected[0].Conditions.Where(c => c != keep).ToList().ForEach(c => fieldsLabel[selected[0]][c].Remove(ruleCond.Label));
                         for (int i = 1; i < selected.Count; i++)
                         {
                             selected[i].Conditions.ForEach(c => fieldsLabel[selected[i]][c].Remove(ruleCond.Label));
@@ -504,9 +503,10 @@ namespace DorisRuleEngine
                     }
                     else if (ruleCond.Select == SelectOrder.Last)
                     {
-                        // This mirrors First: only the final condition of the last selected field
-                        // keeps the label, and every earlier entry is cleared.
-                        selected[selected.Count - 1].Conditions.GetRange(0, selected[selected.Count - 1].Conditions.Count - 1).ForEach(c => fieldsLabel[selected[selected.Count - 1]][c].Remove(ruleCond.Label));
+                        // This mirrors First: only the last labelled condition of the last selected
+                        // field keeps the label, and every other entry is cleared.
+                        Condition keep = selected[selected.Count - 1].Conditions.Last(c => fieldsLabel[selected[selected.Count - 1]][c].Contains(ruleCond.Label));
+                        selected[selected.Count - 1].Conditions.Where(c => c != keep).ToList().ForEach(c => fieldsLabel[selected[selected.Count - 1]][c].Remove(ruleCond.Label));
                         for (int i = selected.Count - 2; i >= 0; i--)
                         {
                             selected[i].Conditions.ForEach(c => fieldsLabel[selected[i]][c].Remove(ruleCond.Label));

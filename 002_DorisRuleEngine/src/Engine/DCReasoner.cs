@@ -1495,8 +1495,9 @@ public class DCReasoner
             }
         }
 
-        // Select narrows the labelled conditions down to one. First keeps the first condition of
-        // the first labelled field. Last keeps the last condition of the last labelled field.
+        // Select narrows the labelled conditions down to one. First keeps the first labelled
+        // condition of the first labelled field. Last keeps the last labelled condition of the
+        // last labelled field.
         // Priority keeps the last labelled condition in the sequence, or the first labelled one in
         // Part 2 when the sequence has none. The field order is the order of fieldsLabel, which is
         // the sequence followed by Part 2.
@@ -1534,9 +1535,8 @@ public class DCReasoner
                 if (ruleCond.Select == SelectOrder.First)
                 {
                     var i = 0;
-                    // Every field in the selected list holds at least one condition, so
-                    // GetRange(1, Count - 1) cannot go out of range.
-                    selected.First().Conditions.GetRange(1, selected.First().Conditions.Count - 1).ForEach(c => fieldsLabel[selected.First()][c].Remove(ruleCond.Label));
+                    var keep = selected.First().Conditions.First(c => fieldsLabel[selected.First()][c].Contains(ruleCond.Label));
+                    selected.First().Conditions.Where(c => c != keep).ToList().ForEach(c => fieldsLabel[selected.First()][c].Remove(ruleCond.Label));
                     for (i = 1; i < selected.Count; i++)
                     {
                         selected[i].Conditions.ForEach(c => fieldsLabel[selected[i]][c].Remove(ruleCond.Label));
@@ -1545,7 +1545,8 @@ public class DCReasoner
                 else if (ruleCond.Select == SelectOrder.Last)
                 {
                     var i = 0;
-                    selected[^1].Conditions.GetRange(0, selected[^1].Conditions.Count - 1).ForEach(c => fieldsLabel[selected[^1]][c].Remove(ruleCond.Label));
+                    var keep = selected[^1].Conditions.Last(c => fieldsLabel[selected[^1]][c].Contains(ruleCond.Label));
+                    selected[^1].Conditions.Where(c => c != keep).ToList().ForEach(c => fieldsLabel[selected[^1]][c].Remove(ruleCond.Label));
                     for (i = selected.Count - 2; i >= 0; i--)
                     {
                         selected[i].Conditions.ForEach(c => fieldsLabel[selected[i]][c].Remove(ruleCond.Label));
@@ -2566,7 +2567,8 @@ public class DCReasoner
                 if (cond.Select == SelectOrder.First)
                 {
                     var i = 0;
-                    selected1.First().Conditions.GetRange(1, selected1.First().Conditions.Count - 1).ForEach(c => fieldsLabel[selected1.First()][c].Remove(cond.LabelOp1));
+                    var keep = selected1.First().Conditions.First(c => fieldsLabel[selected1.First()][c].Contains(cond.LabelOp1));
+                    selected1.First().Conditions.Where(c => c != keep).ToList().ForEach(c => fieldsLabel[selected1.First()][c].Remove(cond.LabelOp1));
                     for (i = 1; i < selected1.Count; i++)
                     {
                         selected1[i].Conditions.ForEach(c => fieldsLabel[selected1[i]][c].Remove(cond.LabelOp1));
@@ -2575,7 +2577,8 @@ public class DCReasoner
                 else if (cond.Select == SelectOrder.Last)
                 {
                     var i = 0;
-                    selected1[^1].Conditions.GetRange(0, selected1[^1].Conditions.Count - 1).ForEach(c => fieldsLabel[selected1[^1]][c].Remove(cond.LabelOp1));
+                    var keep = selected1[^1].Conditions.Last(c => fieldsLabel[selected1[^1]][c].Contains(cond.LabelOp1));
+                    selected1[^1].Conditions.Where(c => c != keep).ToList().ForEach(c => fieldsLabel[selected1[^1]][c].Remove(cond.LabelOp1));
                     for (i = selected1.Count - 2; i >= 0; i--)
                     {
                         selected1[i].Conditions.ForEach(c => fieldsLabel[selected1[i]][c].Remove(cond.LabelOp1));
@@ -2603,7 +2606,8 @@ public class DCReasoner
                 if (cond.Select == SelectOrder.First)
                 {
                     var i = 0;
-                    selected2.First().Conditions.GetRange(1, selected2.First().Conditions.Count - 1).ForEach(c => fieldsLabel[selected2.First()][c].Remove(cond.LabelOp2));
+                    var keep = selected2.First().Conditions.First(c => fieldsLabel[selected2.First()][c].Contains(cond.LabelOp2));
+                    selected2.First().Conditions.Where(c => c != keep).ToList().ForEach(c => fieldsLabel[selected2.First()][c].Remove(cond.LabelOp2));
                     for (i = 1; i < selected2.Count; i++)
                     {
                         selected2[i].Conditions.ForEach(c => fieldsLabel[selected2[i]][c].Remove(cond.LabelOp2));
@@ -2612,7 +2616,8 @@ public class DCReasoner
                 else if (cond.Select == SelectOrder.Last)
                 {
                     var i = 0;
-                    selected2[^1].Conditions.GetRange(0, selected2[^1].Conditions.Count - 1).ForEach(c => fieldsLabel[selected2[^1]][c].Remove(cond.LabelOp2));
+                    var keep = selected2[^1].Conditions.Last(c => fieldsLabel[selected2[^1]][c].Contains(cond.LabelOp2));
+                    selected2[^1].Conditions.Where(c => c != keep).ToList().ForEach(c => fieldsLabel[selected2[^1]][c].Remove(cond.LabelOp2));
                     for (i = selected2.Count - 2; i >= 0; i--)
                     {
                         selected2[i].Conditions.ForEach(c => fieldsLabel[selected2[i]][c].Remove(cond.LabelOp2));
