@@ -117,12 +117,20 @@ namespace DorisRuleEngine {
                     case SelectOrder.Priority:
 
                         f3 = sequence.FirstOrDefault(f => f.Conditions.Contains(selectedPriority));
+                        if (f3 == null)
+                        {
+                            return;
+                        }
                         index = f3.Conditions.IndexOf(selectedPriority);
 
                         break;
                     default:
 
                         f3 = sequence.FirstOrDefault(f => f.Conditions.Contains(selectedPriority));
+                        if (f3 == null)
+                        {
+                            return;
+                        }
                         index = f3.Conditions.IndexOf(selectedPriority);
 
                         break;
