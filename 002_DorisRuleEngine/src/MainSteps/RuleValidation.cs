@@ -50,7 +50,9 @@ namespace DorisRuleEngine.MainSteps
 
         public override bool Requirement { 
             get {
-                // An absent name counts as valid, but an empty name does not.
+                // An absent name counts as valid, but an empty name does not. The labels are
+                // recorded afresh on each read, so repeated reads agree.
+                this._environment.Clear();
                 return  (this.Context.Name == null || this.Context.Name.Length > 0) &&
                         (this.Context.RuleConditions == null || Array.TrueForAll(this.Context.RuleConditions, element => CheckCondition(element, this._environment))) &&
                         (this.Context.OtherCondition == null || Array.TrueForAll(this.Context.OtherCondition, element => CheckOtherCondition(element))) &&
@@ -64,6 +66,7 @@ namespace DorisRuleEngine.MainSteps
         /// </summary>
         public override void RequirementValidation()
         {
+            this._environment.Clear();
             foreach (var ruleCondition in this.Context.RuleConditions ?? Enumerable.Empty<StepRuleCondition>())
             {
                 if (ruleCondition is UnaryRuleCondition)
@@ -91,7 +94,7 @@ namespace DorisRuleEngine.MainSteps
                 }
             }
 
-            foreach (var otherCondition in this.Context.Actions!)
+            foreach (var otherCondition in this.Context.Actions ?? Enumerable.Empty<Action>())
             {
                 new ActionValidation(otherCondition, this._environment).Validate();
             }
