@@ -138,7 +138,11 @@ namespace DorisRuleEngine.Helper
 				NewRule.RuleType = rule.RuleType;
 				NewRule.Description = rule.Description;
 				NewRule.CodeTo = rule.CodeTo != null ? MapICD10RangeToICD10List(new List<string> { rule.CodeTo }).First().ConceptID : null;
+				NewRule.RefGuideReference = rule.RefGuideReference;
+				NewRule.Tags = rule.Tags;
 
+				if (rule.LeftSet != null)
+				{
 				NewRule.LeftSet = new Set();
 				NewRule.LeftSet.Name = rule.LeftSet.Name;
 				NewRule.LeftSet.Description = rule.LeftSet.Description;
@@ -153,7 +157,10 @@ namespace DorisRuleEngine.Helper
 				{
 					NewRule.LeftSet.Exclude = MapICD10RangeToICD10List(rule.LeftSet.Exclude.ToList()).Select(x => x.ConceptID).ToList();
 				}
+				}
 
+				if (rule.RightSet != null)
+				{
 				NewRule.RightSet = new Set();
 				NewRule.RightSet.Name = rule.RightSet.Name;
 				NewRule.RightSet.Description = rule.RightSet.Description;
@@ -167,6 +174,7 @@ namespace DorisRuleEngine.Helper
 				if (rule.RightSet.Exclude != null)
 				{
 					NewRule.RightSet.Exclude = MapICD10RangeToICD10List(rule.RightSet.Exclude.ToList()).Select(x => x.ConceptID).ToList();
+				}
 				}
 				RulesToAdd.Add(NewRule);
 			}
@@ -346,6 +354,7 @@ namespace DorisRuleEngine.Helper
 				newSet.Tags = set.Tags;
 				newSet.IncludeSets = set.IncludeSets;
 				newSet.ExcludeSets = set.ExcludeSets;
+				newSet.ValueSetId = set.ValueSetId;
 				if (set.Include != null)
 				{
 					newSet.Include = MapICD11URIToICD11Codes(set.Include.ToList()).ToList();
@@ -475,6 +484,7 @@ namespace DorisRuleEngine.Helper
 				newSet.Tags = set.Tags;
 				newSet.IncludeSets = set.IncludeSets;
 				newSet.ExcludeSets = set.ExcludeSets;
+				newSet.ValueSetId = set.ValueSetId;
 				if (set.Include != null)
 				{
 					newSet.Include = MapICD10ToSMoL(set.Include.ToList()).ToList();
