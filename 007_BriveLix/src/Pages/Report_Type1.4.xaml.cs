@@ -546,7 +546,7 @@ namespace BriveLix.Pages
                 return;
             }
             // The bundle writer of Report_Type4 saves to its one fixed path, which is opened here.
-            Report_Type4.WriteResourceBundleCollection(Datas, patient, Physician);
+            Report_Type4.WriteResourceBundleCollection(Datas, patient, Physician ?? new Physician());
             await Task.Delay(20);
 
             string filepath = "C:\\vallerix\\BundleResourceCollectionVascular.xml";

@@ -95,7 +95,7 @@ namespace BriveLix.Pages
             HideAFIB_IsChecked = HideAFIB_IsEnable ? (App.Settings.Report.HideAFIB ? true : false) : true;
             Physician = App.DataBase.CN.Table<Physician>().Where(x => x.ID == patient.Physician).FirstOrDefault();
             Customization.PatientID = patient.ID;
-            Customization.Physician = Physician.ID;
+            Customization.Physician = Physician?.ID;
             Customization.CentreHospital = App.Settings.Report.Hospital;
             Customization.CustomizedLogo = App.Settings.Report.LogoPath;
 
