@@ -150,12 +150,12 @@ namespace BriveLix.Windows
                             // IndexOf takes the first sample that equals the maximum.
                             indexOfMax = values.IndexOf(maxPressure);
                             // The DIA point is the lowest sample before the peak. If the peak is
-                            // the first sample, Take(0) is empty and Min throws
-                            // InvalidOperationException. An empty wave already throws at Max.
-                            var minPressure = values.Take((int)indexOfMax).Min();
+                            // the first sample, the prefix holds that sample alone. An empty wave
+                            // already throws at Max.
+                            var minPressure = values.Take(Math.Max(1, (int)indexOfMax)).Min();
                             // LastIndexOf picks the occurrence of the minimum closest to the peak
                             // when several samples tie.
-                            indexOfMin = values.Take((int)indexOfMax).ToList().LastIndexOf(minPressure);
+                            indexOfMin = values.Take(Math.Max(1, (int)indexOfMax)).ToList().LastIndexOf(minPressure);
 
 
                             // X is the sample index, so the markers below can use indexOfMax and
