@@ -786,7 +786,15 @@ namespace BriveLix.Pages
 					}
 				});
 			});
-			byte[] result = converter.Convert(document);
+			byte[] result;
+			try
+			{
+				result = converter.Convert(document);
+			}
+			finally
+			{
+				File.Delete(headerPath);
+			}
 			string folder = Path.Combine(Path.Combine(App.BasePath, "Report"), patient.ID);
 			Directory.CreateDirectory(folder);
 			string filepath = Tools.GenerateFileName((ConnectionHelper.DeviceEnum)Datas.First().Device, FileFormat.pdf, patient);
@@ -857,7 +865,15 @@ namespace BriveLix.Pages
 						}
 					});
 				});
-				byte[] resultAnonymous = converter2.Convert(documentAnonymous);
+				byte[] resultAnonymous;
+				try
+				{
+					resultAnonymous = converter2.Convert(documentAnonymous);
+				}
+				finally
+				{
+					File.Delete(headerPathAnonymous);
+				}
 				File.WriteAllBytes(filepathAnonymous, resultAnonymous);
 				Cursor = null;
 				PrivateFunction.Report.AskOpenfolder(filepath);

@@ -556,7 +556,15 @@ namespace BriveLix.Pages
                  }
             };
 
-            byte[] result = converter.Convert(document);
+            byte[] result;
+            try
+            {
+                result = converter.Convert(document);
+            }
+            finally
+            {
+                File.Delete(headerPath);
+            }
 
             string filepath = Services.Report.Tools.GenerateFileName((ConnectionHelper.DeviceEnum)Datas.First().Device, FileFormat.pdf, patient);
             File.WriteAllBytes(filepath, result);
@@ -623,7 +631,15 @@ namespace BriveLix.Pages
                  }
             };
 
-            byte[] result01 = converter01.Convert(documentAnonymous);
+            byte[] result01;
+            try
+            {
+                result01 = converter01.Convert(documentAnonymous);
+            }
+            finally
+            {
+                File.Delete(headerPathAnonymous);
+            }
             File.WriteAllBytes(filepathAnonymous, result01);
 
             this.Cursor = null;

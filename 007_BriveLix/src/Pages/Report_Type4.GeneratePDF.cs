@@ -157,7 +157,14 @@ namespace BriveLix.Pages
                 FooterSettings = new FooterSettings { CenterText = LocalizeHelper.GetLocalizedValue<string>("PDF_footer") }
             });
             IConverter converter = new StandardConverter(new PdfToolset(new WinAnyCPUEmbeddedDeployment(new TempFolderDeployment())));
-            return converter.Convert(document);
+            try
+            {
+                return converter.Convert(document);
+            }
+            finally
+            {
+                File.Delete(headerPath);
+            }
         }
     }
 }

@@ -535,7 +535,15 @@ namespace BriveLix.Pages
               })
             );
 
-            byte[] result = converter.Convert(document);
+            byte[] result;
+            try
+            {
+                result = converter.Convert(document);
+            }
+            finally
+            {
+                File.Delete(headerPath);
+            }
 
             var folder = Path.Combine(Path.Combine(App.BasePath, "Report"), patient.ID);
             Directory.CreateDirectory(folder);
@@ -617,7 +625,15 @@ namespace BriveLix.Pages
               })
             );
 
-            byte[] resultAnonymous = converterAnonymous.Convert(documentAnonymous);
+            byte[] resultAnonymous;
+            try
+            {
+                resultAnonymous = converterAnonymous.Convert(documentAnonymous);
+            }
+            finally
+            {
+                File.Delete(headerPathAnonymous);
+            }
 
             File.WriteAllBytes(filepathAnonymous, resultAnonymous);
 

@@ -452,7 +452,15 @@ namespace BriveLix.Pages
 					}
 				});
 			});
-			byte[] bytes = converter.Convert(htmlToPdfDocument);
+			byte[] bytes;
+			try
+			{
+				bytes = converter.Convert(htmlToPdfDocument);
+			}
+			finally
+			{
+				File.Delete(headerPath);
+			}
 			string folder = Path.Combine(Path.Combine(App.BasePath, "Report"), patient.ID);
 			Directory.CreateDirectory(folder);
 			string filepath = Tools.GenerateFileName((ConnectionHelper.DeviceEnum)Datas.First().Device, FileFormat.pdf, patient);
@@ -526,7 +534,15 @@ namespace BriveLix.Pages
 						}
 					});
 				});
-				byte[] bytes01 = converter01.Convert(htmlToPdfDocumentAnonymous);
+				byte[] bytes01;
+				try
+				{
+					bytes01 = converter01.Convert(htmlToPdfDocumentAnonymous);
+				}
+				finally
+				{
+					File.Delete(headerPathAnonymous);
+				}
 				File.WriteAllBytes(filepathAnonymous, bytes01);
 				Cursor = null;
 				PrivateFunction.Report.AskOpenfolder(filepath);

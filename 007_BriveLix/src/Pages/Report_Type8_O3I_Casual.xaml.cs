@@ -578,7 +578,15 @@ namespace BriveLix.Pages
                 });
             });
 
-            byte[] result = converter.Convert(document);
+            byte[] result;
+            try
+            {
+                result = converter.Convert(document);
+            }
+            finally
+            {
+                File.Delete(headerPath);
+            }
             // PDF process 
 
             var folder = Path.Combine(Path.Combine(App.BasePath, "Report"), patient.ID);
@@ -672,7 +680,15 @@ namespace BriveLix.Pages
 
 
 
-                    byte[] result01 = converter01.Convert(documentAnonymous);
+                    byte[] result01;
+                    try
+                    {
+                        result01 = converter01.Convert(documentAnonymous);
+                    }
+                    finally
+                    {
+                        File.Delete(headerPathAnonymous);
+                    }
                     Cursor = Cursors.Wait;
 
                     //Write the header and result.

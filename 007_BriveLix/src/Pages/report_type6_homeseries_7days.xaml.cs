@@ -790,7 +790,15 @@ namespace BriveLix.Pages
                     }
                 };
 
-            byte[] result = resultPdf.Convert(document);
+            byte[] result;
+            try
+            {
+                result = resultPdf.Convert(document);
+            }
+            finally
+            {
+                File.Delete(headerPath);
+            }
             string filepath = Tools.GenerateFileName((DeviceEnum)Datas.First().Device, FileFormat.pdf, patient);
             File.WriteAllBytes(filepath, result);
 
@@ -849,7 +857,15 @@ namespace BriveLix.Pages
                     }
             };
 
-            byte[] resultAnonymous = resultPdfAnonymous.Convert(documentAnonymous);
+            byte[] resultAnonymous;
+            try
+            {
+                resultAnonymous = resultPdfAnonymous.Convert(documentAnonymous);
+            }
+            finally
+            {
+                File.Delete(headerPathAnonymous);
+            }
             File.WriteAllBytes(filepathAnonymous, resultAnonymous);
 
             Cursor = null;
