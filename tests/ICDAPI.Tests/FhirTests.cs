@@ -26,7 +26,9 @@ public class FhirTests : IClassFixture<ServiceFactory>
     [Fact]
     public async Task Metadata_gives_the_capability_statement_and_in_terminology_mode_the_terminology_capabilities()
     {
-        Assert.Equal("CapabilityStatement", (await Fhir("metadata")).GetProperty("resourceType").GetString());
+        var capabilities = await Fhir("metadata");
+        Assert.Equal("CapabilityStatement", capabilities.GetProperty("resourceType").GetString());
+        Assert.Equal("4.3.0", capabilities.GetProperty("fhirVersion").GetString());
         var terminology = await Fhir("metadata?mode=terminology");
         Assert.Equal("TerminologyCapabilities", terminology.GetProperty("resourceType").GetString());
         Assert.Contains(terminology.GetProperty("codeSystem").EnumerateArray(), c => c.GetProperty("uri").GetString() == Mms);
