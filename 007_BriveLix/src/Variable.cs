@@ -51,32 +51,32 @@ namespace BriveLix
 
         #region Window Size
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private double ma;
+        private double _Window_Width;
 
         public double Window_Width
         {
-            get => ma;
+            get => _Window_Width;
             set
             {
                 // Skipping equal values avoids redundant PropertyChanged events. The setters below
                 // follow the same rule.
-                if (ma == value)
+                if (_Window_Width == value)
                     return;
-                ma = value;
+                _Window_Width = value;
                 OnPropertyChanged();
             }
         }
 
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private double mb;
+        private double _Window_Height;
         public double Window_Height
         {
-            get => mb;
+            get => _Window_Height;
             set
             {
-                if (mb == value) return;
-                mb = value;
+                if (_Window_Height == value) return;
+                _Window_Height = value;
                 OnPropertyChanged();
             }
         }
@@ -84,14 +84,14 @@ namespace BriveLix
 
         #region Page
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private Page mc = new BriveLix.DataViewAndReport.Page_DataViewAndReport();
+        private Page _DataViewAndReport = new BriveLix.DataViewAndReport.Page_DataViewAndReport();
         public Page DataViewAndReport
         {
-            get => mc;
+            get => _DataViewAndReport;
             set
             {
-                if (Equals(mc, value)) return;
-                mc = value;
+                if (Equals(_DataViewAndReport, value)) return;
+                _DataViewAndReport = value;
                 OnPropertyChanged();
             }
         }
@@ -110,71 +110,71 @@ namespace BriveLix
 
 
         #region Device Info
-        public string DeviceName { get => md; set { if (string.Equals(md, value, StringComparison.Ordinal)) return; md = value; OnPropertyChanged(); } }
+        public string DeviceName { get => _DeviceName; set { if (string.Equals(_DeviceName, value, StringComparison.Ordinal)) return; _DeviceName = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string md;
+        private string _DeviceName;
 
-        public string DeviceID { get => me; set { if (string.Equals(me, value, StringComparison.Ordinal)) return; me = value; OnPropertyChanged(); } }
+        public string DeviceID { get => _DeviceID; set { if (string.Equals(_DeviceID, value, StringComparison.Ordinal)) return; _DeviceID = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string me;
+        private string _DeviceID;
 
-        public string FWVersion { get => mf; set { if (string.Equals(mf, value, StringComparison.Ordinal)) return; mf = value; OnPropertyChanged(); } }
+        public string FWVersion { get => _FWVersion; set { if (string.Equals(_FWVersion, value, StringComparison.Ordinal)) return; _FWVersion = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string mf;
+        private string _FWVersion;
 
-        public string SerialNumber { get => mg; set { if (string.Equals(mg, value, StringComparison.Ordinal)) return; mg = value; OnPropertyChanged(); } }
+        public string SerialNumber { get => _SerialNumber; set { if (string.Equals(_SerialNumber, value, StringComparison.Ordinal)) return; _SerialNumber = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string mg;
+        private string _SerialNumber;
 
-        public int SaveProtocolID { get => mh; set { if (mh == value) return; mh = value; OnPropertyChanged(); } }
+        public int SaveProtocolID { get => _SaveProtocolID; set { if (_SaveProtocolID == value) return; _SaveProtocolID = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private int mh;
+        private int _SaveProtocolID;
 
-        public int HaveBTFunction { get => mi; set { if (mi == value) return; mi = value; OnPropertyChanged(); } }
+        public int HaveBTFunction { get => _HaveBTFunction; set { if (_HaveBTFunction == value) return; _HaveBTFunction = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private int mi;
+        private int _HaveBTFunction;
 
-        public string TalleTixO3_I_Version { get => mj; set { if (string.Equals(mj, value, StringComparison.Ordinal)) return; mj = value; OnPropertyChanged(); } }
+        public string TalleTixO3_I_Version { get => _TalleTixO3_I_Version; set { if (string.Equals(_TalleTixO3_I_Version, value, StringComparison.Ordinal)) return; _TalleTixO3_I_Version = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string mj;
+        private string _TalleTixO3_I_Version;
 
-        public ZENRANIX.ABPM_5ScheduleObj O3_2G_ABPM_Obj { get => mk; set { if (mk == value) return; mk = value; OnPropertyChanged(); } }
+        public ZENRANIX.ABPM_5ScheduleObj O3_2G_ABPM_Obj { get => _O3_2G_ABPM_Obj; set { if (_O3_2G_ABPM_Obj == value) return; _O3_2G_ABPM_Obj = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private ZENRANIX.ABPM_5ScheduleObj mk;
+        private ZENRANIX.ABPM_5ScheduleObj _O3_2G_ABPM_Obj;
 
-        public ZENRANIX_I.ABPM_5ScheduleObj O3_1G_ABPM_Obj { get => ml; set { if (Equals(ml, value)) return; ml = value; OnPropertyChanged(); } }
+        public ZENRANIX_I.ABPM_5ScheduleObj O3_1G_ABPM_Obj { get => _O3_1G_ABPM_Obj; set { if (Equals(_O3_1G_ABPM_Obj, value)) return; _O3_1G_ABPM_Obj = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private ZENRANIX_I.ABPM_5ScheduleObj ml;
+        private ZENRANIX_I.ABPM_5ScheduleObj _O3_1G_ABPM_Obj;
 
-        public string PatientSpare2PatientUUID { get => mm; set { if (string.Equals(mm, value, StringComparison.Ordinal)) return; mm = value; OnPropertyChanged(); } }
+        public string PatientSpare2PatientUUID { get => _PatientSpare2PatientUUID; set { if (string.Equals(_PatientSpare2PatientUUID, value, StringComparison.Ordinal)) return; _PatientSpare2PatientUUID = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string mm;
-        public bool IsDeviceMouseUserIDEqualToDbSpare2 { get => mn; set { if (mn == value) return; mn = value; OnPropertyChanged(); } }
+        private string _PatientSpare2PatientUUID;
+        public bool IsDeviceMouseUserIDEqualToDbSpare2 { get => _IsDeviceMouseUserIDEqualToDbSpare2; set { if (_IsDeviceMouseUserIDEqualToDbSpare2 == value) return; _IsDeviceMouseUserIDEqualToDbSpare2 = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private bool mn;
+        private bool _IsDeviceMouseUserIDEqualToDbSpare2;
 
-        public bool AMouseInDeviceUserID { get => mo; set { if (mo == value) return; mo = value; OnPropertyChanged(); } }
+        public bool AMouseInDeviceUserID { get => _AMouseInDeviceUserID; set { if (_AMouseInDeviceUserID == value) return; _AMouseInDeviceUserID = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private bool mo;
+        private bool _AMouseInDeviceUserID;
 
-        public bool DeviceMouseEqulasDbMouse { get => mp; set { if (mp == value) return; mp = value; OnPropertyChanged(); } }
+        public bool DeviceMouseEqulasDbMouse { get => _DeviceMouseEqulasDbMouse; set { if (_DeviceMouseEqulasDbMouse == value) return; _DeviceMouseEqulasDbMouse = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private bool mp;
+        private bool _DeviceMouseEqulasDbMouse;
 
         /// <summary>
         /// Also notifies UserID_Visibility, which is derived from UserID.
         /// </summary>
-        public string UserID { get => mq; set { if (string.Equals(mq, value, StringComparison.Ordinal)) return; mq = value; OnPropertyChanged(nameof(UserID_Visibility)); OnPropertyChanged(); } }
+        public string UserID { get => _UserID; set { if (string.Equals(_UserID, value, StringComparison.Ordinal)) return; _UserID = value; OnPropertyChanged(nameof(UserID_Visibility)); OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string mq;
+        private string _UserID;
         /// <summary>
         /// A null or empty UserID hides the field.
         /// </summary>
         public Visibility UserID_Visibility => string.IsNullOrEmpty(UserID) ? Visibility.Collapsed : Visibility.Visible;
 
-        public string Voltage { get => mr; set { if (string.Equals(mr, value, StringComparison.Ordinal)) return; mr = value; OnPropertyChanged(nameof(Voltage_Visibility)); OnPropertyChanged(); } }
+        public string Voltage { get => _Voltage; set { if (string.Equals(_Voltage, value, StringComparison.Ordinal)) return; _Voltage = value; OnPropertyChanged(nameof(Voltage_Visibility)); OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string mr;
+        private string _Voltage;
         public Visibility Voltage_Visibility => string.IsNullOrEmpty(Voltage) ? Visibility.Collapsed : Visibility.Visible;
 
         /// <summary>
@@ -214,24 +214,24 @@ namespace BriveLix
 
         public bool Button_ProgramdeviceEnable { get => DeviceSwitch.IsCurrentDeviceEnable && button_ProgramdeviceEnable; set { if (button_ProgramdeviceEnable == value) return; button_ProgramdeviceEnable = value; OnPropertyChanged(); } }
         private bool button_ProgramdeviceEnable;
-        public bool Button_Language_Enable { get => ms; set { if (ms == value) return; ms = value; OnPropertyChanged(); } }
+        public bool Button_Language_Enable { get => _Button_Language_Enable; set { if (_Button_Language_Enable == value) return; _Button_Language_Enable = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private bool ms = true;
-        public bool Button_About_Enable { get => mt; set { if (mt == value) return; mt = value; OnPropertyChanged(); } }
+        private bool _Button_Language_Enable = true;
+        public bool Button_About_Enable { get => _Button_About_Enable; set { if (_Button_About_Enable == value) return; _Button_About_Enable = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private bool mt = true;
-        public Brush VoltageColor { get => mu; set { if (Equals(mu, value)) return; mu = value; OnPropertyChanged(); } }
+        private bool _Button_About_Enable = true;
+        public Brush VoltageColor { get => _VoltageColor; set { if (Equals(_VoltageColor, value)) return; _VoltageColor = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private Brush mu = Brushes.Black;
-        public string Button_MeasureText { get => mv; set { if (string.Equals(mv, value, StringComparison.Ordinal)) return; mv = value; OnPropertyChanged(); } }
+        private Brush _VoltageColor = Brushes.Black;
+        public string Button_MeasureText { get => _Button_MeasureText; set { if (string.Equals(_Button_MeasureText, value, StringComparison.Ordinal)) return; _Button_MeasureText = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string mv = "Measure";
-        public Visibility MeasureAsync_Visable { get => mw; set { if (mw == value) return; mw = value; OnPropertyChanged(); } }
+        private string _Button_MeasureText = "Measure";
+        public Visibility MeasureAsync_Visable { get => _MeasureAsync_Visable; set { if (_MeasureAsync_Visable == value) return; _MeasureAsync_Visable = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private Visibility mw = Visibility.Collapsed;
-        public bool MeasureAsync_Running { get => mx; set { if (mx == value) return; mx = value; OnPropertyChanged(); } }
+        private Visibility _MeasureAsync_Visable = Visibility.Collapsed;
+        public bool MeasureAsync_Running { get => _MeasureAsync_Running; set { if (_MeasureAsync_Running == value) return; _MeasureAsync_Running = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private bool mx = false;
+        private bool _MeasureAsync_Running = false;
         public Task measureNumberBreathingTask = null;
         bool measureNumberBreathing = false;
         /// <summary>
@@ -295,27 +295,27 @@ namespace BriveLix
             }
 
         }
-        public double MeasureAsync_Opacity { get => my; set { if (my == value) return; my = value; OnPropertyChanged(); } }
+        public double MeasureAsync_Opacity { get => _MeasureAsync_Opacity; set { if (_MeasureAsync_Opacity == value) return; _MeasureAsync_Opacity = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private double my = 1;
-        public string MeasureAsync_State1 { get => mz; set { if (string.Equals(mz, value, StringComparison.Ordinal)) return; mz = value; OnPropertyChanged(); } }
+        private double _MeasureAsync_Opacity = 1;
+        public string MeasureAsync_State1 { get => _MeasureAsync_State1; set { if (string.Equals(_MeasureAsync_State1, value, StringComparison.Ordinal)) return; _MeasureAsync_State1 = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string mz = "";
-        public string MeasureAsync_State2 { get => na; set { if (string.Equals(na, value, StringComparison.Ordinal)) return; na = value; OnPropertyChanged(); } }
+        private string _MeasureAsync_State1 = "";
+        public string MeasureAsync_State2 { get => _MeasureAsync_State2; set { if (string.Equals(_MeasureAsync_State2, value, StringComparison.Ordinal)) return; _MeasureAsync_State2 = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string na = "";
-        public string MeasureAsync_CountDown { get => nb; set { if (string.Equals(nb, value, StringComparison.Ordinal)) return; nb = value; OnPropertyChanged(); } }
+        private string _MeasureAsync_State2 = "";
+        public string MeasureAsync_CountDown { get => _MeasureAsync_CountDown; set { if (string.Equals(_MeasureAsync_CountDown, value, StringComparison.Ordinal)) return; _MeasureAsync_CountDown = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string nb = "";
-        public Brush MeasureAsync_CountDown_Color { get => nc; set { if (Equals(nc, value)) return; nc = value; OnPropertyChanged(); } }
+        private string _MeasureAsync_CountDown = "";
+        public Brush MeasureAsync_CountDown_Color { get => _MeasureAsync_CountDown_Color; set { if (Equals(_MeasureAsync_CountDown_Color, value)) return; _MeasureAsync_CountDown_Color = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private Brush nc = Brushes.Black;
+        private Brush _MeasureAsync_CountDown_Color = Brushes.Black;
         /// <summary>
         /// -1 means no patient is selected, matching the WPF selector convention.
         /// </summary>
-        public int Patient_SelectIndex { get => nd; set { if (nd == value) return; nd = value; OnPropertyChanged(); } }
+        public int Patient_SelectIndex { get => _Patient_SelectIndex; set { if (_Patient_SelectIndex == value) return; _Patient_SelectIndex = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private int nd = -1;
+        private int _Patient_SelectIndex = -1;
 
         public static byte[] BaudRate_V2 { get => Connection.USB.BaudRate.BaudRate115200; }
         public static byte[] BaudRate_V1 { get => Connection.USB.BaudRate.BaudRate9600; }
@@ -341,10 +341,10 @@ namespace BriveLix
             => Visibility.Collapsed,
             _ => Visibility.Visible,
         };
-        public string Type1_Label { get => ne; set { if (string.Equals(ne, value, StringComparison.Ordinal)) return; ne = value; OnPropertyChanged(); } }
-        public string Type2_Label { get => nf; set { if (string.Equals(nf, value, StringComparison.Ordinal)) return; nf = value; OnPropertyChanged(); } }
-        public string Type3_Label { get => ng; set { if (string.Equals(ng, value, StringComparison.Ordinal)) return; ng = value; OnPropertyChanged(); } }
-        public Visibility Type3_Visibility { get => nh; set { if (nh == value) return; nh = value; OnPropertyChanged(); } }
+        public string Type1_Label { get => _Type1_Label; set { if (string.Equals(_Type1_Label, value, StringComparison.Ordinal)) return; _Type1_Label = value; OnPropertyChanged(); } }
+        public string Type2_Label { get => _Type2_Label; set { if (string.Equals(_Type2_Label, value, StringComparison.Ordinal)) return; _Type2_Label = value; OnPropertyChanged(); } }
+        public string Type3_Label { get => _Type3_Label; set { if (string.Equals(_Type3_Label, value, StringComparison.Ordinal)) return; _Type3_Label = value; OnPropertyChanged(); } }
+        public Visibility Type3_Visibility { get => _Type3_Visibility; set { if (_Type3_Visibility == value) return; _Type3_Visibility = value; OnPropertyChanged(); } }
 
         /// <summary>
         /// Label set for the Type buttons. TalleTixOffice_Vasculr devices get ABI and PWV &amp;
@@ -362,16 +362,16 @@ namespace BriveLix
         /// time until UpdateActivePart is called.
         /// </summary>
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string ne = GetDefaultButton().Item1;
+        private string _Type1_Label = GetDefaultButton().Item1;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string nf = GetDefaultButton().Item2;
+        private string _Type2_Label = GetDefaultButton().Item2;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string ng = GetDefaultButton().Item3;
+        private string _Type3_Label = GetDefaultButton().Item3;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private Visibility nh = GetDefaultButton().Item4;
+        private Visibility _Type3_Visibility = GetDefaultButton().Item4;
 
 
         /// <summary>
@@ -382,45 +382,45 @@ namespace BriveLix
         {
             (Type1_Label, Type2_Label, Type3_Label, Type3_Visibility) = GetDefaultButton();
         }
-        public string Type1_Button_Content { get => ni; set { if (string.Equals(ni, value, StringComparison.Ordinal)) return; ni = value; OnPropertyChanged(); } }
+        public string Type1_Button_Content { get => _Type1_Button_Content; set { if (string.Equals(_Type1_Button_Content, value, StringComparison.Ordinal)) return; _Type1_Button_Content = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string ni = GetLocalizedValue<string>("Activate");
+        private string _Type1_Button_Content = GetLocalizedValue<string>("Activate");
 
-        public string Type2_Button_Content { get => nj; set { if (string.Equals(nj, value, StringComparison.Ordinal)) return; nj = value; OnPropertyChanged(); } }
+        public string Type2_Button_Content { get => _Type2_Button_Content; set { if (string.Equals(_Type2_Button_Content, value, StringComparison.Ordinal)) return; _Type2_Button_Content = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string nj = GetLocalizedValue<string>("Activate");
+        private string _Type2_Button_Content = GetLocalizedValue<string>("Activate");
 
-        public string Type3_Button_Content { get => nk; set { if (string.Equals(nk, value, StringComparison.Ordinal)) return; nk = value; OnPropertyChanged(); } }
+        public string Type3_Button_Content { get => _Type3_Button_Content; set { if (string.Equals(_Type3_Button_Content, value, StringComparison.Ordinal)) return; _Type3_Button_Content = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string nk = GetLocalizedValue<string>("Activate");
+        private string _Type3_Button_Content = GetLocalizedValue<string>("Activate");
 
-        public bool Type1_Button_IsEnable { get => nm; set { if (nm == value) return; nm = value; OnPropertyChanged(); } }
+        public bool Type1_Button_IsEnable { get => _Type1_Button_IsEnable; set { if (_Type1_Button_IsEnable == value) return; _Type1_Button_IsEnable = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private bool nm;
-        public bool Type2_Button_IsEnable { get => nn; set { if (nn == value) return; nn = value; OnPropertyChanged(); } }
+        private bool _Type1_Button_IsEnable;
+        public bool Type2_Button_IsEnable { get => _Type2_Button_IsEnable; set { if (_Type2_Button_IsEnable == value) return; _Type2_Button_IsEnable = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private bool nn;
-        public bool Type3_Button_IsEnable { get => no; set { if (no == value) return; no = value; OnPropertyChanged(); } }
+        private bool _Type2_Button_IsEnable;
+        public bool Type3_Button_IsEnable { get => _Type3_Button_IsEnable; set { if (_Type3_Button_IsEnable == value) return; _Type3_Button_IsEnable = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private bool no;
+        private bool _Type3_Button_IsEnable;
         #endregion
         #region Data Selection
-        public OfficeConfigs OfficeConfigs { get => np; set { if (Equals(np, value)) return; np = value; OnPropertyChanged(); } }
+        public OfficeConfigs OfficeConfigs { get => _OfficeConfigs; set { if (Equals(_OfficeConfigs, value)) return; _OfficeConfigs = value; OnPropertyChanged(); } }
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private OfficeConfigs np = new OfficeConfigs();
-        public Models.DataBase.Patient PatientSelected { get => nq; set { if (Equals(nq, value)) return; nq = value; OnPropertyChanged(); } }
+        private OfficeConfigs _OfficeConfigs = new OfficeConfigs();
+        public Models.DataBase.Patient PatientSelected { get => _PatientSelected; set { if (Equals(_PatientSelected, value)) return; _PatientSelected = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private Models.DataBase.Patient nq;
-        public ObservableCollection<Models.DataBase.Patient> Patients { get => nr; set { if (Equals(Patients, value)) return; nr = value; OnPropertyChanged(); } }
+        private Models.DataBase.Patient _PatientSelected;
+        public ObservableCollection<Models.DataBase.Patient> Patients { get => _Patients; set { if (Equals(Patients, value)) return; _Patients = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private ObservableCollection<Models.DataBase.Patient> nr;
-        public Folder FolderSelectedItem { get => ns; set { if (Equals(ns, value)) return; ns = value; OnPropertyChanged(); } }
+        private ObservableCollection<Models.DataBase.Patient> _Patients;
+        public Folder FolderSelectedItem { get => _FolderSelectedItem; set { if (Equals(_FolderSelectedItem, value)) return; _FolderSelectedItem = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private Folder ns;
-        public ObservableCollection<Folder> FolderItemSource { get => nt; set { if (Equals(FolderItemSource, value)) return; nt = value; OnPropertyChanged(); } }
+        private Folder _FolderSelectedItem;
+        public ObservableCollection<Folder> FolderItemSource { get => _FolderItemSource; set { if (Equals(FolderItemSource, value)) return; _FolderItemSource = value; OnPropertyChanged(); } }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private ObservableCollection<Folder> nt;
+        private ObservableCollection<Folder> _FolderItemSource;
         #endregion
         #endregion
 
