@@ -523,9 +523,9 @@ namespace ICDAPI.Fhir
 
             if (cs == null)
             {
-                string vvv = versionStr != null ? "version:" + versionStr : "";
+                string versionText = versionStr != null ? "version:" + versionStr : "";
 
-                return Task.FromResult((Resource)OperationOutcome.ForMessage($"CodeSystem {url} ({vvv}) could not be found ",
+                return Task.FromResult((Resource)OperationOutcome.ForMessage($"CodeSystem {url} ({versionText}) could not be found ",
                                 OperationOutcome.IssueType.NotFound, OperationOutcome.IssueSeverity.Error));
             }
 
@@ -566,9 +566,9 @@ namespace ICDAPI.Fhir
                     {
                         result.Add("result", new FhirBoolean(true));
                         result.Add("display", new FhirString(pcs_result.PCCS.GetLabel(octLang, true, false)));
-                        string rrr = $"The CodeSystem {url} contains {codeStr} as postcoordination combination";
+                        string message = $"The CodeSystem {url} contains {codeStr} as postcoordination combination";
 
-                        result.Add("message", new FhirString(rrr));
+                        result.Add("message", new FhirString(message));
                         result.Add("version", new FhirString(ll.MinorVersion));
                     }
 
@@ -606,16 +606,16 @@ namespace ICDAPI.Fhir
 
                     if (foundConcept is ILinearizationConcept)
                     {
-                        string rrr = "The CodeSystem " + url + " contains " + ((ILinearizationConcept)foundConcept).UriWithoutMinorVersion;
+                        string message = "The CodeSystem " + url + " contains " + ((ILinearizationConcept)foundConcept).UriWithoutMinorVersion;
 
                         // An entity without a code, with TheCode empty, gets no "(code:...)"
                         // suffix.
                         if (((ILinearizationConcept)foundConcept).TheCode != "")
                         {
-                            rrr = rrr + " (code:" + ((ILinearizationConcept)foundConcept).TheCode + ")";
+                            message = message + " (code:" + ((ILinearizationConcept)foundConcept).TheCode + ")";
                         }
 
-                        result.Add("message", new FhirString(rrr));
+                        result.Add("message", new FhirString(message));
                         result.Add("version", new FhirString(((ILinearizationConcept)foundConcept).TheLinearization.MinorVersion));
 
                     }
@@ -743,9 +743,9 @@ namespace ICDAPI.Fhir
 
             if (ont == null)
             {
-                string vvv = version != null ? "version:" + version : "";
+                string versionText = version != null ? "version:" + version : "";
 
-                return Task.FromResult((Resource)OperationOutcome.ForMessage($"CodeSystem {url} {vvv} could not be found",
+                return Task.FromResult((Resource)OperationOutcome.ForMessage($"CodeSystem {url} {versionText} could not be found",
                     OperationOutcome.IssueType.NotFound, OperationOutcome.IssueSeverity.Error));
             }
 
