@@ -26,14 +26,14 @@ namespace WBP_Office
             };
             // Command 0x0F carries two replies told apart by the byte at [5]: 0x00 stays 0x0F and
             // 0x01 is recoded as 0x1F.
-            if ((message[4] == 0x0F) && (message[5] == 0x01))
+            if ((message[4] == (byte)Command.deviceSNRead) && (message[5] == 0x01))
             {
                 return_Command.CMD = 0x1F;
             }
             // Any 8-byte frame with 0x91 at [5] is a NACK whatever [4] held.
-            if ((message[5] == 0x91) && (message.Length == 8))
+            if ((message[5] == (byte)Command.NACK) && (message.Length == 8))
             {
-                return_Command.CMD = 0x91;
+                return_Command.CMD = (byte)Command.NACK;
             }
 
             switch ((Command)return_Command.CMD)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using WBP_Home.Class;
+using Command = WBP_Home.Enum.Command;
 
 namespace WBP_Home.Decode
 {
@@ -24,7 +25,7 @@ namespace WBP_Home.Decode
         public static bool ParseUsuData(List<byte> data, out List<Class.Data> datas, int offsetYear)
         {
             datas = null;
-            if (data.Count < 9 || data[0] != 0x06)
+            if (data.Count < 9 || data[0] != (byte)Command.ACK)
                 return false;
             int dataNum = data[7] == 1 ? 250 : data[1] - 1;
             if (dataNum < 0 || data.Count != 8 + 7 * dataNum + 7 + 1 || !DeviceInfoParser.BlockChecksumOK(data))
@@ -45,7 +46,7 @@ namespace WBP_Home.Decode
         public static bool ParseDiagData(List<byte> data, out List<Class.Data> datas, int offsetYear)
         {
             datas = null;
-            if (data.Count != 422 || data[0] != 0x06 || !DeviceInfoParser.BlockChecksumOK(data))
+            if (data.Count != 422 || data[0] != (byte)Command.ACK || !DeviceInfoParser.BlockChecksumOK(data))
                 return false;
             datas = Enumerable.Range(0, 56).Where(i => data[1 + 7 * i] != 0)
                 .Select(i => Record(data, 1 + 7 * i, offsetYear, false)).ToList();
@@ -61,7 +62,7 @@ namespace WBP_Home.Decode
         public static bool ParseUsuDataWithEachMeasurements(List<byte> data, out UsualDataWithEachMeasurements result, int offsetYear)
         {
             result = null;
-            if (data.Count < 4 || data[0] != 0x06 || data.Count != data[3] * 17 + 30 || !PrivateFunction.ChecksumOK(data.Skip(1).ToList()))
+            if (data.Count < 4 || data[0] != (byte)Command.ACK || data.Count != data[3] * 17 + 30 || !PrivateFunction.ChecksumOK(data.Skip(1).ToList()))
                 return false;
             result = new UsualDataWithEachMeasurements() { MData = new List<AvgData>() };
             for (int i = 0; i < data[3]; i++)
@@ -91,7 +92,7 @@ namespace WBP_Home.Decode
         public static bool ParseSingleMemoryData(List<byte> data, out Class.Data result, int offsetYear)
         {
             result = null;
-            if (data.Count != 11 || data[0] != 0x06 || !PrivateFunction.ChecksumOK(data.Skip(1).ToList()))
+            if (data.Count != 11 || data[0] != (byte)Command.ACK || !PrivateFunction.ChecksumOK(data.Skip(1).ToList()))
                 return false;
             result = Record(data, 1, offsetYear, true);
             return true;
@@ -116,7 +117,7 @@ namespace WBP_Home.Decode
         private static bool TwoByteCount(List<byte> data, out int value)
         {
             value = 0;
-            if (data.Count != 4 || data[0] != 0x06 || !DeviceInfoParser.BlockChecksumOK(data))
+            if (data.Count != 4 || data[0] != (byte)Command.ACK || !DeviceInfoParser.BlockChecksumOK(data))
                 return false;
             value = data[1] * 256 + data[2];
             return true;

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using WBP_Home.Class;
+using Command = WBP_Home.Enum.Command;
 
 namespace WBP_Home.Decode
 {
@@ -21,7 +22,7 @@ namespace WBP_Home.Decode
         public static bool ParseDeviceName(List<byte> data, out string version)
         {
             version = null;
-            if (data.Count != 13 || data[0] != 0x06 || !PrivateFunction.ChecksumOK(data, 1, 10))
+            if (data.Count != 13 || data[0] != (byte)Command.ACK || !PrivateFunction.ChecksumOK(data, 1, 10))
                 return false;
             version = HexText(data, 1, 10);
             return true;
@@ -34,7 +35,7 @@ namespace WBP_Home.Decode
         public static bool ParseID(List<byte> data, out string id)
         {
             id = null;
-            if (data.Count != 33 || data[0] != 0x06 || !PrivateFunction.ChecksumOK(data, 1, 30))
+            if (data.Count != 33 || data[0] != (byte)Command.ACK || !PrivateFunction.ChecksumOK(data, 1, 30))
                 return false;
             id = HexText(data, 1, 22);
             return true;
@@ -46,7 +47,7 @@ namespace WBP_Home.Decode
         public static bool ParseDeviceDateTime(List<byte> data, out DateTime dateTime)
         {
             dateTime = default;
-            if (data.Count != 17 || data[0] != 0x06 || !PrivateFunction.ChecksumOK(data, 1, 14))
+            if (data.Count != 17 || data[0] != (byte)Command.ACK || !PrivateFunction.ChecksumOK(data, 1, 14))
                 return false;
             var s = Encoding.ASCII.GetString(data.ToArray(), 1, 14);
             return DateTime.TryParseExact(s.Substring(6, 2) + s.Substring(4, 2) + s.Substring(0, 4) + s.Substring(8, 6),
@@ -59,7 +60,7 @@ namespace WBP_Home.Decode
         public static bool ParseDeviceSN(List<byte> data, out string sn)
         {
             sn = null;
-            if (data.Count != 21 || data[0] != 0x06)
+            if (data.Count != 21 || data[0] != (byte)Command.ACK)
                 return false;
             sn = Encoding.ASCII.GetString(data.ToArray(), 1, 20).TrimEnd('\0');
             return true;
@@ -71,7 +72,7 @@ namespace WBP_Home.Decode
         public static bool ParseDeviceID(List<byte> data, out string id)
         {
             id = null;
-            if (data.Count != 8 || data[0] != 0x06 || !BlockChecksumOK(data))
+            if (data.Count != 8 || data[0] != (byte)Command.ACK || !BlockChecksumOK(data))
                 return false;
             id = string.Concat(data.Skip(1).Take(6).Select(x => x.ToString("X2")));
             return true;
@@ -83,7 +84,7 @@ namespace WBP_Home.Decode
         public static bool ParseBPMSetting(List<byte> data, out BPMSetting setting)
         {
             setting = null;
-            if (data.Count != 16 || data[0] != 0x06 || !BlockChecksumOK(data))
+            if (data.Count != 16 || data[0] != (byte)Command.ACK || !BlockChecksumOK(data))
                 return false;
             setting = new BPMSetting();
             setting.Setting2.ALL_AFIBOn_Or_AFIBOff = (data[2] & 0x01) != 0;
@@ -97,7 +98,7 @@ namespace WBP_Home.Decode
         public static bool ParseBPMSetting2(List<byte> data, out BPMSetting2 setting)
         {
             setting = null;
-            if (data.Count != 5 || data[0] != 0x06 || !BlockChecksumOK(data))
+            if (data.Count != 5 || data[0] != (byte)Command.ACK || !BlockChecksumOK(data))
                 return false;
             setting = new BPMSetting2() { OffsetYear = data[2], Batteryf = data[3] / 10d };
             setting.Setting3.Bluetooth = (data[1] & 0x01) != 0;
@@ -111,7 +112,7 @@ namespace WBP_Home.Decode
         public static bool ParseMeasurementSetting(List<byte> data, out MeasurementSetting setting)
         {
             setting = null;
-            if (data.Count != 4 || data[0] != 0x06 || !BlockChecksumOK(data))
+            if (data.Count != 4 || data[0] != (byte)Command.ACK || !BlockChecksumOK(data))
                 return false;
             setting = new MeasurementSetting() { MeasureTimes = data[1], IntervalSeconds = data[2] };
             return true;

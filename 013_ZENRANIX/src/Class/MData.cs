@@ -157,7 +157,7 @@ namespace ZENRANIX.Class
         {
             get
             {
-                return (Condition == 1 || Condition == (int)Connection.Class.Message.ReCodeCondition.mease_Error_CBP || Condition == (int)Connection.Class.Message.ReCodeCondition.wave_Error_CBP) && _mean_CBP_data == 0xFFFF && _PVR_length == 0xFFFF;
+                return (Condition == (int)Connection.Class.Message.ReCodeCondition.CBP || Condition == (int)Connection.Class.Message.ReCodeCondition.mease_Error_CBP || Condition == (int)Connection.Class.Message.ReCodeCondition.wave_Error_CBP) && _mean_CBP_data == 0xFFFF && _PVR_length == 0xFFFF;
             }
         }
 
