@@ -77,9 +77,12 @@ namespace BriveLix
         /// <summary>Model in a report's title by device code (6341: a Home A with Bluetooth).</summary>
         public static readonly Dictionary<int, string> PDFDeviceDictionary = new Dictionary<int, string>
         {
-            { 39, "Home" }, { 625, "Home" }, { 634, "Home A" }, { 10145, "Home A" }, { 6341, "Home A BT" },
-            { 41, "O3 1G" }, { 656, "O3 1G" }, { 657, "O3 1G" }, { 65, "O3 2G" }, { 1040, "O3 2G" },
-            { 44, "Office I AFIB" }, { 45, "Office I ABI" }, { 66, "Office 2G" }, { 67, "Office Vascular" },
+            { (int)DeviceEnum.TalleTixHome, "Home" }, { (int)DeviceEnum.TalleTixHome_Diagnostic, "Home" },
+            { (int)DeviceEnum.TalleTixHomeA, "Home A" }, { (int)DeviceEnum.TalleTixHomeA_Diagnostic, "Home A" }, { 6341, "Home A BT" },
+            { (int)DeviceEnum.TalleTixO3_I, "O3 1G" }, { (int)DeviceEnum.TalleTixO3_I_Manual, "O3 1G" }, { (int)DeviceEnum.TalleTixO3_I_7Days, "O3 1G" },
+            { (int)DeviceEnum.TalleTixO3_II, "O3 2G" }, { (int)DeviceEnum.TalleTixO3_II_Manua, "O3 2G" },
+            { (int)DeviceEnum.TalleTixOffice_I_AFIB, "Office I AFIB" }, { (int)DeviceEnum.TalleTixOffice_I_ABI, "Office I ABI" },
+            { (int)DeviceEnum.Office_II, "Office 2G" }, { (int)DeviceEnum.TalleTixOffice_Vasculr, "Office Vascular" },
         };
 
         /// <summary>Model number in a report's title by model.</summary>

@@ -113,7 +113,7 @@ namespace BriveLix.Pages
             string GroupRow(Class_AverageBox.Group group)
             {
                 // Legs show ABI and no AFIB, arms the other way round (as ReplaceListWithGroups).
-                string row = ReplaceWithGroup(html_Group, group).Replace((int)group.Part >= 4 ? "{@AFIB_Class@}" : "{@ABI_Class@}", "d-none");
+                string row = ReplaceWithGroup(html_Group, group).Replace(group.Part.IsLeg() ? "{@AFIB_Class@}" : "{@ABI_Class@}", "d-none");
                 return RenderColor_List(row, group);
             }
         }
