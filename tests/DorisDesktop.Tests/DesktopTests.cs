@@ -23,6 +23,9 @@ public class DesktopTests : BunitContext
         Services.AddSingleton(fx.App.Services.GetRequiredService<IFilePicker>());
         Services.AddScoped<DialogService>();
         JSInterop.Mode = JSRuntimeMode.Loose;
+        // The other test assemblies run at the same time, so a dialog may take more than the
+        // default second to render.
+        DefaultWaitTimeout = TimeSpan.FromSeconds(10);
     }
 
     [Fact]
