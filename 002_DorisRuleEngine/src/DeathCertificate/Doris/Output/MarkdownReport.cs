@@ -56,8 +56,8 @@ namespace DorisRuleEngine.DeathCertificate.Doris.Output
 
         /// <summary>
         /// Free-text fields are escaped against ';' and their list separator, so they survive the
-        /// split by Deserialize. Stepcode, RefGuide and RuleId are written unescaped and must not
-        /// contain ';'.
+        /// split by Deserialize. Stepcode and RuleId are written unescaped and must not contain
+        /// ';'.
         /// </summary>
         public string Serialize()
         {
@@ -74,7 +74,7 @@ namespace DorisRuleEngine.DeathCertificate.Doris.Output
             // Build CSV string
             return $"{Stepcode}{Sep}{satisfiedString}{Sep}{Utils.Utils.SerializeString(Tentative, new List<char> { Sep })}{Sep}" +
                     $"{Utils.Utils.SerializeString(NewTentative, new List<char> { Sep })}{Sep}{candidatesString}{Sep}{multipleCodeModifications}{Sep}{sequenceString}{Sep}{codeMessageString}{Sep}" +
-                    $"{Utils.Utils.SerializeString(Message, new List<char> { Sep })}{Sep}{RefGuide}{Sep}{otherChoicesstring}{Sep}{otherMessagesstring}{Sep}{RuleId}";
+                    $"{Utils.Utils.SerializeString(Message, new List<char> { Sep })}{Sep}{Utils.Utils.SerializeString(RefGuide, new List<char> { Sep })}{Sep}{otherChoicesstring}{Sep}{otherMessagesstring}{Sep}{RuleId}";
         }
 
         public static MarkdownReport Deserialize(string report)
