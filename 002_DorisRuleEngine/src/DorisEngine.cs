@@ -257,8 +257,8 @@ public class DorisEngine
         serializer.Formatting = Formatting.Indented;
 
         DeathCertificateStandard certificate;
-        // DetectDelimiter reads from the same stream that is read again below, so the CSV reader
-        // starts wherever detection left the stream; the stream is not rewound in between.
+        // DetectDelimiter reads from the same stream that is read again below; it rewinds the
+        // stream to its start, so the stream must be seekable.
         string sep = Utils.Utils.DetectDelimiter(new StreamReader(cert));
         var csvConfiguration = new CsvConfiguration(CultureInfo.InvariantCulture)
         {
