@@ -348,7 +348,7 @@ namespace DorisRuleEngine
         /// <param name="engineSupport">The engine support.</param>
         /// <param name="id">The id.</param>
         /// <param name="errors">The errors.</param>
-        /// <param name="ignoreMissing">don't report missing</param>
+        /// <param name="ignoreMissing">not read: a code that is not found is always added to errors, which the callers rely on</param>
         /// <param name="forceTerminal">only return terminal uri</param>
         public string FromCodeToURI(EngineSupport engineSupport, string? id, List<string> errors, bool ignoreMissing = true, bool forceTerminal = true)
         {
