@@ -24,7 +24,7 @@ public static class MermaidSanitizer
         // Normalize line breaks
         result = result.Replace("\r\n", "\n").Replace("\r", "\n");
 
-        // Escape HTML entities and Mermaid-sensitive characters
+        // Write the HTML-special and Mermaid-sensitive characters as Mermaid entity codes
         result = Regex.Replace(result, "[&<>\"#;]", m => m.Value switch
         {
             "&" => "#38;",
