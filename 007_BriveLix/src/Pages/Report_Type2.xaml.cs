@@ -1360,31 +1360,30 @@ namespace BriveLix.Pages
 			}
 			// Clears the shared sb; see GetTableBody.
 			sb.Clear();
-			string[] array = dictionary.Keys.ToArray();
-			int num = 0;
-			int num2 = 0;
-			int num3 = 0;
-			while (num2 != -1)
+			int position = 0;
+			int start = 0;
+			int end = 0;
+			while (start != -1)
 			{
-				num2 = str.IndexOf("{@", num);
-				if (num2 >= 0)
+				start = str.IndexOf("{@", position);
+				if (start >= 0)
 				{
-					num3 = str.IndexOf("@}", num2);
-					sb.Append(str.Substring(num, num2 - num));
-					string text = str.Substring(num2, num3 - num2 + 2);
-					if (dictionary.ContainsKey(text))
+					end = str.IndexOf("@}", start);
+					sb.Append(str.Substring(position, start - position));
+					string key = str.Substring(start, end - start + 2);
+					if (dictionary.ContainsKey(key))
 					{
-						sb.Append(dictionary[str.Substring(num2, num3 - num2 + 2)]);
+						sb.Append(dictionary[str.Substring(start, end - start + 2)]);
 					}
 					else
 					{
-						sb.Append(text);
+						sb.Append(key);
 					}
-					num = num3 + 2;
+					position = end + 2;
 				}
 				else
 				{
-					sb.Append(str.Substring(Math.Min(num, str.Length)));
+					sb.Append(str.Substring(Math.Min(position, str.Length)));
 				}
 			}
 			return sb.ToString();
