@@ -400,7 +400,6 @@ namespace BriveLix.Pages
             // sb is a shared field cleared on every call, so two calls must not run at the same
             // time on this page.
             sb.Clear();
-            var items = dictionary.Keys.ToArray(); //辞書からkey配列を生成
             var start_index = 0;
             var key_index = 0;
             var end_index = 0;

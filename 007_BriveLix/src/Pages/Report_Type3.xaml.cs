@@ -236,7 +236,6 @@ namespace BriveLix.Pages
 
             sb.Clear();
 
-            string[] keys = dictionary.Keys.ToArray();
             int offset = 0;
             int startIndex = 0;
             int closeIndex = 0;

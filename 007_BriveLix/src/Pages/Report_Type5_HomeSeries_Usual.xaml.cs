@@ -282,7 +282,6 @@ namespace BriveLix.Pages
             if (dictionary.Count == 0) DicInit();
             sb.Clear();
 
-            var keys = dictionary.Keys.ToArray();
             int startIndex = 0;
             int resultIndex = 0;
             int tmpIndex = 0;

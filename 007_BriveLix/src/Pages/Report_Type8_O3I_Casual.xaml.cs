@@ -1248,7 +1248,6 @@ namespace BriveLix.Pages
 
             sb.Clear();
 
-            var keys = dictionary.Keys.ToArray();
             int startIndex = 0;
             int length = 0;
             int now = 0;

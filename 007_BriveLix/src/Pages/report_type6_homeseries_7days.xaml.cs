@@ -239,7 +239,6 @@ namespace BriveLix.Pages
         {
             if (dictionary.Count == 0) DicInit();
             sb.Clear();
-            string[] Keys = dictionary.Keys.ToArray();
             int End = 0, Start = 0, Lenth = 0;
             while (Start != -1)
             {

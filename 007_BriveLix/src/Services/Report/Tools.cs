@@ -214,7 +214,6 @@ namespace BriveLix.Services.Report
             if (dictionary.Count == 0)
                 throw new ArgumentOutOfRangeException("dictionary", "dictionary is empty");
             sb.Clear();
-            var keys = dictionary.Keys.ToArray();
             int start = 0;
             int i = 0;
             int j = 0;
