@@ -38,7 +38,7 @@ namespace BriveLix.DataViewAndReport
             // Column defaults to 1. When an extra argument is given, it must be a boxed int.
             Column = additional.Length>0 ? (int)additional[0] : 1;
             List<Data> temp = new List<Data>(datas.OrderBy(x => x.Date));
-            int count = 0;
+            int dayOfYear = 0;
             int fakenum = 1;
 
             // Requires at least one reading, since FirstOrDefault on an empty list gives null.
@@ -50,14 +50,14 @@ namespace BriveLix.DataViewAndReport
 
             for (var index = 0; index < temp.Count; index++)
             {
-                // count starts at 0 and DayOfYear is 1 to 366, so the first reading always gets a
-                // header.
-                if (count != DateTimeOffset.FromUnixTimeSeconds(temp[index].Date).ToLocalTime().DayOfYear)
+                // dayOfYear starts at 0 and DayOfYear is 1 to 366, so the first reading always
+                // gets a header.
+                if (dayOfYear != DateTimeOffset.FromUnixTimeSeconds(temp[index].Date).ToLocalTime().DayOfYear)
                 {
-                    count = DateTimeOffset.FromUnixTimeSeconds(temp[index].Date).ToLocalTime().DayOfYear;
+                    dayOfYear = DateTimeOffset.FromUnixTimeSeconds(temp[index].Date).ToLocalTime().DayOfYear;
                     // Each new local day gets a header row with a unique negative Date. After the
                     // insert, index points at the header, so the next pass reaches the same
-                    // reading with count already matching and does not insert again.
+                    // reading with dayOfYear already matching and does not insert again.
                     temp.Insert(index, new Data { Date = -40000000000L - fakenum++ , Option = option });
                 }
             }

@@ -37,12 +37,11 @@ namespace BriveLix.DataViewAndReport
 			}
 			set
 			{
-				Type6HomeSeries7Days homeSeries7Days = this;
 				if (object.Equals(frame_Report, value))
 					return;
 				frame_Report = value;
-				homeSeries7Days.OnPropertyChanged(new PropertyChangedEventArgs(nameof(Report)));
-				homeSeries7Days.OnPropertyChanged(new PropertyChangedEventArgs(nameof(Frame_Report)));
+				OnPropertyChanged(new PropertyChangedEventArgs(nameof(Report)));
+				OnPropertyChanged(new PropertyChangedEventArgs(nameof(Frame_Report)));
 			}
 		}
 
@@ -50,8 +49,7 @@ namespace BriveLix.DataViewAndReport
 		{
 			get
 			{
-				IReportPage frameReport = this.Frame_Report;
-				return (Report_Type6_HomeSeries_7Days) frameReport;
+				return (Report_Type6_HomeSeries_7Days) this.Frame_Report;
 			}
 		}
 
@@ -66,11 +64,10 @@ namespace BriveLix.DataViewAndReport
 			}
 			set
 			{
-				Type6HomeSeries7Days homeSeries7Days = this;
-				if (object.Equals((Datas), (value)))
+				if (object.Equals(Datas, value))
 					return;
 				this.datas = value;
-				homeSeries7Days.OnPropertyChanged(new PropertyChangedEventArgs(nameof(Datas)));
+				OnPropertyChanged(new PropertyChangedEventArgs(nameof(Datas)));
 			}
 		}
 
@@ -78,7 +75,7 @@ namespace BriveLix.DataViewAndReport
 		private Option options;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private IReportPage frame_Report = (IReportPage) new Report_Type6_HomeSeries_7Days();
+		private IReportPage frame_Report = new Report_Type6_HomeSeries_7Days();
 		private int Column;
 
 		public Option Options
@@ -89,71 +86,70 @@ namespace BriveLix.DataViewAndReport
 			}
 			set
 			{
-				Type6HomeSeries7Days homeSeries7Days = this;
 				if (this.options == value)
 					return;
 				this.options = value;
-				homeSeries7Days.OnPropertyChanged(new PropertyChangedEventArgs(nameof(Options)));
+				OnPropertyChanged(new PropertyChangedEventArgs(nameof(Options)));
 			}
 		}
 
 		public Type6HomeSeries7Days()
 		{
 			this.InitializeComponent();
-			this.DataContext = (object) this;
+			this.DataContext = this;
 		}
 
 		/// <inheritdoc />
 		public void Reload(List<Data> datas, params object[] additional)
 		{
-			datas = new List<Data>((IEnumerable<Data>) datas.OrderBy<Data, long>((Func<Data, long>) (x => x.Date)));
-			int num1 = 0;
-			int num2 = 1;
-			Option option = datas.FirstOrDefault<Data>().Option;
+			datas = new List<Data>(datas.OrderBy(x => x.Date));
+			int dayOfYear = 0;
+			int fakenum = 1;
+			Option option = datas.FirstOrDefault().Option;
 			this.Frame_Report.Reload(datas);
 			for (int index = 0; index < datas.Count; ++index)
 			{
-				if (num1 != DateTimeOffset.FromUnixTimeSeconds(datas[index].Date).ToLocalTime().DayOfYear)
+				if (dayOfYear != DateTimeOffset.FromUnixTimeSeconds(datas[index].Date).ToLocalTime().DayOfYear)
 				{
-					num1 = DateTimeOffset.FromUnixTimeSeconds(datas[index].Date).ToLocalTime().DayOfYear;
+					dayOfYear = DateTimeOffset.FromUnixTimeSeconds(datas[index].Date).ToLocalTime().DayOfYear;
 					datas.Insert(index, new Data()
 					{
-						Date = -40000000000L - (long) num2++,
+						Date = -40000000000L - fakenum++,
 						Option = option
 					});
 				}
 			}
-			((Report_Type6_HomeSeries_7Days) this.Frame_Report).CalcAverage(this.Frame_Report.Datas, ((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.WithoutFirstX);
-			datas.InsertRange(0, (IEnumerable<Data>) new Data[3]
+			this.Report.CalcAverage(this.Frame_Report.Datas, this.Report.averageBox.WithoutFirstX);
+			datas.InsertRange(0, new Data[3]
 			{
 				new Data()
 				{
 					Date = -29000000000L,
-					SYS = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.SYS, 0, MidpointRounding.AwayFromZero)),
-					DIA = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.DIA, 0, MidpointRounding.AwayFromZero)),
-					HR = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.HR, 0, MidpointRounding.AwayFromZero)),
+					SYS = Convert.ToInt32(Math.Round(this.Report.averageBox.SYS, 0, MidpointRounding.AwayFromZero)),
+					DIA = Convert.ToInt32(Math.Round(this.Report.averageBox.DIA, 0, MidpointRounding.AwayFromZero)),
+					HR = Convert.ToInt32(Math.Round(this.Report.averageBox.HR, 0, MidpointRounding.AwayFromZero)),
 					Option = option
 				},
 				new Data()
 				{
 					Date = -29000000001L,
-					SYS = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.SYS_D, 0, MidpointRounding.AwayFromZero)),
-					DIA = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.DIA_D, 0, MidpointRounding.AwayFromZero)),
-					HR = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.HR_D, 0, MidpointRounding.AwayFromZero)),
+					SYS = Convert.ToInt32(Math.Round(this.Report.averageBox.SYS_D, 0, MidpointRounding.AwayFromZero)),
+					DIA = Convert.ToInt32(Math.Round(this.Report.averageBox.DIA_D, 0, MidpointRounding.AwayFromZero)),
+					HR = Convert.ToInt32(Math.Round(this.Report.averageBox.HR_D, 0, MidpointRounding.AwayFromZero)),
 					Option = option
 				},
 				new Data()
 				{
 					Date = -29000000002L,
-					SYS = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.SYS_N, 0, MidpointRounding.AwayFromZero)),
-					DIA = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.DIA_N, 0, MidpointRounding.AwayFromZero)),
-					HR = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.HR_N, 0, MidpointRounding.AwayFromZero)),
+					SYS = Convert.ToInt32(Math.Round(this.Report.averageBox.SYS_N, 0, MidpointRounding.AwayFromZero)),
+					DIA = Convert.ToInt32(Math.Round(this.Report.averageBox.DIA_N, 0, MidpointRounding.AwayFromZero)),
+					HR = Convert.ToInt32(Math.Round(this.Report.averageBox.HR_N, 0, MidpointRounding.AwayFromZero)),
 					Option = option
 				}
 			});
 			this.Options = Option.None;
-			datas.ForEach((Action<Data>) (x => this.Options |= x.Option));
-			this.Datas = new ObservableCollection<Data>((IEnumerable<Data>) datas);
+			datas.ForEach(x => this.Options |= x.Option);
+			this.Datas = new ObservableCollection<Data>(datas);
 			this.DataGrid_UpdateAvailable();
 		}
 
@@ -164,7 +160,7 @@ namespace BriveLix.DataViewAndReport
 
 		private void DataGrid_UpdateAvailable()
 		{
-			List<Data> list = this.Datas.Where<Data>((Func<Data, bool>)(x => x.Date > 0L)).ToList<Data>();
+			List<Data> list = this.Datas.Where(x => x.Date > 0L).ToList();
 			int num = 1;
 			foreach (Data data in list)
 				data.Available = data.Exclude ? "" : (num++).ToString();
@@ -176,71 +172,70 @@ namespace BriveLix.DataViewAndReport
 				return;
 			if (source.SelectedIndex == 1)
 			{
-				this.Frame_Report.Reload(this.Datas.ToList<Data>());
-				((Report_Type6_HomeSeries_7Days) this.Frame_Report).CalcAverage(this.Frame_Report.Datas, ((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.WithoutFirstX);
+				this.Frame_Report.Reload(this.Datas.ToList());
+				this.Report.CalcAverage(this.Frame_Report.Datas, this.Report.averageBox.WithoutFirstX);
 			}
 		}
 
 		private void DataGrid_MeasureMent_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
 		{
-			DataGridCell source = new DataGridCell();
+			DataGridCell source;
 			if (!(e.OriginalSource.GetType() == typeof(Border)))
 				return;
 			source = ((Border) e.OriginalSource).TemplatedParent as DataGridCell;
 			if (source == null || (string) source.Column.Header != LocalizeHelper.GetLocalizedValue<string>("Exclude"))
 				return;
-			bool exclude1 = !(((System.Windows.Controls.DataGrid) e.Source).CurrentItem as Data).Exclude;
-			List<Data> list = ((IEnumerable) ((System.Windows.Controls.DataGrid) e.Source).Items).Cast<Data>().ToList<Data>();
-			bool exclude2;
+			bool exclude = !(((System.Windows.Controls.DataGrid) e.Source).CurrentItem as Data).Exclude;
+			List<Data> list = ((System.Windows.Controls.DataGrid) e.Source).Items.Cast<Data>().ToList();
 			if ((((System.Windows.Controls.DataGrid) e.Source).CurrentItem as Data).Date < ViewModels.Converter.UnixTimeFormatingConverter.SevenDay_DayN)
 			{
 				int selectedIndex = ((System.Windows.Controls.DataGrid) e.Source).SelectedIndex;
-				for (int index = selectedIndex + 1; index < list.Count<Data>(); ++index)
+				for (int index = selectedIndex + 1; index < list.Count; ++index)
 				{
 					if (list[index].Date < ViewModels.Converter.UnixTimeFormatingConverter.SevenDay_DayN)
 						break;
-					list[index].Exclude = exclude1;
+					list[index].Exclude = exclude;
 				}
 			}
 			if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
 			{
 				foreach (Data selectedItem in ((System.Windows.Controls.DataGrid) e.Source).SelectedItems)
-					selectedItem.Exclude = exclude1;
+					selectedItem.Exclude = exclude;
 			}
 			else
-				((Data) ((System.Windows.Controls.DataGrid) e.Source).SelectedItem).Exclude = exclude1;
-			exclude2 = true;
+				((Data) ((System.Windows.Controls.DataGrid) e.Source).SelectedItem).Exclude = exclude;
+			bool state = true;
 			for (int index = list.Count - 1; index >= 0; --index)
 			{
 				if (list[index].Date < ViewModels.Converter.UnixTimeFormatingConverter.SevenDay_DayN)
 				{
-					list[index].Exclude = exclude2;
-					exclude2 = true;
+					list[index].Exclude = state;
+					state = true;
 				}
 				else
-					exclude2 &= list[index].Exclude;
+					state &= list[index].Exclude;
 			}
 			this.DataGrid_UpdateAvailable();
-			this.Report.Reload(this.Datas.ToList<Data>(), this.Column);
-			this.Frame_Report.Reload(this.Datas.Where<Data>((Func<Data, bool>) (x => x.Date > 0L)).ToList<Data>());
-			((Report_Type6_HomeSeries_7Days) this.Frame_Report).CalcAverage(this.Frame_Report.Datas, ((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.WithoutFirstX);
+			this.Report.Reload(this.Datas.ToList(), this.Column);
+			this.Frame_Report.Reload(this.Datas.Where(x => x.Date > 0L).ToList());
+			this.Report.CalcAverage(this.Frame_Report.Datas, this.Report.averageBox.WithoutFirstX);
 
-			this.Datas[0].SYS = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.SYS, 0, MidpointRounding.AwayFromZero));
-			this.Datas[0].DIA = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.DIA, 0, MidpointRounding.AwayFromZero));
-			this.Datas[0].HR = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.HR, 0, MidpointRounding.AwayFromZero));
+			this.Datas[0].SYS = Convert.ToInt32(Math.Round(this.Report.averageBox.SYS, 0, MidpointRounding.AwayFromZero));
+			this.Datas[0].DIA = Convert.ToInt32(Math.Round(this.Report.averageBox.DIA, 0, MidpointRounding.AwayFromZero));
+			this.Datas[0].HR = Convert.ToInt32(Math.Round(this.Report.averageBox.HR, 0, MidpointRounding.AwayFromZero));
 
-			this.Datas[1].SYS = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.SYS_D, 0, MidpointRounding.AwayFromZero));
-			this.Datas[1].DIA = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.DIA_D, 0, MidpointRounding.AwayFromZero));
-			this.Datas[1].HR = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.HR_D, 0, MidpointRounding.AwayFromZero));
+			this.Datas[1].SYS = Convert.ToInt32(Math.Round(this.Report.averageBox.SYS_D, 0, MidpointRounding.AwayFromZero));
+			this.Datas[1].DIA = Convert.ToInt32(Math.Round(this.Report.averageBox.DIA_D, 0, MidpointRounding.AwayFromZero));
+			this.Datas[1].HR = Convert.ToInt32(Math.Round(this.Report.averageBox.HR_D, 0, MidpointRounding.AwayFromZero));
 
-			this.Datas[2].SYS = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.SYS_N, 0, MidpointRounding.AwayFromZero));
-			this.Datas[2].DIA = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.DIA_N, 0, MidpointRounding.AwayFromZero));
-			this.Datas[2].HR = Convert.ToInt32(Math.Round((double)((Report_Type6_HomeSeries_7Days)this.Frame_Report).averageBox.HR_N, 0, MidpointRounding.AwayFromZero));
+			this.Datas[2].SYS = Convert.ToInt32(Math.Round(this.Report.averageBox.SYS_N, 0, MidpointRounding.AwayFromZero));
+			this.Datas[2].DIA = Convert.ToInt32(Math.Round(this.Report.averageBox.DIA_N, 0, MidpointRounding.AwayFromZero));
+			this.Datas[2].HR = Convert.ToInt32(Math.Round(this.Report.averageBox.HR_N, 0, MidpointRounding.AwayFromZero));
 		}
 
 		public SizeF MeasureString(string text, double fontSize, Typeface typeFace)
 		{
-			FormattedText formattedText = new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeFace, fontSize, (Brush) Brushes.Black, VisualTreeHelper.GetDpi((Visual) this).PixelsPerDip);
+			FormattedText formattedText = new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeFace, fontSize, Brushes.Black, VisualTreeHelper.GetDpi(this).PixelsPerDip);
 			return new SizeF((float) formattedText.Width + 35f, (float) formattedText.Height);
 		}
 
@@ -266,7 +261,7 @@ namespace BriveLix.DataViewAndReport
 			PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
 			if (propertyChanged == null)
 				return;
-			propertyChanged((object) this, eventArgs);
+			propertyChanged(this, eventArgs);
 		}
 	}
 }
