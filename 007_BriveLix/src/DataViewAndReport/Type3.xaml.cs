@@ -58,7 +58,7 @@ namespace BriveLix.DataViewAndReport
                     // Each new local day gets a header row with a unique negative Date. After the
                     // insert, index points at the header, so the next pass reaches the same
                     // reading with dayOfYear already matching and does not insert again.
-                    temp.Insert(index, new Data { Date = -40000000000L - fakenum++ , Option = option });
+                    temp.Insert(index, new Data { Date = ViewModels.Converter.UnixTimeFormatingConverter.SevenDay_DayN - fakenum++ , Option = option });
                 }
             }
 
@@ -72,7 +72,7 @@ namespace BriveLix.DataViewAndReport
                 {
                     // Rounding is away from zero, so an average of 120.5 shows as 121, not the
                     // banker's 120.
-                    Date = -29000000000L,
+                    Date = ViewModels.Converter.UnixTimeFormatingConverter.SevenDay_Average,
                     SYS = Convert.ToInt32(Math.Round(Report.averageBox.SYS, 0, MidpointRounding.AwayFromZero)),
                     DIA = Convert.ToInt32(Math.Round(Report.averageBox.DIA, 0, MidpointRounding.AwayFromZero)),
                     HR = Convert.ToInt32(Math.Round(Report.averageBox.HR, 0, MidpointRounding.AwayFromZero)),
@@ -80,7 +80,7 @@ namespace BriveLix.DataViewAndReport
                 },
                 new Data
                 {
-                    Date = -29000000001L,
+                    Date = ViewModels.Converter.UnixTimeFormatingConverter.SevenDay_DayAverage,
                     SYS = Convert.ToInt32(Math.Round(Report.averageBox.SYS_D, 0, MidpointRounding.AwayFromZero)),
                     DIA = Convert.ToInt32(Math.Round(Report.averageBox.DIA_D, 0, MidpointRounding.AwayFromZero)),
                     HR = Convert.ToInt32(Math.Round(Report.averageBox.HR_D, 0, MidpointRounding.AwayFromZero)),
@@ -88,7 +88,7 @@ namespace BriveLix.DataViewAndReport
                 },
                 new Data
                 {
-                    Date = -29000000002L,
+                    Date = ViewModels.Converter.UnixTimeFormatingConverter.SevenDay_NightAverage,
                     SYS = Convert.ToInt32(Math.Round(Report.averageBox.SYS_N, 0, MidpointRounding.AwayFromZero)),
                     DIA = Convert.ToInt32(Math.Round(Report.averageBox.DIA_N, 0, MidpointRounding.AwayFromZero)),
                     HR = Convert.ToInt32(Math.Round(Report.averageBox.HR_N, 0, MidpointRounding.AwayFromZero)),

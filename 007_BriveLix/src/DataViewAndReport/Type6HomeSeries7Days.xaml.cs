@@ -114,7 +114,7 @@ namespace BriveLix.DataViewAndReport
 					dayOfYear = DateTimeOffset.FromUnixTimeSeconds(datas[index].Date).ToLocalTime().DayOfYear;
 					datas.Insert(index, new Data()
 					{
-						Date = -40000000000L - fakenum++,
+						Date = ViewModels.Converter.UnixTimeFormatingConverter.SevenDay_DayN - fakenum++,
 						Option = option
 					});
 				}
@@ -124,7 +124,7 @@ namespace BriveLix.DataViewAndReport
 			{
 				new Data()
 				{
-					Date = -29000000000L,
+					Date = ViewModels.Converter.UnixTimeFormatingConverter.SevenDay_Average,
 					SYS = Convert.ToInt32(Math.Round(this.Report.averageBox.SYS, 0, MidpointRounding.AwayFromZero)),
 					DIA = Convert.ToInt32(Math.Round(this.Report.averageBox.DIA, 0, MidpointRounding.AwayFromZero)),
 					HR = Convert.ToInt32(Math.Round(this.Report.averageBox.HR, 0, MidpointRounding.AwayFromZero)),
@@ -132,7 +132,7 @@ namespace BriveLix.DataViewAndReport
 				},
 				new Data()
 				{
-					Date = -29000000001L,
+					Date = ViewModels.Converter.UnixTimeFormatingConverter.SevenDay_DayAverage,
 					SYS = Convert.ToInt32(Math.Round(this.Report.averageBox.SYS_D, 0, MidpointRounding.AwayFromZero)),
 					DIA = Convert.ToInt32(Math.Round(this.Report.averageBox.DIA_D, 0, MidpointRounding.AwayFromZero)),
 					HR = Convert.ToInt32(Math.Round(this.Report.averageBox.HR_D, 0, MidpointRounding.AwayFromZero)),
@@ -140,7 +140,7 @@ namespace BriveLix.DataViewAndReport
 				},
 				new Data()
 				{
-					Date = -29000000002L,
+					Date = ViewModels.Converter.UnixTimeFormatingConverter.SevenDay_NightAverage,
 					SYS = Convert.ToInt32(Math.Round(this.Report.averageBox.SYS_N, 0, MidpointRounding.AwayFromZero)),
 					DIA = Convert.ToInt32(Math.Round(this.Report.averageBox.DIA_N, 0, MidpointRounding.AwayFromZero)),
 					HR = Convert.ToInt32(Math.Round(this.Report.averageBox.HR_N, 0, MidpointRounding.AwayFromZero)),

@@ -282,7 +282,7 @@ namespace BriveLix.Pages
 
             // Readings at or below this timestamp are dropped before anything is written back to
             // the database.
-            Datas = Datas.Where(x => x.Date > -29000000000).ToList();
+            Datas = Datas.Where(x => x.Date > ViewModels.Converter.UnixTimeFormatingConverter.SevenDay_Average).ToList();
 
             //해당 데이터 Exclude 후Import 
 

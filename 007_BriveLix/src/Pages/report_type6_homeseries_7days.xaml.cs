@@ -557,7 +557,7 @@ namespace BriveLix.Pages
             // written back in one transaction before excluded readings are removed, so the stored
             // flags match the user's choices. First throws if a reading's ID is no longer in the
             // table.
-            Datas = Datas.Where(x => x.Date > -29000000000).ToList();
+            Datas = Datas.Where(x => x.Date > ViewModels.Converter.UnixTimeFormatingConverter.SevenDay_Average).ToList();
             App.DataBase.CN.RunInTransaction(() => Datas.ForEach(x =>
             {
                 var d = App.DataBase.CN.Table<Data>().First(y => y.ID == x.ID);
