@@ -188,12 +188,12 @@ namespace WBP_Home
                 #region 0x30
 
                 case Command.Device_ID_Read:
-                    if (DeviceInfoParser.ParseDeviceID(messageReceiced, out var str30))
-                        command.Data = str30;
+                    if (DeviceInfoParser.ParseDeviceID(messageReceiced, out var deviceId))
+                        command.Data = deviceId;
                     break;
                 case Command.SN_Read:
-                    if (DeviceInfoParser.ParseDeviceSN(messageReceiced, out var str31))
-                        command.Data = str31;
+                    if (DeviceInfoParser.ParseDeviceSN(messageReceiced, out var serialNumber))
+                        command.Data = serialNumber;
                     break;
                 case Command.BPMSetting_Read:
                     if (DeviceInfoParser.ParseBPMSetting(messageReceiced, out var setting))
