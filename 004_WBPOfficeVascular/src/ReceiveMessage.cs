@@ -26,16 +26,16 @@ namespace WBP_Office_Vascular
 
             // Command 0x0F is split by its sub-byte: sub-byte 0 stays 0x0F and sub-byte 1 is
             // remapped to 0x1F so both can be told apart in the switch.
-            if (message[4] == 0x0F && message[5] == 0x00)
-            { Result.CMD = 0x0F; }
+            if (message[4] == (byte)Enum_Command.deviceSNRead && message[5] == 0x00)
+            { Result.CMD = (byte)Enum_Command.deviceSNRead; }
 
-            if (message[4] == 0x0F && message[5] == 0x01)
-            { Result.CMD = 0x1F; }
+            if (message[4] == (byte)Enum_Command.deviceSNRead && message[5] == 0x01)
+            { Result.CMD = (byte)Enum_Command.deviceSNWrite; }
 
             // An 8-byte frame with 0x91 at index 5 is treated as command 0x91 whatever byte sits
             // at index 4.
-            if (message[5] == 0x91 && message.Length == 8)
-            { Result.CMD = 0x91; }
+            if (message[5] == (byte)Enum_Command.NACK && message.Length == 8)
+            { Result.CMD = (byte)Enum_Command.NACK; }
 
             int index = 0;
 

@@ -37,7 +37,7 @@ namespace WBP_Office_Vascular
                 case Enum_Command.StopRemoteMeasurement:
                     {
                         Result = new Connection.Class.Command()
-                        { CMD = 38, };
+                        { CMD = (byte)Enum_Command.StopRemoteMeasurement, };
 
                         return 100;
                     }

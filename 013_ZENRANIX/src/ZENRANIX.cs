@@ -73,12 +73,12 @@ namespace ZENRANIX
             {
                 // Handshake: user info is read first, because its ProtocolID decides whether a
                 // second command is needed before reporting connected.
-                var result = SendMessage(new Message(5, new Byte[][] {
-                    new Byte[]{ Header, 0xFF, 0x00, 0x03, 0x05, 0x01, 0x54 }
+                var result = SendMessage(new Message((byte)Enum.Command.userInfoRead, new Byte[][] {
+                    new Byte[]{ Header, 0xFF, 0x00, 0x03, (byte)Enum.Command.userInfoRead, 0x01, 0x54 }
                 }));
                 // A reply recoded as 0x91, or a failed send, ends the handshake without raising
                 // OnConnected.
-                if (result.Item2.CMD == 0x91)
+                if (result.Item2.CMD == (byte)Enum.Command.NACK)
                 {
                     return;
                 }
@@ -87,15 +87,15 @@ namespace ZENRANIX
                     return;
                 }
 
-                String[] tempverStr = ((Class.UserInfo)result.Item2.Data).ProtocolID.Trim('V').Split('.');
+                String[] versionParts = ((Class.UserInfo)result.Item2.Data).ProtocolID.Trim('V').Split('.');
                 // Major*1000 + minor*100 + patch: "V1.0.7" gives 1007 and "V1.1.0" gives 1100.
-                int temp_tempverStr = ((int.Parse(tempverStr[0]) * 1000) + (int.Parse(tempverStr[1]) * 100) + (int.Parse(tempverStr[2])));
-                // From 1007 up, command 0x14 must also succeed before connected is raised.
-                if (temp_tempverStr >= 1007) {
-                    result = SendMessage(new Message(20, new Byte[][] {
-                        new Byte[]{ Header, 0xFF, 0x00, 0x03, 0x14, 0x01, 0x63 }
+                int protocolVersion = ((int.Parse(versionParts[0]) * 1000) + (int.Parse(versionParts[1]) * 100) + (int.Parse(versionParts[2])));
+                // From 1007 up, the five-schedule read must also succeed before connected is raised.
+                if (protocolVersion >= 1007) {
+                    result = SendMessage(new Message((byte)Enum.Command.settingRead_FiveSchedule, new Byte[][] {
+                        new Byte[]{ Header, 0xFF, 0x00, 0x03, (byte)Enum.Command.settingRead_FiveSchedule, 0x01, 0x63 }
                     }));
-                    if (result.Item2.CMD == 0x91)
+                    if (result.Item2.CMD == (byte)Enum.Command.NACK)
                     {
                         return;
                     }

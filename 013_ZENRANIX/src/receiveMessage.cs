@@ -25,19 +25,19 @@ namespace ZENRANIX
             };
             // Command 0x0F carries two replies told apart by the byte at [5]: 0x00 stays 0x0F and
             // 0x01 is recoded as 0x1F.
-            if ((message[4] == 0x0F) && (message[5] == 0x00))
+            if ((message[4] == (byte)Enum.Command.deviceSNRead) && (message[5] == 0x00))
             {
-                return_Command.CMD = 0x0F;
+                return_Command.CMD = (byte)Enum.Command.deviceSNRead;
             }
-            if ((message[4] == 0x0F) && (message[5] == 0x01))
+            if ((message[4] == (byte)Enum.Command.deviceSNRead) && (message[5] == 0x01))
             {
-                return_Command.CMD = 0x1F;
+                return_Command.CMD = (byte)Enum.Command.deviceSNWrite;
             }
             // Any 8-byte frame with 0x91 at [5] is recoded as 0x91 whatever [4] held. The connect
             // handshake tests for this code.
-            if ((message[5] == 0x91) && (message.Length == 8))
+            if ((message[5] == (byte)Enum.Command.NACK) && (message.Length == 8))
             {
-                return_Command.CMD = 0x91;
+                return_Command.CMD = (byte)Enum.Command.NACK;
             }
 
             switch ((Enum.Command)return_Command.CMD)

@@ -47,7 +47,7 @@ namespace ZENRANIX.Class
             {
                 // With Condition 3, recovery calibration, the systole field carries an error code,
                 // so this getter reports 0; Code still reads the raw value.
-                return (Condition == 3) ? 0 : _Systole;
+                return (Condition == (int)Connection.Class.Message.ReCodeCondition.RecoverCalibration) ? 0 : _Systole;
             }
             set => _Systole = value; }
 
@@ -199,7 +199,7 @@ namespace ZENRANIX.Class
         /// </summary>
         public bool WithPVPWave { 
             get {
-                return Condition == 1 && CBP_Error == false;
+                return Condition == (int)Connection.Class.Message.ReCodeCondition.CBP && CBP_Error == false;
              } }
 
         /// <summary>

@@ -192,7 +192,7 @@ namespace ZENRANIX.SendMessage
         {
             // Count 0x12 means 18 bytes after it: command, 15 payload bytes and a two-byte
             // checksum.
-            List<byte> ret = new List<byte>(22) { 0x4d, 0xff, 0x00, 0x12, 0x08 };
+            List<byte> ret = new List<byte>(22) { 0x4d, 0xff, 0x00, 0x12, (byte)Command.settingWrite_ABPM };
             ret.AddRange(new byte[]
             {
                     (byte)setting.ABPMStart_1,
