@@ -176,9 +176,9 @@ namespace WBP_Home
                 case Command.Measurement_setting_Change:
                     {
                         // 0x06 is ACK and 0x15 is NAK; any other byte leaves Data null.
-                        if (EffectiveByte[0] == 0x06)
+                        if (EffectiveByte[0] == (byte)Command.ACK)
                             command.Data = Command.ACK;
-                        else if (EffectiveByte[0] == 0x15)
+                        else if (EffectiveByte[0] == (byte)Command.Nack)
                             command.Data = Command.Nack;
                     }
                     break;
@@ -223,7 +223,7 @@ namespace WBP_Home
 
                 case Command.SingleMemoryDataByIndex_Read:
                     // A lone 0x15 means the device rejected the requested index.
-                    if (messageReceiced.Count == 1 && messageReceiced[0] == 0x15)
+                    if (messageReceiced.Count == 1 && messageReceiced[0] == (byte)Command.Nack)
                     {
                         command.Data = Command.Nack;
                         break;
@@ -385,7 +385,7 @@ namespace WBP_Home
                 // to the caller.
                 if (IsCheckFW)
                 {
-                    if (command.CMD == 0x3E)
+                    if (command.CMD == (byte)Command.DeviceVer_Read)
                     {
                         // BT011 and WN001 finish the check here. Other models first read
                         // BPMSetting2 to get the year offset.
@@ -403,7 +403,7 @@ namespace WBP_Home
                         }
 
                     }
-                    else if (command.CMD == 0xF2)
+                    else if (command.CMD == (byte)Command.BPMSetting2_Read)
                     {
                         IsCheckFW = false;
                         MessageBuffer.Item1 = new Connection.Class.Message(0);
@@ -415,11 +415,11 @@ namespace WBP_Home
                     CallOnReceived(command);
                 }
             }
-            else if (messageReceiced.Count == 1 && messageReceiced[0] == 0x06)
+            else if (messageReceiced.Count == 1 && messageReceiced[0] == (byte)Command.ACK)
             {
                 this.command = command;
 
-                if (command.CMD == (byte)Command.CasualData_Read || command.CMD == 0x29
+                if (command.CMD == (byte)Command.CasualData_Read || command.CMD == (byte)Command.DiagnosticData_Read
                     || command.CMD == (byte)Command.CasualData_include_each_Read)
                 {
                     CheckEmptyData(command, ResolveEvent);
@@ -444,7 +444,7 @@ namespace WBP_Home
             await Delay(200);
             if (messageReceiced.Count == 1)
             {
-                if (command.CMD == 0x32)
+                if (command.CMD == (byte)Command.CasualData_include_each_Read)
                 {
                     command.Data = new UsualDataWithEachMeasurements() { MData = new List<AvgData>() };
                 }

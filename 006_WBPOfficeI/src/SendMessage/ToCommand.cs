@@ -36,7 +36,7 @@ namespace WBP_Office_I.SendMessage
         public static Message Read_DeivceIDAndInfo()
             => new Message(
                 (byte)Enum.Command.Read_DeviceIDAndInfo,
-                new byte[] { 0b_0100_1101, 0b_1111_1111, 0b_0000_0000, 0b_0000_0011, 0b_0000_1011, 0b_0000_0001, 0b_0101_1010 });
+                new byte[] { 0b_0100_1101, 0b_1111_1111, 0b_0000_0000, 0b_0000_0011, (byte)Enum.Command.Read_DeviceIDAndInfo, 0b_0000_0001, 0b_0101_1010 });
 
         /// <summary>
         /// Builds the same frame as Read_DeivceIDAndInfo; the two names give identical output.
@@ -44,7 +44,7 @@ namespace WBP_Office_I.SendMessage
         public static Message Read_DeviceIDAndInfo()
             => new Message(
                 (byte)Enum.Command.Read_DeviceIDAndInfo,
-                new byte[] { 0b_0100_1101, 0b_1111_1111, 0b_0000_0000, 0b_0000_0011, 0b_0000_1011, 0b_0000_0001, 0b_0101_1010 });
+                new byte[] { 0b_0100_1101, 0b_1111_1111, 0b_0000_0000, 0b_0000_0011, (byte)Enum.Command.Read_DeviceIDAndInfo, 0b_0000_0001, 0b_0101_1010 });
 
         /// <summary>
         /// The fourth byte is the length. It counts the command byte, payload and checksum but not
@@ -59,7 +59,7 @@ namespace WBP_Office_I.SendMessage
                     0b_1111_1111,
                     0b_0000_0000,
                     0b_0000_0100,
-                    0b_0000_1111,
+                    (byte)Enum.Command.Read_Device_SN,
                     0b_0000_0000,
                     0b_0000_0001,
                     0b_0101_1111
@@ -159,7 +159,7 @@ namespace WBP_Office_I.SendMessage
         /// </summary>
         public static Message StartRemoteMeasurementWithFormulaMAP() => new Message(
                          (byte)Enum.Command.StartRemoteMeasurement,
-                         new byte[] { 0x12, 0x16, 0x18, 0b_0100_0101 }
+                         new byte[] { 0x12, 0x16, 0x18, (byte)Enum.Command.StartRemoteMeasurementWithFormulaMAP }
                          );
            
         public static Message StopRemoteMeasurement() => new Message(
@@ -243,7 +243,7 @@ namespace WBP_Office_I.SendMessage
             // The 0xf1 write command goes in the header and the serialized settings go as a
             // separate payload.
             return new Message((byte)Command.Write_VersionAndSettings,
-                new byte[] { 0x12, 0x16, 0x18, 0xf1 },
+                new byte[] { 0x12, 0x16, 0x18, (byte)Command.Write_VersionAndSettings },
                 versionAndSettings.ToArray());
         }
     }

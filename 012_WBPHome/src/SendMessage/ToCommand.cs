@@ -167,9 +167,9 @@ namespace WBP_Home.SendMessage
 
             // Single part with the 0x50 header built inline rather than through Template.
             var message = new List<byte>(9);
-            message.AddRange(new byte[] { 0x12, 0x16, 0x18, 0x50 });
+            message.AddRange(new byte[] { 0x12, 0x16, 0x18, (byte)Command.Measurement_setting_Change });
             message.AddRange(GetPart2Message());
-            return new Message(0x50, new byte[][] { message.ToArray() });
+            return new Message((byte)Command.Measurement_setting_Change, new byte[][] { message.ToArray() });
         }
 
         #endregion
@@ -213,9 +213,9 @@ namespace WBP_Home.SendMessage
         {
             // The index is sent big-endian after a fixed 0x01, e.g. 300 becomes 0x01, 0x2C. Values
             // above 65535 lose their high bits.
-            byte byte18 = (byte)(index / 256);
-            byte byte19 = (byte)(index % 256);
-            return new Message(0x49, new byte[][] { new byte[] { 0x12, 0x16, 0x18, 0x49, 0x01, (byte)byte18, (byte)byte19 } });
+            byte indexHigh = (byte)(index / 256);
+            byte indexLow = (byte)(index % 256);
+            return new Message((byte)Command.SingleMemoryDataByIndex_Read, new byte[][] { new byte[] { 0x12, 0x16, 0x18, (byte)Command.SingleMemoryDataByIndex_Read, 0x01, indexHigh, indexLow } });
         }
 
 
