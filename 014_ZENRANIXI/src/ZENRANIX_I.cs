@@ -193,9 +193,9 @@ namespace ZENRANIX_I
 
 
                         if (DeviceInfoParser.ParseDeviceUUID(this.WriteCmd(CmdEnum.ReadDeviceID),
-                                out string serialNumber))
+                                out string deviceId))
                         {
-                            return serialNumber;
+                            return deviceId;
                         }
 
                         ShowDecodeErrMsg();
@@ -266,9 +266,9 @@ namespace ZENRANIX_I
 
 
                         if (DeviceInfoParser.ParseDeviceBTModuleName(this.WriteCmd(CmdEnum.ReadBTModuleName),
-                                out string serialNumber))
+                                out string moduleName))
                         {
-                            return serialNumber;
+                            return moduleName;
                         }
 
                         ShowDecodeErrMsg();
@@ -965,11 +965,6 @@ ZENRANIX_I_Ver == Enum.ZENRANIX_I_Ver.WH03A ||
         /// </summary>
         private int dataSize;
 
-        /// <summary>
-        /// 換行用的
-        /// </summary>
-        private int byteArySize;
-
         [DllImport("KeyValidator.dll", EntryPoint = "Validate")]
         public static extern bool Validate_x86(string key);
 
@@ -1421,10 +1416,8 @@ ZENRANIX_I_Ver == Enum.ZENRANIX_I_Ver.WH03A ||
         {
             CmdEnum resultCommand = CmdEnum.None;
 
-            byte[] a_6 = { 0x2C, 0x30, 0x35, 0x2E, 0x30, 0x30, 0x0D, 0x0A };
+            byte[] idSuffix = { 0x2C, 0x30, 0x35, 0x2E, 0x30, 0x30, 0x0D, 0x0A };
             byte[] SetDataTime = { 0x32, 0x30 };
-
-            byte[] head = { 0x12, 0x16, 0x18, 0x28 };
 
             try
             {
@@ -1437,16 +1430,16 @@ ZENRANIX_I_Ver == Enum.ZENRANIX_I_Ver.WH03A ||
 
                     // ID
                     case 33:
-                        int count_6 = 23;
+                        int suffixIndex = 23;
 
-                        for (int j = 0; j < a_6.Length; j++)
+                        for (int j = 0; j < idSuffix.Length; j++)
                         {
-                            if (dataAry[count_6] != a_6[j])
+                            if (dataAry[suffixIndex] != idSuffix[j])
                             {
                                 break;
                             }
                             resultCommand = CmdEnum.ReadID;
-                            count_6++;
+                            suffixIndex++;
                         }
 
                         break;
@@ -1566,7 +1559,7 @@ ZENRANIX_I_Ver == Enum.ZENRANIX_I_Ver.WH03A ||
         /// </summary>
         private void SendSetIDCommand()
         {
-            byte[] id = new byte[34];
+            byte[] id;
 
             // 拿去發送的指令
             byte[] cmd = new byte[9];
@@ -1643,27 +1636,27 @@ ZENRANIX_I_Ver == Enum.ZENRANIX_I_Ver.WH03A ||
         /// <returns></returns>
         private static byte[] SetIDByte(string ID)
         {
-            byte[] bytAry = new byte[22];
+            byte[] padded = new byte[22];
 
             // 取得字串對應的byte值
-            byte[] Byte = FormatTransfer.StringToByte(ID);
+            byte[] idBytes = FormatTransfer.StringToByte(ID);
 
-            for (int i = 0; i < bytAry.Length; i++)
+            for (int i = 0; i < padded.Length; i++)
             {
-                bytAry[i] = 0x30;
+                padded[i] = 0x30;
             }
 
-            for (int i = 0; i < Byte.Length; i++)
+            for (int i = 0; i < idBytes.Length; i++)
             {
-                if (Byte[i] == 0x00)
+                if (idBytes[i] == 0x00)
                 {
                     break;
                 }
 
-                bytAry[i] = Byte[i];
+                padded[i] = idBytes[i];
             }
 
-            return bytAry;
+            return padded;
         }
 
         /// <summary>
@@ -1678,9 +1671,6 @@ ZENRANIX_I_Ver == Enum.ZENRANIX_I_Ver.WH03A ||
             }
 
             bool rtBoolean = false;
-
-            byte[] Msg = new byte[message.Length];
-            System.Array.Copy(message, 0, Msg, 0, message.Length);
 
             for (int i = 0; i < message.Length; i += (hidDevice.InputReportByteLength - 2))
             {
@@ -1715,7 +1705,7 @@ ZENRANIX_I_Ver == Enum.ZENRANIX_I_Ver.WH03A ||
 
             try
             {
-                int itemp = -1;
+                int previousCount = -1;
 
                 switch (commandType)
                 {
@@ -1781,9 +1771,9 @@ ZENRANIX_I_Ver == Enum.ZENRANIX_I_Ver.WH03A ||
 
                 do
                 {
-                    itemp = dataCount;
+                    previousCount = dataCount;
                     SpinWait.SpinUntil(() => false, sleepTime);
-                } while (itemp != dataCount);
+                } while (previousCount != dataCount);
             }
             catch (NullReferenceException)
             {
@@ -1792,7 +1782,6 @@ ZENRANIX_I_Ver == Enum.ZENRANIX_I_Ver.WH03A ||
             byte[] byArray = new byte[dataCount];
 
             Array.Copy(dataAry, 0, byArray, 0, dataCount);
-            byteArySize = dataCount;
             this.Initiation();
 
             return byArray;
