@@ -101,31 +101,31 @@ namespace WBP_Office_Vascular
             // the last byte is kept for the next chunk.
             if (messageLength == 0 && messageReceiced.Count == 0)
             {
-                int length = 0;
-                while (length != -1)
+                int headerIndex = 0;
+                while (headerIndex != -1)
                 {
-                    length = Array.IndexOf(EffectiveByte, Header, length);
+                    headerIndex = Array.IndexOf(EffectiveByte, Header, headerIndex);
 
-                    if (length != -1)
+                    if (headerIndex != -1)
                     {
-                        if (EffectiveByte.Length >= (length + 2))
+                        if (EffectiveByte.Length >= (headerIndex + 2))
                         {
-                            if (EffectiveByte[length + 1] == Device)
+                            if (EffectiveByte[headerIndex + 1] == Device)
                             { break; }
-                            else { length += 1; }
+                            else { headerIndex += 1; }
                         }
                         else
                         {
-                            length = -1;
+                            headerIndex = -1;
                         }
                     }
                 }
 
-                if (length > 0)
+                if (headerIndex > 0)
                 {
-                    byte[] _EffectiveByte1 = new byte[EffectiveByte.Length - length];
-                    Array.Copy(EffectiveByte, length, _EffectiveByte1, 0, EffectiveByte.Length - length);
-                    EffectiveByte = _EffectiveByte1;
+                    byte[] trimmed = new byte[EffectiveByte.Length - headerIndex];
+                    Array.Copy(EffectiveByte, headerIndex, trimmed, 0, EffectiveByte.Length - headerIndex);
+                    EffectiveByte = trimmed;
                 }
             }
 
@@ -174,19 +174,19 @@ namespace WBP_Office_Vascular
                     // When there is overflow, the first frame is split off and the surplus is
                     // re-wrapped with a two-byte chunk prefix, so it can re-enter the normal
                     // receive path if it contains a header byte.
-                    byte[] _temp1 = new byte[messageLength + 4];
-                    List<byte> _temp2 = new List<byte>();
+                    byte[] frame = new byte[messageLength + 4];
+                    List<byte> rewrapped = new List<byte>();
 
-                    Array.Copy(messageReceiced.ToArray(), _temp1, messageLength + 4);
-                    byte[] _temp3 = new byte[messageReceiced.Count - (messageLength + 4)];
+                    Array.Copy(messageReceiced.ToArray(), frame, messageLength + 4);
+                    byte[] surplus = new byte[messageReceiced.Count - (messageLength + 4)];
 
-                    messageReceiced.CopyTo(messageLength + 4, _temp3, 0, _temp3.Length);
-                    _temp2.AddRange(new byte[] { 0x00, (byte)_temp3.Length });
-                    _temp2.AddRange(_temp3);
+                    messageReceiced.CopyTo(messageLength + 4, surplus, 0, surplus.Length);
+                    rewrapped.AddRange(new byte[] { 0x00, (byte)surplus.Length });
+                    rewrapped.AddRange(surplus);
 
-                    if (PrivateFunction.ChecksumOK(new List<byte>(_temp1)))
+                    if (PrivateFunction.ChecksumOK(new List<byte>(frame)))
                     {
-                        command = ReceiveMessage.Resolve(_temp1);
+                        command = ReceiveMessage.Resolve(frame);
 
                         CallOnReceived(command);
                         messageReceiced.Clear();
@@ -198,11 +198,11 @@ namespace WBP_Office_Vascular
                     messageReceiced.Clear();
                     messageLength = 0;
 
-                    if (_temp2.IndexOf(Header) != -1)
+                    if (rewrapped.IndexOf(Header) != -1)
                     {
                         messageReceiced.Clear();
 
-                        ReceivedMessage(_temp2.ToArray());
+                        ReceivedMessage(rewrapped.ToArray());
                     }
                 }
             }

@@ -219,16 +219,16 @@ namespace ZENRANIX
                     // Extra bytes: the first length + 4 form this frame, and the rest is rewrapped
                     // as {0x00, count, bytes} and fed back through ReceivedMessage. The count byte
                     // limits the remainder to 255.
-                    Byte[] temp1 = new Byte[messageLength + 4];
-                    List<byte> temp2 = new List<byte>();
-                    Array.Copy(messageReceiced.ToArray(), temp1, messageLength + 4);
-                    Byte[] temp3 = new Byte[(messageReceiced.Count) - (messageLength + 4)];
-                    messageReceiced.CopyTo((messageLength + 4), temp3, 0, temp3.Length);
-                    temp2.AddRange(new byte[] { 0x00, (Byte)(temp3.Length) });
-                    temp2.AddRange(temp3);
-                    if (PrivateFunction.ChecksumOK(new List<byte>(temp1)))
+                    Byte[] frame = new Byte[messageLength + 4];
+                    List<byte> rewrapped = new List<byte>();
+                    Array.Copy(messageReceiced.ToArray(), frame, messageLength + 4);
+                    Byte[] surplus = new Byte[(messageReceiced.Count) - (messageLength + 4)];
+                    messageReceiced.CopyTo((messageLength + 4), surplus, 0, surplus.Length);
+                    rewrapped.AddRange(new byte[] { 0x00, (Byte)(surplus.Length) });
+                    rewrapped.AddRange(surplus);
+                    if (PrivateFunction.ChecksumOK(new List<byte>(frame)))
                     {
-                        command = ReceiveMessage.Resolve(temp1);
+                        command = ReceiveMessage.Resolve(frame);
                         messageReceiced.Clear();
                         messageLength = 0;
                         ResolveEvent.Set();
@@ -238,10 +238,10 @@ namespace ZENRANIX
                     messageReceiced.Clear();
                     messageLength = 0;
                     // A remainder with no 'M' is discarded.
-                    if (temp2.IndexOf(Header) != -1)
+                    if (rewrapped.IndexOf(Header) != -1)
                     {
                         messageReceiced.Clear();
-                        ReceivedMessage(temp2.ToArray());
+                        ReceivedMessage(rewrapped.ToArray());
                     }
                 }
             }
