@@ -88,17 +88,17 @@ namespace WBP_Office
                 case Command.userInfoRead: //取使用者資訊
                     {
                         UserInfo temp = new UserInfo();
-                        StringBuilder temp1 = new StringBuilder(3);
+                        StringBuilder text = new StringBuilder(3);
                         // [5..34] hold the user ID, which this model leaves blank.
                         for (int i = 35; i < 38; i++)
-                            temp1.Append((char)message[i]);
-                        temp.FMVersion = temp1.ToString().Replace('\0', ' ').TrimEnd();
+                            text.Append((char)message[i]);
+                        temp.FMVersion = text.ToString().Replace('\0', ' ').TrimEnd();
                         // The year is an offset from 2000.
                         temp.FMDate = new DateTime(2000 + message[38], message[39], message[40]);
                         // Feature flags: bit 2 CBP, bit 1 Afib (BitArray index 0 is the lowest bit).
-                        BitArray temp2 = new BitArray(new byte[] { message[43] });
-                        temp.CBP = temp2[2];
-                        temp.Afib = temp2[1];
+                        BitArray featureBits = new BitArray(new byte[] { message[43] });
+                        temp.CBP = featureBits[2];
+                        temp.Afib = featureBits[1];
                         return_Command.Data = temp;
                         break;
                     }
@@ -118,11 +118,11 @@ namespace WBP_Office
                     }
                 case Command.deviceIDRead://取 ID
                     {
-                        StringBuilder temp1 = new StringBuilder(12);
+                        StringBuilder text = new StringBuilder(12);
                         // Six bytes at [6..11] become 12 uppercase hex characters.
                         for (int i = 6; i < 12; i++)
-                            temp1.Append(message[i].ToString("X2"));
-                        return_Command.Data = new DeviceID_and_Info() { ID = temp1.ToString() };
+                            text.Append(message[i].ToString("X2"));
+                        return_Command.Data = new DeviceID_and_Info() { ID = text.ToString() };
                         break;
                     }
                 case Command.deviceSNRead:
@@ -163,12 +163,12 @@ namespace WBP_Office
         /// </summary>
         private static void ReadRecord(Byte[] message, int i, MData item)
         {
-            BitArray temp_DateTime = new BitArray(new Byte[] { message[i + 4], message[i + 5], message[i + 6], message[i + 7] });
-            int iyear = 2000 + GlobalFunction.BitArrayToNumeral(Bits(temp_DateTime, 31, 30, 7, 6, 5, 4));
-            int imonth = GlobalFunction.BitArrayToNumeral(Bits(temp_DateTime, 3, 2, 1, 0));
-            int iday = GlobalFunction.BitArrayToNumeral(Bits(temp_DateTime, 15, 14, 13, 12, 11));
-            int ihour = GlobalFunction.BitArrayToNumeral(Bits(temp_DateTime, 10, 9, 8, 23, 22));
-            int imin = GlobalFunction.BitArrayToNumeral(Bits(temp_DateTime, 21, 20, 19, 18, 17, 16));
+            BitArray dateBits = new BitArray(new Byte[] { message[i + 4], message[i + 5], message[i + 6], message[i + 7] });
+            int iyear = 2000 + GlobalFunction.BitArrayToNumeral(Bits(dateBits, 31, 30, 7, 6, 5, 4));
+            int imonth = GlobalFunction.BitArrayToNumeral(Bits(dateBits, 3, 2, 1, 0));
+            int iday = GlobalFunction.BitArrayToNumeral(Bits(dateBits, 15, 14, 13, 12, 11));
+            int ihour = GlobalFunction.BitArrayToNumeral(Bits(dateBits, 10, 9, 8, 23, 22));
+            int imin = GlobalFunction.BitArrayToNumeral(Bits(dateBits, 21, 20, 19, 18, 17, 16));
 
             item.Condition = (Condition)message[i + 0];
             item.Systole = message[i + 1];
@@ -176,10 +176,10 @@ namespace WBP_Office
             item.Hr = message[i + 3];
             // An impossible field, such as month 0, makes DateTime throw.
             item.Time = new DateTime(iyear, imonth, iday, ihour, imin, 0);
-            item.LowBattery = temp_DateTime[27];
+            item.LowBattery = dateBits[27];
             // Condition 0x05 (AM data) clears the manual-measurement flag.
-            item.Start_of_a_manual_measurement = message[i] != 0x05 && temp_DateTime[25];
-            item.Afib = temp_DateTime[24];
+            item.Start_of_a_manual_measurement = message[i] != 0x05 && dateBits[25];
+            item.Afib = dateBits[24];
             item.MAP = message[i + 8];
             item.Mean_CBP_data = (message[i + 9] * 256) + message[i + 10];
             item.PVR_length = (message[i + 11] * 256) + message[i + 12];

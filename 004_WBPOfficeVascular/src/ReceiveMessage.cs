@@ -377,12 +377,12 @@ namespace WBP_Office_Vascular
                     // most 21 characters.
                     for (int i = 6; i <= 26; i++)
                     {
-                        if (new byte[] { message[i] }[0] == 0)
+                        if (message[i] == 0)
                         { break; }
                         thisIndex += 1;
                     }
 
-                    deviceSN = Encoding.ASCII.GetString(message.ToArray(), 6, thisIndex);
+                    deviceSN = Encoding.ASCII.GetString(message, 6, thisIndex);
                     Result.Data = deviceSN;
                     break;
 

@@ -47,11 +47,11 @@ namespace ZENRANIX
                         // Record count, big-endian; 0x01, 0x2C gives 300.
                         int Number = Convert.ToInt32(message[6].ToString("X2") + message[7].ToString("X2"), 16);
                         List<Class.MData> temp = new List<Class.MData>(Number);
-                        BitArray temp_1 = new BitArray(6);
-                        BitArray temp_2 = new BitArray(4);
-                        BitArray temp_3 = new BitArray(5);
-                        BitArray temp_4 = new BitArray(5);
-                        BitArray temp_5 = new BitArray(6);
+                        BitArray yearBits = new BitArray(6);
+                        BitArray monthBits = new BitArray(4);
+                        BitArray dayBits = new BitArray(5);
+                        BitArray hourBits = new BitArray(5);
+                        BitArray minuteBits = new BitArray(6);
                         // Records start at offset 12 and are 15 bytes each: condition, systolic,
                         // diastolic, pulse, four timestamp bytes, MAP, two 16-bit values, CSBP,
                         // CPP. The frame must hold 12 + 15 * Number bytes.
@@ -61,48 +61,48 @@ namespace ZENRANIX
                             // bit k%8 of byte k/8. The date fields interleave across bytes: year
                             // 31,30,7..4; month 3..0; day 15..11; hour 10..8,23,22; minute 21..16.
                             // Bits 24..28 are flags.
-                            BitArray temp_DateTime = new BitArray(new Byte[] { message[i + 4], message[i + 5], message[i + 6], message[i + 7] });
+                            BitArray dateBits = new BitArray(new Byte[] { message[i + 4], message[i + 5], message[i + 6], message[i + 7] });
 
-                            temp_1[0] = temp_DateTime[31];
-                            temp_1[1] = temp_DateTime[30];
-                            temp_1[2] = temp_DateTime[7];
-                            temp_1[3] = temp_DateTime[6];
-                            temp_1[4] = temp_DateTime[5];
-                            temp_1[5] = temp_DateTime[4];
+                            yearBits[0] = dateBits[31];
+                            yearBits[1] = dateBits[30];
+                            yearBits[2] = dateBits[7];
+                            yearBits[3] = dateBits[6];
+                            yearBits[4] = dateBits[5];
+                            yearBits[5] = dateBits[4];
                             for (int temp_index = 0; temp_index < 4; temp_index++)
                             {
-                                temp_2[temp_index] = temp_DateTime[3 - temp_index];
+                                monthBits[temp_index] = dateBits[3 - temp_index];
                             }
                             for (int temp_index = 0; temp_index < 5; temp_index++)
                             {
-                                temp_3[temp_index] = temp_DateTime[15 - temp_index];
+                                dayBits[temp_index] = dateBits[15 - temp_index];
                             }
 
                             for (int temp_index = 0; temp_index < 3; temp_index++)
                             {
-                                temp_4[temp_index] = temp_DateTime[10 - temp_index];
+                                hourBits[temp_index] = dateBits[10 - temp_index];
                             }
-                            temp_4[3] = temp_DateTime[23];
-                            temp_4[4] = temp_DateTime[22];
+                            hourBits[3] = dateBits[23];
+                            hourBits[4] = dateBits[22];
 
                             for (int temp_index = 0; temp_index < 6; temp_index++)
                             {
-                                temp_5[temp_index] = temp_DateTime[21 - temp_index];
+                                minuteBits[temp_index] = dateBits[21 - temp_index];
                             }
 
                             // Six bits give offsets 0..63, so years 2000..2063.
-                            int iyear = 2000 + GlobalFunction.BitArrayToNumeral(temp_1);
-                            int imonth = GlobalFunction.BitArrayToNumeral(temp_2);
-                            int iday = GlobalFunction.BitArrayToNumeral(temp_3);
-                            int ihour = GlobalFunction.BitArrayToNumeral(temp_4);
-                            int imin = GlobalFunction.BitArrayToNumeral(temp_5);
+                            int iyear = 2000 + GlobalFunction.BitArrayToNumeral(yearBits);
+                            int imonth = GlobalFunction.BitArrayToNumeral(monthBits);
+                            int iday = GlobalFunction.BitArrayToNumeral(dayBits);
+                            int ihour = GlobalFunction.BitArrayToNumeral(hourBits);
+                            int imin = GlobalFunction.BitArrayToNumeral(minuteBits);
 
 
                             // Condition 0x05 clears the manual-measurement flag before the record
                             // is built; the date is already extracted, so only that flag changes.
                             if (message[i] == 0x05)
                             {
-                                temp_DateTime[25] = false;
+                                dateBits[25] = false;
                             }
                             // An impossible field, such as month 0, makes DateTime throw, which
                             // aborts the decode of every record.
@@ -116,11 +116,11 @@ namespace ZENRANIX
                                 DiaStole = message[i + 2],
                                 Hr = message[i + 3],
                                 Time = _Time,
-                                ABPM = temp_DateTime[28] ? Enum.ABPM.ABPM : Enum.ABPM.NonABPM,
-                                LowBattery = temp_DateTime[27],
-                                Anti_Artifact = temp_DateTime[26],
-                                Start_of_a_manual_measurement = temp_DateTime[25],
-                                Afib = temp_DateTime[24],
+                                ABPM = dateBits[28] ? Enum.ABPM.ABPM : Enum.ABPM.NonABPM,
+                                LowBattery = dateBits[27],
+                                Anti_Artifact = dateBits[26],
+                                Start_of_a_manual_measurement = dateBits[25],
+                                Afib = dateBits[24],
                                 MAP = message[i + 8],
                                 Mean_CBP_data = (message[i + 9] * 256) + message[i + 10],
                                 PVR_length = (message[i + 11] * 256) + message[i + 12],
@@ -163,33 +163,33 @@ namespace ZENRANIX
                 case Enum.Command.userInfoRead: //取使用者資訊
                     {
                         Class.UserInfo temp = new Class.UserInfo();
-                        StringBuilder temp1 = new StringBuilder(30);
+                        StringBuilder text = new StringBuilder(30);
                         // The user ID is 30 bytes at [5..34]. NULs become spaces and trailing
                         // spaces are trimmed, so interior NULs remain as spaces.
                         for (int i = 5; i < 35; i++)
-                            temp1.Append((char)message[i]);
-                        temp.UserID = temp1.ToString().Replace('\0', ' ').TrimEnd();
-                        temp1.Clear();
+                            text.Append((char)message[i]);
+                        temp.UserID = text.ToString().Replace('\0', ' ').TrimEnd();
+                        text.Clear();
                         for (int i = 35; i < 38; i++)
-                            temp1.Append((char)message[i]);
-                        temp.FMVersion = temp1.ToString().Replace('\0', ' ').TrimEnd();
+                            text.Append((char)message[i]);
+                        temp.FMVersion = text.ToString().Replace('\0', ' ').TrimEnd();
                         // The year is an offset from 2000.
                         temp.FMDate = new DateTime(2000 + message[38], message[39], message[40]);
                         temp.MaxMemory = message[41] * 256 + message[42];
 
                         // Feature flags: bit 2 CBP, bit 1 Afib, bit 0 IHB (BitArray index 0 is the
                         // lowest bit).
-                        BitArray temp2 = new BitArray(new byte[] { message[43] });
-                        temp.CBP = temp2[2];
-                        temp.Afib = temp2[1];
-                        temp.IHB = temp2[0];
+                        BitArray featureBits = new BitArray(new byte[] { message[43] });
+                        temp.CBP = featureBits[2];
+                        temp.Afib = featureBits[1];
+                        temp.IHB = featureBits[0];
                         // Tenths of a volt; 42 gives 4.2.
                         temp.BatteryVoltage = (float)(message[44] / 10.0);
-                        string temp3 = message[45].ToString();
+                        string digits = message[45].ToString();
                         // Built from the decimal digits of [45] and the value of [46], so 10 and 7
                         // give "V1.0.7". [45] must be 10..99 or the second-digit index throws. The
                         // connect handshake parses this exact shape.
-                        temp.ProtocolID = string.Format("V{0}.{1}.{2}", temp3.ToString()[0], message[45].ToString()[1], (int)message[46]);
+                        temp.ProtocolID = string.Format("V{0}.{1}.{2}", digits[0], digits[1], (int)message[46]);
                         temp.arrhythmiaDisplay = (Enum.arrhythmiaDisplay)message[47];
                         return_Command.Data = temp;
 
@@ -215,22 +215,22 @@ namespace ZENRANIX
                 case Enum.Command.deviceIDRead://取 ID
                     {
                         Class.DeviceID_and_Info temp = new Class.DeviceID_and_Info();
-                        StringBuilder temp1 = new StringBuilder(12);
+                        StringBuilder text = new StringBuilder(12);
                         // Six bytes at [6..11] become 12 uppercase hex characters, zero-padded per
                         // byte.
                         for (int i = 6; i < 12; i++)
-                            temp1.Append(Convert.ToString(message[i], 16).PadLeft(2, '0'));
-                        temp.ID = temp1.ToString().ToUpper();
+                            text.Append(Convert.ToString(message[i], 16).PadLeft(2, '0'));
+                        temp.ID = text.ToString().ToUpper();
                         temp.ConnectType = (Enum.ConnectType)message[12];
                         temp.Mea_times = (((message[14] * 0x10000) + (message[15] * 0x100) + message[16]));
                         // A 34-byte frame carries five error counters, any other length six. Each
                         // counter is big-endian in a 3-byte slot from offset 18 (18, 21, 24, …),
                         // and the slot's third byte is not read.
-                        int ten = 6;
+                        int counterCount = 6;
                         if(message.Length==34) {
-                            ten = 5;
+                            counterCount = 5;
                         }
-                        for (int i = 0; i < ten; i++)
+                        for (int i = 0; i < counterCount; i++)
                         {
                             temp.ErrorCount[i] = (message[18 + (i * 3)] * 0x100 + message[19 + (i * 3)]);
                         }
@@ -261,11 +261,11 @@ namespace ZENRANIX
 
                 case Enum.Command.bluetoothnameRead://讀藍芽名稱
                     {
-                        StringBuilder temp1 = new StringBuilder(17);
+                        StringBuilder text = new StringBuilder(17);
                         // The Bluetooth name is the 17 bytes at [5..21], trimmed like the user ID.
                         for (int i = 5; i < 22; i++)
-                            temp1.Append((char)message[i]);
-                        return_Command.Data = temp1.ToString().Replace('\0', ' ').TrimEnd();
+                            text.Append((char)message[i]);
+                        return_Command.Data = text.ToString().Replace('\0', ' ').TrimEnd();
                         break;
                     }
                 case Enum.Command.deviceDecrypt://device decrypt
@@ -297,14 +297,13 @@ namespace ZENRANIX
                         // ending at the first NUL. Without a NUL the frame must reach offset 26.
                         for (i = 6; i <= 26; i++)
                         {
-                            byte[] ASCIIbyte = new byte[] { message[i] };
-                            if (ASCIIbyte[0] == 0x00)
+                            if (message[i] == 0x00)
                             {
                                 break;
                             }
                             Digit = Digit + 1;
                         }
-                        DeviceSN = Encoding.ASCII.GetString(message.ToArray(), 6, Digit);
+                        DeviceSN = Encoding.ASCII.GetString(message, 6, Digit);
                         return_Command.Data = DeviceSN;
                         break;
                     }
