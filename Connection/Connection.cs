@@ -200,7 +200,7 @@ namespace Connection
                 if (!Write(message))
                     return null;
                 resolveEvent.WaitOne(wait);
-                // Read once the Resolve call that set the event has finished (012 sets the event
+                // Read once the Resolve call that set the event has finished (WBP_Home sets the event
                 // before it stores the reply).
                 lock (receiveLock)
                     return command;

@@ -467,6 +467,6 @@ namespace WBP_Home
             return new Connection.Class.Message((byte)command, new byte[][] { new byte[] { 0x12, 0x16, 0x18, (byte)command } });
         }
 
-        private static async Task Delay(int iSecond) { await Task.Delay(iSecond); }
+        private static async Task Delay(int milliseconds) { await Task.Delay(milliseconds); }
     }
 }

@@ -15,8 +15,6 @@ namespace WBP_Office_I.Class
         {
             byteList = byteList.Skip(start).ToArray();
 
-            Command cmd = (Command)byteList[0];
-            byte scr = byteList[1];
             SampleRate = byteList[2]; //取樣率
             TotalSampleTime = byteList[3]; //總時間
 

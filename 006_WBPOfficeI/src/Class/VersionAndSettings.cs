@@ -79,8 +79,8 @@ namespace WBP_Office_I.Class
                 5 => 300,
                 _ => 0
             };
-        private byte TimeValueToIndex(int index)
-            => index switch
+        private byte TimeValueToIndex(int seconds)
+            => seconds switch
             {
                 15 => 1,
                 30 => 2,
