@@ -104,11 +104,11 @@ namespace DorisRuleEngine.Engine
         public void MaternalPanel1()
         {
             string text = "";
-            int num = 0;
-            Condition targetPostcoord = (Condition)null;
+            int codeMessage = 0;
+            Condition targetPostcoord = null;
             // Holds the code of the underlying cause before any recoding, so the markdown entry
             // can show the original code next to the recoded target.
-            string str = this._certificate.UCComputed.UC.GetFullCode();
+            string originalUcCode = this._certificate.UCComputed.UC.GetFullCode();
             // First time band: a recorded duration of at most 42 days, or no duration with
             // TimeFromPregnancy missing, 0, 1 or 9. Missing maternal-death data also lands here,
             // so an unknown interval counts as within 42 days. A duration of exactly 42 days still
@@ -117,31 +117,31 @@ namespace DorisRuleEngine.Engine
             {
                 if (this.IsUcInSet("JA00 to JB4Z, JB60, JB6Y, 1C14"))
                 {
-                    text = string.Format(this._engineSupport.GetText("RE_R_MS_M4_Ma_Rem_WasPregnant42"), (object)this._certificate.UCComputed.UC.GetFullCode());
+                    text = string.Format(this._engineSupport.GetText("RE_R_MS_M4_Ma_Rem_WasPregnant42"), this._certificate.UCComputed.UC.GetFullCode());
                     this._certificate.UCComputed.ReportShort = this._certificate.UCComputed.ReportShort.AddNextLine(text);
                     this._certificate.UCComputed.ReportFull = this._certificate.UCComputed.ReportFull.AddNextLine(text);
                 }
                 else if (this.IsUcInSet("JB63, JB64"))
                 {
-                    text = string.Format(this._engineSupport.GetText("RE_R_MS_M4_Ma_Rem_WasPregnant42"), (object)this._certificate.UCComputed.UC.GetFullCode());
+                    text = string.Format(this._engineSupport.GetText("RE_R_MS_M4_Ma_Rem_WasPregnant42"), this._certificate.UCComputed.UC.GetFullCode());
                     this._certificate.UCComputed.ReportShort = this._certificate.UCComputed.ReportShort.AddNextLine(text);
                     this._certificate.UCComputed.ReportFull = this._certificate.UCComputed.ReportFull.AddNextLine(text);
                 }
                 else
                 {
-                    text = string.Format(this._engineSupport.GetText("RE_R_MS_M4_Ma_W_Consistency"), (object)this._certificate.UCComputed.UC.GetFullCode());
+                    text = string.Format(this._engineSupport.GetText("RE_R_MS_M4_Ma_W_Consistency"), this._certificate.UCComputed.UC.GetFullCode());
                     this._certificate.UCComputed.Warnings = this._certificate.UCComputed.Warnings.AddNextLine(text);
                     this._certificate.UCComputed.RuleId = this._certificate.UCComputed.RuleId.AddNextLine("BER-DRS-28");
                     // Passed to MarkdownReport as the message level. It is 1 only on the
                     // consistency-warning paths and 0 otherwise.
-                    num = 1;
+                    codeMessage = 1;
                 }
                 // Failures while building or serialising the markdown entry are swallowed. The
                 // short and full report lines and warnings written above remain, even when no
                 // markdown line is added.
                 try
                 {
-                    MarkdownReport markdownReport = new MarkdownReport("M4", new bool?(true), str, "", null, null, null, new int?(num), text, "", null, null, "");
+                    MarkdownReport markdownReport = new MarkdownReport("M4", true, originalUcCode, "", null, null, null, codeMessage, text, "", null, null, "");
                     this._certificate.UCComputed.ReportMarkdown = this._certificate.UCComputed.ReportMarkdown.AddNextLine(markdownReport.Serialize());
                 }
                 catch (Exception ex)
@@ -153,10 +153,10 @@ namespace DorisRuleEngine.Engine
                 // Keeps a reference to the cause from before it is replaced. After
                 // AddNewConditionAndSetUCOD, UC points to the new condition, and this reference
                 // becomes the axis attached to it by TryPostcoordinate.
-                Condition ucComputed = this._certificate.UCComputed.UC;
+                Condition previousUc = this._certificate.UCComputed.UC;
                 if (this.IsUcInSet("JB61"))
                 {
-                    text = string.Format(this._engineSupport.GetText("RE_R_MS_M4_Ma_Rem_WasPregnant43-1"), (object)this._certificate.UCComputed.UC.GetFullCode());
+                    text = string.Format(this._engineSupport.GetText("RE_R_MS_M4_Ma_Rem_WasPregnant43-1"), this._certificate.UCComputed.UC.GetFullCode());
                     this._certificate.UCComputed.ReportShort = this._certificate.UCComputed.ReportShort.AddNextLine(text);
                     this._certificate.UCComputed.ReportFull = this._certificate.UCComputed.ReportFull.AddNextLine(text);
                 }
@@ -165,24 +165,24 @@ namespace DorisRuleEngine.Engine
                     // The target depends on the classification year. An ontology dated 2023 or
                     // earlier uses JB61, and later ones use JB61.0. Both keys must be present in
                     // AddCodes, or the indexer throws.
-                    Condition newCond = (this._engineSupport.Classification.Ontology.Date.Year <= 2023 ? new Condition(this._engineSupport.AddCodes["JB61"], (PostcoordinationCodeSet)null) : new Condition(this._engineSupport.AddCodes["JB61.0"], (PostcoordinationCodeSet)null));
+                    Condition newCond = (this._engineSupport.Classification.Ontology.Date.Year <= 2023 ? new Condition(this._engineSupport.AddCodes["JB61"], null) : new Condition(this._engineSupport.AddCodes["JB61.0"], null));
                     this.AddNewConditionAndSetUCOD(newCond);
-                    PostcoordinationSet.TryPostcoordinate(this._certificate.UCComputed.UC, ucComputed, new List<string>());
+                    PostcoordinationSet.TryPostcoordinate(this._certificate.UCComputed.UC, previousUc, new List<string>());
                     targetPostcoord = this._certificate.UCComputed.UC;
-                    text = string.Format(this._engineSupport.GetText("RE_R_MS_M4_Ma_Rec_WasPregnant43-1"), (object)ucComputed.GetCode(), (object)this._certificate.UCComputed.UC.GetCode());
+                    text = string.Format(this._engineSupport.GetText("RE_R_MS_M4_Ma_Rec_WasPregnant43-1"), previousUc.GetCode(), this._certificate.UCComputed.UC.GetCode());
                     this._certificate.UCComputed.ReportShort = this._certificate.UCComputed.ReportShort.AddNextLine(text);
                     this._certificate.UCComputed.ReportFull = this._certificate.UCComputed.ReportFull.AddNextLine(text);
                 }
                 else
                 {
-                    text = string.Format(this._engineSupport.GetText("RE_R_MS_M4_Ma_W_Consistency"), (object)this._certificate.UCComputed.UC.GetFullCode());
+                    text = string.Format(this._engineSupport.GetText("RE_R_MS_M4_Ma_W_Consistency"), this._certificate.UCComputed.UC.GetFullCode());
                     this._certificate.UCComputed.Warnings = this._certificate.UCComputed.Warnings.AddNextLine(text);
                     this._certificate.UCComputed.RuleId = this._certificate.UCComputed.RuleId.AddNextLine("BER-DRS-28");
-                    num = 1;
+                    codeMessage = 1;
                 }
                 try
                 {
-                    MarkdownReport markdownReport = new MarkdownReport("M4", new bool?(true), str, targetPostcoord == null ? "" : targetPostcoord.GetFullCode(), null, null, null, new int?(num), text, "", null, null, "");
+                    MarkdownReport markdownReport = new MarkdownReport("M4", true, originalUcCode, targetPostcoord == null ? "" : targetPostcoord.GetFullCode(), null, null, null, codeMessage, text, "", null, null, "");
                     this._certificate.UCComputed.ReportMarkdown = this._certificate.UCComputed.ReportMarkdown.AddNextLine(markdownReport.Serialize());
                 }
                 catch (Exception ex)
@@ -191,43 +191,43 @@ namespace DorisRuleEngine.Engine
             }
             else if ((!this._certificate.UCComputed.UC.Dur.IsEmpty() && this._certificate.UCComputed.UC.Dur.AfterOrEqualDuration(new Duration("P1Y"))) || (this._certificate.UCComputed.UC.Dur.IsEmpty() && this._certificate.MaternalDeath != null && this._certificate.MaternalDeath.TimeFromPregnancy == 3))
             {
-                Condition ucComputed = this._certificate.UCComputed.UC;
+                Condition previousUc = this._certificate.UCComputed.UC;
                 if (this.IsUcInSet("JB62.0") || this.IsUcInSet("JB62.Z"))
                 {
-                    text = string.Format(this._engineSupport.GetText("RE_R_MS_M4_Ma_Rem_WasPregnant1"), (object)this._certificate.UCComputed.UC.GetFullCode());
+                    text = string.Format(this._engineSupport.GetText("RE_R_MS_M4_Ma_Rem_WasPregnant1"), this._certificate.UCComputed.UC.GetFullCode());
                     this._certificate.UCComputed.ReportShort = this._certificate.UCComputed.ReportShort.AddNextLine(text);
                     this._certificate.UCComputed.ReportFull = this._certificate.UCComputed.ReportFull.AddNextLine(text);
                 }
                 else if (this.IsUcInSet("JA00 to JB4Z, JB60, JB6Y, 1C14"))
                 {
-                    Condition newCond = new Condition(this._engineSupport.AddCodes["JB62.0"], (PostcoordinationCodeSet)null);
+                    Condition newCond = new Condition(this._engineSupport.AddCodes["JB62.0"], null);
                     this.AddNewConditionAndSetUCOD(newCond);
-                    PostcoordinationSet.TryPostcoordinate(this._certificate.UCComputed.UC, ucComputed, new List<string>());
+                    PostcoordinationSet.TryPostcoordinate(this._certificate.UCComputed.UC, previousUc, new List<string>());
                     targetPostcoord = this._certificate.UCComputed.UC;
-                    text = string.Format(this._engineSupport.GetText("RE_R_MS_M4_Ma_Rec_WasPregnant43-1"), (object)ucComputed.GetCode(), (object)this._certificate.UCComputed.UC.GetCode());
+                    text = string.Format(this._engineSupport.GetText("RE_R_MS_M4_Ma_Rec_WasPregnant43-1"), previousUc.GetCode(), this._certificate.UCComputed.UC.GetCode());
                     this._certificate.UCComputed.ReportShort = this._certificate.UCComputed.ReportShort.AddNextLine(text);
                     this._certificate.UCComputed.ReportFull = this._certificate.UCComputed.ReportFull.AddNextLine(text);
                 }
                 else if (this.IsUcInSet("JB63, JB64"))
                 {
-                    Condition newCond = new Condition(this._engineSupport.AddCodes["JB62.1"], (PostcoordinationCodeSet)null);
+                    Condition newCond = new Condition(this._engineSupport.AddCodes["JB62.1"], null);
                     this.AddNewConditionAndSetUCOD(newCond);
-                    PostcoordinationSet.TryPostcoordinate(this._certificate.UCComputed.UC, ucComputed, new List<string>());
+                    PostcoordinationSet.TryPostcoordinate(this._certificate.UCComputed.UC, previousUc, new List<string>());
                     targetPostcoord = this._certificate.UCComputed.UC;
-                    text = string.Format(this._engineSupport.GetText("RE_R_MS_M4_Ma_Rec_WasPregnant43-1"), (object)ucComputed.GetCode(), (object)this._certificate.UCComputed.UC.GetCode());
+                    text = string.Format(this._engineSupport.GetText("RE_R_MS_M4_Ma_Rec_WasPregnant43-1"), previousUc.GetCode(), this._certificate.UCComputed.UC.GetCode());
                     this._certificate.UCComputed.ReportShort = this._certificate.UCComputed.ReportShort.AddNextLine(text);
                     this._certificate.UCComputed.ReportFull = this._certificate.UCComputed.ReportFull.AddNextLine(text);
                 }
                 else
                 {
-                    text = string.Format(this._engineSupport.GetText("RE_R_MS_M4_Ma_W_Consistency"), (object)this._certificate.UCComputed.UC.GetFullCode());
+                    text = string.Format(this._engineSupport.GetText("RE_R_MS_M4_Ma_W_Consistency"), this._certificate.UCComputed.UC.GetFullCode());
                     this._certificate.UCComputed.Warnings = this._certificate.UCComputed.Warnings.AddNextLine(text);
                     this._certificate.UCComputed.RuleId = this._certificate.UCComputed.RuleId.AddNextLine("BER-DRS-28");
-                    num = 1;
+                    codeMessage = 1;
                 }
                 try
                 {
-                    MarkdownReport markdownReport = new MarkdownReport("M4", new bool?(true), str, targetPostcoord == null ? "" : targetPostcoord.GetFullCode(), null, null, null, new int?(num), text, "", null, null, "");
+                    MarkdownReport markdownReport = new MarkdownReport("M4", true, originalUcCode, targetPostcoord == null ? "" : targetPostcoord.GetFullCode(), null, null, null, codeMessage, text, "", null, null, "");
                     this._certificate.UCComputed.ReportMarkdown = this._certificate.UCComputed.ReportMarkdown.AddNextLine(markdownReport.Serialize());
                 }
                 catch (Exception ex)
@@ -236,14 +236,14 @@ namespace DorisRuleEngine.Engine
             }
             else
             {
-                text = string.Format(this._engineSupport.GetText("RE_R_MS_M4_Ma_W_Consistency"), (object)this._certificate.UCComputed.UC.GetFullCode());
+                text = string.Format(this._engineSupport.GetText("RE_R_MS_M4_Ma_W_Consistency"), this._certificate.UCComputed.UC.GetFullCode());
                 this._certificate.UCComputed.Warnings = this._certificate.UCComputed.Warnings.AddNextLine(text);
                 this._certificate.UCComputed.RuleId = this._certificate.UCComputed.RuleId.AddNextLine("BER-DRS-28");
                 try
                 {
                     // This is the only markdown entry in Panel1 that passes the rule id as its
                     // last argument. The other consistency paths record BER-DRS-28 only in RuleId.
-                    MarkdownReport markdownReport = new MarkdownReport("M4", new bool?(true), str, "", null, null, null, new int?(1), text, "", null, null, "BER-DRS-28");
+                    MarkdownReport markdownReport = new MarkdownReport("M4", true, originalUcCode, "", null, null, null, 1, text, "", null, null, "BER-DRS-28");
                     this._certificate.UCComputed.ReportMarkdown = this._certificate.UCComputed.ReportMarkdown.AddNextLine(markdownReport.Serialize());
                 }
                 catch (Exception ex)
@@ -261,8 +261,8 @@ namespace DorisRuleEngine.Engine
         {
             string text = "";
             List<MessageStructure> ruleMessages = new List<MessageStructure>();
-            Condition targetPostcoord = (Condition)null;
-            string str = _certificate.UCComputed.UC.GetFullCode();
+            Condition targetPostcoord = null;
+            string originalUcCode = _certificate.UCComputed.UC.GetFullCode();
             // Makes a copy of the cause taken before RecodeToJ changes UC in place. The copy
             // supplies the original code in the report texts and serves as the postcoordination
             // axis.
@@ -276,7 +276,7 @@ namespace DorisRuleEngine.Engine
             {
                 if (IsUcInSet("JB61"))
                 {
-                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_W_Consistency"), (object)_certificate.UCComputed.UC.GetFullCode());
+                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_W_Consistency"), _certificate.UCComputed.UC.GetFullCode());
                     _certificate.UCComputed.Warnings = _certificate.UCComputed.Warnings.AddNextLine(text);
                     _certificate.UCComputed.RuleId = _certificate.UCComputed.RuleId.AddNextLine("BER-DRS-28");
 
@@ -286,21 +286,21 @@ namespace DorisRuleEngine.Engine
                         // the recode report. Without this, only the recode line would reach the
                         // markdown entry.
                         ruleMessages.Add(new MessageStructure(1, text, "BER-DRS-28"));
-                        text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rec_RepInJChapterPregContrib"), (object)cond.GetCode(), (object)_certificate.UCComputed.UC.GetCode());
+                        text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rec_RepInJChapterPregContrib"), cond.GetCode(), _certificate.UCComputed.UC.GetCode());
                         _certificate.UCComputed.ReportShort = _certificate.UCComputed.ReportShort.AddNextLine(text);
                         _certificate.UCComputed.ReportFull = _certificate.UCComputed.ReportFull.AddNextLine(text);
                     }
                 }
                 else if (IsUcInSet("JB62.1"))
                 {
-                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_W_Consistency"), (object)_certificate.UCComputed.UC.GetFullCode());
+                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_W_Consistency"), _certificate.UCComputed.UC.GetFullCode());
                     _certificate.UCComputed.Warnings = _certificate.UCComputed.Warnings.AddNextLine(text);
                     _certificate.UCComputed.RuleId = _certificate.UCComputed.RuleId.AddNextLine("BER-DRS-28");
 
                     if (recodeToJ)
                     {
                         ruleMessages.Add(new MessageStructure(1, text, "BER-DRS-28"));
-                        text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rec_RepInJChapterPregContrib"), (object)cond.GetCode(), (object)_certificate.UCComputed.UC.GetCode());
+                        text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rec_RepInJChapterPregContrib"), cond.GetCode(), _certificate.UCComputed.UC.GetCode());
                         _certificate.UCComputed.ReportShort = _certificate.UCComputed.ReportShort.AddNextLine(text);
                         _certificate.UCComputed.ReportFull = _certificate.UCComputed.ReportFull.AddNextLine(text);
                     }
@@ -320,13 +320,13 @@ namespace DorisRuleEngine.Engine
                     {
                         // There is no JB63 condition to select, so an unspecified JB63.Z entry is
                         // inserted and made the cause.
-                        Condition newCond = new Condition(_engineSupport.AddCodes["JB63.Z"], (PostcoordinationCodeSet)null);
+                        Condition newCond = new Condition(_engineSupport.AddCodes["JB63.Z"], null);
                         AddNewConditionAndSetUCOD(newCond);
                     }
                     // The axis is the copy taken before recoding, so the original infection is
                     // attached to the selected or inserted JB63 stem.
                     PostcoordinationSet.TryPostcoordinate(_certificate.UCComputed.UC, cond, new List<string>());
-                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rec_DoNotHaveAComInJ42"), (object)cond.GetCode(), (object)_certificate.UCComputed.UC.GetCode());
+                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rec_DoNotHaveAComInJ42"), cond.GetCode(), _certificate.UCComputed.UC.GetCode());
                     targetPostcoord = _certificate.UCComputed.UC;
                     _certificate.UCComputed.ReportShort = _certificate.UCComputed.ReportShort.AddNextLine(text);
                     _certificate.UCComputed.ReportFull = _certificate.UCComputed.ReportFull.AddNextLine(text);
@@ -342,7 +342,7 @@ namespace DorisRuleEngine.Engine
                     {
                         // JB64.Z is the fallback up to 2023, and JB64.Y after that. The null
                         // checks skip the insert when AddCodes returns an entry without a concept.
-                        Condition newCond = (_engineSupport.Classification.Ontology.Date.Year <= 2023 ? new Condition(_engineSupport.AddCodes["JB64.Z"], (PostcoordinationCodeSet)null) : new Condition(_engineSupport.AddCodes["JB64.Y"], (PostcoordinationCodeSet)null));
+                        Condition newCond = (_engineSupport.Classification.Ontology.Date.Year <= 2023 ? new Condition(_engineSupport.AddCodes["JB64.Z"], null) : new Condition(_engineSupport.AddCodes["JB64.Y"], null));
                         if (newCond != null && newCond.Concept != null)
                         {
                             AddNewConditionAndSetUCOD(newCond);
@@ -355,7 +355,7 @@ namespace DorisRuleEngine.Engine
                     if (IsUcInSet("JB64"))
                     {
                         PostcoordinationSet.TryPostcoordinate(_certificate.UCComputed.UC, cond, new List<string>());
-                        text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rec_DoNotHaveAComInJ42"), (object)cond.GetCode(), (object)_certificate.UCComputed.UC.GetCode());
+                        text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rec_DoNotHaveAComInJ42"), cond.GetCode(), _certificate.UCComputed.UC.GetCode());
                         _certificate.UCComputed.ReportShort = _certificate.UCComputed.ReportShort.AddNextLine(text);
                         _certificate.UCComputed.ReportFull = _certificate.UCComputed.ReportFull.AddNextLine(text);
                         targetPostcoord = _certificate.UCComputed.UC;
@@ -364,7 +364,7 @@ namespace DorisRuleEngine.Engine
                 }
                 else
                 {
-                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rec_RepInJChapterPregContrib"), (object)cond.GetCode(), (object)_certificate.UCComputed.UC.GetCode());
+                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rec_RepInJChapterPregContrib"), cond.GetCode(), _certificate.UCComputed.UC.GetCode());
                     _certificate.UCComputed.ReportShort = _certificate.UCComputed.ReportShort.AddNextLine(text);
                     _certificate.UCComputed.ReportFull = _certificate.UCComputed.ReportFull.AddNextLine(text);
                 }
@@ -373,13 +373,13 @@ namespace DorisRuleEngine.Engine
             {
                 if (IsUcInSet("JB61"))
                 {
-                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rem_WasPregnant43-1"), (object)_certificate.UCComputed.UC.GetFullCode());
+                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rem_WasPregnant43-1"), _certificate.UCComputed.UC.GetFullCode());
                     _certificate.UCComputed.ReportShort = _certificate.UCComputed.ReportShort.AddNextLine(text);
                     _certificate.UCComputed.ReportFull = _certificate.UCComputed.ReportFull.AddNextLine(text);
                 }
                 else if (IsUcInSet("JB62.1"))
                 {
-                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_W_Consistency"), (object)_certificate.UCComputed.UC.GetFullCode());
+                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_W_Consistency"), _certificate.UCComputed.UC.GetFullCode());
                     _certificate.UCComputed.Warnings = _certificate.UCComputed.Warnings.AddNextLine(text);
                     _certificate.UCComputed.RuleId = _certificate.UCComputed.RuleId.AddNextLine("BER-DRS-28");
                 }
@@ -388,32 +388,32 @@ namespace DorisRuleEngine.Engine
                     // Copies the cause as it is after any RecodeToJ. The report then lists three
                     // codes: the new stem, the original cause from cond, and this intermediate
                     // cause.
-                    Condition cond2 = new Condition(_certificate.UCComputed.UC);
-                    Condition newCond = (_engineSupport.Classification.Ontology.Date.Year <= 2023 ? new Condition(_engineSupport.AddCodes["JB61"], (PostcoordinationCodeSet)null) : new Condition(_engineSupport.AddCodes["JB61.1"], (PostcoordinationCodeSet)null));
+                    Condition intermediateUc = new Condition(_certificate.UCComputed.UC);
+                    Condition newCond = (_engineSupport.Classification.Ontology.Date.Year <= 2023 ? new Condition(_engineSupport.AddCodes["JB61"], null) : new Condition(_engineSupport.AddCodes["JB61.1"], null));
                     AddNewConditionAndSetUCOD(newCond);
-                    PostcoordinationSet.TryPostcoordinate(_certificate.UCComputed.UC, cond2, new List<string>());
-                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rec_RepInJChapter43-1"), (object)_certificate.UCComputed.UC.GetCode(), (object)cond.GetCode(), (object)cond2.GetCode());
+                    PostcoordinationSet.TryPostcoordinate(_certificate.UCComputed.UC, intermediateUc, new List<string>());
+                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rec_RepInJChapter43-1"), _certificate.UCComputed.UC.GetCode(), cond.GetCode(), intermediateUc.GetCode());
                     _certificate.UCComputed.ReportShort = _certificate.UCComputed.ReportShort.AddNextLine(text);
                     _certificate.UCComputed.ReportFull = _certificate.UCComputed.ReportFull.AddNextLine(text);
                     targetPostcoord = _certificate.UCComputed.UC;
                 }
                 else if (IsUcInSet("JB63, JB64"))
                 {
-                    Condition cond3 = new Condition(_certificate.UCComputed.UC);
-                    Condition newCond = (_engineSupport.Classification.Ontology.Date.Year <= 2023 ? new Condition(_engineSupport.AddCodes["JB61"], (PostcoordinationCodeSet)null) : new Condition(_engineSupport.AddCodes["JB61.1"], (PostcoordinationCodeSet)null));
+                    Condition intermediateUc = new Condition(_certificate.UCComputed.UC);
+                    Condition newCond = (_engineSupport.Classification.Ontology.Date.Year <= 2023 ? new Condition(_engineSupport.AddCodes["JB61"], null) : new Condition(_engineSupport.AddCodes["JB61.1"], null));
                     AddNewConditionAndSetUCOD(newCond);
-                    PostcoordinationSet.TryPostcoordinate(_certificate.UCComputed.UC, cond3, new List<string>());
-                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rec_RepInJChapter43-1"), (object)_certificate.UCComputed.UC.GetCode(), (object)cond.GetCode(), (object)cond3.GetCode());
+                    PostcoordinationSet.TryPostcoordinate(_certificate.UCComputed.UC, intermediateUc, new List<string>());
+                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rec_RepInJChapter43-1"), _certificate.UCComputed.UC.GetCode(), cond.GetCode(), intermediateUc.GetCode());
                     _certificate.UCComputed.ReportShort = _certificate.UCComputed.ReportShort.AddNextLine(text);
                     _certificate.UCComputed.ReportFull = _certificate.UCComputed.ReportFull.AddNextLine(text);
                     targetPostcoord = _certificate.UCComputed.UC;
                 }
                 else
                 {
-                    Condition newCond = (_engineSupport.Classification.Ontology.Date.Year <= 2023 ? new Condition(_engineSupport.AddCodes["JB61"], (PostcoordinationCodeSet)null) : new Condition(_engineSupport.AddCodes["JB61.1"], (PostcoordinationCodeSet)null));
+                    Condition newCond = (_engineSupport.Classification.Ontology.Date.Year <= 2023 ? new Condition(_engineSupport.AddCodes["JB61"], null) : new Condition(_engineSupport.AddCodes["JB61.1"], null));
                     AddNewConditionAndSetUCOD(newCond);
                     PostcoordinationSet.TryPostcoordinate(_certificate.UCComputed.UC, cond, new List<string>());
-                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rec_DoNotHaveAComInJ43-1"), (object)cond.GetCode(), (object)_certificate.UCComputed.UC.GetCode());
+                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rec_DoNotHaveAComInJ43-1"), cond.GetCode(), _certificate.UCComputed.UC.GetCode());
                     _certificate.UCComputed.ReportShort = _certificate.UCComputed.ReportShort.AddNextLine(text);
                     _certificate.UCComputed.ReportFull = _certificate.UCComputed.ReportFull.AddNextLine(text);
                     targetPostcoord = _certificate.UCComputed.UC;
@@ -423,44 +423,44 @@ namespace DorisRuleEngine.Engine
             {
                 if (IsUcInSet("JB61"))
                 {
-                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_W_Consistency"), (object)_certificate.UCComputed.UC.GetFullCode());
+                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_W_Consistency"), _certificate.UCComputed.UC.GetFullCode());
                     _certificate.UCComputed.Warnings = _certificate.UCComputed.Warnings.AddNextLine(text);
                     _certificate.UCComputed.RuleId = _certificate.UCComputed.RuleId.AddNextLine("BER-DRS-28");
                 }
                 else if (IsUcInSet("JB62.1"))
                 {
-                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rem_WasPregnant1"), (object)_certificate.UCComputed.UC.GetFullCode());
+                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rem_WasPregnant1"), _certificate.UCComputed.UC.GetFullCode());
                     _certificate.UCComputed.ReportShort = _certificate.UCComputed.ReportShort.AddNextLine(text);
                     _certificate.UCComputed.ReportFull = _certificate.UCComputed.ReportFull.AddNextLine(text);
                 }
                 else if (IsUcInSet("PregnancyCondition") && !IsUcInSet("JB63, JB64"))
                 {
-                    Condition cond4 = new Condition(_certificate.UCComputed.UC);
-                    Condition newCond = new Condition(_engineSupport.AddCodes["JB62.0"], (PostcoordinationCodeSet)null);
+                    Condition intermediateUc = new Condition(_certificate.UCComputed.UC);
+                    Condition newCond = new Condition(_engineSupport.AddCodes["JB62.0"], null);
                     AddNewConditionAndSetUCOD(newCond);
-                    PostcoordinationSet.TryPostcoordinate(_certificate.UCComputed.UC, cond4, new List<string>());
-                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rec_RepInJChapter1"), (object)_certificate.UCComputed.UC.GetCode(), (object)cond.GetCode(), (object)cond4.GetCode());
+                    PostcoordinationSet.TryPostcoordinate(_certificate.UCComputed.UC, intermediateUc, new List<string>());
+                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rec_RepInJChapter1"), _certificate.UCComputed.UC.GetCode(), cond.GetCode(), intermediateUc.GetCode());
                     _certificate.UCComputed.ReportShort = _certificate.UCComputed.ReportShort.AddNextLine(text);
                     _certificate.UCComputed.ReportFull = _certificate.UCComputed.ReportFull.AddNextLine(text);
                     targetPostcoord = _certificate.UCComputed.UC;
                 }
                 else if (IsUcInSet("JB63, JB64"))
                 {
-                    Condition cond5 = new Condition(_certificate.UCComputed.UC);
-                    Condition newCond = new Condition(_engineSupport.AddCodes["JB62.1"], (PostcoordinationCodeSet)null);
+                    Condition intermediateUc = new Condition(_certificate.UCComputed.UC);
+                    Condition newCond = new Condition(_engineSupport.AddCodes["JB62.1"], null);
                     AddNewConditionAndSetUCOD(newCond);
-                    PostcoordinationSet.TryPostcoordinate(_certificate.UCComputed.UC, cond5, new List<string>());
-                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rec_RepInJChapter1"), (object)_certificate.UCComputed.UC.GetCode(), (object)cond.GetCode(), (object)cond5.GetCode());
+                    PostcoordinationSet.TryPostcoordinate(_certificate.UCComputed.UC, intermediateUc, new List<string>());
+                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rec_RepInJChapter1"), _certificate.UCComputed.UC.GetCode(), cond.GetCode(), intermediateUc.GetCode());
                     _certificate.UCComputed.ReportShort = _certificate.UCComputed.ReportShort.AddNextLine(text);
                     _certificate.UCComputed.ReportFull = _certificate.UCComputed.ReportFull.AddNextLine(text);
                     targetPostcoord = _certificate.UCComputed.UC;
                 }
                 else
                 {
-                    Condition newCond = new Condition(_engineSupport.AddCodes["JB62.1"], (PostcoordinationCodeSet)null);
+                    Condition newCond = new Condition(_engineSupport.AddCodes["JB62.1"], null);
                     AddNewConditionAndSetUCOD(newCond);
                     PostcoordinationSet.TryPostcoordinate(_certificate.UCComputed.UC, cond, new List<string>());
-                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rec_DoNotHaveAComInJ1"), (object)cond.GetCode(), (object)_certificate.UCComputed.UC.GetCode());
+                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rec_DoNotHaveAComInJ1"), cond.GetCode(), _certificate.UCComputed.UC.GetCode());
                     _certificate.UCComputed.ReportShort = _certificate.UCComputed.ReportShort.AddNextLine(text);
                     _certificate.UCComputed.ReportFull = _certificate.UCComputed.ReportFull.AddNextLine(text);
                     targetPostcoord = _certificate.UCComputed.UC;
@@ -468,7 +468,7 @@ namespace DorisRuleEngine.Engine
             }
             else
             {
-                text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_W_Consistency"), (object)_certificate.UCComputed.UC.GetFullCode());
+                text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_W_Consistency"), _certificate.UCComputed.UC.GetFullCode());
                 _certificate.UCComputed.Warnings = _certificate.UCComputed.Warnings.AddNextLine(text);
                 _certificate.UCComputed.RuleId = _certificate.UCComputed.RuleId.AddNextLine("BER-DRS-28");
             }
@@ -476,7 +476,7 @@ namespace DorisRuleEngine.Engine
             {
                 // Panel2 always passes level 0. Warnings travel only through ruleMessages, which
                 // is filled only when recodeToJ is true.
-                MarkdownReport markdownReport = new MarkdownReport("M4", new bool?(true), str, targetPostcoord == null ? "" : targetPostcoord.GetFullCode(), null, null, null, new int?(0), text, "", null, ruleMessages, "");
+                MarkdownReport markdownReport = new MarkdownReport("M4", true, originalUcCode, targetPostcoord == null ? "" : targetPostcoord.GetFullCode(), null, null, null, 0, text, "", null, ruleMessages, "");
                 _certificate.UCComputed.ReportMarkdown = _certificate.UCComputed.ReportMarkdown.AddNextLine(markdownReport.Serialize());
             }
             catch (Exception ex)
@@ -492,8 +492,8 @@ namespace DorisRuleEngine.Engine
         public void MaternalPanel3()
         {
             string text = "";
-            Condition targetPostcoord = (Condition)null;
-            string str = _certificate.UCComputed.UC.GetFullCode();
+            Condition targetPostcoord = null;
+            string originalUcCode = _certificate.UCComputed.UC.GetFullCode();
             // When the duration is empty, TimeFromPregnancy is not consulted, and no
             // postcoordination is added.
             if ((!_certificate.UCComputed.UC.Dur.IsEmpty()))
@@ -502,29 +502,29 @@ namespace DorisRuleEngine.Engine
                 {
                     // The key "XT0S Pregnancy" must exist in AddCodes, or the indexer throws
                     // before the postcoordination is attempted.
-                    Condition pregnancy = new(_engineSupport.AddCodes["XT0S Pregnancy"], (PostcoordinationCodeSet)null);
+                    Condition pregnancy = new(_engineSupport.AddCodes["XT0S Pregnancy"], null);
                     PostcoordinationSet.TryPostcoordinate(_certificate.UCComputed.UC, pregnancy, new List<string>());
-                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rem_AddPostcoordination"), (object)_certificate.UCComputed.UC.GetCode(), (object)pregnancy.GetCode());
+                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rem_AddPostcoordination"), _certificate.UCComputed.UC.GetCode(), pregnancy.GetCode());
                     _certificate.UCComputed.ReportShort = _certificate.UCComputed.ReportShort.AddNextLine(text);
                     _certificate.UCComputed.ReportFull = _certificate.UCComputed.ReportFull.AddNextLine(text);
                     targetPostcoord = _certificate.UCComputed.UC;
                 }
                 else
                 {
-                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rem_WasPregnant43-1"), (object)_certificate.UCComputed.UC.GetFullCode());
+                    text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rem_WasPregnant43-1"), _certificate.UCComputed.UC.GetFullCode());
                     _certificate.UCComputed.ReportShort = _certificate.UCComputed.ReportShort.AddNextLine(text);
                     _certificate.UCComputed.ReportFull = _certificate.UCComputed.ReportFull.AddNextLine(text);
                 }
             }
             else
             {
-                text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rem_WasPregnant43-1"), (object)_certificate.UCComputed.UC.GetFullCode());
+                text = string.Format(_engineSupport.GetText("RE_R_MS_M4_Ma_Rem_WasPregnant43-1"), _certificate.UCComputed.UC.GetFullCode());
                 _certificate.UCComputed.ReportShort = _certificate.UCComputed.ReportShort.AddNextLine(text);
                 _certificate.UCComputed.ReportFull = _certificate.UCComputed.ReportFull.AddNextLine(text);
             }
             try
             {
-                MarkdownReport markdownReport = new MarkdownReport("M4", new bool?(true), str, targetPostcoord == null ? "" : targetPostcoord.GetFullCode(), null, null, null, new int?(0), text, "", null, null, "");
+                MarkdownReport markdownReport = new MarkdownReport("M4", true, originalUcCode, targetPostcoord == null ? "" : targetPostcoord.GetFullCode(), null, null, null, 0, text, "", null, null, "");
                 _certificate.UCComputed.ReportMarkdown = _certificate.UCComputed.ReportMarkdown.AddNextLine(markdownReport.Serialize());
             }
             catch (Exception ex)
@@ -544,10 +544,10 @@ namespace DorisRuleEngine.Engine
                 && _engineSupport.Classification.GetClassification == Classification.ICD11)
             {
                 List<MessageStructure> ruleMessages = new List<MessageStructure>();
-                string item = _engineSupport.GetText("RE_R_MS_M4_Ma_PregnancyMentioned");
+                string pregnancyMessage = _engineSupport.GetText("RE_R_MS_M4_Ma_PregnancyMentioned");
 
-                _certificate.UCComputed.ReportShort = _certificate.UCComputed.ReportShort.AddNextLine(item);
-                _certificate.UCComputed.ReportFull = _certificate.UCComputed.ReportFull.AddNextLine(item);
+                _certificate.UCComputed.ReportShort = _certificate.UCComputed.ReportShort.AddNextLine(pregnancyMessage);
+                _certificate.UCComputed.ReportFull = _certificate.UCComputed.ReportFull.AddNextLine(pregnancyMessage);
 
                 // Part2 is appended as one more field so that a single loop covers both parts.
                 foreach (var f in _certificate.Part1.Concat(new List<Field>() { _certificate.Part2 }))
@@ -587,8 +587,8 @@ namespace DorisRuleEngine.Engine
                                         residual.PostcoordinationCode = result.PCCS;
                                         // The warning text comes before the concept is replaced,
                                         // so the first placeholder shows the code before recoding.
-                                        _certificate.UCComputed.Warnings = _certificate.UCComputed.Warnings.AddNextLine(string.Format("{0} has a related entities in maternal chapter and was recoded to {1}", c.PostcoordinationCode.GetTheCodeString(true), (object)(residual.GetCode() + "/" + c.PostcoordinationCode.GetTheCodeString(true))));
-                                        ruleMessages.Add(new MessageStructure(1, string.Format("{0} has a related entities in maternal chapter and was recoded to {1}", c.PostcoordinationCode.GetTheCodeString(true), (object)(residual.GetCode() + "/" + c.PostcoordinationCode.GetTheCodeString(true))), ""));
+                                        _certificate.UCComputed.Warnings = _certificate.UCComputed.Warnings.AddNextLine(string.Format("{0} has a related entities in maternal chapter and was recoded to {1}", c.PostcoordinationCode.GetTheCodeString(true), (residual.GetCode() + "/" + c.PostcoordinationCode.GetTheCodeString(true))));
+                                        ruleMessages.Add(new MessageStructure(1, string.Format("{0} has a related entities in maternal chapter and was recoded to {1}", c.PostcoordinationCode.GetTheCodeString(true), (residual.GetCode() + "/" + c.PostcoordinationCode.GetTheCodeString(true))), ""));
                                         // Mutates the condition object itself. Any other holder of
                                         // this reference, such as the computed underlying cause,
                                         // sees the new concept.
@@ -597,8 +597,8 @@ namespace DorisRuleEngine.Engine
                                     }
                                     else
                                     {
-                                        _certificate.UCComputed.Warnings = _certificate.UCComputed.Warnings.AddNextLine(string.Format("{0} has a related entities in maternal chapter, but it was not possible to create the entity {1}", c.PostcoordinationCode.GetTheCodeString(true), (object)(residual.GetCode() + "/" + c.PostcoordinationCode.GetTheCodeString(true))));
-                                        ruleMessages.Add(new MessageStructure(1, string.Format("{0} has a related entities in maternal chapter, but it was not possible to create the entity {1}", c.PostcoordinationCode.GetTheCodeString(true), (object)(residual.GetCode() + "/" + c.PostcoordinationCode.GetTheCodeString(true))), ""));
+                                        _certificate.UCComputed.Warnings = _certificate.UCComputed.Warnings.AddNextLine(string.Format("{0} has a related entities in maternal chapter, but it was not possible to create the entity {1}", c.PostcoordinationCode.GetTheCodeString(true), (residual.GetCode() + "/" + c.PostcoordinationCode.GetTheCodeString(true))));
+                                        ruleMessages.Add(new MessageStructure(1, string.Format("{0} has a related entities in maternal chapter, but it was not possible to create the entity {1}", c.PostcoordinationCode.GetTheCodeString(true), (residual.GetCode() + "/" + c.PostcoordinationCode.GetTheCodeString(true))), ""));
                                     }
                                 }
                             }
@@ -611,7 +611,7 @@ namespace DorisRuleEngine.Engine
                 {
                     // The original cause is given as the placeholder "{$OLD_UCOD}", since this
                     // step runs without a computed underlying cause of its own.
-                    MarkdownReport markdownReport = new MarkdownReport("M4", new bool?(true), "{$OLD_UCOD}", "", null, null, null, new int?(0), item, "", null, ruleMessages, "");
+                    MarkdownReport markdownReport = new MarkdownReport("M4", true, "{$OLD_UCOD}", "", null, null, null, 0, pregnancyMessage, "", null, ruleMessages, "");
                     _certificate.UCComputed.ReportMarkdown = _certificate.UCComputed.ReportMarkdown.AddNextLine(markdownReport.Serialize());
 
                 }
@@ -798,9 +798,9 @@ namespace DorisRuleEngine.Engine
         {
             foreach (var f in _certificate.Part1.Concat(new List<Field>() { _certificate.Part2 }))
             {
-                foreach (Condition pyrexial in f.Conditions.Where(ci => IsConditionInSet(ci, set)))
+                foreach (Condition condition in f.Conditions.Where(ci => IsConditionInSet(ci, set)))
                 {
-                    PostcoordinationSet.TryPostcoordinate(stem, pyrexial, new List<string>());
+                    PostcoordinationSet.TryPostcoordinate(stem, condition, new List<string>());
                 }
             }
         }
@@ -812,9 +812,9 @@ namespace DorisRuleEngine.Engine
         /// </summary>
         public Dictionary<Field, Dictionary<Condition, HashSet<string>>> InitFieldsWithCondition(string @set, string label)
         {            
-            IEnumerable<Field> iEField = _certificate.Part1.Concat(new List<Field> {_certificate.Part2});
+            IEnumerable<Field> fields = _certificate.Part1.Concat(new List<Field> {_certificate.Part2});
             
-            var res = iEField.ToDictionary(
+            var res = fields.ToDictionary(
                     p1 => p1,
                     p1 => p1.Conditions.ToDictionary(
                         c => c,
