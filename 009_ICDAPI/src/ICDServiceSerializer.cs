@@ -417,9 +417,9 @@ namespace ICDAPI {
                         yield return GetPostcoordinationNodePropertyValue(pclc,ax,true);
                     }
                 }
-            } else if (c is ClaMLClassItem cc)
+            } else if (c is ClaMLClassItem)
             {
-                yield return new SimplePropertyValue("code", ((IConcept)c).ConceptID);
+                yield return new SimplePropertyValue("code", c.ConceptID);
             }
 
             // node property indicated only for some ontologies

@@ -319,8 +319,6 @@ public class ServiceConfig
         foreach (ICD11Version version in icd11Versions)
         {
 
-            List<Language> theLangs = new List<Language>();
-
             InMemoryOntology? ontology;
             if (!version.defaultVersion)
             {
@@ -358,10 +356,6 @@ public class ServiceConfig
                     Log.Error("Configuration uses an unknown language code " + language);
                     continue;
                 }
-
-                theLangs.Add(lang);
-
-
             }
            
             
@@ -574,15 +568,15 @@ public class ServiceConfig
 
             // The first language entry is the main source of the classification; the remaining
             // entries are added with Skip(1) below.
-            LanguageSpecificInfo p = version.languageSpecificInfo!.First();
+            LanguageSpecificInfo mainInfo = version.languageSpecificInfo!.First();
             ClaMLClassification theClassification;
-            if (p.source!.StartsWith("cloud_"))
+            if (mainInfo.source!.StartsWith("cloud_"))
             {
-                theClassification = new(p.source, p.shortName!, p.shortName!, "10", version.versionIdentifier!, 0, ProcessModifiersEnum.AsLinearization,ApplicationCacheFolder);
+                theClassification = new(mainInfo.source, mainInfo.shortName!, mainInfo.shortName!, "10", version.versionIdentifier!, 0, ProcessModifiersEnum.AsLinearization,ApplicationCacheFolder);
             }
             else
             {
-                theClassification = new(ApplicationDataFolder + p.source, p.shortName!, p.shortName!, "10", version.versionIdentifier!, 0, ProcessModifiersEnum.AsLinearization); //will cache here, weird if not present
+                theClassification = new(ApplicationDataFolder + mainInfo.source, mainInfo.shortName!, mainInfo.shortName!, "10", version.versionIdentifier!, 0, ProcessModifiersEnum.AsLinearization); //will cache here, weird if not present
             }
 
             if (DateTime.TryParseExact(version.date, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal, out DateTime d))
@@ -603,16 +597,16 @@ public class ServiceConfig
                     theClassification.Date = DateTime.MinValue;
                 }
             }
-            Language? p2 = Language.GetLanguage(p.language!);
-            if (p2 == null)
+            Language? mainLanguage = Language.GetLanguage(mainInfo.language!);
+            if (mainLanguage == null)
             {
                 // Skipping here also skips AddOntology, so a version with an unknown main language
                 // is left out entirely.
-                Log.Error("Configuration uses an unknown language code " + p.language); continue;
+                Log.Error("Configuration uses an unknown language code " + mainInfo.language); continue;
             }
 
-            theClassification.SetLocalizedLongName(p2, p.longName!);
-            theClassification.SetLocalizedShortName(p2, p.shortName!);
+            theClassification.SetLocalizedLongName(mainLanguage, mainInfo.longName!);
+            theClassification.SetLocalizedShortName(mainLanguage, mainInfo.shortName!);
 
 
 

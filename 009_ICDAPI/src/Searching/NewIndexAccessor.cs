@@ -114,9 +114,9 @@ namespace ICDAPI.Searching
                 // Runtime linearizations are narrowed to those the configured versions define, but
                 // only when the released data names some and a difference exists. Without it, the
                 // name would ask for a file that covers extra linearizations.
-                var allRequestedLinearizationsAreNotAvaiableInRuntime = 
+                var runtimeLinearizationsNotRequested = 
                     availableLinearizationsInRuntime.Except(allLinearizationsByVersionInput);
-                if (allLinearizationsByVersionInput.Any() && allRequestedLinearizationsAreNotAvaiableInRuntime.Any())
+                if (allLinearizationsByVersionInput.Any() && runtimeLinearizationsNotRequested.Any())
                 {
                     availableLinearizationsInRuntime = availableLinearizationsInRuntime.Intersect(allLinearizationsByVersionInput).OrderBy(x=>x);
                 }
