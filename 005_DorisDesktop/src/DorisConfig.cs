@@ -128,8 +128,8 @@ public class DorisConfig : IDorisConfig
     /// </summary>
     public void SetICDAssets(Language language)
     {
-        var isPreRelease = "icf-";
-        if (ICDVersion == "2023-01-23") isPreRelease = "";
+        var icfPart = "icf-";
+        if (ICDVersion == "2023-01-23") icfPart = "";
         var releaseType = "release";
         if (SupportedPrereleaseICDLanguages.Contains(language)) releaseType = "prerelease";
         var languageCodesToUse = language.LanguageCode;
@@ -144,24 +144,24 @@ public class DorisConfig : IDorisConfig
         // a key that already exists. This path runs again on every language or version switch.
         if (AssetDictionary.ContainsKey("ICDPBF"))
         {
-            AssetDictionary["ICDPBF"].Name = $"icd11_{ICDVersion}_{releaseType}-{isPreRelease}mms_{languageCodesToUse}.pbf.gz";
+            AssetDictionary["ICDPBF"].Name = $"icd11_{ICDVersion}_{releaseType}-{icfPart}mms_{languageCodesToUse}.pbf.gz";
         }
         else
         {
             AssetDictionary.Add("ICDPBF", new AssetInfo
             {
-                Name = $"icd11_{ICDVersion}_{releaseType}-{isPreRelease}mms_{languageCodesToUse}.pbf.gz",
+                Name = $"icd11_{ICDVersion}_{releaseType}-{icfPart}mms_{languageCodesToUse}.pbf.gz",
             });
         }
         if (AssetDictionary.ContainsKey("ICDIX"))
         {
-            AssetDictionary["ICDIX"].Name = $"ix_({ICDVersion})_foundation-{isPreRelease}mms_{language.LanguageCode}_{SingleIndex.SerializationFormatVersion}.pbf.zip";
+            AssetDictionary["ICDIX"].Name = $"ix_({ICDVersion})_foundation-{icfPart}mms_{language.LanguageCode}_{SingleIndex.SerializationFormatVersion}.pbf.zip";
         }
         else
         {
             AssetDictionary.Add("ICDIX", new AssetInfo
             {
-                Name = $"ix_({ICDVersion})_foundation-{isPreRelease}mms_{language.LanguageCode}_{SingleIndex.SerializationFormatVersion}.pbf.zip",
+                Name = $"ix_({ICDVersion})_foundation-{icfPart}mms_{language.LanguageCode}_{SingleIndex.SerializationFormatVersion}.pbf.zip",
             });
         }
         

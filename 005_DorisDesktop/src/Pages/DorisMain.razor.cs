@@ -79,13 +79,13 @@ namespace DorisDesktop.Pages
         {
             // Config events may be raised off the renderer's thread, so each handler marshals the
             // re-render through InvokeAsync.
-            TheDorisConfig.OnInitializing += (object args, EventArgs obj)
+            TheDorisConfig.OnInitializing += (object sender, EventArgs e)
                 => { _ = InvokeAsync(() => { StateHasChanged(); }); };
-            TheDorisConfig.OnInitialized += (object args, EventArgs obj) =>
+            TheDorisConfig.OnInitialized += (object sender, EventArgs e) =>
             {
                 _ = InvokeAsync(() => { StateHasChanged(); });
             };
-            TheDorisConfig.OnLanguageInitialized += (object args, EventArgs obj) =>
+            TheDorisConfig.OnLanguageInitialized += (object sender, EventArgs e) =>
             {
                 _ = InvokeAsync(() => { StateHasChanged(); });
             };
@@ -292,8 +292,8 @@ namespace DorisDesktop.Pages
                     // Strips the extension, including its dot, from the picked file name to
                     // suggest a dataset name. Example: "deaths.csv" has an extension length of 4,
                     // leaving "deaths".
-                    int ext = fileInfo.Extension.Length;
-                    string fnWithoutExt = fileNameAndExtension[..^ext];
+                    int extLength = fileInfo.Extension.Length;
+                    string fnWithoutExt = fileNameAndExtension[..^extLength];
 
                     string fileName;
                     // Keeps asking for a dataset name until it names no existing .dorisdb file in
@@ -702,13 +702,13 @@ namespace DorisDesktop.Pages
             {
                 column.ClearFilters();
             }
-            RadzenDataGridColumn<DeathCertificateEntity> column1 =
+            RadzenDataGridColumn<DeathCertificateEntity> textMatchColumn =
                 TheRadzenGrid.ColumnsCollection.Where(c => c.Property == "TextMatchHasIssues")
                 .FirstOrDefault();
             // The match is on the Property name, so this fails if no column is bound to
             // TextMatchHasIssues.
-            column1.SetFilterValue(true);
-            column1.SetFilterOperator(FilterOperator.Equals);
+            textMatchColumn.SetFilterValue(true);
+            textMatchColumn.SetFilterOperator(FilterOperator.Equals);
             await TheRadzenGrid.Reload();
         }
 
@@ -731,19 +731,19 @@ namespace DorisDesktop.Pages
             {
                 column.ClearFilters();
             }
-            RadzenDataGridColumn<DeathCertificateEntity> column1 =
+            RadzenDataGridColumn<DeathCertificateEntity> rejectColumn =
                 TheRadzenGrid.ColumnsCollection.Where(c => c.Property == "Reject")
                 .FirstOrDefault();
-            column1.SetFilterValue("true");
-            column1.SetFilterOperator(FilterOperator.Equals);
+            rejectColumn.SetFilterValue("true");
+            rejectColumn.SetFilterOperator(FilterOperator.Equals);
 
-            RadzenDataGridColumn<DeathCertificateEntity> column2 =
+            RadzenDataGridColumn<DeathCertificateEntity> warningsColumn =
                 TheRadzenGrid.ColumnsCollection.Where(c => c.Property == "Warnings")
                 .FirstOrDefault();
-            column2.SetFilterValue("true");
+            warningsColumn.SetFilterValue("true");
             // The Warnings column gets an IsNotNull test, so the value of "true" is not compared.
             // Switching to Or shows rows that are either rejected or have warnings.
-            column2.SetFilterOperator(FilterOperator.IsNotNull);
+            warningsColumn.SetFilterOperator(FilterOperator.IsNotNull);
             TheLogicalFilterOperator = LogicalFilterOperator.Or;
             // Gives the re-render time to hand the Or operator to the grid before the reload reads
             // it.

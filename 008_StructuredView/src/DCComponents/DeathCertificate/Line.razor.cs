@@ -8,7 +8,6 @@ namespace DCComponents.DeathCertificate;
 public partial class Line
 {
     private string currentInput = string.Empty;
-    private List<string> items = new();
     public string? ErrorMessage { get; set; }
 
 
@@ -25,7 +24,6 @@ public partial class Line
     public bool IsSaveDisabled { get; set; }
 
     private List<Condition>? _conditions;
-    private Condition? draggedItem;
     [Parameter]
     public List<Condition>? Conditions
     {
