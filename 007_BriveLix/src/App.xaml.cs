@@ -188,7 +188,7 @@ namespace BriveLix
             // en_US is enum value 0 and maps to the base Localize.csv. Other languages add a
             // suffix, for example Localize_zh-TW.csv. A missing resource makes the StreamReader
             // throw.
-            string resource = string.Format("{0}{1}{2}", (asm.GetName().Name.Replace(" ", "_") + ".Lang.Localize"), ((int)lang == 0 ? "" : "_" + UILangName), ".csv");
+            string resource = string.Format("{0}{1}{2}", (asm.GetName().Name.Replace(" ", "_") + ".Lang.Localize"), (lang == Lang.en_US ? "" : "_" + UILangName), ".csv");
             using (StreamReader sr = new StreamReader(asm.GetManifestResourceStream(resource), Encoding.UTF8))
             {
                 string str = sr.ReadLine();

@@ -114,12 +114,12 @@ namespace BriveLix
         /// </summary>
         public static bool IsArm(this BodyPart bodyPart)
         {
-            return (int)bodyPart < 4;
+            return bodyPart < BodyPart.LeftLeg;
         }
 
         public static bool IsLeg(this BodyPart bodyPart)
         {
-            return (int)bodyPart >= 4;
+            return bodyPart >= BodyPart.LeftLeg;
         }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace BriveLix
         /// </summary>
         public static BodyPart ExceptLeg(this BodyPart bodyPart)
         {
-            return bodyPart & (BodyPart)~12;
+            return bodyPart & ~(BodyPart.LeftLeg | BodyPart.RightLeg);
         }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace BriveLix
         /// </summary>
         public static BodyPart ExceptArm(this BodyPart bodyPart)
         {
-            return bodyPart & (BodyPart)~3;
+            return bodyPart & ~BodyPart.BothArm;
         }
 
         public static WaveResolution ToWaveResolution(this ZENRANIX.Enum.DataFormat dataFormat)

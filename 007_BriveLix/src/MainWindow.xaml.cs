@@ -1238,9 +1238,9 @@ namespace BriveLix
                     break;
                 case DeviceEnum.TalleTixOffice_Vasculr:
                     var stopCallback = await ConnectionHelper.Vascular.SendMessageAsync(WBP_Office_Vascular.SendMessage.ToCommand.StopRemoteMeasurement());
-                    // A reply with CMD 145 is fed to the receive handler as a stop, so the UI is
+                    // A NACK reply is fed to the receive handler as a stop, so the UI is
                     // reset as if the device reported it.
-                    if (stopCallback.Command.CMD == 145)
+                    if (stopCallback.Command.CMD == (byte)WBP_Office_Vascular.Enum.Enum_Command.NACK)
                     {
                         Office_Vascular_OnReceived(new Command() { CMD = (byte)WBP_Office_Vascular.Enum.Enum_Command.StopRemoteMeasurement });
                     }
@@ -2056,8 +2056,8 @@ namespace BriveLix
                     case DeviceEnum.TalleTixHome:
                     case DeviceEnum.TalleTixOffice_I_AFIB:
                     case DeviceEnum.TalleTixOffice_I_ABI:
-                    case (DeviceEnum)66:
-                    case (DeviceEnum)67:
+                    case DeviceEnum.Office_II:
+                    case DeviceEnum.TalleTixOffice_Vasculr:
                         window_Download = new Window_Download(this, v.PatientSelected) { Owner = this };
                         break;
                     case DeviceEnum.TalleTixO3_I:

@@ -311,7 +311,7 @@ namespace BriveLix.Pages
                                 var taskClearData = ConnectionHelper.O3.SendMessageAsync(ToCommand.DataClear());
                                 // A reply whose CMD is 0x91 counts as failure, and any other reply
                                 // counts as success.
-                                if (taskClearData.Result.Item2.CMD.Equals((byte)0x91))
+                                if (taskClearData.Result.Item2.CMD.Equals((byte)ZENRANIX.Enum.Command.NACK))
                                 {
                                     clearDataResult = false;
                                 }
@@ -331,7 +331,7 @@ namespace BriveLix.Pages
                             do
                             {
                                 var taskuserIDResult = ConnectionHelper.O3.SendMessageAsync(ToCommand.userIDWrite(userID));
-                                if (taskuserIDResult.Result.Item2.CMD.Equals((byte)0x91))
+                                if (taskuserIDResult.Result.Item2.CMD.Equals((byte)ZENRANIX.Enum.Command.NACK))
                                 {
                                     userIDResult = false;
                                 }

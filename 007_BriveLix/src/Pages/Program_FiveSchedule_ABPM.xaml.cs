@@ -801,7 +801,7 @@ namespace BriveLix.Pages
 
                                 // A reply whose command byte is 0x91 counts as failure, and any
                                 // other reply counts as success.
-                                if (ClearSession.Result.Item2.CMD.Equals((byte)0x91))
+                                if (ClearSession.Result.Item2.CMD.Equals((byte)ZENRANIX.Enum.Command.NACK))
                                 {
                                     clearDataReturn = false;
                                 }
@@ -825,7 +825,7 @@ namespace BriveLix.Pages
                                     var WriteIDsession = ConnectionHelper.O3.SendMessageAsync(ZENRANIX.SendMessage.ToCommand.userIDWrite(this.userID));
                                     ((BackgroundWorker)sender).ReportProgress(80); //進度條
 
-                                    if (WriteIDsession.Result.Item2.CMD.Equals((byte)0x91))
+                                    if (WriteIDsession.Result.Item2.CMD.Equals((byte)ZENRANIX.Enum.Command.NACK))
                                     {
                                         writeUserIDReturn = false;
                                     }

@@ -566,7 +566,7 @@ namespace BriveLix.Pages
 		private void DefinePdfTitleDeviceMode()
 		{
 			int device = Datas[0].Device;
-			if (device != 66)
+			if (device != (int)ConnectionHelper.DeviceEnum.Office_II)
 			{
 				return;
 			}
@@ -1340,10 +1340,10 @@ namespace BriveLix.Pages
 		{
 			switch (device)
 			{
-			case 66:
+			case (int)ConnectionHelper.DeviceEnum.Office_II:
 				str = str.Replace("{@DeviceName@}", "TalleTix Office").Replace("{@DeviceMessage1@}", LocalizeHelper.GetLocalizedValue<string>("Hypertensionmanagement")).Replace("{@DeviceMessage2@}", "");
 				break;
-			case 39:
+			case (int)ConnectionHelper.DeviceEnum.TalleTixHome:
 				str = str.Replace("{@DeviceName@}", "TalleTix Home").Replace("{@DeviceMessage1@}", LocalizeHelper.GetLocalizedValue<string>("AmbulatoryBloodPressure")).Replace("{@DeviceMessage2@}", LocalizeHelper.GetLocalizedValue<string>("MeasurementReport"));
 				break;
 			}

@@ -1128,10 +1128,10 @@ namespace BriveLix.Pages
         {
             switch (device)
             {
-                case 44:
-                case 45:
-                case 66:
-                case 67:
+                case (int)ConnectionHelper.DeviceEnum.TalleTixOffice_I_AFIB:
+                case (int)ConnectionHelper.DeviceEnum.TalleTixOffice_I_ABI:
+                case (int)ConnectionHelper.DeviceEnum.Office_II:
+                case (int)ConnectionHelper.DeviceEnum.TalleTixOffice_Vasculr:
                     str = str.Replace("{@DeviceName@}", "TalleTix Office")
                     .Replace("{@DeviceMessage1@}", LocalizeHelper.GetLocalizedValue<string>("Hypertensionmanagement"))
                     .Replace("{@DeviceMessage2@}", "");
@@ -1555,13 +1555,13 @@ namespace BriveLix.Pages
                 int deviceId = Datas.Last().Device;
                 switch (deviceId)
                 {
-                    case 45: pdfFooterSupport.PdfTitle_DeviceModel = ConnectionHelper.PDFDeviceDictionary[deviceId];
+                    case (int)ConnectionHelper.DeviceEnum.TalleTixOffice_I_ABI: pdfFooterSupport.PdfTitle_DeviceModel = ConnectionHelper.PDFDeviceDictionary[deviceId];
                         pdfFooterSupport.PdfTitle_DeviceModelName = ConnectionHelper.PDFDeviceModelNumDictionary[pdfFooterSupport.PdfTitle_DeviceModel];
                         break;
-                    case 44: pdfFooterSupport.PdfTitle_DeviceModel = ConnectionHelper.PDFDeviceDictionary[deviceId];
+                    case (int)ConnectionHelper.DeviceEnum.TalleTixOffice_I_AFIB: pdfFooterSupport.PdfTitle_DeviceModel = ConnectionHelper.PDFDeviceDictionary[deviceId];
                         pdfFooterSupport.PdfTitle_DeviceModelName = ConnectionHelper.PDFDeviceModelNumDictionary[pdfFooterSupport.PdfTitle_DeviceModel];
                         break;
-                    case 67: pdfFooterSupport.PdfTitle_DeviceModel = ConnectionHelper.PDFDeviceDictionary[deviceId];
+                    case (int)ConnectionHelper.DeviceEnum.TalleTixOffice_Vasculr: pdfFooterSupport.PdfTitle_DeviceModel = ConnectionHelper.PDFDeviceDictionary[deviceId];
                         pdfFooterSupport.PdfTitle_DeviceModelName = ConnectionHelper.PDFDeviceModelNumDictionary[pdfFooterSupport.PdfTitle_DeviceModel];
                         break;
                 }
@@ -1804,7 +1804,7 @@ namespace BriveLix.Pages
                 App.Settings.Report.HideAFIB = HideAFIB_IsChecked;
             }
 
-            //HTN-1950 個別紀錄是否要顯示
+            //個別紀錄是否要顯示
             App.Settings.Report.HideOPPOffice = HideOPP_Vascular;
             App.Settings.Report.HideMAPOffice = HideMAP_Vascular;
 
@@ -1857,11 +1857,11 @@ namespace BriveLix.Pages
         }
         internal static void HideOPP_Vascular_DataTable(ExcelWorksheet worksheet)
         {
-            worksheet.DeleteColumn(EpplusExtensions.GetColumnNumByName(worksheet, Localize.OPP, 1)); //HTN-1950
+            worksheet.DeleteColumn(EpplusExtensions.GetColumnNumByName(worksheet, Localize.OPP, 1));
         }
         internal static void HideVMAP_Vascular_DataTable(ExcelWorksheet worksheet)
         {
-            worksheet.DeleteColumn(EpplusExtensions.GetColumnNumByName(worksheet, Localize.MAP, 1)); //HTN-1950
+            worksheet.DeleteColumn(EpplusExtensions.GetColumnNumByName(worksheet, Localize.MAP, 1));
         }
         internal static void HidABI_PWV_from_DataTable(ExcelWorksheet worksheet)
         {

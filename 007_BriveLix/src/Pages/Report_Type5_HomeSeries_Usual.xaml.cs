@@ -122,12 +122,12 @@ namespace BriveLix.Pages
 
             switch (TempDevice)
             {
-                case 39:
+                case (int)ConnectionHelper.DeviceEnum.TalleTixHome:
                     pdfFooterSupport.PdfTitle_DeviceModel = ConnectionHelper.PDFDeviceDictionary[TempDevice];
                     pdfFooterSupport.PdfTitle_DeviceModelName = ConnectionHelper.PDFDeviceModelNumDictionary[pdfFooterSupport.PdfTitle_DeviceModel];
                     break;
 
-                case 634:
+                case (int)ConnectionHelper.DeviceEnum.TalleTixHomeA:
                     if (TempfwSupport > 0)
                     {
                         pdfFooterSupport.PdfTitle_DeviceModel = ConnectionHelper.PDFDeviceDictionary[6341];
@@ -255,13 +255,13 @@ namespace BriveLix.Pages
         {
             switch (device)
             {
-                case 39:
+                case (int)ConnectionHelper.DeviceEnum.TalleTixHome:
                     str = str.Replace("{@DeviceName@}", "TalleTix Home")
                       .Replace("{@DeviceMessage1@}", "")
                       .Replace("{@DeviceMessage2@}", LocalizeHelper.GetLocalizedValue<string>("MeasurementReport"));
                     break;
 
-                case 634:
+                case (int)ConnectionHelper.DeviceEnum.TalleTixHomeA:
                     str = str.Replace("{@DeviceName@}", "TalleTix Home A")
                       .Replace("{@DeviceMessage1@}", "")
                       .Replace("{@DeviceMessage2@}", LocalizeHelper.GetLocalizedValue<string>("MeasurementReport"));
@@ -432,7 +432,7 @@ namespace BriveLix.Pages
             #region Home
 
             // Device 39 has no AFIB column, so its cells get the "d-none" class.
-            if (Datas[0].Device == 39)
+            if (Datas[0].Device == (int)ConnectionHelper.DeviceEnum.TalleTixHome)
             {
                 html_Home = html_Home.Replace("{@AFIB_Class@}", "d-none");
                 TableTemplate_Row = TableTemplate_Row.Replace("{@AFIB_Class@}", "d-none");
@@ -658,11 +658,11 @@ namespace BriveLix.Pages
             var HideAFIB = true;
             switch (Datas[0].Device)
             {
-                case 39:
+                case (int)ConnectionHelper.DeviceEnum.TalleTixHome:
                     HideAFIB = true;
                     break;
 
-                case 634:
+                case (int)ConnectionHelper.DeviceEnum.TalleTixHomeA:
                     HideAFIB = false;
                     break;
             }

@@ -198,11 +198,11 @@ namespace BriveLix.Pages
 			int device = Datas[0].Device;
 			switch (device)
 			{
-				case 1040:
+				case (int)ConnectionHelper.DeviceEnum.TalleTixO3_II_Manua:
 					pdfFooterSupport.PdfTitle_DeviceModel = ConnectionHelper.PDFDeviceDictionary[device];
 					pdfFooterSupport.PdfTitle_DeviceModelName = ConnectionHelper.PDFDeviceModelNumDictionary[pdfFooterSupport.PdfTitle_DeviceModel];
 					break;
-				case 656:
+				case (int)ConnectionHelper.DeviceEnum.TalleTixO3_I_Manual:
 					pdfFooterSupport.PdfTitle_DeviceModel = ConnectionHelper.PDFDeviceDictionary[device];
 					pdfFooterSupport.PdfTitle_DeviceModelName = ConnectionHelper.PDFDeviceModelNumDictionary[pdfFooterSupport.PdfTitle_DeviceModel];
 					break;
@@ -1015,7 +1015,7 @@ namespace BriveLix.Pages
 		/// </summary>
 		private string ReplaceDeviceInfo(string str, int device)
 		{
-			if (device == 1040)
+			if (device == (int)ConnectionHelper.DeviceEnum.TalleTixO3_II_Manua)
 			{
 				str = str.Replace("{@DeviceName@}", "TalleTix O3").Replace("{@DeviceMessage1@}", "").Replace("{@DeviceMessage2@}", LocalizeHelper.GetLocalizedValue<string>("MeasurementReport"));
 			}

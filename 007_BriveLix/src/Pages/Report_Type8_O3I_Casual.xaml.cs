@@ -291,7 +291,7 @@ namespace BriveLix.Pages
             var device = Datas.Last().Device;
             switch (device)
             {
-                case 657:
+                case (int)ConnectionHelper.DeviceEnum.TalleTixO3_I_7Days:
 
                     if (Options.HasFlag(Option.AFIB))
                     {
@@ -313,7 +313,7 @@ namespace BriveLix.Pages
                     }
                     break;
 
-                case 656:
+                case (int)ConnectionHelper.DeviceEnum.TalleTixO3_I_Manual:
 
                     if (Options.HasFlag(Option.AFIB))
                     {
@@ -1225,7 +1225,7 @@ namespace BriveLix.Pages
             // in place, because ReplaceString keeps unknown tokens.
             switch (device)
             {
-                case 656:
+                case (int)ConnectionHelper.DeviceEnum.TalleTixO3_I_Manual:
                     str = str
                     .Replace("{@DeviceName@}", "TalleTix O3")
                     .Replace("{@DeviceMessage1@}", "")

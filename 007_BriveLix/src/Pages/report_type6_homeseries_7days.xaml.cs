@@ -140,12 +140,12 @@ namespace BriveLix.Pages
             // unchanged.
             switch (this.Datas[0].Device)
             {
-                case 625: // TalleTix Home
+                case (int)ConnectionHelper.DeviceEnum.TalleTixHome_Diagnostic: // TalleTix Home
                     AddOrUpdate("{@DeviceName@}", "TalleTix Home");
                     AddOrUpdate("{@DeviceMessage1@}", "");
                     AddOrUpdate("{@DeviceMessage2@}", LocalizeHelper.GetLocalizedValue<string>("MeasurementReport"));
                     break;
-                case 10145: // TalleTix Home A
+                case (int)ConnectionHelper.DeviceEnum.TalleTixHomeA_Diagnostic: // TalleTix Home A
                     AddOrUpdate("{@DeviceName@}", "TalleTix Home A ");
                     AddOrUpdate("{@DeviceMessage1@}", "");
                     AddOrUpdate("{@DeviceMessage2@}", LocalizeHelper.GetLocalizedValue<string>("MeasurementReport"));
@@ -221,10 +221,10 @@ namespace BriveLix.Pages
         {
             switch (device)
             {
-                case 10145: // TalleTix Home A
+                case (int)ConnectionHelper.DeviceEnum.TalleTixHomeA_Diagnostic: // TalleTix Home A
                     str = str.Replace("{@DeviceName@}", "TalleTix Home A").Replace("{@DeviceMessage1@}", LocalizeHelper.GetLocalizedValue<string>("AmbulatoryBloodPressure")).Replace("{@DeviceMessage2@}", LocalizeHelper.GetLocalizedValue<string>("MeasurementReport"));
                     break;
-                case 625: // TalleTix Home
+                case (int)ConnectionHelper.DeviceEnum.TalleTixHome_Diagnostic: // TalleTix Home
                     str = str.Replace("{@DeviceName@}", "TalleTix Home").Replace("{@DeviceMessage1@}", LocalizeHelper.GetLocalizedValue<string>("AmbulatoryBloodPressure")).Replace("{@DeviceMessage2@}", LocalizeHelper.GetLocalizedValue<string>("MeasurementReport"));
                     break;
             }
@@ -599,11 +599,11 @@ namespace BriveLix.Pages
             int ff = Datas[0].BleFunctionSupport;
             switch (dev)
             {
-                case 625: //Wathbp Home
+                case (int)ConnectionHelper.DeviceEnum.TalleTixHome_Diagnostic: //Wathbp Home
                     pdfFooterSupport.PdfTitle_DeviceModel = ConnectionHelper.PDFDeviceDictionary[dev];
                     pdfFooterSupport.PdfTitle_DeviceModelName = ConnectionHelper.PDFDeviceModelNumDictionary[pdfFooterSupport.PdfTitle_DeviceModel];
                     break;
-                case 10145: 
+                case (int)ConnectionHelper.DeviceEnum.TalleTixHomeA_Diagnostic: 
                     //TalleTix Home A
                         if (ff > 0)
                     {
@@ -711,7 +711,7 @@ namespace BriveLix.Pages
 
                 // Device 625 has no AFIB column. The hiding class is set in all three templates
                 // before any other replacement.
-                if (Datas[0].Device == 625) 
+                if (Datas[0].Device == (int)ConnectionHelper.DeviceEnum.TalleTixHome_Diagnostic) 
                 {
                     html_template = html_template.Replace("{@AFIB_Class@}", "d-none");
                     TableTemplate_NoCBP = TableTemplate_NoCBP.Replace("{@AFIB_Class@}", "d-none");
@@ -895,7 +895,7 @@ namespace BriveLix.Pages
             var Check_Device = true;
             switch (Datas[0].Device)
             {
-                case 10145:
+                case (int)ConnectionHelper.DeviceEnum.TalleTixHomeA_Diagnostic:
                     Check_Device = false;
                     break;
                 default:

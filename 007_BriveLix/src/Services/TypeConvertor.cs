@@ -130,7 +130,7 @@ namespace BriveLix.Services
                 HR = data.Pulse,
                 PP = data.Systole - data.Diastole,
                 MAP = data.MAP == 0 ? (int)Math.Round(data.Diastole + (data.Systole - data.Diastole) / 3.0, 0, MidpointRounding.AwayFromZero) : data.MAP,
-                Device = 39
+                Device = (int)ConnectionHelper.DeviceEnum.TalleTixHome
             };
             return md;
         }

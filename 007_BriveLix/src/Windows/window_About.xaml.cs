@@ -136,10 +136,10 @@ namespace BriveLix.Windows {
 
                         if( !string.IsNullOrWhiteSpace(refkey) ) {
                             var callbackDecrypt = await ConnectionHelper.O3.SendMessageAsync(ZENRANIX.SendMessage.ToCommand.devicDecrypt(refkey));
-                            // Reply command 145 is treated as a rejected key. Any other reply goes
+                            // A NACK reply is treated as a rejected key. Any other reply goes
                             // on to re-read the device information to see which options are now
                             // on.
-                            if( callbackDecrypt.Item2.CMD == 145 ) {
+                            if( callbackDecrypt.Item2.CMD == (byte)ZENRANIX.Enum.Command.NACK ) {
                                 MessageBox.Show(this, LocalizeHelper.GetLocalizedValue<string>("Theactivationkeyisinvalid"));
                             }
                             else {
@@ -200,8 +200,8 @@ namespace BriveLix.Windows {
 
                         if( !string.IsNullOrWhiteSpace(refkey) ) {
                             var callbackDecrypt = await ConnectionHelper.Office.SendMessageAsync(WBP_Office.SendMessage.ToCommand.devicDecrypt(refkey));
-                            // Same protocol as the O3 case: reply command 145 rejects the key.
-                            if( callbackDecrypt.Item2.CMD == 145 ) {
+                            // Same protocol as the O3 case: a NACK reply rejects the key.
+                            if( callbackDecrypt.Item2.CMD == (byte)WBP_Office.Enum.Command.NACK ) {
                                 MessageBox.Show(this, LocalizeHelper.GetLocalizedValue<string>("Theactivationkeyisinvalid"));
                             }
                             else {
@@ -256,7 +256,7 @@ namespace BriveLix.Windows {
                         if( !string.IsNullOrWhiteSpace(refkey) ) {
 
                             var callbackDecrypt = await ConnectionHelper.Vascular.SendMessageAsync(WBP_Office_Vascular.SendMessage.ToCommand.devicDecrypt(refkey));
-                            if( callbackDecrypt.Item2.CMD == 145 ) {
+                            if( callbackDecrypt.Item2.CMD == (byte)WBP_Office_Vascular.Enum.Enum_Command.NACK ) {
                                 MessageBox.Show(this, LocalizeHelper.GetLocalizedValue<string>("Theactivationkeyisinvalid"));
                             }
                             else {

@@ -41,7 +41,7 @@ namespace BriveLix.Services.Download
                         HR = x.Pulse,
                         PP = x.Systole - x.Diastole,
                         MAP = (x.MAP==0)?(int)Math.Round(x.Diastole + (x.Systole - x.Diastole) / 3.0, 0, MidpointRounding.AwayFromZero):x.MAP,
-                        Device = 39,
+                        Device = (int)ConnectionHelper.DeviceEnum.TalleTixHome,
                         // A record without a time (the device's summary row) gets MinValue, shown as "---".
                         Date = (x.MeasureDateTime.HasValue ? new DateTimeOffset(x.MeasureDateTime.Value) : DateTimeOffset.MinValue).ToUnixTimeSeconds(),
                         UpdateTime = (int)updateTime.ToUnixTimeSeconds(),
