@@ -61,11 +61,10 @@ namespace BriveLix.Pages
 				get => _withoutFirstX;
 				set
 				{
-					Class_AverageBox class_AverageBox = this;
 					if (_withoutFirstX != value)
 					{
 						_withoutFirstX = value;
-						class_AverageBox.OnPropertyChanged(new PropertyChangedEventArgs(nameof(WithoutFirstX)));
+						OnPropertyChanged(new PropertyChangedEventArgs(nameof(WithoutFirstX)));
 					}
 				}
 			}
@@ -75,11 +74,10 @@ namespace BriveLix.Pages
 				get => _sys;
 				set
 				{
-					Class_AverageBox class_AverageBox = this;
 					if (_sys != value)
 					{
 						_sys = value;
-						class_AverageBox.OnPropertyChanged(new PropertyChangedEventArgs(nameof(SYS)));
+						OnPropertyChanged(new PropertyChangedEventArgs(nameof(SYS)));
 					}
 				}
 			}
@@ -89,11 +87,10 @@ namespace BriveLix.Pages
 				get => _dia;
 				set
 				{
-					Class_AverageBox class_AverageBox = this;
 					if (_dia != value)
 					{
 						_dia = value;
-						class_AverageBox.OnPropertyChanged(new PropertyChangedEventArgs(nameof(DIA)));
+						OnPropertyChanged(new PropertyChangedEventArgs(nameof(DIA)));
 					}
 				}
 			}
@@ -103,11 +100,10 @@ namespace BriveLix.Pages
 				get => _hr;
 				set
 				{
-					Class_AverageBox class_AverageBox = this;
 					if (_hr != value)
 					{
 						_hr = value;
-						class_AverageBox.OnPropertyChanged(new PropertyChangedEventArgs(nameof(HR)));
+						OnPropertyChanged(new PropertyChangedEventArgs(nameof(HR)));
 					}
 				}
 			}
@@ -117,11 +113,10 @@ namespace BriveLix.Pages
 				get => _map;
 				set
 				{
-					Class_AverageBox class_AverageBox = this;
 					if (_map != value)
 					{
 						_map = value;
-						class_AverageBox.OnPropertyChanged(new PropertyChangedEventArgs(nameof(MAP)));
+						OnPropertyChanged(new PropertyChangedEventArgs(nameof(MAP)));
 					}
 				}
 			}
@@ -131,11 +126,10 @@ namespace BriveLix.Pages
 				get => _opp;
 				set
 				{
-					Class_AverageBox class_AverageBox = this;
 					if (_opp != value)
 					{
 						_opp = value;
-						class_AverageBox.OnPropertyChanged(new PropertyChangedEventArgs(nameof(OPP)));
+						OnPropertyChanged(new PropertyChangedEventArgs(nameof(OPP)));
 					}
 				}
 			}
@@ -145,11 +139,10 @@ namespace BriveLix.Pages
 				get => _pp;
 				set
 				{
-					Class_AverageBox class_AverageBox = this;
 					if (_pp != value)
 					{
 						_pp = value;
-						class_AverageBox.OnPropertyChanged(new PropertyChangedEventArgs(nameof(PP)));
+						OnPropertyChanged(new PropertyChangedEventArgs(nameof(PP)));
 					}
 				}
 			}
@@ -159,11 +152,10 @@ namespace BriveLix.Pages
 				get => _afib;
 				set
 				{
-					Class_AverageBox class_AverageBox = this;
 					if (_afib != value)
 					{
 						_afib = value;
-						class_AverageBox.OnPropertyChanged(new PropertyChangedEventArgs(nameof(AFIB)));
+						OnPropertyChanged(new PropertyChangedEventArgs(nameof(AFIB)));
 					}
 				}
 			}
@@ -173,11 +165,10 @@ namespace BriveLix.Pages
 				get => _csys;
 				set
 				{
-					Class_AverageBox class_AverageBox = this;
 					if (_csys != value)
 					{
 						_csys = value;
-						class_AverageBox.OnPropertyChanged(new PropertyChangedEventArgs(nameof(CSYS)));
+						OnPropertyChanged(new PropertyChangedEventArgs(nameof(CSYS)));
 					}
 				}
 			}
@@ -187,11 +178,10 @@ namespace BriveLix.Pages
 				get => _cdia;
 				set
 				{
-					Class_AverageBox class_AverageBox = this;
 					if (_cdia != value)
 					{
 						_cdia = value;
-						class_AverageBox.OnPropertyChanged(new PropertyChangedEventArgs(nameof(CDIA)));
+						OnPropertyChanged(new PropertyChangedEventArgs(nameof(CDIA)));
 					}
 				}
 			}
@@ -201,11 +191,10 @@ namespace BriveLix.Pages
 				get => _cpp;
 				set
 				{
-					Class_AverageBox class_AverageBox = this;
 					if (_cpp != value)
 					{
 						_cpp = value;
-						class_AverageBox.OnPropertyChanged(new PropertyChangedEventArgs(nameof(CPP)));
+						OnPropertyChanged(new PropertyChangedEventArgs(nameof(CPP)));
 					}
 				}
 			}
@@ -267,11 +256,10 @@ namespace BriveLix.Pages
 			get => _datas;
 			set
 			{
-				Report_Type2 reportType = this;
 				if (!Equals(Datas, value))
 				{
 					_datas = value;
-					reportType.OnPropertyChanged(new PropertyChangedEventArgs(nameof(Datas)));
+					OnPropertyChanged(new PropertyChangedEventArgs(nameof(Datas)));
 				}
 			}
 		}
@@ -281,11 +269,10 @@ namespace BriveLix.Pages
 			get => _options;
 			set
 			{
-				Report_Type2 reportType = this;
 				if (_options != value)
 				{
 					_options = value;
-					reportType.OnPropertyChanged(new PropertyChangedEventArgs(nameof(Options)));
+					OnPropertyChanged(new PropertyChangedEventArgs(nameof(Options)));
 				}
 			}
 		}
@@ -295,11 +282,10 @@ namespace BriveLix.Pages
 			get => _averageBox;
 			set
 			{
-				Report_Type2 reportType = this;
 				if (!Equals(_averageBox, value))
 				{
 					_averageBox = value;
-					reportType.OnPropertyChanged(new PropertyChangedEventArgs(nameof(AverageBox)));
+					OnPropertyChanged(new PropertyChangedEventArgs(nameof(AverageBox)));
 				}
 			}
 		}
@@ -309,11 +295,10 @@ namespace BriveLix.Pages
 			get => _customization;
 			set
 			{
-				Report_Type2 reportType = this;
 				if (!Equals(_customization, value))
 				{
 					_customization = value;
-					reportType.OnPropertyChanged(new PropertyChangedEventArgs(nameof(Customization)));
+					OnPropertyChanged(new PropertyChangedEventArgs(nameof(Customization)));
 				}
 			}
 		}
@@ -323,11 +308,10 @@ namespace BriveLix.Pages
 			get => _sysListItemSource;
 			set
 			{
-				Report_Type2 reportType = this;
 				if (!Equals(SYSList_ItemSource, value))
 				{
 					_sysListItemSource = value;
-					reportType.OnPropertyChanged(new PropertyChangedEventArgs(nameof(SYSList_ItemSource)));
+					OnPropertyChanged(new PropertyChangedEventArgs(nameof(SYSList_ItemSource)));
 				}
 			}
 		}
@@ -337,11 +321,10 @@ namespace BriveLix.Pages
 			get => _diaListItemSource;
 			set
 			{
-				Report_Type2 reportType = this;
 				if (!Equals(DIAList_ItemSource, value))
 				{
 					_diaListItemSource = value;
-					reportType.OnPropertyChanged(new PropertyChangedEventArgs(nameof(DIAList_ItemSource)));
+					OnPropertyChanged(new PropertyChangedEventArgs(nameof(DIAList_ItemSource)));
 				}
 			}
 		}
@@ -351,11 +334,10 @@ namespace BriveLix.Pages
 			get => _sys;
 			set
 			{
-				Report_Type2 reportType = this;
 				if (_sys != value)
 				{
 					_sys = value;
-					reportType.OnPropertyChanged(new PropertyChangedEventArgs(nameof(SYS)));
+					OnPropertyChanged(new PropertyChangedEventArgs(nameof(SYS)));
 				}
 			}
 		}
@@ -365,11 +347,10 @@ namespace BriveLix.Pages
 			get => _dia;
 			set
 			{
-				Report_Type2 reportType = this;
 				if (_dia != value)
 				{
 					_dia = value;
-					reportType.OnPropertyChanged(new PropertyChangedEventArgs(nameof(DIA)));
+					OnPropertyChanged(new PropertyChangedEventArgs(nameof(DIA)));
 				}
 			}
 		}
@@ -379,11 +360,10 @@ namespace BriveLix.Pages
 			get => _hideErrorIsChecked;
 			set
 			{
-				Report_Type2 reportType = this;
 				if (_hideErrorIsChecked != value)
 				{
 					_hideErrorIsChecked = value;
-					reportType.OnPropertyChanged(new PropertyChangedEventArgs(nameof(HideError_IsChecked)));
+					OnPropertyChanged(new PropertyChangedEventArgs(nameof(HideError_IsChecked)));
 				}
 			}
 		}
@@ -393,11 +373,10 @@ namespace BriveLix.Pages
 			get => _hideAfibIsChecked;
 			set
 			{
-				Report_Type2 reportType = this;
 				if (_hideAfibIsChecked != value)
 				{
 					_hideAfibIsChecked = value;
-					reportType.OnPropertyChanged(new PropertyChangedEventArgs(nameof(HideAFIB_IsChecked)));
+					OnPropertyChanged(new PropertyChangedEventArgs(nameof(HideAFIB_IsChecked)));
 				}
 			}
 		}
@@ -407,11 +386,10 @@ namespace BriveLix.Pages
 			get => _hideAfibIsEnable;
 			set
 			{
-				Report_Type2 reportType = this;
 				if (_hideAfibIsEnable != value)
 				{
 					_hideAfibIsEnable = value;
-					reportType.OnPropertyChanged(new PropertyChangedEventArgs(nameof(HideAFIB_IsEnable)));
+					OnPropertyChanged(new PropertyChangedEventArgs(nameof(HideAFIB_IsEnable)));
 				}
 			}
 		}
@@ -421,11 +399,10 @@ namespace BriveLix.Pages
 			get => _hideOppEnable;
 			set
 			{
-				Report_Type2 reportType = this;
 				if (_hideOppEnable != value)
 				{
 					_hideOppEnable = value;
-					reportType.OnPropertyChanged(new PropertyChangedEventArgs(nameof(HideOPP_Enable)));
+					OnPropertyChanged(new PropertyChangedEventArgs(nameof(HideOPP_Enable)));
 				}
 			}
 		}
@@ -437,11 +414,10 @@ namespace BriveLix.Pages
 			get => _hideOppOffice;
 			set
 			{
-				Report_Type2 reportType = this;
 				if (_hideOppOffice != value)
 				{
 					_hideOppOffice = value;
-					reportType.OnPropertyChanged(new PropertyChangedEventArgs(nameof(HideOPPOffice)));
+					OnPropertyChanged(new PropertyChangedEventArgs(nameof(HideOPPOffice)));
 				}
 			}
 		}
@@ -451,11 +427,10 @@ namespace BriveLix.Pages
 			get => _hideMapEnable;
 			set
 			{
-				Report_Type2 reportType = this;
 				if (_hideMapEnable != value)
 				{
 					_hideMapEnable = value;
-					reportType.OnPropertyChanged(new PropertyChangedEventArgs(nameof(HideMAP_Enable)));
+					OnPropertyChanged(new PropertyChangedEventArgs(nameof(HideMAP_Enable)));
 				}
 			}
 		}
@@ -465,11 +440,10 @@ namespace BriveLix.Pages
 			get => _hideMapOffice;
 			set
 			{
-				Report_Type2 reportType = this;
 				if (_hideMapOffice != value)
 				{
 					_hideMapOffice = value;
-					reportType.OnPropertyChanged(new PropertyChangedEventArgs(nameof(HideMAPOffice)));
+					OnPropertyChanged(new PropertyChangedEventArgs(nameof(HideMAPOffice)));
 				}
 			}
 		}
@@ -660,27 +634,27 @@ namespace BriveLix.Pages
 			{
 				Html_bootstrap = streamReader.ReadToEnd();
 			}
-			using (StreamReader streamReader2 = new StreamReader(asm.GetManifestResourceStream(asm.GetName().Name.Replace(" ", "_") + ".HtmlTemplate.style.css"), Encoding.UTF8))
+			using (StreamReader streamReader = new StreamReader(asm.GetManifestResourceStream(asm.GetName().Name.Replace(" ", "_") + ".HtmlTemplate.style.css"), Encoding.UTF8))
 			{
-				Html_style = streamReader2.ReadToEnd();
+				Html_style = streamReader.ReadToEnd();
 			}
-			using (StreamReader streamReader3 = new StreamReader(asm.GetManifestResourceStream(asm.GetName().Name.Replace(" ", "_") + ".HtmlTemplate.HtmlTemplate_Header.html"), Encoding.UTF8))
+			using (StreamReader streamReader = new StreamReader(asm.GetManifestResourceStream(asm.GetName().Name.Replace(" ", "_") + ".HtmlTemplate.HtmlTemplate_Header.html"), Encoding.UTF8))
 			{
-				Html_header = streamReader3.ReadToEnd();
+				Html_header = streamReader.ReadToEnd();
 			}
 			// Column selects the template file; for example, Column 2 loads
 			// HtmlTemplate_Office_2C.html.
-			using (StreamReader streamReader4 = new StreamReader(asm.GetManifestResourceStream(asm.GetName().Name.Replace(" ", "_") + $".HtmlTemplate.Type2.HtmlTemplate_Office_{Column}C.html"), Encoding.UTF8))
+			using (StreamReader streamReader = new StreamReader(asm.GetManifestResourceStream(asm.GetName().Name.Replace(" ", "_") + $".HtmlTemplate.Type2.HtmlTemplate_Office_{Column}C.html"), Encoding.UTF8))
 			{
-				html_Home = streamReader4.ReadToEnd();
+				html_Home = streamReader.ReadToEnd();
 			}
-			using (StreamReader streamReader5 = new StreamReader(asm.GetManifestResourceStream(asm.GetName().Name.Replace(" ", "_") + ".HtmlTemplate.Type2.HtmlPart_Row.hp"), Encoding.UTF8))
+			using (StreamReader streamReader = new StreamReader(asm.GetManifestResourceStream(asm.GetName().Name.Replace(" ", "_") + ".HtmlTemplate.Type2.HtmlPart_Row.hp"), Encoding.UTF8))
 			{
-				TableTemplate_Row = streamReader5.ReadToEnd();
+				TableTemplate_Row = streamReader.ReadToEnd();
 			}
-			using (StreamReader streamReader6 = new StreamReader(asm.GetManifestResourceStream(asm.GetName().Name.Replace(" ", "_") + ".HtmlTemplate.Type2.HtmlPart_RowData.hp"), Encoding.UTF8))
+			using (StreamReader streamReader = new StreamReader(asm.GetManifestResourceStream(asm.GetName().Name.Replace(" ", "_") + ".HtmlTemplate.Type2.HtmlPart_RowData.hp"), Encoding.UTF8))
 			{
-				html_RowData = streamReader6.ReadToEnd();
+				html_RowData = streamReader.ReadToEnd();
 			}
 			// Hiding works by setting the class token to "d-none" before GetTableBody runs.
 			// GetTableBody replaces any remaining "{@AFIB_Class@}", "{@OPP_Class@}" and
@@ -809,9 +783,9 @@ namespace BriveLix.Pages
 			}
 			else
 			{
-				using (StreamReader streamReader7 = new StreamReader(asm.GetManifestResourceStream(asm.GetName().Name.Replace(" ", "_") + ".HtmlTemplate.HtmlTemplate_Header.html"), Encoding.UTF8))
+				using (StreamReader streamReader = new StreamReader(asm.GetManifestResourceStream(asm.GetName().Name.Replace(" ", "_") + ".HtmlTemplate.HtmlTemplate_Header.html"), Encoding.UTF8))
 				{
-					Html_headerAnonymous = streamReader7.ReadToEnd();
+					Html_headerAnonymous = streamReader.ReadToEnd();
 				}
 				// Only the header is rebuilt for the anonymous copy. The body pages in Page are
 				// reused unchanged, so patient details must sit in the header template to be
@@ -822,7 +796,7 @@ namespace BriveLix.Pages
 				Html_headerAnonymous = ReplaceString(Html_headerAnonymous);
 				Html_headerAnonymous = Html_headerAnonymous.Replace("{$bootstrap$}", Html_bootstrap);
 				Html_headerAnonymous = Html_headerAnonymous.Replace("{$style$}", Html_style);
-				IConverter converter2 = new StandardConverter(new PdfToolset(new WinAnyCPUEmbeddedDeployment(new TempFolderDeployment())));
+				IConverter converterAnonymous = new StandardConverter(new PdfToolset(new WinAnyCPUEmbeddedDeployment(new TempFolderDeployment())));
 				string headerPathAnonymous = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.html");
 				File.WriteAllText(headerPathAnonymous, Html_headerAnonymous);
 				HeaderSettings headerSettingsAnonymous = new HeaderSettings
@@ -868,7 +842,7 @@ namespace BriveLix.Pages
 				byte[] resultAnonymous;
 				try
 				{
-					resultAnonymous = converter2.Convert(documentAnonymous);
+					resultAnonymous = converterAnonymous.Convert(documentAnonymous);
 				}
 				finally
 				{
@@ -1053,9 +1027,9 @@ namespace BriveLix.Pages
 			{
 				ItemCount_FirstPage_OneRow = itemCount_OtherPage_OneRow;
 			}
-			string[] array = new string[Column];
-			string[] array2 = new string[Column];
-			float num = 0f;
+			string[] firstPage = new string[Column];
+			string[] nextPage = new string[Column];
+			float firstPageCount = 0f;
 			if (Column > 1)
 			{
 				sb.Append(TableTemplate.Replace("{@Date@}", LocalizeHelper.GetLocalizedValue<string>("SevenDay_Average")).Replace("{@Time@}", "").Replace("{@SYS_Class@}", (AverageBox.SYS >= patient.SYS) ? "text-danger" : "")
@@ -1081,7 +1055,7 @@ namespace BriveLix.Pages
 					.Replace("{@Posture@}", EnumLocalizeTypeConverter.ConvertTo(Posture.Unknown))
 					.Replace("{@CODE@}", "")
 					.Replace("{@NOTE@}", ""));
-				num += 2f;
+				firstPageCount += 2f;
 				if (AverageBox.WithoutFirstX)
 				{
 					sb.AppendFormat("<tr><td colspan=11>※{0}</td></tr>", LocalizeHelper.GetLocalizedValue<string>("Office_Averagewithoutfirstmeasurement"));
@@ -1122,17 +1096,17 @@ namespace BriveLix.Pages
 					.Replace("{@Posture@}", EnumLocalizeTypeConverter.ConvertTo(data.Posture))
 					.Replace("{@CODE@}", data.CODE)
 					.Replace("{@NOTE@}", PrivateFunction.GetNoteFromCode(data.CODE)));
-				// num counts rows placed on the first page, including the 2 reserved for the
-				// average in multi-column mode. Once it reaches 35 * Column, every further row
+				// firstPageCount counts rows placed on the first page, including the 2 reserved for
+				// the average in multi-column mode. Once it reaches 35 * Column, every further row
 				// goes to the overflow counter instead.
-				if (num != (float)(ItemCount_FirstPage_OneRow * Column))
+				if (firstPageCount != (float)(ItemCount_FirstPage_OneRow * Column))
 				{
-					num += 1f;
-					// A block closes every 35 rows: num 35 fills array[0], num 70 fills array[1],
-					// and so on.
-					if (num % (float)ItemCount_FirstPage_OneRow == 0f)
+					firstPageCount += 1f;
+					// A block closes every 35 rows: firstPageCount 35 fills firstPage[0], 70 fills
+					// firstPage[1], and so on.
+					if (firstPageCount % (float)ItemCount_FirstPage_OneRow == 0f)
 					{
-						array[(int)(num / (float)ItemCount_FirstPage_OneRow) - 1] = sb.ToString();
+						firstPage[(int)(firstPageCount / (float)ItemCount_FirstPage_OneRow) - 1] = sb.ToString();
 						sb.Clear();
 					}
 					continue;
@@ -1140,15 +1114,15 @@ namespace BriveLix.Pages
 				itemcount_OtherpageTemp++;
 				if (itemcount_OtherpageTemp % itemCount_OtherPage_OneRow == 0)
 				{
-					array2[itemcount_OtherpageTemp / itemCount_OtherPage_OneRow - 1] = sb.ToString();
+					nextPage[itemcount_OtherpageTemp / itemCount_OtherPage_OneRow - 1] = sb.ToString();
 					sb.Clear();
 					// An overflow page is added here only when all Column blocks are full. A
 					// partly filled page is added after the loop.
 					if (itemcount_OtherpageTemp == itemCount_OtherPage_OneRow * Column)
 					{
 						itemcount_OtherpageTemp = 0;
-						list.Add(array2);
-						array2 = new string[Column];
+						list.Add(nextPage);
+						nextPage = new string[Column];
 					}
 				}
 			}
@@ -1185,31 +1159,31 @@ namespace BriveLix.Pages
 					sb.AppendFormat("<tr><td colspan=11>※{0}</td></tr>", LocalizeHelper.GetLocalizedValue<string>("Office_Averagewithoutfirstmeasurement"));
 				}
 			}
-			// Stores the unfinished block of the first page. With Column 2 and num 42 this is
-			// array[1].
-			if (num != (float)(ItemCount_FirstPage_OneRow * Column))
+			// Stores the unfinished block of the first page. With Column 2 and firstPageCount 42
+			// this is firstPage[1].
+			if (firstPageCount != (float)(ItemCount_FirstPage_OneRow * Column))
 			{
-				array[(int)(num / (float)ItemCount_FirstPage_OneRow)] = sb.ToString();
+				firstPage[(int)(firstPageCount / (float)ItemCount_FirstPage_OneRow)] = sb.ToString();
 				sb.Clear();
 			}
 			// Whatever is still in sb (at least the average row) is stored, also when the
 			// row count is an exact multiple of the column size.
 			if (sb.Length > 0)
 			{
-				array2[itemcount_OtherpageTemp / itemCount_OtherPage_OneRow] = sb.ToString();
+				nextPage[itemcount_OtherpageTemp / itemCount_OtherPage_OneRow] = sb.ToString();
 				sb.Clear();
 			}
 			// The trailing overflow page is added only if at least one of its blocks holds text.
 			for (int i = 0; i < Column; i++)
 			{
-				if (!string.IsNullOrEmpty(array2[i]))
+				if (!string.IsNullOrEmpty(nextPage[i]))
 				{
-					list.Add(array2);
+					list.Add(nextPage);
 					break;
 				}
 			}
 			// The first page is inserted last but always ends up as element 0.
-			list.Insert(0, array);
+			list.Insert(0, firstPage);
 			return list;
 		}
 
