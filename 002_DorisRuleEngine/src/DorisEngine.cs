@@ -364,7 +364,6 @@ public class DorisEngine
             while (!processingDone)
             {
                 //for evaluating multiple certificates in parallel
-                List<Task> tasks = new List<Task>();
                 List<DeathCertificateStandard> jsonCertificates = new List<DeathCertificateStandard>();
                 
                 //GET THE CERTIFICATE
@@ -566,7 +565,6 @@ public class DorisEngine
             while (!processingDone)
             {
                 //for evaluating multiple certificates in parallel
-                List<Task> tasks = new List<Task>();
                 // The dictionary is keyed by the Standard object, which keeps each compiled
                 // certificate paired with the flat row it came from so the computed values can be
                 // written back into that row. Each key is a new object, so rows never collide.
@@ -764,7 +762,6 @@ public class DorisEngine
             while (!processingDone)
             {
                 //for evaluating multiple certificates in parallel
-                List<Task> tasks = new List<Task>();
                 Dictionary<DeathCertificateStandard, DeathCertificateFlat> flatCertificates =
                     new Dictionary<DeathCertificateStandard, DeathCertificateFlat>();
 
@@ -955,10 +952,6 @@ public class DorisEngine
             writer.WriteStartArray();
             csvReader.Read();
             csvReader.ReadHeader();
-            // missingRows is computed here but the JSON output does not use it; only the known
-            // headers reach the certificates.
-            List<string> missingRows = csvReader.HeaderRecord.Where(h =>
-                !typeof(DeathCertificateFlat).GetProperties().Select(x => x.Name).Contains(h)).ToList();
             List<string> headersCSV = DeathCertificateFlat.GetCSVHeaders(csvReader);
             while (csvReader.Read())
             {
@@ -1111,11 +1104,6 @@ public class DorisEngine
             certificate.UCComputed.Report = certificate.UCComputed.ReportShort + "\n\nFull report:\n" + certificate.UCComputed.ReportFull;
 
             List<MarkdownReport> oldReports = MarkdownReport.DeserializeList(certificate.UCComputed.ReportMarkdown);
-            // The markdown is round-tripped through DeserializeList and Serialize; a difference
-            // from the trimmed original means the parser normalized or dropped content.
-            string oldReportMarkdown = string.Join('\n',oldReports.Select(r => r.Serialize())).Trim();
-                
-            bool isModified = certificate.UCComputed.ReportMarkdown.Trim() != oldReportMarkdown;
             
             MermaidStructureHandler handler = new MermaidStructureHandler(new MermaidStructureGeneratorFactory());
             
@@ -1141,7 +1129,6 @@ public class DorisEngine
             try
             {
                 MarkdownReport report = new MarkdownReport("MCC", true, "", "", null, null, null, 2, ex.Message);
-                MermaidStructureHandler handler = new MermaidStructureHandler(new MermaidStructureGeneratorFactory());
                 certificate.ExtraFields["ReportTabular"] = report.Serialize();
             }
             catch
@@ -1161,7 +1148,6 @@ public class DorisEngine
                 MarkdownReport report = new MarkdownReport("MCC", true, "", "", null, null, null, 2, EngineSupport.GetText("RE_E_ComputationalError"));
                 certificate.UCComputed.ReportMarkdown = Extension.AddNextLine(certificate.UCComputed.ReportMarkdown, report.Serialize());
                 
-                MermaidStructureHandler handler = new MermaidStructureHandler(new MermaidStructureGeneratorFactory());
                 certificate.ExtraFields["ReportTabular"] = report.Serialize();
             }
             catch

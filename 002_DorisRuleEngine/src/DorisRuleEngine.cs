@@ -653,7 +653,7 @@ namespace DorisRuleEngine
         {
             // GetConcept reports its own errors. A Condition is still built around a null concept
             // and then discarded by the check below.
-            DeathCertificate.Doris.Condition c = new(GetConcept(engineSupport, id, errors), (PostcoordinationCodeSet)null);
+            DeathCertificate.Doris.Condition c = new(GetConcept(engineSupport, id, errors), null);
 
             return c.Concept != null ? c : null;
         }
@@ -804,7 +804,7 @@ namespace DorisRuleEngine
         /// <returns>Doris.Condition.</returns>
         public override DeathCertificate.Doris.Condition GetCondition(EngineSupport engineSupport, string id, List<string> errors)
         {
-            DeathCertificate.Doris.Condition c = new(GetConcept(engineSupport, id, errors), (PostcoordinationCodeSet)null);
+            DeathCertificate.Doris.Condition c = new(GetConcept(engineSupport, id, errors), null);
 
             return c.Concept != null ? c : null;
         }

@@ -83,9 +83,9 @@ namespace DorisRuleEngine.CodEditEngine
             Directory.CreateDirectory(cacheFolder);
 
             ClassificationHandler.LocalPath = cacheFolder;
-            var s = "https://rulefiles.example/doris/";
+            var baseUrl = "https://rulefiles.example/doris/";
             // The rule archive is fetched into the cache folder before it is loaded from there.
-            await UtilityClasses.HttpHelper.GetWebFileToLocalFolderAsync(s,cacheFolder, $"DORIS_{DorisEngine.DORIS_FILE_VERSION}_{version}.zip");
+            await UtilityClasses.HttpHelper.GetWebFileToLocalFolderAsync(baseUrl,cacheFolder, $"DORIS_{DorisEngine.DORIS_FILE_VERSION}_{version}.zip");
 
                 await LoadFromFolderAsync(cacheFolder);
               
@@ -136,10 +136,10 @@ namespace DorisRuleEngine.CodEditEngine
                 }
                 Console.WriteLine($"Mortality Value Sets Loaded\n");
 
-                var pathMappingContent = await File.ReadAllTextAsync(Path.Combine(baseFolder, classification.SequenceInput));
+                var rulesContent = await File.ReadAllTextAsync(Path.Combine(baseFolder, classification.SequenceInput));
                 // Rules resolve their set references through setsId, so the value sets must be
                 // loaded before the rules.
-                Dictionary<RuleTypeEnum, List<Rule>> rules = Rule.FromJson(pathMappingContent, partialEngine, setsId, out errors);
+                Dictionary<RuleTypeEnum, List<Rule>> rules = Rule.FromJson(rulesContent, partialEngine, setsId, out errors);
                 Console.WriteLine($"Mortality Rules Loaded\n");
 
                 Dictionary<IConcept, AgeRelated> ageRelateds = AgeRelated.FromCsv(Path.Combine(baseFolder, classification.AgeRelatedInput),partialEngine);
@@ -302,8 +302,8 @@ namespace DorisRuleEngine.CodEditEngine
             }
             else if (Path.GetExtension(pathToAdditionalMortalityRules).ToLower() == ".json")
             {
-                var pathMappingContent = await File.ReadAllTextAsync(pathToAdditionalMortalityRules);
-                rules = Rule.FromJson(pathMappingContent, EngineSupport, EngineSupport.SetsId, out errors);
+                var rulesContent = await File.ReadAllTextAsync(pathToAdditionalMortalityRules);
+                rules = Rule.FromJson(rulesContent, EngineSupport, EngineSupport.SetsId, out errors);
             }
             else
             {
@@ -436,7 +436,6 @@ namespace DorisRuleEngine.CodEditEngine
                 jsonWriter.WriteStartArray();
                 while (!hasReachedEnd)
                 {
-                    var tasks = new List<Task>();
                     originalCertificates = new List<DeathCertificateStandard>();
                     while (!endOfTask && jsonReader.Read())
                     {
@@ -587,7 +586,6 @@ namespace DorisRuleEngine.CodEditEngine
                 writer.NextRecord();
                 while (!hasReachedEnd)
                 {
-                    var tasks = new List<Task>();
                     var originalCertificatesToConverted =
                         new Dictionary<DeathCertificateStandard, DeathCertificateFlat>();
                     while (!endOfTask && csv.Read())
@@ -735,7 +733,6 @@ namespace DorisRuleEngine.CodEditEngine
 
                 while (!hasReachedEnd)
                 {
-                    var tasks = new List<Task>();
                     var originalCertificatesToConverted =
                         new Dictionary<DeathCertificateStandard, DeathCertificateFlat>();
                     while (!endOfTask && csv.Read())

@@ -55,7 +55,7 @@ public static class ReasonerUtil
             {
                Condition c = new Condition(retpc.PCCS);
 
-               if (engineSupport.SetsId.ContainsKey((int)set) && Set.GetSetById(engineSupport.SetsId, set).OptimizedContains(c))
+               if (engineSupport.SetsId.ContainsKey(set) && Set.GetSetById(engineSupport.SetsId, set).OptimizedContains(c))
                {
                   return c;
                }
@@ -120,7 +120,7 @@ public static class ReasonerUtil
    /// <returns></returns>
    public static bool IsConditionInSet(this Condition c, EngineSupport engineSupport, int set)
    {
-      if (engineSupport.SetsId.ContainsKey((int)set) && Set.GetSetById(engineSupport.SetsId, (int)set).OptimizedContains(c))
+      if (engineSupport.SetsId.ContainsKey(set) && Set.GetSetById(engineSupport.SetsId, set).OptimizedContains(c))
       {
          return true;
       }

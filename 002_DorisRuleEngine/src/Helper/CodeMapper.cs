@@ -214,8 +214,6 @@ namespace DorisRuleEngine.Helper
 				// itself.
 				FromFile(Path.Combine(pathIn, filePath));
 
-				var outFilePath = Path.Combine(pathOut, Path.GetFileName(filePath));
-
 				mapMethod(Path.Combine(pathIn, filePath), Path.Combine(pathOut, Path.GetFileName(filePath)));
 			}
 
@@ -838,7 +836,7 @@ namespace DorisRuleEngine.Helper
 				}
 				return rangeCompactList.Select(l => string.Join("-", l.Select(c => ((ILinearizationConcept)c.Concept).TheCode))).ToList();
 			}
-			List<string> outURIList = new List<string>();
+			List<string> outCodes = new List<string>();
 			foreach(var concept in outCodeList.Select(c => c.Concept).ToList())
 			{
 				// A grouping concept without its own code is written as its range string. If that
@@ -846,13 +844,13 @@ namespace DorisRuleEngine.Helper
 				if (((ILinearizationConcept)concept).TheCode == "")
 				{
 					if(((ILinearizationConcept)concept).GetRangeString() != "")
-					outURIList.Add(((ILinearizationConcept)concept).GetRangeString());
+					outCodes.Add(((ILinearizationConcept)concept).GetRangeString());
 				}
 				else { 
-					outURIList.Add(((ILinearizationConcept)concept).TheCode);
+					outCodes.Add(((ILinearizationConcept)concept).TheCode);
 				}
 			}
-			return outURIList;
+			return outCodes;
 		}
 
 
@@ -1050,7 +1048,7 @@ namespace DorisRuleEngine.Helper
                             outConcepts.AddRange(SplitRange(ranges[0], ranges[1]));
 							// The whole list built so far is re-sorted by ID, not only the new
 							// range, so later entries no longer keep the input order.
-							outConcepts = ((IEnumerable<IConcept>)outConcepts.OrderBy(x => x.ConceptID)).ToList();
+							outConcepts = outConcepts.OrderBy(x => x.ConceptID).ToList();
                         }
 						break;
                     default:

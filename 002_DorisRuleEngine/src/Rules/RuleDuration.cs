@@ -41,5 +41,5 @@ public class RuleDuration
     /// Empty only when both duration strings are null or blank and the operator is NotSet or null;
     /// InRelation and BasedOnTheOnset are not considered.
     /// </summary>
-    public bool IsEmpty() => ((TheDuration == null || TheDuration == "") && (TheDurationRightBoundary == null || TheDurationRightBoundary == "") && (DurationCheckOperator == DurationCheckEnum.NotSet || DurationCheckOperator == (DurationCheckEnum?)null)) ? true : false;
+    public bool IsEmpty() => ((TheDuration == null || TheDuration == "") && (TheDurationRightBoundary == null || TheDurationRightBoundary == "") && (DurationCheckOperator == DurationCheckEnum.NotSet || DurationCheckOperator == null)) ? true : false;
 }

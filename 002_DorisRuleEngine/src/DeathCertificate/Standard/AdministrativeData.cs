@@ -113,7 +113,7 @@ namespace DorisRuleEngine.DeathCertificate.Standard
         {
             if (obj is string parsedString)
             {
-                parsedString = (parsedString as string).Trim();
+                parsedString = parsedString.Trim();
                 if (parsedString.ToLower() == "male" || parsedString.ToLower() == "female" || parsedString.ToLower() == "unknown" ||
                     parsedString.ToLower() == "m" || parsedString.ToLower() == "f" || parsedString.ToLower() == "u")
                 {
