@@ -57,7 +57,7 @@ namespace DorisRuleEngine.CodEditEngine
             }
             // The message is escaped against ';', '|' and ',' because its text sits inside the ';'
             // line and may itself be split on the other two.
-            return this.ReportMessage.Serialize(new List<char> { ';', OtherChoicesSep, ',' }) + Sep.ToString() +
+            return this.ReportMessage.Serialize(new List<char> { Sep, OtherChoicesSep, ',' }) + Sep.ToString() +
                 Utils.Utils.SerializeString((allConditions != null && allConditions.Count > 0 ? string.Join(", ", allConditions): this.TextualCondition) ?? "", new List<char> { CodEditReport.Sep }) + Sep.ToString() +
                 Utils.Utils.SerializeString(this.ConditionRecommendation != null && this.ConditionRecommendation.PostcoordinationCode != null ? this.ConditionRecommendation.PostcoordinationCode.GetTheCodeString(false) : this.TextualConditionRecommendation != null ? this.TextualConditionRecommendation : "", new List<char> { CodEditReport.Sep }) + Sep.ToString() +
                 String.Join(OtherChoicesSep.ToString(), this.OtherChoices.Select(oc => Utils.Utils.SerializeString(oc, new List<char> { CodEditReport.Sep, OtherChoicesSep }))) + Sep.ToString() +

@@ -146,15 +146,15 @@ namespace DorisRuleEngine.MainSteps
                         switch (item.AdditionalInstructionType)
                         {
                             case Rules.RuleInstructionMessageType.Report:
-                                message.Code = 0;
+                                message.Code = (int)Rules.RuleInstructionMessageType.Report;
                                 messages.Add(message);
                                 break;
                             case Rules.RuleInstructionMessageType.Flag:
-                                message.Code = 1;
+                                message.Code = (int)Rules.RuleInstructionMessageType.Flag;
                                 messages.Add(message);
                                 break;
                             case Rules.RuleInstructionMessageType.Reject:
-                                message.Code = 2;
+                                message.Code = (int)Rules.RuleInstructionMessageType.Reject;
                                 messages.Add(message);
                                 break;
                         }

@@ -17,14 +17,14 @@ public class MarkdownReportMap : ClassMap<MarkdownReport>
         Map(m => m.NewTentative).Index(3);
         // Candidates are joined with commas while Sequence, OtherChoices and OtherMessages use
         // pipes, so reading a column back must use the same separator it was written with.
-        Map(m => m.Candidates).Index(4).TypeConverter(new ListToStringConverter(','));
-        Map(m => m.MultipleCodeModifications).Index(5).TypeConverter(new MultipleCodeModificationConverter(','));
-        Map(m => m.Sequence).Index(6).TypeConverter(new ListToStringConverter('|'));
+        Map(m => m.Candidates).Index(4).TypeConverter(new ListToStringConverter(MarkdownReport.CandidatesSep));
+        Map(m => m.MultipleCodeModifications).Index(5).TypeConverter(new MultipleCodeModificationConverter(MarkdownReport.MultipleCodeModificationSep));
+        Map(m => m.Sequence).Index(6).TypeConverter(new ListToStringConverter(MarkdownReport.SequenceSep));
         Map(m => m.CodeMessage).Index(7);
         Map(m => m.Message).Index(8);
         Map(m => m.RefGuide).Index(9);
-        Map(m => m.OtherChoices).Index(10).TypeConverter(new ListToStringConverter('|'));
-        Map(m => m.OtherMessages).Index(11).TypeConverter(new MessageStructureListConverter('|'));
+        Map(m => m.OtherChoices).Index(10).TypeConverter(new ListToStringConverter(MarkdownReport.OtherChoicesSep));
+        Map(m => m.OtherMessages).Index(11).TypeConverter(new MessageStructureListConverter(MarkdownReport.OtherMessagesSep));
     }
 }
 
