@@ -68,8 +68,9 @@ namespace Expressions.DurationNS
         }
 
         /// <summary>
-        /// Null or "" gives an all-zero duration with no error. Digits build up in temp until a
-        /// unit letter stores them, so "P12D" sets Days to 12. Unknown characters are skipped.
+        /// Null or "" gives an all-zero duration with no error. Digits build up in pendingNumber
+        /// until a unit letter stores them, so "P12D" sets Days to 12. Unknown characters are
+        /// skipped.
         /// </summary>
         public Duration(string s, out FormatException errorOut)
         {
@@ -96,29 +97,29 @@ namespace Expressions.DurationNS
                 return;
             }
 
-            // temp is -1 while no digits are pending; a unit letter with no digits before it
+            // pendingNumber is -1 while no digits are pending; a unit letter with no digits before it
             // stores -1 into that field.
-            int temp = -1;
-            // b is true in the date part and false after T, which lets M mean months before T and
-            // minutes after it.
-            bool b = true;
+            int pendingNumber = -1;
+            // inDatePart is true in the date part and false after T, which lets M mean months
+            // before T and minutes after it.
+            bool inDatePart = true;
             for (int i = 0; i < s.Length; i++)
             {
                  if (char.IsDigit(s[i])) 
                  {
-                     if (temp == -1)
+                     if (pendingNumber == -1)
                      {
-                         temp = (int)char.GetNumericValue(s[i]);
+                         pendingNumber = (int)char.GetNumericValue(s[i]);
                      }
                      else
                      {
-                         temp = temp * 10 + (int)char.GetNumericValue(s[i]);
+                         pendingNumber = pendingNumber * 10 + (int)char.GetNumericValue(s[i]);
                      }
                  }
                 else if ((s[i] == 'P' || s[i]=='p'))
                 {
                     // P is accepted only as the first character with no digits before it.
-                    if (i!=0 || temp != -1) 
+                    if (i!=0 || pendingNumber != -1) 
                     {
                         errorOut = formatException;
                         return;
@@ -128,88 +129,88 @@ namespace Expressions.DurationNS
                 {
                     // Units must appear in descending order: a year after any smaller unit is
                     // rejected.
-                    if ( this.Years != 0  || this.Months > 0 || this.Weeks > 0 || this.Days > 0 || this.Hours > 0 || this.Minutes > 0 || this.Seconds > 0 || !b)
+                    if ( this.Years != 0  || this.Months > 0 || this.Weeks > 0 || this.Days > 0 || this.Hours > 0 || this.Minutes > 0 || this.Seconds > 0 || !inDatePart)
                     {
                         errorOut = formatException;
                         return;
                     }
-                    this.Years = temp;
-                    temp = -1;
+                    this.Years = pendingNumber;
+                    pendingNumber = -1;
                 }
-                else if ((s[i] == 'M' || s[i] == 'm') & b)
+                else if ((s[i] == 'M' || s[i] == 'm') & inDatePart)
                 {
-                    if (this.Months != 0 || this.Weeks > 0 || this.Days > 0 || this.Hours > 0 || this.Minutes > 0 || this.Seconds > 0 || !b)
+                    if (this.Months != 0 || this.Weeks > 0 || this.Days > 0 || this.Hours > 0 || this.Minutes > 0 || this.Seconds > 0 || !inDatePart)
                     {
                         errorOut = formatException;
                         return;
                     }
-                    this.Months = temp;
-                    temp = -1;
+                    this.Months = pendingNumber;
+                    pendingNumber = -1;
                 }
                 else if (s[i] == 'W' || s[i] == 'w')
                 {
-                    if (this.Weeks != 0 || this.Days > 0 || this.Hours > 0 || this.Minutes > 0 || this.Seconds > 0 || !b)
+                    if (this.Weeks != 0 || this.Days > 0 || this.Hours > 0 || this.Minutes > 0 || this.Seconds > 0 || !inDatePart)
                     {
                         errorOut = formatException;
                         return;
                     }
-                    this.Weeks = temp;
-                    temp = -1;
+                    this.Weeks = pendingNumber;
+                    pendingNumber = -1;
                 }
                 else if (s[i] == 'D' || s[i] == 'd')
                 {
-                    if (this.Days != 0 || this.Hours > 0 || this.Minutes > 0 || this.Seconds > 0 || !b)
+                    if (this.Days != 0 || this.Hours > 0 || this.Minutes > 0 || this.Seconds > 0 || !inDatePart)
                     {
                         errorOut = formatException;
                         return;
                     }
-                    this.Days = temp;
-                    temp = -1;
+                    this.Days = pendingNumber;
+                    pendingNumber = -1;
                 }
                 else if (s[i] == 'T' || s[i] == 't')
                 {
                     // A second T, or digits left unassigned before T, is a format error.
-                    if (!b || temp != -1)
+                    if (!inDatePart || pendingNumber != -1)
                     {
                         errorOut = formatException;
                         return;
                     }
-                    b = false;
+                    inDatePart = false;
                 }
                 else if (s[i] == 'H' || s[i] == 'h')
                 {
                     // Hours are only accepted after T.
-                    if (this.Hours != 0 || this.Minutes > 0 || this.Seconds > 0 || b)
+                    if (this.Hours != 0 || this.Minutes > 0 || this.Seconds > 0 || inDatePart)
                     {
                         errorOut = formatException;
                         return;
                     }
-                    this.Hours = temp;
-                    temp = -1;
+                    this.Hours = pendingNumber;
+                    pendingNumber = -1;
                 }
                 else if (s[i] == 'M' || s[i] == 'm')
                 {
-                    if (!b)
+                    if (!inDatePart)
                     {
-                        if (this.Minutes != 0 || this.Seconds > 0 || b)
+                        if (this.Minutes != 0 || this.Seconds > 0 || inDatePart)
                         {
                             errorOut = formatException;
                             return;
                         }
-                        this.Minutes = temp;
-                        temp = -1;
+                        this.Minutes = pendingNumber;
+                        pendingNumber = -1;
                     }
 
                 }
-                else if ((s[i] == 'S' || s[i] == 's') && !b)
+                else if ((s[i] == 'S' || s[i] == 's') && !inDatePart)
                 {
                     if(this.Seconds != 0)
                     {
                         errorOut = formatException;
                         return;
                     }
-                    this.Seconds = temp;
-                    temp = -1;
+                    this.Seconds = pendingNumber;
+                    pendingNumber = -1;
                 }
             }
 

@@ -634,12 +634,12 @@ public class DCReasoner
         int longestPartSize = 0;
         for (var i = 0; i < _certificate.Part1Sequences.Count; i++)
         {
-            bool flag = false;
+            bool hasPotentialUcod = false;
             for (var j = 0; j < _certificate.Part1Sequences[i].Count; j++)
             {
                 if (_certificate.Part1Sequences[i][j].IsFieldPotentialUCOD())
                 {
-                    flag = true;
+                    hasPotentialUcod = true;
                     if (j + 1 > longestPartSize)
                     {
                         longestPartSize = j + 1;
@@ -650,7 +650,7 @@ public class DCReasoner
 
             // With SetPotUCODLastElementIfNoneBefore set, a sequence that has no potential cause
             // at all competes with its full length.
-            if (ruleSet.SetPotUCODLastElementIfNoneBefore && !flag && _certificate.Part1Sequences[i].Count > 0 &&
+            if (ruleSet.SetPotUCODLastElementIfNoneBefore && !hasPotentialUcod && _certificate.Part1Sequences[i].Count > 0 &&
                 _certificate.Part1Sequences[i].Count > longestPartSize)
             {
                 longestIndex = i;
@@ -839,12 +839,12 @@ public class DCReasoner
         int longestPartSize = 0;
         for (var i = 0; i < _certificate.Part1Sequences.Count; i++)
         {
-            bool flag = false;
+            bool hasPotentialUcod = false;
             for (var j = 0; j < _certificate.Part1Sequences[i].Count; j++)
             {
                 if (_certificate.Part1Sequences[i][j].IsFieldPotentialUCOD())
                 {
-                    flag = true;
+                    hasPotentialUcod = true;
                     if (j + 1 > longestPartSize)
                     {
                         longestPartSize = j + 1;
@@ -855,7 +855,7 @@ public class DCReasoner
 
             // Here the last field of a sequence that has no potential cause is itself marked as
             // potential. This mark stays on the conditions and is seen by later steps.
-            if (ruleSet.SetPotUCODLastElementIfNoneBefore && !flag && _certificate.Part1Sequences[i].Count > 0)
+            if (ruleSet.SetPotUCODLastElementIfNoneBefore && !hasPotentialUcod && _certificate.Part1Sequences[i].Count > 0)
             {
                 _certificate.Part1Sequences[i][_certificate.Part1Sequences[i].Count - 1].Conditions.ForEach(c => c.IsPotentialUCOD = true);
                 if (_certificate.Part1Sequences[i].Count > longestPartSize)
@@ -1459,8 +1459,8 @@ public class DCReasoner
             if (op == CauseUnaryOperation.AWithoutB)
             {
                 // This is vacuously true when the sequence has no conditions.
-                var c = sequence.All(f => f.Conditions.All(c => fieldsLabel[f][c].Contains(ruleCond.Label)));
-                if (!c)
+                var allSequenceLabelled = sequence.All(f => f.Conditions.All(c => fieldsLabel[f][c].Contains(ruleCond.Label)));
+                if (!allSequenceLabelled)
                 {
                     sequence.ForEach(f => f.Conditions.ForEach(c => fieldsLabel[f][c].Remove(ruleCond.Label)));
                     evalRule = false;
@@ -1469,8 +1469,8 @@ public class DCReasoner
 
             if (op == CauseUnaryOperation.BOnly)
             {
-                var c = (_certificate.Part2.Conditions.All(c => fieldsLabel[_certificate.Part2][c].Contains(ruleCond.Label)));
-                if (!c)
+                var allPart2Labelled = (_certificate.Part2.Conditions.All(c => fieldsLabel[_certificate.Part2][c].Contains(ruleCond.Label)));
+                if (!allPart2Labelled)
                 {
                     _certificate.Part2.Conditions.ForEach(c => fieldsLabel[_certificate.Part2][c].Remove(ruleCond.Label));
                     evalRule = false;
@@ -1479,11 +1479,11 @@ public class DCReasoner
 
             if (op == CauseUnaryOperation.AXorB)
             {
-                var c = sequence.All(f => f.Conditions.All(c => fieldsLabel[f][c].Contains(ruleCond.Label)));
-                if (c)
+                var allSequenceLabelled = sequence.All(f => f.Conditions.All(c => fieldsLabel[f][c].Contains(ruleCond.Label)));
+                if (allSequenceLabelled)
                 {
-                    var d = (_certificate.Part2.Conditions.All(c => fieldsLabel[_certificate.Part2][c].Contains(ruleCond.Label)));
-                    if (d)
+                    var allPart2Labelled = (_certificate.Part2.Conditions.All(c => fieldsLabel[_certificate.Part2][c].Contains(ruleCond.Label)));
+                    if (allPart2Labelled)
                     {
                         continue;
                     }
@@ -2796,7 +2796,7 @@ public class DCReasoner
 
 
                 evalOtherRule &= NumericalCompare.CompareDeathCertificate(certValue, num.Compare, num.Value);
-                opLog = new OperationLogger(((NumericalCompare)other).ToString(evalOtherRule, certValue), 2);
+                opLog = new OperationLogger(num.ToString(evalOtherRule, certValue), 2);
             }
             else
             {
@@ -2818,7 +2818,7 @@ public class DCReasoner
                         throw new ArgumentOutOfRangeException();
                 }
 
-                opLog = new OperationLogger(((MultipleChoises)other).ToString(evalOtherRule, valueChoices),
+                opLog = new OperationLogger(mc.ToString(evalOtherRule, valueChoices),
                     2);
             }
 
@@ -2888,9 +2888,9 @@ public class DCReasoner
             return false;
         }
 
-        var descendants = condition2.Concept.TraverseAncestors();
+        var ancestors = condition2.Concept.TraverseAncestors();
 
-        return descendants.Contains(condition1.Concept.Parents.ToList().First());
+        return ancestors.Contains(condition1.Concept.Parents.ToList().First());
     }
 
     /// <summary>

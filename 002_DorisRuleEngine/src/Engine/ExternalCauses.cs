@@ -67,11 +67,11 @@ namespace DorisRuleEngine.Engine {
                 HashSet<Condition> subCondition = new HashSet<Condition>();
 
                 //PART 1
-                foreach (var condition in certificate.Part1) {
+                foreach (var line in certificate.Part1) {
                     // subCondition is shared across all lines. It collects every external cause
                     // taken out of another condition's post-coordination, so that later code can
                     // tell whether the selected one is already written on the certificate.
-                    Field allExternalCause = GetAllEntities(engineSupport, condition, setsNameMapping, subCondition, "ExternalCauses"); //only get externalcauses
+                    Field allExternalCause = GetAllEntities(engineSupport, line, setsNameMapping, subCondition, "ExternalCauses"); //only get externalcauses
 
                     if (allExternalCause.Conditions.Count > 0) {
                         allCausesInPart1.Add(allExternalCause);
@@ -168,8 +168,8 @@ namespace DorisRuleEngine.Engine {
                     // Markdown reporting is best effort. A failed serialization leaves
                     // ReportMarkdown as it was, and the substitution has already been applied.
                     try {
-                        var multiRepMarkdown2 = new MarkdownReport("M1", true, codeModification.Code, codeModification.SubCode, null, new List<MultipleCodeModification>() { new(codeModification, null) }, null, 1, report, "", null, messages, "");
-                        certificate.UCComputed.ReportMarkdown = Extension.AddNextLine(certificate.UCComputed.ReportMarkdown, multiRepMarkdown2.Serialize());
+                        var markdownReport = new MarkdownReport("M1", true, codeModification.Code, codeModification.SubCode, null, new List<MultipleCodeModification>() { new(codeModification, null) }, null, 1, report, "", null, messages, "");
+                        certificate.UCComputed.ReportMarkdown = Extension.AddNextLine(certificate.UCComputed.ReportMarkdown, markdownReport.Serialize());
                     }
                     catch (Exception) { }
                 }
@@ -226,8 +226,8 @@ namespace DorisRuleEngine.Engine {
             certificate.UCComputed.ReportFull = Extension.AddNextLine(certificate.UCComputed.ReportFull, report);
 
             try {
-                var multiRepMarkdown6 = new MarkdownReport("IC", true, "", "", null, codeModifications, null, 0, report, "", null, null, "");
-                certificate.UCComputed.ReportMarkdown = Extension.AddNextLine(certificate.UCComputed.ReportMarkdown, multiRepMarkdown6.Serialize());
+                var markdownReport = new MarkdownReport("IC", true, "", "", null, codeModifications, null, 0, report, "", null, null, "");
+                certificate.UCComputed.ReportMarkdown = Extension.AddNextLine(certificate.UCComputed.ReportMarkdown, markdownReport.Serialize());
             }
             catch (Exception) { }
         }
@@ -403,23 +403,23 @@ namespace DorisRuleEngine.Engine {
                 // Injuries are gathered from Part 1 lines up to and including the line that holds
                 // the underlying cause. Part 2 is read only when the underlying cause is not on
                 // any Part 1 line.
-                bool uc = false;
-                foreach (var condition in certificate.Part1) {
-                    if (!uc) {
+                bool ucLineReached = false;
+                foreach (var line in certificate.Part1) {
+                    if (!ucLineReached) {
                         //PART 1
-                        Field allInjury = GetAllEntities(engineSupport, condition, setsNameMapping, new HashSet<Condition>(), "Injury", false); //only get injuries
+                        Field allInjury = GetAllEntities(engineSupport, line, setsNameMapping, new HashSet<Condition>(), "Injury", false); //only get injuries
 
                         if (allInjury.Conditions.Count > 0) {
                             allInjuriesInPart1.Add(allInjury);
                         }
 
-                        if (condition.Conditions.Contains(certificate.UCComputed.UC)) {
-                            uc = true;
+                        if (line.Conditions.Contains(certificate.UCComputed.UC)) {
+                            ucLineReached = true;
                         }
                     }
                 }
 
-                if (!uc) {
+                if (!ucLineReached) {
                     // PART 2
                     Field part2Field = GetAllEntities(engineSupport, certificate.Part2, setsNameMapping, new HashSet<Condition>(), "Injury", false);
                     if (part2Field.Conditions.Count > 0) {
@@ -460,11 +460,11 @@ namespace DorisRuleEngine.Engine {
 
                     // These are the injury stems already post-coordinated on the underlying cause.
                     // They are removed from its code so the selected injury is not added twice.
-                    Field foo = GetAllEntities(engineSupport, new Field(new List<Condition>() { certificate.UCComputed.UC }), setsNameMapping, new HashSet<Condition>(), "Injury", false);
+                    Field ucInjuries = GetAllEntities(engineSupport, new Field(new List<Condition>() { certificate.UCComputed.UC }), setsNameMapping, new HashSet<Condition>(), "Injury", false);
 
                     string TUC = certificate.UCComputed.UC.PostcoordinationCode.GetTheCodeString(false);
 
-                    foo.Conditions.ForEach(c => {
+                    ucInjuries.Conditions.ForEach(c => {
                         TUC = TUC.Replace("/" + c.PostcoordinationCode.GetTheCodeString(false), "");
                     });
                     string newCode;

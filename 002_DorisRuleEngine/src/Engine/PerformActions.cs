@@ -389,7 +389,7 @@ namespace DorisRuleEngine.Engine
             var selectedPriority_match1 = SelectConditionWithPriority(sequence, part2, action.MatchLabel, fields);
             var selectedPriority_match2 = SelectConditionWithPriority(sequence, part2, action.MatchLabelAdditional, fields);
 
-            CodeModification cond;
+            CodeModification modification;
             Field f=null;
             int n;
             switch (action.Select)
@@ -399,7 +399,7 @@ namespace DorisRuleEngine.Engine
                     // The modification is created before TryPostcoordinate runs, so it holds the
                     // code from before postcoordination; SubCode is set to the resulting code
                     // afterwards.
-                    cond=new CodeModification(selectedPriority_match1, selectedPriority_match1.PostcoordinationCode.GetTheCodeString(true), "", OperationType.Substitution,cert.GetFieldPosition(cert.GetFieldFromCondition(selectedPriority_match1)));
+                    modification=new CodeModification(selectedPriority_match1, selectedPriority_match1.PostcoordinationCode.GetTheCodeString(true), "", OperationType.Substitution,cert.GetFieldPosition(cert.GetFieldFromCondition(selectedPriority_match1)));
                     f=cert.GetFieldFromCondition(selectedPriority_match1);
                     n=f.Conditions.IndexOf(selectedPriority_match1);
 
@@ -410,65 +410,65 @@ namespace DorisRuleEngine.Engine
                         PostcoordinationSet.TryPostcoordinate(selectedPriority_match1, additionalCondition, errors);
                     }
 
-                    cond.SubCode = selectedPriority_match1.PostcoordinationCode.GetTheCodeString(true);
+                    modification.SubCode = selectedPriority_match1.PostcoordinationCode.GetTheCodeString(true);
 
-                    cert.UCComputed.MultipleCodeModifications.Add(new MultipleCodeModification(cond, null));
+                    cert.UCComputed.MultipleCodeModifications.Add(new MultipleCodeModification(modification, null));
 
                     break;
                 case SelectOrder.First:
 
-                    cond = new CodeModification(condMatch_match1[0], condMatch_match1[0].PostcoordinationCode.GetTheCodeString(true), "", OperationType.Substitution,cert.GetFieldPosition(cert.GetFieldFromCondition(condMatch_match1[0])));
+                    modification = new CodeModification(condMatch_match1[0], condMatch_match1[0].PostcoordinationCode.GetTheCodeString(true), "", OperationType.Substitution,cert.GetFieldPosition(cert.GetFieldFromCondition(condMatch_match1[0])));
                     f=cert.GetFieldFromCondition(condMatch_match1[0]);
                     n=f.Conditions.IndexOf(condMatch_match1[0]);
                     
                     PostcoordinationSet.TryPostcoordinate(condMatch_match1[0], condMatch_match2[0], errors);
 
-                    cond.SubCode = condMatch_match1[0].PostcoordinationCode.GetTheCodeString(true);
+                    modification.SubCode = condMatch_match1[0].PostcoordinationCode.GetTheCodeString(true);
 
-                    cert.UCComputed.MultipleCodeModifications.Add(new MultipleCodeModification(cond, null));
+                    cert.UCComputed.MultipleCodeModifications.Add(new MultipleCodeModification(modification, null));
 
                     break;
 
                 case SelectOrder.Last:
 
-                    cond = new CodeModification(condMatch_match1[condMatch_match1.Count - 1],
+                    modification = new CodeModification(condMatch_match1[condMatch_match1.Count - 1],
                         condMatch_match1[condMatch_match1.Count - 1].PostcoordinationCode.GetTheCodeString(true), "", OperationType.Substitution,cert.GetFieldPosition(cert.GetFieldFromCondition(condMatch_match1[condMatch_match1.Count-1])));
                     f=cert.GetFieldFromCondition(condMatch_match1[condMatch_match1.Count-1]);
                     n=f.Conditions.IndexOf(condMatch_match1[condMatch_match1.Count-1]);
                     
                     PostcoordinationSet.TryPostcoordinate(condMatch_match1[condMatch_match1.Count-1], condMatch_match2[condMatch_match2.Count-1], errors);
 
-                    cond.SubCode = condMatch_match1[condMatch_match1.Count - 1].PostcoordinationCode.GetTheCodeString(true);
+                    modification.SubCode = condMatch_match1[condMatch_match1.Count - 1].PostcoordinationCode.GetTheCodeString(true);
 
-                    cert.UCComputed.MultipleCodeModifications.Add(new MultipleCodeModification(cond, null));
+                    cert.UCComputed.MultipleCodeModifications.Add(new MultipleCodeModification(modification, null));
 
                     break;
 
                 case SelectOrder.Priority:
 
-                    cond = new CodeModification(selectedPriority_match1, selectedPriority_match1.PostcoordinationCode.GetTheCodeString(true), "", OperationType.Substitution,cert.GetFieldPosition(cert.GetFieldFromCondition(selectedPriority_match1)));
+                    modification = new CodeModification(selectedPriority_match1, selectedPriority_match1.PostcoordinationCode.GetTheCodeString(true), "", OperationType.Substitution,cert.GetFieldPosition(cert.GetFieldFromCondition(selectedPriority_match1)));
                     f=cert.GetFieldFromCondition(selectedPriority_match1);
                     n=f.Conditions.IndexOf(selectedPriority_match1);
 
                     PostcoordinationSet.TryPostcoordinate(selectedPriority_match1, selectedPriority_match2, errors);
 
-                    cond.SubCode = selectedPriority_match1.PostcoordinationCode.GetTheCodeString(true);
+                    modification.SubCode = selectedPriority_match1.PostcoordinationCode.GetTheCodeString(true);
 
-                    cert.UCComputed.MultipleCodeModifications.Add(new MultipleCodeModification(cond, null));
+                    cert.UCComputed.MultipleCodeModifications.Add(new MultipleCodeModification(modification, null));
 
                     break;
 
                 default:
 
-                    cond = new CodeModification(selectedPriority_match1, selectedPriority_match1.PostcoordinationCode.GetTheCodeString(true), "", OperationType.Substitution,cert.GetFieldPosition(cert.GetFieldFromCondition(selectedPriority_match1)));
+                    modification = new CodeModification(selectedPriority_match1, selectedPriority_match1.PostcoordinationCode.GetTheCodeString(true), "", OperationType.Substitution,cert.GetFieldPosition(cert.GetFieldFromCondition(selectedPriority_match1)));
                     f=cert.GetFieldFromCondition(selectedPriority_match1);
                     n=f.Conditions.IndexOf(selectedPriority_match1);
 
                     PostcoordinationSet.TryPostcoordinate(selectedPriority_match1, selectedPriority_match2, errors);
 
-                    cond.SubCode = selectedPriority_match1.PostcoordinationCode.GetTheCodeString(true);
+                    modification.SubCode = selectedPriority_match1.PostcoordinationCode.GetTheCodeString(true);
 
-                    cert.UCComputed.MultipleCodeModifications.Add(new MultipleCodeModification(cond, null));
+                    cert.UCComputed.MultipleCodeModifications.Add(new MultipleCodeModification(modification, null));
 
                     break;
             }
@@ -1099,7 +1099,8 @@ namespace DorisRuleEngine.Engine
                 var aux_fields = new HashSet<string>(fields[fSelect_match2][fSelect_match2.Conditions[cIndex_match2]]);
                 fields[fSelect_match2].Remove(fSelect_match2.Conditions[cIndex_match2]);
                 
-                // The old first condition has to be captured before line 983 overwrites its slot.
+                // The old first condition has to be captured before the assignment to
+                // fSelect_match1.Conditions[cIndex_match1] below overwrites its slot.
                 var auxC = fSelect_match1.Conditions[cIndex_match1];
 
                 fSelect_match1.Conditions[cIndex_match1] = fSelect_match2.Conditions[cIndex_match2];
@@ -1178,7 +1179,7 @@ namespace DorisRuleEngine.Engine
                                 codeModProcessed2 = new CodeModification(fSelect_match2.Conditions[cIndex_match2],fSelect_match2.Conditions[cIndex_match2].PostcoordinationCode.GetTheCodeString(true),"",OperationType.Remove,certificate.GetFieldPosition(fSelect_match2));
                             }
                             
-                            Condition vs_aux2 = null;
+                            Condition substitute = null;
                             
                             fields[fSelect_match1].Remove(fSelect_match1.Conditions[cIndex_match1]);
                             
@@ -1189,16 +1190,16 @@ namespace DorisRuleEngine.Engine
                             
                             if (rc.SubCode != null)
                             {
-                                vs_aux2 = new Condition(rc.SubCode);
+                                substitute = new Condition(rc.SubCode);
                             }
                             else
                             {
-                                vs_aux2 = fSelect_match2.Conditions[cIndex_match2];
+                                substitute = fSelect_match2.Conditions[cIndex_match2];
                             }
 
                             // Unlike the other two variants, the slot keeps the original condition
                             // object, so references to it elsewhere stay valid.
-                            PostcoordinationSet.TryPostcoordinate(fSelect_match1.Conditions[cIndex_match1],vs_aux2, new());
+                            PostcoordinationSet.TryPostcoordinate(fSelect_match1.Conditions[cIndex_match1],substitute, new());
                             
                             if (fSelect_match2 != null && cIndex_match1 != -1)
                             {
@@ -1244,10 +1245,10 @@ namespace DorisRuleEngine.Engine
                 var aux_fields = new HashSet<string>(fields[fSelect_match2][fSelect_match2.Conditions[cIndex_match2]]);
                 fields[fSelect_match2].Remove(fSelect_match2.Conditions[cIndex_match2]);
                 // The condition is read by index after only its label entry was removed; the list
-                // itself still holds it until RemoveAt at line 1130.
-                var vs_aux3 = fSelect_match2.Conditions[cIndex_match2];
+                // itself still holds it until fSelect_match2.Conditions.RemoveAt(cIndex_match2) below.
+                var secondCondition = fSelect_match2.Conditions[cIndex_match2];
 
-                PostcoordinationSet.TryPostcoordinate(fSelect_match1.Conditions[cIndex_match1],vs_aux3, new List<string>());
+                PostcoordinationSet.TryPostcoordinate(fSelect_match1.Conditions[cIndex_match1],secondCondition, new List<string>());
                 
                 if (aux_fields != null && aux_fields.Count > 0)
                 {
@@ -1388,9 +1389,9 @@ namespace DorisRuleEngine.Engine
                 }
                 
                 // The field holding the match is saved with only the matched condition.
-                var ui = new Field(sequence[posF]);
-                ui.Conditions = new List<Condition>() {fSelect_match.Conditions[cIndex_match]}; 
-                cert.SavedSequences.Add(ui);
+                var matchedField = new Field(sequence[posF]);
+                matchedField.Conditions = new List<Condition>() {fSelect_match.Conditions[cIndex_match]}; 
+                cert.SavedSequences.Add(matchedField);
             }
         }
 
@@ -1415,18 +1416,18 @@ namespace DorisRuleEngine.Engine
             {
                 // Only the first related entity is used; a warning is added when there is more
                 // than one.
-                var x = condMatch.Concept.GetPropertyValues("RelatedEntitiesInMaternalChapter");
+                var relatedEntities = condMatch.Concept.GetPropertyValues("RelatedEntitiesInMaternalChapter");
 
-                if (x.Count() > 0)
+                if (relatedEntities.Count() > 0)
                 {
-                    if (x.Count() > 1)
+                    if (relatedEntities.Count() > 1)
                     {
                         UCComputed.Warnings = UCComputed.Warnings.AddNextLine(string.Format(engineSupport.GetText("RE_R_MS_M4_Ma_W_MultipleRecodeEntities"), condMatch.GetCode()));
                     }
 
                     var error = new List<string>();
                     
-                    var rect = engineSupport.Classification.GetCondition(engineSupport, x.First().ConceptValueId, error);
+                    var rect = engineSupport.Classification.GetCondition(engineSupport, relatedEntities.First().ConceptValueId, error);
 
                     // A related entity that has children is replaced by its residual leaf, so the
                     // recode targets a leaf code.
@@ -1680,14 +1681,14 @@ namespace DorisRuleEngine.Engine
             // step has that name, only entry 0 remains.
             reasonerSupport.EvalRuleset.RemoveRange(1, reasonerSupport.EvalRuleset.Count -1);
 
-            bool flag = false;
+            bool stepFound = false;
 
             foreach (var stepAux in engineSupport.RuleSet)
             {
-                if (flag || stepAux.Step == step)
+                if (stepFound || stepAux.Step == step)
                 {
                     reasonerSupport.EvalRuleset.Add(stepAux);
-                    flag = true;
+                    stepFound = true;
                 }
             }
         }

@@ -78,11 +78,11 @@ public static class PerinatalDeath
 
       // This runs for every age; for ages over one year, or with no age, the list comes back empty
       // and nothing is reported.
-      var isCongCond = PerinatalDeath.IsCongenitalCase(engineSupport, certificate, setsDictionaryMapping);
-      if (isCongCond is { Count: > 0 })
+      var congenitalConditions = PerinatalDeath.IsCongenitalCase(engineSupport, certificate, setsDictionaryMapping);
+      if (congenitalConditions is { Count: > 0 })
       {
          //list all codes
-         var condList = string.Join(", ", isCongCond.Select(x => DCReasoner.ShowTextualDescription ? x.ToStringDescription(engineSupport.Language) : x.GetFullCode(engineSupport.Language)));
+         var condList = string.Join(", ", congenitalConditions.Select(x => DCReasoner.ShowTextualDescription ? x.ToStringDescription(engineSupport.Language) : x.GetFullCode(engineSupport.Language)));
 
          certificate.UCComputed.Warnings = certificate.UCComputed.Warnings
              .AddNextLine(string.Format(engineSupport.GetText("RE_W_Perinatal_ConsistencyAgeCondition"), certificate.AdministrativeData.Age, condList));

@@ -109,10 +109,10 @@ namespace DorisRuleEngine.Engine
                                     // The substitute becomes the stem with the old code string as
                                     // its postcoordination, joined by "/". On error the target is
                                     // left unchanged but a modification is still recorded.
-                                    var error = OCT.PostCoordination.PostcoordinationCodeSet.CreateFromCode(sub.Target.Concept.TheOntology, sub.SubCode.GetFullCode() + "/" + sub.Target.PostcoordinationCode.GetTheCodeString(true), true);
-                                    if (!error.Error)
+                                    var result = OCT.PostCoordination.PostcoordinationCodeSet.CreateFromCode(sub.Target.Concept.TheOntology, sub.SubCode.GetFullCode() + "/" + sub.Target.PostcoordinationCode.GetTheCodeString(true), true);
+                                    if (!result.Error)
                                     {
-                                        sub.Target.PostcoordinationCode = error.PCCS;
+                                        sub.Target.PostcoordinationCode = result.PCCS;
                                         // The concept is kept in step with the new stem.
                                         sub.Target.Concept = sub.Target.PostcoordinationCode.Stem;
                                     }

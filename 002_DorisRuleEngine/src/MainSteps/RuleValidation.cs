@@ -94,9 +94,9 @@ namespace DorisRuleEngine.MainSteps
                 }
             }
 
-            foreach (var otherCondition in this.Context.Actions ?? Enumerable.Empty<Action>())
+            foreach (var action in this.Context.Actions ?? Enumerable.Empty<Action>())
             {
-                new ActionValidation(otherCondition, this._environment).Validate();
+                new ActionValidation(action, this._environment).Validate();
             }
         }
 

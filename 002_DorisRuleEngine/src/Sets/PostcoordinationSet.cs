@@ -63,27 +63,27 @@ namespace DorisRuleEngine.Sets
             }
             // Both forms start from cond1's full code and append cond2's code string, differing
             // only in the joining character.
-            string code_alternative1 = cond1.GetFullCode() + "&" + cond2.PostcoordinationCode.GetTheCodeString(true);
-            string code_alternative2 = cond1.GetFullCode() + "/" + cond2.PostcoordinationCode.GetTheCodeString(true);
+            string ampersandCode = cond1.GetFullCode() + "&" + cond2.PostcoordinationCode.GetTheCodeString(true);
+            string slashCode = cond1.GetFullCode() + "/" + cond2.PostcoordinationCode.GetTheCodeString(true);
             // The "/" form is tried before the "&" form, so when both are valid the "/" joining
             // wins.
-            var pccs_result1 = PostcoordinationCodeSet.CreateFromCode(cond1.Concept.TheOntology, code_alternative2, true);
-            if (pccs_result1.Error == false) {
+            var slashResult = PostcoordinationCodeSet.CreateFromCode(cond1.Concept.TheOntology, slashCode, true);
+            if (slashResult.Error == false) {
                 // On success cond1 is replaced in place by the combined code; cond2 is left
                 // unchanged.
-                cond1.PostcoordinationCode = pccs_result1.PCCS;
+                cond1.PostcoordinationCode = slashResult.PCCS;
                 return;
             }
-            var pccs_result2 = PostcoordinationCodeSet.CreateFromCode(cond1.Concept.TheOntology, code_alternative1, true);
+            var ampersandResult = PostcoordinationCodeSet.CreateFromCode(cond1.Concept.TheOntology, ampersandCode, true);
 
-            if (pccs_result2.Error == false)
+            if (ampersandResult.Error == false)
             {
-                cond1.PostcoordinationCode = pccs_result2.PCCS;
+                cond1.PostcoordinationCode = ampersandResult.PCCS;
                 return;
             }
             // Only the error message of the "/" attempt is recorded; the "&" attempt's message is
             // dropped, and cond1 keeps its previous code.
-            errors.Add(pccs_result1.ErrorMessage);
+            errors.Add(slashResult.ErrorMessage);
  
         }
 

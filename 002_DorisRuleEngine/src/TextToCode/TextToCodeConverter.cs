@@ -126,7 +126,7 @@ public class TextToCodeConverter
     private List<ExtendedCondition> GetConditionsFromFieldWithAdditionalInformation(List<DeathCertificate.Standard.Condition> conditions, Language lang, bool useFreePostcoordinationMatch)
     {
         var list = new List<ExtendedCondition>(conditions.Count);
-        var yesPlatform = false;
+        var anyInputCoded = false;
         // Each condition gets a copy. A text-only condition, with no code and no URIs, is
         // autocoded and kept only when the match is not NoMatch and the score exceeds 0.5. The
         // total counts accepted matches only, so it equals good plus other matches.
@@ -176,7 +176,7 @@ public class TextToCodeConverter
             {
                 // A code given on input is parsed as a possibly postcoordinated code. On success
                 // the copy keeps only the title, with code and URIs cleared.
-                yesPlatform = true;
+                anyInputCoded = true;
                 if (PostcoordinationCodeSet.CreateFromCode(_mms, c.Code, true) is { Error: false } pcResult)
                 {
                     copy.EntityTitle = pcResult.PCCS.GetLabel(lang, true, false);
@@ -188,7 +188,7 @@ public class TextToCodeConverter
             }
             else if (!string.IsNullOrWhiteSpace(c.LinearizationURI))
             {
-                yesPlatform = true;
+                anyInputCoded = true;
                 if (PostcoordinationCodeSet.CreateFromLinUri(_mms, c.LinearizationURI, true) is { Error: false } pcResult)
                 {
                     copy.EntityTitle = pcResult.PCCS.GetLabel(lang, true, false);
@@ -216,7 +216,7 @@ public class TextToCodeConverter
             list[i] = copy;
         }
 
-        if (yesPlatform)
+        if (anyInputCoded)
         {
             // When any input condition carried a code or linearization URI, every condition that
             // had neither on input is dropped, including ones just coded from text. Removing from

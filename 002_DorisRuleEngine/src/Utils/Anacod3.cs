@@ -42,16 +42,16 @@ namespace DorisRuleEngine.Utils
             }
 
             // Null and every value other than 1 or 2 fall into the single bucket 9.
-            int sexx = sex is 1 or 2 ? sex.Value : 9;
-            if (!Anacod3.aggregated[code].ContainsKey(sexx)) {
-                Anacod3.aggregated[code][sexx] = new Dictionary<int, int>();
+            int sexBucket = sex is 1 or 2 ? sex.Value : 9;
+            if (!Anacod3.aggregated[code].ContainsKey(sexBucket)) {
+                Anacod3.aggregated[code][sexBucket] = new Dictionary<int, int>();
             }
 
             int ageGrp = FormatedAge(age);
-            if (!Anacod3.aggregated[code][sexx].ContainsKey(ageGrp)) {
-                Anacod3.aggregated[code][sexx][ageGrp] = 0;
+            if (!Anacod3.aggregated[code][sexBucket].ContainsKey(ageGrp)) {
+                Anacod3.aggregated[code][sexBucket][ageGrp] = 0;
             }
-            Anacod3.aggregated[code][sexx][ageGrp]++;
+            Anacod3.aggregated[code][sexBucket][ageGrp]++;
         }
         
         /// <summary>

@@ -281,8 +281,8 @@ namespace DorisRuleEngine.Utils
         /// </summary>
         public static IConcept GetDueto(this DeathCertificate.Doris.DeathCertificateDoris dc, IConcept search)
         {
-            var values = dc.Part1.Select(x => x.Conditions[0].Concept).ToList().IndexOf(search);
-            if (values != -1 && values<dc.Part1.Count - 1)
+            var index = dc.Part1.Select(x => x.Conditions[0].Concept).ToList().IndexOf(search);
+            if (index != -1 && index<dc.Part1.Count - 1)
             {
                 return dc.Part1[dc.Part1.Select(x => x.Conditions[0].Concept).ToList().IndexOf(search) + 1].Conditions[0].Concept;
             }

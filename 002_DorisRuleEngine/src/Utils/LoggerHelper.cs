@@ -114,8 +114,8 @@ namespace DorisRuleEngine.Utils
 
       try
       {
-        string[] rulelogger = RuleLogger.GetDecisiveRule(certificate.UCComputed.RuleLogger, ruleSet);
-        List<string> rulelogger2 = new List<string>();
+        string[] decisiveRules = RuleLogger.GetDecisiveRule(certificate.UCComputed.RuleLogger, ruleSet);
+        List<string> rowValues = new List<string>();
 
         // The order here must match the first ten header names in WriteHeader. The last column is
         // "Same" when both positions are equal, and "True" when the stated cause sits before the
@@ -129,15 +129,15 @@ namespace DorisRuleEngine.Utils
                           "Same" : certificate.GetUCStatedPosition() < certificate.GetUCComputedPosition() ?
                           "True" : "False" };
 
-        rulelogger2.AddRange(cert);
-        rulelogger2.AddRange(rulelogger);
+        rowValues.AddRange(cert);
+        rowValues.AddRange(decisiveRules);
 
-        streamWriter.WriteLine(string.Join(";", rulelogger2));
+        streamWriter.WriteLine(string.Join(";", rowValues));
 
         // Indexes 3 and 4 are the St_UCOD and UCOD columns built just above. If the column order
         // of cert changes, these indexes must change with it.
-        AddCertificate((!certificate.UCComputed.Reject && certificate.UCComputed.Validate), rulelogger2[3],
-                         rulelogger2[4], rulelogger);
+        AddCertificate((!certificate.UCComputed.Reject && certificate.UCComputed.Validate), rowValues[3],
+                         rowValues[4], decisiveRules);
       }
       catch ( Exception ex )
       {
@@ -588,8 +588,8 @@ namespace DorisRuleEngine.Utils
               {
                 // Associated codes are grouped by their own chapter root, so the chapter file
                 // shows chapter-to-chapter confusion.
-                IConcept cuod = _classification.GetConcept(engineSupport, codes.Key, removeFromConcept);
-                IConcept rootUcod = cuod.Roots().Count() > 0 ? cuod.Roots().First() : cuod;
+                IConcept associatedConcept = _classification.GetConcept(engineSupport, codes.Key, removeFromConcept);
+                IConcept rootUcod = associatedConcept.Roots().Count() > 0 ? associatedConcept.Roots().First() : associatedConcept;
                 if ( chapterUCODAssociated[root].ContainsKey(rootUcod) )
                 {
                   chapterUCODAssociated[root][rootUcod][i] += codes.Value[i];

@@ -497,15 +497,15 @@ public static class Utils
             return string.Empty;
         List<string> list = new List<string>();
         StringBuilder stringBuilder = new StringBuilder();
-        string[] array = value.Split(' ');
-        foreach (string str in array)
+        string[] words = value.Split(' ');
+        foreach (string word in words)
         {
-            if (stringBuilder.Length > 0 && stringBuilder.Length + str.Length + 1 > length.GetValueOrDefault(20))
+            if (stringBuilder.Length > 0 && stringBuilder.Length + word.Length + 1 > length.GetValueOrDefault(20))
             {
                 list.Add(stringBuilder.ToString().Trim());
                 stringBuilder.Clear();
             }
-            stringBuilder.Append(str + " ");
+            stringBuilder.Append(word + " ");
         }
 
         if (stringBuilder.Length > 0)

@@ -78,36 +78,36 @@ namespace DorisRuleEngine.DeathCertificate.Doris
         /// </summary>
         public static CodeModification GetCauseCondition(String input)
         {
-            String[] t = input.Split(TupleSep);
-            CodeModification CC = new CodeModification();
-            CC.Line = int.Parse(t[1]);
-            switch (t[0])
+            String[] parts = input.Split(TupleSep);
+            CodeModification modification = new CodeModification();
+            modification.Line = int.Parse(parts[1]);
+            switch (parts[0])
             {
                 case "None":
-                    CC.Operation = OperationType.None;
+                    modification.Operation = OperationType.None;
                     break;
                 case "Substitution":
-                    CC.Operation = OperationType.Substitution;
+                    modification.Operation = OperationType.Substitution;
                     break;
                 case "Add":
-                    CC.Operation = OperationType.Add;
+                    modification.Operation = OperationType.Add;
                     break;
                 case "Remove":
-                    CC.Operation = OperationType.Remove;
+                    modification.Operation = OperationType.Remove;
                     break;
             }
-            if (t[2].Contains(SubstitutionSep))
+            if (parts[2].Contains(SubstitutionSep))
             {
                 // Only the text on each side of the first '>' is kept as Code and SubCode.
-                String[] s = t[2].Split(SubstitutionSep);
-                CC.Code = s[0];
-                CC.SubCode = s[1];
+                String[] codes = parts[2].Split(SubstitutionSep);
+                modification.Code = codes[0];
+                modification.SubCode = codes[1];
             }
             else
             {
-                CC.Code = t[2];
+                modification.Code = parts[2];
             }
-            return CC;
+            return modification;
         }
     }
 }

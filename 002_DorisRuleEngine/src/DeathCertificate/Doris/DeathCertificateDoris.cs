@@ -522,14 +522,14 @@ namespace DorisRuleEngine.DeathCertificate.Doris
         {
             // This assumes the non-empty lines come first. Build guarantees that by dropping empty
             // lines.
-            var fields = Part1.Where(p => p.Conditions.Any() == true).Count();
-            if (fields <= 0)
+            var nonEmptyCount = Part1.Where(p => p.Conditions.Any() == true).Count();
+            if (nonEmptyCount <= 0)
             {
                 return InPart1GetFirstField();
             }
             else
             {
-                return Part1[fields - 1];
+                return Part1[nonEmptyCount - 1];
             }
         }
 
@@ -1410,8 +1410,8 @@ namespace DorisRuleEngine.DeathCertificate.Doris
                 Formatting = Formatting.Indented
             };
             using FileStream s = File.Open(json, FileMode.Open);
-            using StreamReader sw = new(s);
-            using JsonReader reader = new JsonTextReader(sw);
+            using StreamReader sr = new(s);
+            using JsonReader reader = new JsonTextReader(sr);
             while (reader.Read())
             {
                 if (reader.TokenType == JsonToken.StartObject)
@@ -1629,8 +1629,8 @@ namespace DorisRuleEngine.DeathCertificate.Doris
                 {
                     if (AdministrativeData.DateBirth != null && AdministrativeData.DateBirth != "")
                     {
-                        var dateD = DateTime.Parse(AdministrativeData.DateBirth);
-                        xmlCert.Add(new XElement("DateDeath", (dateD.Day < 10 ? "0" : "") + dateD.Day + (dateD.Month < 10 ? "0" : "") + dateD.Month + (dateD.Year + new Duration(AdministrativeData.EstimatedAge).Years)));
+                        var dateB = DateTime.Parse(AdministrativeData.DateBirth);
+                        xmlCert.Add(new XElement("DateDeath", (dateB.Day < 10 ? "0" : "") + dateB.Day + (dateB.Month < 10 ? "0" : "") + dateB.Month + (dateB.Year + new Duration(AdministrativeData.EstimatedAge).Years)));
                     }
                     else
                     {

@@ -93,13 +93,13 @@ namespace DorisRuleEngine.DeathCertificate.Doris
         /// </summary>
         public static int CountConditionsOnCertificate(this List<Field> sequence, Field Part2)
         {
-            int num = 0;
+            int count = 0;
             foreach (Field f in sequence)
             {
-                num = num + f.Conditions.Count;
+                count = count + f.Conditions.Count;
             }
-            num = num + Part2.Conditions.Count;
-            return num;
+            count = count + Part2.Conditions.Count;
+            return count;
         }
 
         public static bool HasASingleUsedLineInPart1(this List<Field> sequence)

@@ -133,16 +133,16 @@ namespace DorisRuleEngine.DeathCertificate.Doris
             using var reader = new StringReader(input);
             // Without a header the first line is data; invariant culture keeps number parsing
             // independent of locale.
-            using var config = new CsvReader(reader, new CsvConfiguration(CultureInfo.InvariantCulture)
+            using var csv = new CsvReader(reader, new CsvConfiguration(CultureInfo.InvariantCulture)
             {
                 HasHeaderRecord = false
             }, false);
 
-            config.Context.RegisterClassMap<MessageStructureMap>();
+            csv.Context.RegisterClassMap<MessageStructureMap>();
 
             // Only the first record is read; later lines are ignored.
-            return config.Read()
-                ? config.GetRecord<MessageStructure>()!
+            return csv.Read()
+                ? csv.GetRecord<MessageStructure>()!
                 : throw new InvalidOperationException("No data to read.");
         }
 

@@ -193,90 +193,90 @@ namespace SelvaTra.Utils
         /// </summary>
         private static Rule RuleFromCSV(CsvReader csv, int ruleId)
         {
-            Rule vs = new Rule();
+            Rule rule = new Rule();
             // RuleId, Left, Right and the duration and condition columns are read without checking
             // the header first.
             if (csv.GetField<int>("RuleId")>0)
             {
-                vs.RuleId = csv.GetField<int>("RuleId");
+                rule.RuleId = csv.GetField<int>("RuleId");
             }
             else
             {
                 // The fallback id is used when the row's RuleId is zero or negative.
-                vs.RuleId = ruleId;
+                rule.RuleId = ruleId;
             }
             if (csv.Context.Reader.HeaderRecord.Contains("Name"))
-                vs.Name = csv.GetField<string>("Name");
+                rule.Name = csv.GetField<string>("Name");
             else
-                vs.Name = "";
+                rule.Name = "";
             if (csv.Context.Reader.HeaderRecord.Contains("RefGuideReference"))
-                vs.RefGuideReference = csv.GetField<string>("RefGuideReference");
+                rule.RefGuideReference = csv.GetField<string>("RefGuideReference");
             else
-                vs.RefGuideReference = "";
+                rule.RefGuideReference = "";
             if (csv.Context.Reader.HeaderRecord.Contains("Description"))
-                vs.Description = csv.GetField<string>("Description");
+                rule.Description = csv.GetField<string>("Description");
             else
-                vs.Description = "";
+                rule.Description = "";
             if (csv.Context.Reader.HeaderRecord.Contains("Tags"))
-                vs.Tags = (from s in csv.GetField<string>("Tags").Split(",") select s.Trim()).ToList();
+                rule.Tags = (from s in csv.GetField<string>("Tags").Split(",") select s.Trim()).ToList();
             else
-                vs.Tags = new List<string>();
+                rule.Tags = new List<string>();
             if (csv.Context.Reader.HeaderRecord.Contains("RuleType"))
-                vs.RuleType = (from s in csv.GetField<string>("RuleType").Split(",") select (RuleTypeEnum) Enum.Parse(typeof(RuleTypeEnum), s.Trim())).ToList();
+                rule.RuleType = (from s in csv.GetField<string>("RuleType").Split(",") select (RuleTypeEnum) Enum.Parse(typeof(RuleTypeEnum), s.Trim())).ToList();
             else
-                vs.RuleType = new List<RuleTypeEnum>();
+                rule.RuleType = new List<RuleTypeEnum>();
             if (csv.Context.Reader.HeaderRecord.Contains("CodeTo"))
-                vs.CodeTo = csv.GetField<string>("CodeTo");
+                rule.CodeTo = csv.GetField<string>("CodeTo");
             else
-                vs.CodeTo = "";
+                rule.CodeTo = "";
             if (csv.Context.Reader.HeaderRecord.Contains("OutputFormatting"))
-                vs.OutputFormatting = csv.GetField<string>("OutputFormatting");
+                rule.OutputFormatting = csv.GetField<string>("OutputFormatting");
             else
-                vs.OutputFormatting = "";
+                rule.OutputFormatting = "";
             if (csv.Context.Reader.HeaderRecord.Contains("RuleExpression"))
-                vs.RuleExpression = csv.GetField<string>("RuleExpression");
+                rule.RuleExpression = csv.GetField<string>("RuleExpression");
             else
-                vs.RuleExpression = "";
+                rule.RuleExpression = "";
             if (csv.Context.Reader.HeaderRecord.Contains("AdditionalInstructionMessage"))
-                vs.AdditionalInstructionMessage = csv.GetField<string>("AdditionalInstructionMessage");
+                rule.AdditionalInstructionMessage = csv.GetField<string>("AdditionalInstructionMessage");
             else
-                vs.AdditionalInstructionMessage = null;
+                rule.AdditionalInstructionMessage = null;
             if (csv.Context.Reader.HeaderRecord.Contains("AdditionalInstructionType"))
-                vs.AdditionalInstructionType = ParseNullableEnum<RuleInstructionMessageType>(csv.GetField<string>("AdditionalInstructionType"));
+                rule.AdditionalInstructionType = ParseNullableEnum<RuleInstructionMessageType>(csv.GetField<string>("AdditionalInstructionType"));
             else
-                vs.AdditionalInstructionType = null;
+                rule.AdditionalInstructionType = null;
 
             //Left
             if (csv.GetField<int?>("Left")!=null)
             {
-                vs.Left = csv.GetField<int>("Left");
+                rule.Left = csv.GetField<int>("Left");
             }
             // When the column exists but is blank, the check is null. When the column is absent,
             // it defaults to NonMissing.
             if (csv.Context.Reader.HeaderRecord.Contains("AdditionalConditionCheckLeft"))
-                vs.AdditionalConditionCheckLeft = ParseNullableEnum<CauseUnaryOperation>(csv.GetField<string>("AdditionalConditionCheckLeft"));
+                rule.AdditionalConditionCheckLeft = ParseNullableEnum<CauseUnaryOperation>(csv.GetField<string>("AdditionalConditionCheckLeft"));
             else
-                vs.AdditionalConditionCheckLeft = CauseUnaryOperation.NonMissing;
+                rule.AdditionalConditionCheckLeft = CauseUnaryOperation.NonMissing;
 
             //Right
             if (csv.GetField<int?>("Right") != null)
             {
-                vs.Right = csv.GetField<int>("Right");
+                rule.Right = csv.GetField<int>("Right");
             }
             if (csv.Context.Reader.HeaderRecord.Contains("AdditionalConditionCheckRight"))
-                vs.AdditionalConditionCheckRight = ParseNullableEnum<CauseUnaryOperation>(csv.GetField<string>("AdditionalConditionCheckRight"));
+                rule.AdditionalConditionCheckRight = ParseNullableEnum<CauseUnaryOperation>(csv.GetField<string>("AdditionalConditionCheckRight"));
             else
-                vs.AdditionalConditionCheckRight = CauseUnaryOperation.NonMissing;
+                rule.AdditionalConditionCheckRight = CauseUnaryOperation.NonMissing;
 
             // A RightSet with no include or exclude entries of any kind is treated as absent.
-            if(vs.RightSet != null)
+            if(rule.RightSet != null)
             {
-                if((vs.RightSet.Include== null || vs.RightSet.Include.Count==0) && 
-                    (vs.RightSet.IncludeSets == null || vs.RightSet.IncludeSets.Count == 0) &&
-                    (vs.RightSet.Exclude == null || vs.RightSet.Exclude.Count == 0) &&
-                    (vs.RightSet.ExcludeSets == null || vs.RightSet.ExcludeSets.Count == 0))
+                if((rule.RightSet.Include== null || rule.RightSet.Include.Count==0) && 
+                    (rule.RightSet.IncludeSets == null || rule.RightSet.IncludeSets.Count == 0) &&
+                    (rule.RightSet.Exclude == null || rule.RightSet.Exclude.Count == 0) &&
+                    (rule.RightSet.ExcludeSets == null || rule.RightSet.ExcludeSets.Count == 0))
                 {
-                    vs.RightSet = null;
+                    rule.RightSet = null;
                 }
             }
 
@@ -294,47 +294,47 @@ namespace SelvaTra.Utils
 
             if (csv.GetField<string>("LeftDurationType") != null && !(String.IsNullOrWhiteSpace(csv.GetField<string>("LeftDurationType"))))
             {
-                vs.LeftDuration = new RuleDuration();
-                vs.LeftDuration.DurationCheckOperator = ParseNullableEnum<DurationCheckEnum>(csv.GetField<string>("LeftDurationType").Trim());
-                vs.LeftDuration.TheDuration = csv.GetField<string>("LeftDurationDuration");
-                vs.LeftDuration.TheDurationRightBoundary = csv.GetField<string>("LeftDurationDurationRightBoundary");
+                rule.LeftDuration = new RuleDuration();
+                rule.LeftDuration.DurationCheckOperator = ParseNullableEnum<DurationCheckEnum>(csv.GetField<string>("LeftDurationType").Trim());
+                rule.LeftDuration.TheDuration = csv.GetField<string>("LeftDurationDuration");
+                rule.LeftDuration.TheDurationRightBoundary = csv.GetField<string>("LeftDurationDurationRightBoundary");
 
                 // NotSet and IsMissing compare nothing, so both duration cells must be empty.
-                if (vs.LeftDuration.DurationCheckOperator == DurationCheckEnum.NotSet ||
-                    vs.LeftDuration.DurationCheckOperator == DurationCheckEnum.IsMissing)
+                if (rule.LeftDuration.DurationCheckOperator == DurationCheckEnum.NotSet ||
+                    rule.LeftDuration.DurationCheckOperator == DurationCheckEnum.IsMissing)
                 {
-                    if ((!string.IsNullOrEmpty(vs.LeftDuration?.TheDuration)) ||
-                    (!string.IsNullOrEmpty(vs.LeftDuration?.TheDurationRightBoundary)))
-                        throw new Exception($"Rule {vs.RuleId} - Left Duration: TheDuration and TheDurationRightBoundary must be empty for NotSet and IsMissing operators.");
+                    if ((!string.IsNullOrEmpty(rule.LeftDuration?.TheDuration)) ||
+                    (!string.IsNullOrEmpty(rule.LeftDuration?.TheDurationRightBoundary)))
+                        throw new Exception($"Rule {rule.RuleId} - Left Duration: TheDuration and TheDurationRightBoundary must be empty for NotSet and IsMissing operators.");
                 }
                 // Single-bound operators need TheDuration and must not have a right boundary.
-                if (vs.LeftDuration.DurationCheckOperator != null
-                    && !DurationsWithBoundry.Contains(vs.LeftDuration.DurationCheckOperator.Value)
-                    && vs.LeftDuration.DurationCheckOperator != DurationCheckEnum.NotSet
-                    && vs.LeftDuration.DurationCheckOperator != DurationCheckEnum.IsMissing)
-                    if (vs.LeftDuration.TheDuration == null ||
-                        vs.LeftDuration.TheDuration == ""
-                        || vs.LeftDuration.TheDurationRightBoundary != null && vs.LeftDuration.TheDurationRightBoundary != "")
-                        throw new Exception($"Rule {vs.RuleId} - Left Duration: Only TheDuration must be provided for operators other than InBetween and NotInBetween.");
+                if (rule.LeftDuration.DurationCheckOperator != null
+                    && !DurationsWithBoundry.Contains(rule.LeftDuration.DurationCheckOperator.Value)
+                    && rule.LeftDuration.DurationCheckOperator != DurationCheckEnum.NotSet
+                    && rule.LeftDuration.DurationCheckOperator != DurationCheckEnum.IsMissing)
+                    if (rule.LeftDuration.TheDuration == null ||
+                        rule.LeftDuration.TheDuration == ""
+                        || rule.LeftDuration.TheDurationRightBoundary != null && rule.LeftDuration.TheDurationRightBoundary != "")
+                        throw new Exception($"Rule {rule.RuleId} - Left Duration: Only TheDuration must be provided for operators other than InBetween and NotInBetween.");
 
 
                 // Two-bound operators need both values to be non-empty.
-                if (vs.LeftDuration.DurationCheckOperator != null && DurationsWithBoundry.Contains(vs.LeftDuration.DurationCheckOperator.Value))
-                    if (vs.LeftDuration.TheDuration == null ||
-                        vs.LeftDuration.TheDuration == ""
-                        || vs.LeftDuration.TheDurationRightBoundary == null ||
-                        vs.LeftDuration.TheDurationRightBoundary == "")
-                        throw new Exception($"Rule {vs.RuleId} - Left Duration: Both TheDuration and TheDurationRightBoundary must be provided for InBetween and NotInBetween operators.");
+                if (rule.LeftDuration.DurationCheckOperator != null && DurationsWithBoundry.Contains(rule.LeftDuration.DurationCheckOperator.Value))
+                    if (rule.LeftDuration.TheDuration == null ||
+                        rule.LeftDuration.TheDuration == ""
+                        || rule.LeftDuration.TheDurationRightBoundary == null ||
+                        rule.LeftDuration.TheDurationRightBoundary == "")
+                        throw new Exception($"Rule {rule.RuleId} - Left Duration: Both TheDuration and TheDurationRightBoundary must be provided for InBetween and NotInBetween operators.");
                 if (csv.GetField<string>("LeftDurationInRelation") != null)
                 {
                     // Only "true" or "1" count as true, ignoring case and surrounding space. Any
                     // other text sets false.
-                    vs.LeftDuration.InRelation = csv.GetField<string>("LeftDurationInRelation").Trim().ToLower() == "true"
+                    rule.LeftDuration.InRelation = csv.GetField<string>("LeftDurationInRelation").Trim().ToLower() == "true"
                     || csv.GetField<string>("LeftDurationInRelation").Trim().ToLower() == "1" ? true : false;
                 }
                 if (csv.GetField<string>("LeftDurationBasedOnTheOnset") != null)
                 {
-                    vs.LeftDuration.BasedOnTheOnset = csv.GetField<string>("LeftDurationBasedOnTheOnset").Trim().ToLower() == "true"
+                    rule.LeftDuration.BasedOnTheOnset = csv.GetField<string>("LeftDurationBasedOnTheOnset").Trim().ToLower() == "true"
                     || csv.GetField<string>("LeftDurationBasedOnTheOnset").Trim().ToLower() == "1" ? true : false;
                 }
             }
@@ -344,42 +344,42 @@ namespace SelvaTra.Utils
             //Right
             if (csv.GetField<string>("RightDurationType") != null && !(String.IsNullOrWhiteSpace(csv.GetField<string>("RightDurationType"))))
             {
-                vs.RightDuration = new RuleDuration();
-                vs.RightDuration.DurationCheckOperator = ParseNullableEnum<DurationCheckEnum>(csv.GetField<string>("RightDurationType").Trim());
-                vs.RightDuration.TheDuration = csv.GetField<string>("RightDurationDuration");
-                vs.RightDuration.TheDurationRightBoundary = csv.GetField<string>("RightDurationDurationRightBoundary");
+                rule.RightDuration = new RuleDuration();
+                rule.RightDuration.DurationCheckOperator = ParseNullableEnum<DurationCheckEnum>(csv.GetField<string>("RightDurationType").Trim());
+                rule.RightDuration.TheDuration = csv.GetField<string>("RightDurationDuration");
+                rule.RightDuration.TheDurationRightBoundary = csv.GetField<string>("RightDurationDurationRightBoundary");
                 // The right duration follows the same rules as the left one.
-                if (vs.RightDuration.DurationCheckOperator == DurationCheckEnum.NotSet ||
-                    vs.RightDuration.DurationCheckOperator == DurationCheckEnum.IsMissing)
+                if (rule.RightDuration.DurationCheckOperator == DurationCheckEnum.NotSet ||
+                    rule.RightDuration.DurationCheckOperator == DurationCheckEnum.IsMissing)
                 {
-                    if ((!string.IsNullOrEmpty(vs.RightDuration?.TheDuration)) ||
-                    (!string.IsNullOrEmpty(vs.RightDuration?.TheDurationRightBoundary)))
-                        throw new Exception($"Rule {vs.RuleId} - Right Duration: TheDuration and TheDurationRightBoundary must be empty for NotSet and IsMissing operators.");
+                    if ((!string.IsNullOrEmpty(rule.RightDuration?.TheDuration)) ||
+                    (!string.IsNullOrEmpty(rule.RightDuration?.TheDurationRightBoundary)))
+                        throw new Exception($"Rule {rule.RuleId} - Right Duration: TheDuration and TheDurationRightBoundary must be empty for NotSet and IsMissing operators.");
                 }
-                if (vs.RightDuration.DurationCheckOperator != null
-                    && !DurationsWithBoundry.Contains(vs.RightDuration.DurationCheckOperator.Value)
-                    && vs.RightDuration.DurationCheckOperator != DurationCheckEnum.NotSet
-                    && vs.RightDuration.DurationCheckOperator != DurationCheckEnum.IsMissing)
-                    if (vs.RightDuration.TheDuration == null ||
-                        vs.RightDuration.TheDuration == ""
-                        || vs.RightDuration.TheDurationRightBoundary != null && vs.RightDuration.TheDurationRightBoundary != "")
-                        throw new Exception($"Rule {vs.RuleId} - Right Duration: Only TheDuration must be provided for operators other than InBetween and NotInBetween.");
+                if (rule.RightDuration.DurationCheckOperator != null
+                    && !DurationsWithBoundry.Contains(rule.RightDuration.DurationCheckOperator.Value)
+                    && rule.RightDuration.DurationCheckOperator != DurationCheckEnum.NotSet
+                    && rule.RightDuration.DurationCheckOperator != DurationCheckEnum.IsMissing)
+                    if (rule.RightDuration.TheDuration == null ||
+                        rule.RightDuration.TheDuration == ""
+                        || rule.RightDuration.TheDurationRightBoundary != null && rule.RightDuration.TheDurationRightBoundary != "")
+                        throw new Exception($"Rule {rule.RuleId} - Right Duration: Only TheDuration must be provided for operators other than InBetween and NotInBetween.");
 
 
-                if (vs.RightDuration.DurationCheckOperator != null && DurationsWithBoundry.Contains(vs.RightDuration.DurationCheckOperator.Value))
-                    if (vs.RightDuration.TheDuration == null ||
-                        vs.RightDuration.TheDuration == ""
-                        || vs.RightDuration.TheDurationRightBoundary == null ||
-                        vs.RightDuration.TheDurationRightBoundary == "")
-                        throw new Exception($"Rule {vs.RuleId} - Right Duration: Both TheDuration and TheDurationRightBoundary must be provided for InBetween and NotInBetween operators.");
+                if (rule.RightDuration.DurationCheckOperator != null && DurationsWithBoundry.Contains(rule.RightDuration.DurationCheckOperator.Value))
+                    if (rule.RightDuration.TheDuration == null ||
+                        rule.RightDuration.TheDuration == ""
+                        || rule.RightDuration.TheDurationRightBoundary == null ||
+                        rule.RightDuration.TheDurationRightBoundary == "")
+                        throw new Exception($"Rule {rule.RuleId} - Right Duration: Both TheDuration and TheDurationRightBoundary must be provided for InBetween and NotInBetween operators.");
                 if (csv.GetField<string>("RightDurationInRelation") != null)
                 {
-                    vs.RightDuration.InRelation = csv.GetField<string>("RightDurationInRelation").Trim().ToLower() == "true"
+                    rule.RightDuration.InRelation = csv.GetField<string>("RightDurationInRelation").Trim().ToLower() == "true"
                     || csv.GetField<string>("RightDurationInRelation").Trim().ToLower() == "1" ? true : false;
                 }
                 if (csv.GetField<string>("RightDurationBasedOnTheOnset") != null)
                 {
-                    vs.RightDuration.BasedOnTheOnset = csv.GetField<string>("RightDurationBasedOnTheOnset").Trim().ToLower() == "true"
+                    rule.RightDuration.BasedOnTheOnset = csv.GetField<string>("RightDurationBasedOnTheOnset").Trim().ToLower() == "true"
                     || csv.GetField<string>("RightDurationBasedOnTheOnset").Trim().ToLower() == "1" ? true : false;
                 }
             }
@@ -388,24 +388,24 @@ namespace SelvaTra.Utils
             if (!StringFieldIsNull(csv, "AdditionalConditionLeftType")
                     && StringFieldIsNull(csv, "AdditionalConditionLeftValue"))
             {
-                throw new Exception($"Rule {vs.RuleId} - Additional Condition Left: The Value must be provided.");
+                throw new Exception($"Rule {rule.RuleId} - Additional Condition Left: The Value must be provided.");
             }
             if (!StringFieldIsNull(csv, "AdditionalConditionLeftValue")
                     && StringFieldIsNull(csv, "AdditionalConditionLeftType"))
             {
-                throw new Exception($"Rule {vs.RuleId} - Additional Condition Left: Type must be provided if Value is provided.");
+                throw new Exception($"Rule {rule.RuleId} - Additional Condition Left: Type must be provided if Value is provided.");
             }
 
             if (csv.GetField<string>("AdditionalConditionLeftType") != null && !(String.IsNullOrWhiteSpace(csv.GetField<string>("AdditionalConditionLeftType"))))
             {
-                vs.AdditionalConditionLeft = new AdditionalCondition();
+                rule.AdditionalConditionLeft = new AdditionalCondition();
                 // The type name is case-sensitive here, unlike in ParseNullableEnum.
-                vs.AdditionalConditionLeft.Type = (AdditionalConditionTypeEnum) Enum.Parse(typeof(AdditionalConditionTypeEnum), csv.GetField<string>("AdditionalConditionLeftType").Trim()); 
+                rule.AdditionalConditionLeft.Type = (AdditionalConditionTypeEnum) Enum.Parse(typeof(AdditionalConditionTypeEnum), csv.GetField<string>("AdditionalConditionLeftType").Trim()); 
                 if(!StringFieldIsNull(csv, "AdditionalConditionLeftValue"))
                 {
                     // Value is parsed as an int. A non-numeric value throws from CsvHelper's
                     // conversion.
-                    vs.AdditionalConditionLeft.ValueSet = csv.GetField<int>("AdditionalConditionLeftValue");
+                    rule.AdditionalConditionLeft.ValueSet = csv.GetField<int>("AdditionalConditionLeftValue");
                 }
             }
             //Right
@@ -414,23 +414,23 @@ namespace SelvaTra.Utils
             if (!StringFieldIsNull(csv, "AdditionalConditionRightType") 
                 && StringFieldIsNull(csv, "AdditionalConditionRightValue"))
             {
-                throw new Exception($"Rule {vs.RuleId} - Additional Condition Right: The Value must be provided.");
+                throw new Exception($"Rule {rule.RuleId} - Additional Condition Right: The Value must be provided.");
             }
             if (!StringFieldIsNull(csv, "AdditionalConditionRightValue")
                     && StringFieldIsNull(csv, "AdditionalConditionRightType"))
             {
-                throw new Exception($"Rule {vs.RuleId} - Additional Condition Right: Type must be provided if Value is provided.");
+                throw new Exception($"Rule {rule.RuleId} - Additional Condition Right: Type must be provided if Value is provided.");
             }
             if (csv.GetField<string>("AdditionalConditionRightType") != null && !(String.IsNullOrWhiteSpace(csv.GetField<string>("AdditionalConditionRightType"))))
             {
-                vs.AdditionalConditionRight = new AdditionalCondition();
-                vs.AdditionalConditionRight.Type = (AdditionalConditionTypeEnum)Enum.Parse(typeof(AdditionalConditionTypeEnum), csv.GetField<string>("AdditionalConditionRightType").Trim()); 
+                rule.AdditionalConditionRight = new AdditionalCondition();
+                rule.AdditionalConditionRight.Type = (AdditionalConditionTypeEnum)Enum.Parse(typeof(AdditionalConditionTypeEnum), csv.GetField<string>("AdditionalConditionRightType").Trim()); 
                 if (!StringFieldIsNull(csv, "AdditionalConditionRightValue"))
                 {
-                    vs.AdditionalConditionRight.ValueSet = csv.GetField<int>("AdditionalConditionRightValue");
+                    rule.AdditionalConditionRight.ValueSet = csv.GetField<int>("AdditionalConditionRightValue");
                 }
             }
-            return vs;
+            return rule;
         }
         /// <summary>
         /// Returns null for blank input. Parsing ignores case and surrounding spaces; any other

@@ -99,7 +99,7 @@ namespace DorisRuleEngine.DeathCertificate.Doris.Output.Visualization
             // visits' messages on the same node.
             this.AddToStepCodeMessages(report.Stepcode, report.GetAllMessages());
 
-            string str = "";
+            string counterSuffix = "";
 
             if (this.StepCodeCounter.ContainsKey(report.Stepcode))
             {
@@ -107,17 +107,17 @@ namespace DorisRuleEngine.DeathCertificate.Doris.Output.Visualization
                 string stepcode = report.Stepcode;
                 int value = stepCodeCounter[stepcode];
                 stepCodeCounter[stepcode] = value + 1;
-                str = " (" + value.ToString() + ")";
+                counterSuffix = " (" + value.ToString() + ")";
             }
 
             if (next == null)
             {
                 // The last report links to END; the final code is NewTentative, or Tentative when
                 // NewTentative is empty, put in place of "{UCOD}".
-                return $"{report.Stepcode}[\"{report.Stepcode}\"] {this.AddSolidLineArrow(DorisRuleEngine.Utils.Utils.SplitStringLonger(this.PrintNewTentative(report, str), 20))} END([{this.UCODSelected.Replace("{UCOD}", (report.NewTentative != "") ? report.NewTentative : report.Tentative)}])";
+                return $"{report.Stepcode}[\"{report.Stepcode}\"] {this.AddSolidLineArrow(DorisRuleEngine.Utils.Utils.SplitStringLonger(this.PrintNewTentative(report, counterSuffix), 20))} END([{this.UCODSelected.Replace("{UCOD}", (report.NewTentative != "") ? report.NewTentative : report.Tentative)}])";
             }
 
-            return $"{report.Stepcode}[\"{report.Stepcode}\"] {this.AddSolidLineArrow(DorisRuleEngine.Utils.Utils.SplitStringLonger(this.PrintNewTentative(report, str), 20))} {next.Stepcode}";
+            return $"{report.Stepcode}[\"{report.Stepcode}\"] {this.AddSolidLineArrow(DorisRuleEngine.Utils.Utils.SplitStringLonger(this.PrintNewTentative(report, counterSuffix), 20))} {next.Stepcode}";
         }
 
         public string AddDottedLineArrow(string message)
@@ -142,24 +142,24 @@ namespace DorisRuleEngine.DeathCertificate.Doris.Output.Visualization
         {
             string result = "";
 
-            List<string> sepa = new List<string>();
+            List<string> tspSteps = new List<string>();
 
-            sepa.Add("SP1");
-            sepa.Add("SP2");
-            sepa.Add("SP3");
-            sepa.Add("SP4");
-            sepa.Add("SP5");
+            tspSteps.Add("SP1");
+            tspSteps.Add("SP2");
+            tspSteps.Add("SP3");
+            tspSteps.Add("SP4");
+            tspSteps.Add("SP5");
 
-            List<string> mcaso = new List<string>() { "SP6", "M1", "M2", "M3", "M4" };
+            List<string> tucSteps = new List<string>() { "SP6", "M1", "M2", "M3", "M4" };
 
             // Steps SP1 to SP5 label the code "TSP", SP6 and M1 to M4 label it "TUC"; other steps
             // get an empty prefix, so only modifications, if any, are shown.
-            if (sepa.Contains(report.Stepcode))
+            if (tspSteps.Contains(report.Stepcode))
             {
                 // stepCC is the counter suffix, e.g. " (1)" gives "TSP (1): A41.9".
                 result = "TSP" + stepCC + ": " + (report.NewTentative != "" ? report.NewTentative : report.Tentative);
             }
-            else if (mcaso.Contains(report.Stepcode))
+            else if (tucSteps.Contains(report.Stepcode))
             {
                 result = "TUC" + stepCC + ": " + (report.NewTentative != "" ? report.NewTentative : report.Tentative);
             }

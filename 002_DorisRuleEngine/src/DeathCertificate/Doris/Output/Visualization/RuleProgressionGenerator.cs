@@ -103,21 +103,21 @@ namespace DorisRuleEngine.DeathCertificate.Doris.Output.Visualization
         {
             string result = "";
 
-            List<string> sepa = new List<string>();
+            List<string> tspSteps = new List<string>();
 
-            sepa.Add("SP1");
-            sepa.Add("SP2");
-            sepa.Add("SP3");
-            sepa.Add("SP4");
-            sepa.Add("SP5");
+            tspSteps.Add("SP1");
+            tspSteps.Add("SP2");
+            tspSteps.Add("SP3");
+            tspSteps.Add("SP4");
+            tspSteps.Add("SP5");
 
-            List<string> mcaso = new List<string>() { "SP6", "M1", "M2", "M3", "M4" };
+            List<string> tucSteps = new List<string>() { "SP6", "M1", "M2", "M3", "M4" };
 
-            if (sepa.Contains(report.Stepcode))
+            if (tspSteps.Contains(report.Stepcode))
             {
                 result = "TSP: " + (report.NewTentative != "" ? report.NewTentative : report.Tentative);
             }
-            else if (mcaso.Contains(report.Stepcode))
+            else if (tucSteps.Contains(report.Stepcode))
             {
                 result = "TUC: " + (report.NewTentative != "" ? report.NewTentative : report.Tentative);
             }
