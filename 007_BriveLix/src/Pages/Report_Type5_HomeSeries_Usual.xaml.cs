@@ -282,31 +282,31 @@ namespace BriveLix.Pages
             if (dictionary.Count == 0) DicInit();
             sb.Clear();
 
-            int startIndex = 0;
-            int resultIndex = 0;
-            int tmpIndex = 0;
+            int position = 0;
+            int start = 0;
+            int end = 0;
 
-            while (resultIndex != -1)
+            while (start != -1)
             {
-                resultIndex = str.IndexOf("{@", startIndex);
-                if (resultIndex >= 0)
+                start = str.IndexOf("{@", position);
+                if (start >= 0)
                 {
-                    tmpIndex = str.IndexOf("@}", resultIndex);
-                    sb.Append(str.Substring(startIndex, resultIndex - startIndex));
-                    var tmpstr = str.Substring(resultIndex, tmpIndex - resultIndex + 2);
+                    end = str.IndexOf("@}", start);
+                    sb.Append(str.Substring(position, start - position));
+                    var key = str.Substring(start, end - start + 2);
 
-                    if (dictionary.ContainsKey(tmpstr))
-                        sb.Append(dictionary[str.Substring(resultIndex, tmpIndex - resultIndex + 2)]);
+                    if (dictionary.ContainsKey(key))
+                        sb.Append(dictionary[str.Substring(start, end - start + 2)]);
                     else
-                        sb.Append(tmpstr);
+                        sb.Append(key);
 
-                    startIndex = tmpIndex + 2;
+                    position = end + 2;
                 }
                 else
                 {
                     // Appends the tail after the last token. The Math.Min keeps Substring in range
                     // when the string ends exactly at a "@}".
-                    sb.Append(str.Substring(Math.Min(startIndex, str.Length)));
+                    sb.Append(str.Substring(Math.Min(position, str.Length)));
                 }
             }
 

@@ -1248,34 +1248,34 @@ namespace BriveLix.Pages
 
             sb.Clear();
 
-            int startIndex = 0;
-            int length = 0;
-            int now = 0;
+            int position = 0;
+            int start = 0;
+            int end = 0;
             // Copies the text up to each "{@", then appends the token's value if the key is known,
             // or the token itself if not. Unknown placeholders therefore survive for a later
             // replace. Every "{@" must be followed by a matching "@}". Example: "A{@Name@}B" with
             // Name mapped to "X" gives "AXB".
             while (true)
             {
-                length = str.IndexOf("{@", startIndex); // indicating the start of the word
-                if (length >= 0)
+                start = str.IndexOf("{@", position); // indicating the start of the word
+                if (start >= 0)
                 {
-                    now = str.IndexOf("@}", length); // indicating the end of the word
+                    end = str.IndexOf("@}", start); // indicating the end of the word
 
-                    int newLength = now - length + 2;
-                    sb.Append(str.Substring(startIndex, length - startIndex));
+                    int newLength = end - start + 2;
+                    sb.Append(str.Substring(position, start - position));
 
-                    var key = str.Substring(length, newLength);
+                    var key = str.Substring(start, newLength);
                     if (dictionary.ContainsKey(key))
-                        sb.Append(dictionary[str.Substring(length, newLength)]);
+                        sb.Append(dictionary[str.Substring(start, newLength)]);
                     else
                         sb.Append(key);
 
-                    startIndex = now + 2;
+                    position = end + 2;
                 }
                 else
                 {
-                    sb.Append(str.Substring(Math.Min(startIndex, str.Length)));
+                    sb.Append(str.Substring(Math.Min(position, str.Length)));
                     break;
                 }
             }

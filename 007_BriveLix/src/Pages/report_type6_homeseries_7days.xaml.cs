@@ -239,22 +239,22 @@ namespace BriveLix.Pages
         {
             if (dictionary.Count == 0) DicInit();
             sb.Clear();
-            int End = 0, Start = 0, Lenth = 0;
-            while (Start != -1)
+            int position = 0, start = 0, end = 0;
+            while (start != -1)
             {
-                Start = str.IndexOf("{@", End);
-                if (Start >= 0)
+                start = str.IndexOf("{@", position);
+                if (start >= 0)
                 {
-                    // Every "{@" must have a later "@}". Otherwise Lenth is -1 and the Substring
+                    // Every "{@" must have a later "@}". Otherwise end is -1 and the Substring
                     // call throws.
-                    Lenth = str.IndexOf("@}", Start);
-                    sb.Append(str.Substring(End, Start - End));
-                    string aaa = str.Substring(Start, Lenth - Start + 2);
-                    if (dictionary. ContainsKey(aaa)) sb.Append(dictionary[str.Substring(Start, Lenth - Start + 2)]);
-                    else sb.Append(aaa);
-                    End = Lenth + 2;
+                    end = str.IndexOf("@}", start);
+                    sb.Append(str.Substring(position, start - position));
+                    string key = str.Substring(start, end - start + 2);
+                    if (dictionary. ContainsKey(key)) sb.Append(dictionary[str.Substring(start, end - start + 2)]);
+                    else sb.Append(key);
+                    position = end + 2;
                 }
-                else sb.Append(str.Substring(Math.Min(End, str.Length)));
+                else sb.Append(str.Substring(Math.Min(position, str.Length)));
             }
             return sb.ToString();
         }
