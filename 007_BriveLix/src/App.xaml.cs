@@ -552,38 +552,38 @@ namespace BriveLix
                 // through both before it reaches 5.
                 if (info.Version == 3) //Patient.Physician、Physician.ID 改為PrimaryKey
                 {
-                    List<Patient> temp = CN.Table<Patient>().ToList();
-                    temp.ForEach(x =>
+                    List<Patient> patients = CN.Table<Patient>().ToList();
+                    patients.ForEach(x =>
                     {
                         // Trim throws on a null Physician or ID, and the exception stops the
                         // upgrade before the version number is raised.
                         x.Physician = x.Physician.Trim();
                     });
-                    CN.RunInTransaction(() => temp.ForEach(x => CN.InsertOrReplace(x)));
-                    List<Physician> temp2 = CN.Table<Physician>().ToList();
-                    temp2.ForEach(x =>
+                    CN.RunInTransaction(() => patients.ForEach(x => CN.InsertOrReplace(x)));
+                    List<Physician> physicians = CN.Table<Physician>().ToList();
+                    physicians.ForEach(x =>
                     {
                         x.ID = x.ID.Trim();
                     });
-                    CN.RunInTransaction(() => temp2.ForEach(x => CN.InsertOrReplace(x)));
+                    CN.RunInTransaction(() => physicians.ForEach(x => CN.InsertOrReplace(x)));
                     info.Version = 4;
                     CN.InsertOrReplace(info);
                     CN.Execute("vacuum;");
                 }
                 if (info.Version == 4)
                 {
-                    List<Patient> temp = CN.Table<Patient>().ToList();
-                    temp.ForEach(x =>
+                    List<Patient> patients = CN.Table<Patient>().ToList();
+                    patients.ForEach(x =>
                     {
                         x.Physician = x.Physician.Trim();
                     });
-                    CN.RunInTransaction(() => temp.ForEach(x => CN.InsertOrReplace(x)));
-                    List<Physician> temp2 = CN.Table<Physician>().ToList();
-                    temp2.ForEach(x =>
+                    CN.RunInTransaction(() => patients.ForEach(x => CN.InsertOrReplace(x)));
+                    List<Physician> physicians = CN.Table<Physician>().ToList();
+                    physicians.ForEach(x =>
                     {
                         x.ID = x.ID.Trim();
                     });
-                    CN.RunInTransaction(() => temp2.ForEach(x => CN.InsertOrReplace(x)));
+                    CN.RunInTransaction(() => physicians.ForEach(x => CN.InsertOrReplace(x)));
                     info.Version = 5;
                     CN.InsertOrReplace(info);
                     CN.Execute("vacuum;");

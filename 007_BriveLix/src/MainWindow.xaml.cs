@@ -2740,9 +2740,9 @@ namespace BriveLix
             {
                 e.Handled = true;
                 e.Column.SortDirection = e.Column.SortDirection == ListSortDirection.Ascending ? ListSortDirection.Descending : ListSortDirection.Ascending;
-                var service = (ListCollectionView)CollectionViewSource.GetDefaultView(((DataGrid)sender).ItemsSource);
-                var sortByLocation = new MySort_Patient_DOB(e.Column.SortDirection.Value);
-                service.CustomSort = sortByLocation;
+                var view = (ListCollectionView)CollectionViewSource.GetDefaultView(((DataGrid)sender).ItemsSource);
+                var sortByDob = new MySort_Patient_DOB(e.Column.SortDirection.Value);
+                view.CustomSort = sortByDob;
 
             }
         }
@@ -2759,9 +2759,9 @@ namespace BriveLix
                 // Non-patient items compare as equal.
                 if (X is Patient && Y is Patient)
                 {
-                    var temp1 = X as Patient;
-                    var temp2 = Y as Patient;
-                    return temp1.DOB.CompareTo(temp2.DOB) * (SortDirection ==ListSortDirection.Ascending ? 1 : -1);
+                    var first = X as Patient;
+                    var second = Y as Patient;
+                    return first.DOB.CompareTo(second.DOB) * (SortDirection ==ListSortDirection.Ascending ? 1 : -1);
                 }
                 else
                     return 0;

@@ -64,8 +64,8 @@ namespace BriveLix
 			Bitmap mergedImage = new Bitmap(source1.Width, source1.Height, PixelFormat.Format32bppArgb);
 			Graphics graphics = Graphics.FromImage(mergedImage);                                                                           
 			graphics.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceOver;
-			graphics.DrawImage(source1, (int)0, (int)0);
-			graphics.DrawImage(source2, (int)0, (int)0);
+			graphics.DrawImage(source1, 0, 0);
+			graphics.DrawImage(source2, 0, 0);
 			return mergedImage;
 		}
          

@@ -151,7 +151,7 @@ namespace BriveLix.Pages
             // "d-none" hides the logo element when the file is missing.
             AddOrUpdate("{@Class_Logo@}", File.Exists(App.Settings.Report.LogoPath) ? "" : "d-none");
             AddOrUpdate("{@Name@}", patient.Name);
-            AddOrUpdate("{@Sex@}", ((Gender)patient.Gender).ToLocString());
+            AddOrUpdate("{@Sex@}", patient.Gender.ToLocString());
             AddOrUpdate("{@Age@}", patient.Age.ToString());
             AddOrUpdate("{@Day of Birth@}", DateTimeOffset.FromUnixTimeSeconds(patient.DOB).GetFormatedDateString());
             // This needs at least one reading; the measurement date is taken from the first one.
@@ -187,7 +187,7 @@ namespace BriveLix.Pages
             AddOrUpdate("{@Logo@}", App.Settings.Report.LogoPath);
             AddOrUpdate("{@Class_Logo@}", File.Exists(App.Settings.Report.LogoPath) ? "" : "d-none");
             AddOrUpdate("{@Name@}", result ? patient.Name : "--");
-            AddOrUpdate("{@Sex@}", result ? ((Gender)patient.Gender).ToLocString() : "--");
+            AddOrUpdate("{@Sex@}", result ? patient.Gender.ToLocString() : "--");
             AddOrUpdate("{@Age@}", result ? patient.Age.ToString() : "--");
             AddOrUpdate("{@Day of Birth@}", result ? DateTimeOffset.FromUnixTimeSeconds(patient.DOB).GetFormatedDateString() : "--");
             AddOrUpdate("{@Measurement date@}", DateTimeOffset.FromUnixTimeSeconds(Datas[0].Date).GetFormatedDateString());

@@ -42,10 +42,6 @@ namespace BriveLix.Windows
             Chart2.VisualElements = VisualElements2;
             this.DataContext = this;
 
-            // is2Arm is true only when every wave is a left-arm wave, and it is true for an empty
-            // list too.
-            bool is2Arm = data.PVPWave.Select(x => x.Part).Count(x => x == BodyPart.LeftArm) == data.PVPWave.Count;
-
             data.PVPWave.ForEach(x =>
             {
                 // Mini-resolution waves use only the top chart. The unit goes into each label

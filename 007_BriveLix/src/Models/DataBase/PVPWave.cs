@@ -53,8 +53,7 @@ namespace BriveLix.Models.DataBase
             // culture, and the "," delimiter never clashes with a decimal comma.
             CultureInfo cinfo = new CultureInfo("en-US");
 
-            double double1 = double.Parse(x,cinfo);
-            return double1;
+            return double.Parse(x,cinfo);
         }
 
         private IEnumerable<string> ConvertToString(IEnumerable<double> doubles)

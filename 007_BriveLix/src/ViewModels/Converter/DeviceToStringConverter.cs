@@ -18,39 +18,28 @@ namespace BriveLix.ViewModels.Converter
                 case DeviceEnum.None:
                     return "Unknown";
                 case DeviceEnum.TalleTixO3_I_7Days:
-                    string device7 = DeviceDictionary[(int)value] + GenerationDictionary[1] + "Home Mode";
-                    return device7;
+                    return DeviceDictionary[(int)value] + GenerationDictionary[1] + "Home Mode";
                 case DeviceEnum.TalleTixO3_I:
-                    string device1 = DeviceDictionary[(int)value] + GenerationDictionary[1] + "ABPM Mode";
-                    return device1;
+                    return DeviceDictionary[(int)value] + GenerationDictionary[1] + "ABPM Mode";
                 case DeviceEnum.TalleTixO3_I_Manual:
-                    string device2 = DeviceDictionary[(int)value] + GenerationDictionary[1] + "Casual Mode";
-                    return device2;
+                    return DeviceDictionary[(int)value] + GenerationDictionary[1] + "Casual Mode";
                 case DeviceEnum.TalleTixO3_II:
-                    string device3 = DeviceDictionary[(int)value] + GenerationDictionary[2] + "ABPM Mode";
-                    return device3;
+                    return DeviceDictionary[(int)value] + GenerationDictionary[2] + "ABPM Mode";
                 case DeviceEnum.TalleTixO3_II_Manua:
-                    string device4 = DeviceDictionary[(int)value] + GenerationDictionary[2] + "Manual Mode";
-                    return device4;
+                    return DeviceDictionary[(int)value] + GenerationDictionary[2] + "Manual Mode";
                 case DeviceEnum.TalleTixHome_Diagnostic:
-                    string device5 = DeviceDictionary[(int)value] + " Diagnostic Mode ";
-                    return device5;
+                    return DeviceDictionary[(int)value] + " Diagnostic Mode ";
                 case DeviceEnum.TalleTixHome:
-                    string device6 = DeviceDictionary[(int)value] + " Usual Mode ";
-                    return device6;
+                    return DeviceDictionary[(int)value] + " Usual Mode ";
                 case DeviceEnum.TalleTixHomeA_Diagnostic:
-                    string device8 = DeviceDictionary[(int)value] + " Diagnostic Mode ";
-                    return device8;
+                    return DeviceDictionary[(int)value] + " Diagnostic Mode ";
                 case DeviceEnum.TalleTixHomeA:
-                    string device9 = DeviceDictionary[(int)value] + " Usual Mode ";
-                    return device9;
+                    return DeviceDictionary[(int)value] + " Usual Mode ";
                 case DeviceEnum.Office_II:
-                    string device10 = DeviceDictionary[(int)value] + GenerationDictionary[2];
-                    return device10;
+                    return DeviceDictionary[(int)value] + GenerationDictionary[2];
                 case DeviceEnum.TalleTixOffice_Vasculr:
                     // Only here does the generation come first, with a space between.
-                    string device11 = GenerationDictionary[0] + " " + DeviceDictionary[(int)value];
-                    return device11;
+                    return GenerationDictionary[0] + " " + DeviceDictionary[(int)value];
 
             }
             // Members without a case get the bare dictionary name.
