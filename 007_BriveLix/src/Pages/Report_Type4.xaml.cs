@@ -791,7 +791,6 @@ namespace BriveLix.Pages
         internal static void WriteResourceBundleCollection(List<Models.DataBase.Data> Datas,
             Models.DataBase.Patient modePatient, Physician Physician)
         {
-            FhirClient FhirClientTest = new FhirClient("http://hapi.fhir.org/baseR5");
             Bundle bundleFHIR = new Bundle();
             bundleFHIR.Type = Bundle.BundleType.Collection; //"collection"
 

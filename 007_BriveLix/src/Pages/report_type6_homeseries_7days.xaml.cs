@@ -890,16 +890,16 @@ namespace BriveLix.Pages
             Assembly asm = Assembly.GetEntryAssembly();
             var templateStream = asm.GetManifestResourceStream(asm.GetName().Name.Replace(" ", "_") + ".ExcelTemplate.Type6_Homeseries_7Days.Template.xlsx");
             DicInit();
-            // This is true for every device except 10145, and it means the AFIB column and labels
-            // are removed.
-            var Check_Device = true;
+            // hideAfib is true for every device except 10145, and it means the AFIB column and
+            // labels are removed.
+            var hideAfib = true;
             switch (Datas[0].Device)
             {
                 case (int)ConnectionHelper.DeviceEnum.TalleTixHomeA_Diagnostic:
-                    Check_Device = false;
+                    hideAfib = false;
                     break;
                 default:
-                    Check_Device = true;
+                    hideAfib = true;
                     break;
             }
                 
@@ -923,7 +923,7 @@ namespace BriveLix.Pages
                             c.Value = App.FR.ReplaceAll(ReplaceString(s));
                             // The match is on the original cell text in lower case, so any cell
                             // mentioning AFIB in any letter case is cleared.
-                            if (Check_Device){
+                            if (hideAfib){
                             if (s.ToLower().Contains("afib"))
                                     c.Value = "";
 
@@ -980,7 +980,7 @@ namespace BriveLix.Pages
                         sheet.SetValue(i + 1, 4, L[i - temp].DIA == 0 ? "" : (object)L[i - temp].DIA);
                         sheet.SetValue(i + 1, 5, L[i - temp].HR == 0 ? "" : (object)L[i - temp].HR);
                         sheet.SetValue(i + 1, 6, L[i - temp].PP == 0 ? "" : (object)L[i - temp].PP);
-                        if (!Check_Device)
+                        if (!hideAfib)
                         {
                             sheet.SetValue(i + 1, 7, L[i - temp].AFIB == 1 ? "★" : "");
                         }
@@ -991,7 +991,7 @@ namespace BriveLix.Pages
                     sheet.Cells["A2:A400"].Style.Numberformat.Format = App.Settings.General.DateFormat;
                     sheet.Cells["B2:B400"].Style.Numberformat.Format = App.Settings.General.TimeFormat;
 
-                    if (!Check_Device)
+                    if (!hideAfib)
                     {
                         // This heading is set only when the star column was written.
                         sheet.SetValue(14, 7, "AFIB");
@@ -1032,12 +1032,12 @@ namespace BriveLix.Pages
             // and 35 first-page rows: 100 table rows give 35 on the first page, a full page of 60,
             // and a last page of 5.
             sb.Clear();
-            var p = new List<string[]>();
+            var pages = new List<string[]>();
 
             int NumPerPage_OtherPage_OneRow = 60;                                                           //每個Column的第一頁之外的頁可以塞的Row數
 
             int index_otherPages = 0;
-            string[] sba_atherPages = new string[Column];
+            string[] sba_firstPage = new string[Column];
             string[] sba_otherPages = new string[Column];
 
             int index_firstPage = 0;
@@ -1070,7 +1070,7 @@ namespace BriveLix.Pages
                         // closed and stored.
                         if ((index_firstPage % ItemCount_FirstPage_OneRow) == 0)
                         {
-                            sba_atherPages[(int)(index_firstPage / ItemCount_FirstPage_OneRow) - 1] = sb.ToString();
+                            sba_firstPage[(int)(index_firstPage / ItemCount_FirstPage_OneRow) - 1] = sb.ToString();
                             sb.Clear();
                         }
                     }
@@ -1085,9 +1085,9 @@ namespace BriveLix.Pages
                             if (index_otherPages == NumPerPage_OtherPage_OneRow * Column)
                             {
                                 // After 60 × Column rows the page is complete, so it is stored in
-                                // p and a new page array is started.
+                                // pages and a new page array is started.
                                 index_otherPages = 0;
-                                p.Add(sba_otherPages);
+                                pages.Add(sba_otherPages);
                                 sba_otherPages = new string[Column];
                             }
                         }
@@ -1114,7 +1114,7 @@ namespace BriveLix.Pages
                     index_firstPage++;
                     if ((index_firstPage % ItemCount_FirstPage_OneRow) == 0)
                     {
-                        sba_atherPages[(int)(index_firstPage / ItemCount_FirstPage_OneRow) - 1] = sb.ToString();
+                        sba_firstPage[(int)(index_firstPage / ItemCount_FirstPage_OneRow) - 1] = sb.ToString();
                         sb.Clear();
                     }
                 }
@@ -1129,7 +1129,7 @@ namespace BriveLix.Pages
                         if (index_otherPages == NumPerPage_OtherPage_OneRow * Column)
                         {
                             index_otherPages = 0;
-                            p.Add(sba_otherPages);
+                            pages.Add(sba_otherPages);
                             sba_otherPages = new string[Column];
                         }
                     }
@@ -1140,7 +1140,7 @@ namespace BriveLix.Pages
             {
                 // A partly filled first page stores its remainder in the column after the last
                 // full one. Example: 20 rows at 35 per column go to column 0.
-                sba_atherPages[(int)(index_firstPage / ItemCount_FirstPage_OneRow)] = sb.ToString();
+                sba_firstPage[(int)(index_firstPage / ItemCount_FirstPage_OneRow)] = sb.ToString();
                 //當後面不夠一頁時
                 sb.Clear();
             }
@@ -1150,7 +1150,7 @@ namespace BriveLix.Pages
                 sba_otherPages[index_otherPages / NumPerPage_OtherPage_OneRow] = sb.ToString();
                 sb.Clear();
             }
-            //sba_atherPages必須存在
+            //sba_firstPage必須存在
             //如果只有第一頁滿了，如後面的空的就不加
             for (int i = 0; i < Column; i++)
             {
@@ -1158,15 +1158,15 @@ namespace BriveLix.Pages
                 // page follows a full one.
                 if (!string.IsNullOrEmpty(sba_otherPages[i]))
                 {
-                    p.Add(sba_otherPages);
+                    pages.Add(sba_otherPages);
                     break;
                 }
             }
             // The first page is inserted last at index 0, so it comes before any later pages
             // already added.
-            p.Insert(0, sba_atherPages);
+            pages.Insert(0, sba_firstPage);
 
-            return p;
+            return pages;
         }
         /// <summary>
         /// Hours 4 to 12 inclusive count as day, which is 04:00 to 12:59. Everything from 13:00
