@@ -906,23 +906,23 @@ namespace BriveLix.Pages
             // replacement may run while a page body is being built here.
             sb.Clear();
 
-            var Temp_Result = new List<string[]>();
+            var pages = new List<string[]>();
             // Rows per column on each later page. ItemCount_FirstPage_OneRow uses the same count
             // unless a caller passes another value, and -1 means "use 35".
             const int itemCount = 35;
-            var itemcount_temp = 0;
+            var nextPageCount = 0;
 
             if (ItemCount_FirstPage_OneRow == -1)
                 ItemCount_FirstPage_OneRow = itemCount;
 
-            // Temp1 holds the first page's column bodies and Temp2 the page being filled after it.
-            // Each slot is one column's HTML rows.
-            var Temp1 = new string[Column];
-            var Temp2 = new string[Column];
+            // firstPage holds the first page's column bodies and nextPage the page being filled
+            // after it. Each slot is one column's HTML rows.
+            var firstPage = new string[Column];
+            var nextPage = new string[Column];
 
-            // ci counts lines on the first page only. Example with Column 2: capacity is 70 and
-            // the average block takes 2, so 68 readings fit, and slot 0 holds 33 of them.
-            float ci = 0;
+            // firstPageCount counts lines on the first page only. Example with Column 2: capacity
+            // is 70 and the average block takes 2, so 68 readings fit, and slot 0 holds 33 of them.
+            float firstPageCount = 0;
             if (Column > 1) //Double Customization
             {
                 sb.Append(TableTemplate
@@ -950,7 +950,7 @@ namespace BriveLix.Pages
                     );
                 // The average row and the subtitle row below it both count toward the first
                 // column's 35 lines.
-                ci += 2; //occupancy lines
+                firstPageCount += 2; //occupancy lines
 
                 //sub title
                 if (averageBox.WithoutFirstX)
@@ -994,35 +994,36 @@ namespace BriveLix.Pages
                     .Replace("{@NOTE@}", PrivateFunction.GetNoteFromCode(item.CODE))
                     );
 
-                // Until the first page is full, every reading counts toward ci. After that,
-                // readings go to the following pages and are counted by itemcount_temp.
-                if (ci != ItemCount_FirstPage_OneRow * Column)
+                // Until the first page is full, every reading counts toward firstPageCount. After
+                // that, readings go to the following pages and are counted by nextPageCount.
+                if (firstPageCount != ItemCount_FirstPage_OneRow * Column)
                 {
-                    ci++;
-                    // Each time ci reaches a multiple of 35, the buffered rows close one column of
-                    // the first page. Example: ci 35 fills Temp1[0] and ci 70 fills Temp1[1].
-                    if (ci % ItemCount_FirstPage_OneRow == 0)
+                    firstPageCount++;
+                    // Each time firstPageCount reaches a multiple of 35, the buffered rows close
+                    // one column of the first page. Example: firstPageCount 35 fills firstPage[0]
+                    // and firstPageCount 70 fills firstPage[1].
+                    if (firstPageCount % ItemCount_FirstPage_OneRow == 0)
                     {
-                        Temp1[(int)(ci / ItemCount_FirstPage_OneRow) - 1] = sb.ToString();
+                        firstPage[(int)(firstPageCount / ItemCount_FirstPage_OneRow) - 1] = sb.ToString();
                         sb.Clear();
                     }
                 }
                 else
                 {
-                    itemcount_temp += 1;
+                    nextPageCount += 1;
 
                     // Later pages use a fixed 35 rows per column. A page is added to the result
                     // only when all its columns are full, and a fresh array starts the next one.
-                    if (itemcount_temp % itemCount == 0)
+                    if (nextPageCount % itemCount == 0)
                     {
-                        Temp2[itemcount_temp / itemCount - 1] = sb.ToString();
+                        nextPage[nextPageCount / itemCount - 1] = sb.ToString();
                         sb.Clear();
 
-                        if (itemcount_temp == itemCount * Column)
+                        if (nextPageCount == itemCount * Column)
                         {
-                            itemcount_temp = 0;
-                            Temp_Result.Add(Temp2);
-                            Temp2 = new string[Column];
+                            nextPageCount = 0;
+                            pages.Add(nextPage);
+                            nextPage = new string[Column];
                         }
                     }
                 }
@@ -1062,11 +1063,11 @@ namespace BriveLix.Pages
                     sb.AppendFormat("<tr><td colspan=11>※{0}</td></tr>", LocalizeHelper.GetLocalizedValue<string>("Office_Averagewithoutfirstmeasurement"));
             }
 
-            // Flushes the partly filled last column of the first page. Example: ci 40 with two
-            // columns puts the remainder in Temp1[1].
-            if (ci != ItemCount_FirstPage_OneRow * Column)
+            // Flushes the partly filled last column of the first page. Example: firstPageCount 40
+            // with two columns puts the remainder in firstPage[1].
+            if (firstPageCount != ItemCount_FirstPage_OneRow * Column)
             {
-                Temp1[(int)(ci / ItemCount_FirstPage_OneRow)] = sb.ToString();
+                firstPage[(int)(firstPageCount / ItemCount_FirstPage_OneRow)] = sb.ToString();
                 sb.Clear();
             }
 
@@ -1075,7 +1076,7 @@ namespace BriveLix.Pages
             // row count is an exact multiple of the column size.
             if (sb.Length > 0)
             {
-                Temp2[itemcount_temp / itemCount] = sb.ToString();
+                nextPage[nextPageCount / itemCount] = sb.ToString();
                 sb.Clear();
             }
 
@@ -1084,18 +1085,18 @@ namespace BriveLix.Pages
             // no blank trailing page is produced.
             for (int i = 0; i < Column; i++)
             {
-                if (!string.IsNullOrEmpty(Temp2[i]))
+                if (!string.IsNullOrEmpty(nextPage[i]))
                 {
-                    Temp_Result.Add(Temp2);
+                    pages.Add(nextPage);
                     break;
                 }
             }
 
             // The first page always comes first, even when it holds fewer rows than the pages
             // after it.
-            Temp_Result.Insert(0, Temp1);
+            pages.Insert(0, firstPage);
 
-            return Temp_Result;
+            return pages;
         }
         #endregion
 
