@@ -43,6 +43,11 @@ public class ReportTests
         Assert.Equal(new[] { "SP2", "M1" }, merged.Select(r => r.Stepcode));
         Assert.Equal("2C25.Z", merged[1].NewTentative);
         Assert.Equal("first second", merged[1].Message);
+
+        // A following report of another step is not taken into the linkage reports.
+        reports[2] = Step("M1", "CA40.Z", "", "second");
+        reports.Add(Step("M2", "CA40.Z", "2C25.Z", "other"));
+        Assert.Equal(new[] { "SP2", "M1", "M1", "M2" }, MarkdownReport.MergeReports(reports).Select(r => r.Stepcode));
     }
 
     [Fact]
@@ -59,6 +64,10 @@ public class ReportTests
         Assert.Contains("SP2[\"SP2\"] -- \"TSP: CA40.Z\" --> SP3", lines);
         Assert.Contains("SP3[\"SP3\"] -- \"TSP: 2C25.Z\" --> END([[RE_R_MS_RuleFlow_UCOD]])", lines);
         Assert.DoesNotContain("AGE", flow);
+
+        // Without a translation function the labels stay as they are.
+        string untranslated = new MermaidStructureHandler(new MermaidStructureGeneratorFactory()).GenerateStructure("RuleFlow", reports, null);
+        Assert.Contains("SP3[\"SP3\"] -- \"TSP: 2C25.Z\" --> END([RE_R_MS_RuleFlow_UCOD])", untranslated.Split('\n'));
     }
 
     [Fact]

@@ -180,7 +180,7 @@ namespace DorisRuleEngine.DeathCertificate.Doris.Output
                     {
                         end++;  // Move to the next report.
                     }
-                    if (end + 1 < markdownReports.Count && !string.IsNullOrEmpty(markdownReports[end + 1].NewTentative))
+                    if (end + 1 < markdownReports.Count && markdownReports[end + 1].Stepcode == markdownReports[end].Stepcode && !string.IsNullOrEmpty(markdownReports[end + 1].NewTentative))
                     {
                         // Example: M1(empty), M1(empty), M1(X) merge into one M1 with NewTentative
                         // X, and the loop resumes after the third.

@@ -18,7 +18,7 @@ namespace DorisRuleEngine.DeathCertificate.Doris.Output.Visualization
         public string GenerateStructure(string type, List<MarkdownReport> input, Func<string, string>? func, bool initLang = false)
         {
             var generator = _factory.CreateGenerator(type);
-            return generator.GenerateStructure(input, func, initLang);
+            return generator.GenerateStructure(input, func ?? (text => text), initLang);
         }
     }
 }
