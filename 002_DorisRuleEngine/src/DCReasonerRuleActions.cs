@@ -400,7 +400,7 @@ namespace DorisRuleEngine {
         {
             // The test is a substring test on the raw string, so a step is removed whenever its
             // name occurs anywhere within steps.
-            _evalRuleset = _evalRuleset.Where(s => !steps.Contains(s.Step)).ToList();
+            _evalRuleset = _evalRuleset.Where(s => !steps.Split(',').Select(x => x.Trim()).Contains(s.Step)).ToList();
         }
         private void DeleteAllSteps()
         {

@@ -68,4 +68,50 @@ public class StepSequencingTests
         Assert.Equal("BA41.Z", _fx.Engine.EngineSupport.Classification.GetFormatedCode("BA41Z"));
         Assert.Equal("BA41.Z", _fx.Engine.EngineSupport.Classification.GetFormatedCode("BA41.Z"));
     }
+
+    [Fact]
+    public async Task AMultipleSequenceStepReplacesTheCauseAndLeavesTheLinesCodes()
+    {
+        // The sample rules and a last step over every sequence that takes the end of the longest.
+        string folder = Directory.CreateTempSubdirectory().FullName;
+        foreach (var file in Directory.GetFiles(Path.Combine(_fx.DataFolder, "rules")))
+            File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+        string steps = Path.Combine(folder, "MainSteps.json");
+        File.WriteAllText(steps, File.ReadAllText(steps).TrimEnd().TrimEnd(']') + """
+            , { "name": "Longest", "step": "LONG", "type": "MultipleSeq", "breakAfterSatisfied": true, "saveSequence": false,
+                "setPotUCODLastElementIfNoneBefore": true, "setUCODLongestSequenceFromPotUCOD": true, "rules": [] } ]
+            """);
+        var engine = new DorisEngine(Classification.ICD11, _fx.Engine.Ontology);
+        await engine.LoadFromFolderAsync(folder);
+
+        var dc = new DeathCertificate.Doris.DeathCertificateDoris(EngineFixture.Certificate("P71Y", ("2C25.Z", "P2Y"), ("CA40.Z", "P3D")));
+        engine.Compile(dc);
+
+        Assert.Equal("CA40.Z", dc.UCComputed.UC.Code);
+        Assert.Equal(new[] { "2C25.Z", "CA40.Z" }, dc.Part1.Select(l => l.Conditions.Single().Code));
+    }
+
+    [Fact]
+    public void DeletingStepsLeavesAStepWhoseNameIsPartOfAnother()
+    {
+        var support = new Engine.ReasonerSupport(new List<MainSteps.StepInstructions> { new() { Step = "M1" }, new() { Step = "M10" }, new() { Step = "M2" } });
+
+        Engine.PerformActions.DeleteSteps(_fx.Engine.EngineSupport, support, "M10, M2");
+
+        Assert.Equal(new[] { "M1" }, support.EvalRuleset.Select(s => s.Step));
+    }
+
+    [Fact]
+    public void OnlyACycleOfDictionaryRulesIsALoop()
+    {
+        var leaves = _fx.Engine.EngineSupport.Sets.Values.SelectMany(s => s.OptimizedInclude.Keys).Where(c => !c.Children.Any()).Distinct().Take(5).ToList();
+        Sets.Set Of(int leaf) => new() { Include = [], IncludeSets = [], Exclude = [], ExcludeSets = [], OptimizedInclude = new() { [leaves[leaf]] = null } };
+        // Pair(x, y) reads as an edge from y to x.
+        Rules.Rule Pair(int left, int right) => new() { RuleType = [Rules.RuleTypeEnum.PostModificationDic], LeftSet = Of(left), RightSet = Of(right) };
+
+        // 0 reaches 3 through 1 and through 2, and 3 goes on to 4: no cycle.
+        Rules.Rule.CheckRulesConsistency(new() { Pair(1, 0), Pair(2, 0), Pair(3, 1), Pair(3, 2), Pair(4, 3) });
+        // 0 leads first to 4, which leads nowhere, then to 1, which leads back to 0.
+        Assert.Throws<Exception>(() => Rules.Rule.CheckRulesConsistency(new() { Pair(4, 0), Pair(1, 0), Pair(0, 1) }));
+    }
 }

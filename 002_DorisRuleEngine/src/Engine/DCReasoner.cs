@@ -716,11 +716,9 @@ public class DCReasoner
                 _certificate.SavedSequences, _certificate.Part1Sequences[longestIndex], null, true, null);
         }
 
-        // The code and linearization URI are copied onto the current cause object before the cause
-        // is replaced below, so the object any other holder still references carries the new code
-        // too.
-        _certificate.UCComputed.UC.Code = _certificate.UCComputedSequences[longestIndex].UC.Code;
-        _certificate.UCComputed.UC.LinearizationURI = _certificate.UCComputedSequences[longestIndex].UC.LinearizationURI;
+        // The cause is replaced, not rewritten: it may be a condition of Part 1, whose code must
+        // stay.
+        _certificate.UCComputed.UC = _certificate.UCComputedSequences[longestIndex].UC;
         // Where possible the certificate's own condition is used rather than the sequence copy, so
         // later steps can compare it by reference against Part 1 conditions.
         if (_certificate.Part1SequencesMapping.ContainsKey(_certificate.UCComputedSequences[longestIndex].UC))

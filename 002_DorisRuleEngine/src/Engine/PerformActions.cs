@@ -1713,7 +1713,7 @@ namespace DorisRuleEngine.Engine
         
         public static void DeleteSteps(EngineSupport engineSupport, ReasonerSupport reasonerSupport, string steps)
         {
-            reasonerSupport.EvalRuleset = reasonerSupport.EvalRuleset.Where(s => !steps.Contains(s.Step)).ToList();
+            reasonerSupport.EvalRuleset = reasonerSupport.EvalRuleset.Where(s => !steps.Split(',').Select(x => x.Trim()).Contains(s.Step)).ToList();
         }
         
         public static void DeleteAllSteps(ReasonerSupport reasonerSupport)

@@ -880,8 +880,8 @@ namespace DorisRuleEngine.Rules
         {
             bool loop = false;
             if (path == null) path = new List<Rule>();
-            // alreadyChecked is shared across sibling branches and never popped, so a concept
-            // reached by two separate paths is reported as a loop even without a cycle.
+            // Each branch gets its own copy of the chain, so a concept reached by two separate
+            // paths is not reported as a loop.
             alreadyChecked.Add(c);
             foreach (KeyValuePair<IConcept, Rule> pair in dict[c])
             {
@@ -895,8 +895,8 @@ namespace DorisRuleEngine.Rules
                     Console.WriteLine(string.Join(", ", alreadyChecked.Select(x => x.TheCode())) + "," + pair.Key.TheCode() + "\n" + string.Join("\n", path) + "\n" + pair.Value);
                     return true;
                 }
-                else if (!dict.ContainsKey(pair.Key)) return false;
-                else if (CheckLoop(pair.Key, dict, alreadyChecked, path.Concat(new List<Rule>() { pair.Value }).ToList()))
+                else if (!dict.ContainsKey(pair.Key)) continue;
+                else if (CheckLoop(pair.Key, dict, alreadyChecked.ToList(), path.Concat(new List<Rule>() { pair.Value }).ToList()))
                     return true;
             }
             return loop;
