@@ -167,6 +167,20 @@ namespace Devices.Tests
         }
 
         [Fact]
+        public void The_central_wave_index_skips_a_record_marked_as_holding_no_central_data()
+        {
+            var (driver, monitor) = Connect();
+            using (driver)
+            {
+                monitor.Records[1].Right.MeanCbp = monitor.Records[1].Right.Pvr = 0xFFFF;
+
+                var history = Assert.IsType<DRecord>(driver.SendMessage(ToCommand.dataReadAll()).command.Data);
+
+                Assert.Equal(new[] { history.MDatas[0].Index, history.MDatas[2].Index }, history.GetCBPWaveIndex());
+            }
+        }
+
+        [Fact]
         public void A_decrypt_key_is_refused()
         {
             var (driver, _) = Connect();

@@ -21,9 +21,9 @@ namespace WBP_Office_Vascular.Class
                 switch (HistoryMode)
                 {
                     case Enum_HistoryMode.RightArm:
-                        return MDatas.Where(x => x.R.Status.CBP_Error == false).Select(x => x.Index).ToList();
+                        return MDatas.Where(x => x.R.CBP_Error == false).Select(x => x.Index).ToList();
                     case Enum_HistoryMode.LeftArm:
-                        return MDatas.Where(x => x.L.Status.CBP_Error == false).Select(x => x.Index).ToList();
+                        return MDatas.Where(x => x.L.CBP_Error == false).Select(x => x.Index).ToList();
                     default:
                         return new List<int>();
                 }

@@ -215,7 +215,7 @@ namespace BriveLix.Services.Download
                     else
                         data.Condition = 3;
                 }
-                else if (Data.Status.CBP_Error)
+                else if (Data.CBP_Error)
                     data.Condition = 1;
                 else
                     data.Condition = 0;
