@@ -49,9 +49,9 @@ public class DesktopTests : BunitContext
         var causal = _fx.Provider.GetDeathCertificateEntities().Single(e => e.CertificateKey == "causal-sequence");
         Assert.Equal("2C25.Z", causal.UnderlyingCauseOfDeathComputed);
 
-        await _fx.Provider.ImportFromJsonAsync(DesktopFixture.Sample("certificates.json"));
+        await _fx.Provider.ImportFromJsonAsync(DesktopFixture.Sample("certificates.json"), "json-import");
         _fx.Provider.Process(false);
-        Assert.Equal("certificates.dorisdb", _fx.Provider.DorisDbFileName);
+        Assert.Equal("json-import.dorisdb", _fx.Provider.DorisDbFileName);
         var json = _fx.Provider.GetDeathCertificateEntities().Single(e => e.CertificateKey == "json-causal-sequence");
         Assert.Equal("BA41.Z", json.UnderlyingCauseOfDeathComputed);
     }
@@ -96,6 +96,20 @@ public class DesktopTests : BunitContext
         editor.WaitForAssertion(() => Assert.Equal("CA40.Z", Stored().CauseOfDeathCodeB));
         _fx.Provider.Process(false);
         Assert.Equal("CA40.Z", Stored().CauseOfDeathCodeB);
+    }
+
+    [Fact]
+    public void Json_import_stores_the_dataset_under_the_name_given_in_the_dialog()
+    {
+        _fx.PickPath = DesktopFixture.Sample("certificates.json");
+        var dialogs = Render<RadzenDialog>();
+        var page = Render<DorisMain>();
+
+        _ = page.Instance.ImportFromFile();
+        dialogs.WaitForAssertion(() => dialogs.Find("input").Change("named-json"));
+        dialogs.FindAll("button").First(b => b.TextContent.Contains("OK")).Click();
+
+        page.WaitForAssertion(() => Assert.Equal("named-json.dorisdb", _fx.Provider.DorisDbFileName));
     }
 
     [Fact]

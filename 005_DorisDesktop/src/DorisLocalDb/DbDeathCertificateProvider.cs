@@ -71,14 +71,14 @@ namespace DorisLocalDb
             OpeningStatus = statusAfterOpening;
         }
 
-        /// <summary>Reads a JSON array of standard certificates into a new dataset named after the file.</summary>
-        public async Task ImportFromJsonAsync(string path)
+        /// <summary>Reads a JSON array of standard certificates into the new dataset fileName.</summary>
+        public async Task ImportFromJsonAsync(string path, string fileName)
         {
             RecordsInFileBeingImported = -1;
             LoadedCertificates = 0;
             var certificates = JsonConvert.DeserializeObject<List<DeathCertificateStandard>>(await File.ReadAllTextAsync(path));
             RecordsInFileBeingImported = certificates.Count;
-            await ImportAsync(path, Path.GetFileNameWithoutExtension(path),
+            await ImportAsync(path, fileName,
                 certificates.Select(c => ToEntity(DeathCertificateFlat.ToDeathCertificateFlat(c))));
         }
 

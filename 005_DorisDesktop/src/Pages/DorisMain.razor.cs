@@ -342,7 +342,7 @@ namespace DorisDesktop.Pages
                         // While the import runs, a one-second timer re-renders the page so the
                         // progress bar can advance. It is disposed once the import finishes.
                         Timer t = TimerBasedRefresh(1000);
-                        await DbDCProvider.ImportFromJsonAsync(result.FullPath);
+                        await DbDCProvider.ImportFromJsonAsync(result.FullPath, fileName);
                         GridCount = DbDCProvider.Count;
                         FilteredRowCount = GridCount;
 
