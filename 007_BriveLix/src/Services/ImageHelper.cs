@@ -109,6 +109,7 @@ namespace BriveLix.Services
             var stream = new System.IO.MemoryStream();
             // The result keeps image1's encoding format.
             image.Save(stream, image1.RawFormat);
+            stream.Position = 0;
             return System.Drawing.Image.FromStream(stream);
         }
 
@@ -135,6 +136,7 @@ namespace BriveLix.Services
             }
             var stream = new System.IO.MemoryStream();
             image.Save(stream, Image1.RawFormat);
+            stream.Position = 0;
             return System.Drawing.Image.FromStream(stream);
         }
 
@@ -161,6 +163,7 @@ namespace BriveLix.Services
             }
             var stream = new System.IO.MemoryStream();
             image.Save(stream, Image1.RawFormat);
+            stream.Position = 0;
             return System.Drawing.Image.FromStream(stream);
         }
 

@@ -19,8 +19,8 @@ namespace BriveLix.Windows
         public Window_Toast(string message, int time_ms)
         {
             InitializeComponent();
-            this.DataContext = this;
             Message = message;
+            this.DataContext = this;
             this.time_ms = time_ms;
         }
 

@@ -25,10 +25,10 @@ namespace BriveLix.Services.VersionChecker
         public Window_VersionChecker(VersionMessage versionMessage, string VersionNow)
         {
             InitializeComponent();
-            this.DataContext = this;
             ChangeLog = versionMessage.Item.Changelog;
             VersionNewst = versionMessage.Item.Version;
             this.VersionNow = VersionNow;
+            this.DataContext = this;
             DownloadLink = versionMessage.Item.Url;
             MoreChangelogURL = versionMessage.Item.MoreChangelogRul;
             if (string.IsNullOrWhiteSpace(MoreChangelogURL))
@@ -37,10 +37,10 @@ namespace BriveLix.Services.VersionChecker
 		public Window_VersionChecker(VersionMessage_Json versionMessage, string VersionNow)
 		{
 			InitializeComponent();
-			this.DataContext = this;
 			ChangeLog = versionMessage.Changelog;
 			VersionNewst = versionMessage.NewstVersion;
 			this.VersionNow = VersionNow;
+			this.DataContext = this;
 			DownloadLink = versionMessage.DownloadLink;
 			MoreChangelogURL = versionMessage.MoreChangelogRul;
 			if (string.IsNullOrWhiteSpace(MoreChangelogURL))
