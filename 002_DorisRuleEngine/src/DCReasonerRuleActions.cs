@@ -398,8 +398,8 @@ namespace DorisRuleEngine {
         }
         private void DeleteSteps(String steps)
         {
-            // The test is a substring test on the raw string, so a step is removed whenever its
-            // name occurs anywhere within steps.
+            // The list is comma-separated and each name is trimmed, so only whole step names
+            // are removed.
             _evalRuleset = _evalRuleset.Where(s => !steps.Split(',').Select(x => x.Trim()).Contains(s.Step)).ToList();
         }
         private void DeleteAllSteps()

@@ -716,9 +716,8 @@ public class DCReasoner
                 _certificate.SavedSequences, _certificate.Part1Sequences[longestIndex], null, true, null);
         }
 
-        // The cause is replaced, not rewritten: it may be a condition of Part 1, whose code must
-        // stay.
-        _certificate.UCComputed.UC = _certificate.UCComputedSequences[longestIndex].UC;
+        // The cause is replaced below, not rewritten: it may be a condition of Part 1, whose code
+        // must stay.
         // Where possible the certificate's own condition is used rather than the sequence copy, so
         // later steps can compare it by reference against Part 1 conditions.
         if (_certificate.Part1SequencesMapping.ContainsKey(_certificate.UCComputedSequences[longestIndex].UC))
