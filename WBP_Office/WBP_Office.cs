@@ -76,7 +76,7 @@ namespace WBP_Office
         protected override void Resolve(byte[] EffectiveByte, AutoResetEvent ResolveEvent)
         {
             // At the start of a frame, bytes before the first 4D 42 pair are dropped. A lone 4D as
-            // the last byte is kept for the next chunk.
+            // the last byte is kept for the next chunk; a chunk with neither is dropped whole.
             if (messageLength == 0 && messageReceiced.Count == 0)
             {
                 int headerIndex = 0;
@@ -93,10 +93,13 @@ namespace WBP_Office
                         }
                         else
                         {
-                            headerIndex = -1;
+                            break;
                         }
                     }
                 }
+
+                if (headerIndex == -1)
+                { return; }
 
                 if (headerIndex > 0)
                 {
@@ -113,6 +116,8 @@ namespace WBP_Office
                 {
                     if (EffectiveByte[1] == Device)
                     {
+                        // A lone 4D kept from the chunk before was noise: the frame starts here.
+                        messageReceiced.Clear();
                         messageReceiced.AddRange(EffectiveByte);
                     }
                 }

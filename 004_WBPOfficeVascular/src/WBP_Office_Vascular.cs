@@ -98,7 +98,7 @@ namespace WBP_Office_Vascular
         protected override void Resolve(byte[] EffectiveByte, AutoResetEvent ResolveEvent)
         {
             // At the start of a frame, bytes before the first 4D 43 pair are dropped. A lone 4D as
-            // the last byte is kept for the next chunk.
+            // the last byte is kept for the next chunk; a chunk with neither is dropped whole.
             if (messageLength == 0 && messageReceiced.Count == 0)
             {
                 int headerIndex = 0;
@@ -116,10 +116,13 @@ namespace WBP_Office_Vascular
                         }
                         else
                         {
-                            headerIndex = -1;
+                            break;
                         }
                     }
                 }
+
+                if (headerIndex == -1)
+                { return; }
 
                 if (headerIndex > 0)
                 {
@@ -135,6 +138,8 @@ namespace WBP_Office_Vascular
                 {
                     if (EffectiveByte[1] == Device)
                     {
+                        // A lone 4D kept from the chunk before was noise: the frame starts here.
+                        messageReceiced.Clear();
                         messageReceiced.AddRange(EffectiveByte);
                     }
                 }

@@ -139,7 +139,8 @@ namespace ZENRANIX
             CallOnReceivedRaw(EffectiveByte);
 
             // At the start of a new frame, drop leading bytes up to the first 'M' that is followed
-            // by the device byte. If none is found, the chunk is kept whole.
+            // by the device byte, or up to a lone 'M' as the last byte. If none is found, the chunk
+            // is dropped whole.
             if (((messageLength == 0)) && messageReceiced.Count == 0)
             {
                 int iIndex = 0;
@@ -160,9 +161,14 @@ namespace ZENRANIX
                         }
                         else
                         {
-                            iIndex = -1;
+                            break;
                         }
                     }
+                }
+
+                if (iIndex == -1)
+                {
+                    return;
                 }
 
                 if (iIndex > 0)
@@ -182,6 +188,8 @@ namespace ZENRANIX
                 {
                     if (EffectiveByte[1] == Device)
                     {
+                        // A lone 'M' kept from the chunk before was noise: the frame starts here.
+                        messageReceiced.Clear();
                         messageReceiced.AddRange(EffectiveByte);
                     }
                 }

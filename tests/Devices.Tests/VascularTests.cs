@@ -12,9 +12,9 @@ namespace Devices.Tests
 {
     public class VascularTests
     {
-        private static (Vascular driver, SimulatedVascularMonitor monitor) Connect()
+        private static (Vascular driver, SimulatedVascularMonitor monitor) Connect(SimulatedVascularMonitor monitor = null)
         {
-            var monitor = new SimulatedVascularMonitor();
+            monitor ??= new SimulatedVascularMonitor();
             SimulatedHidBus.Attach(monitor);
             var driver = new Vascular("key");
             Assert.True(Wait.Until(() => driver.Connected), "the driver never connected");
@@ -177,6 +177,28 @@ namespace Devices.Tests
                 var history = Assert.IsType<DRecord>(driver.SendMessage(ToCommand.dataReadAll()).command.Data);
 
                 Assert.Equal(new[] { history.MDatas[0].Index, history.MDatas[2].Index }, history.GetCBPWaveIndex());
+            }
+        }
+
+        private sealed class NoisyMonitor : SimulatedVascularMonitor
+        {
+            public void Noise(params byte[] bytes) => SendSerialBytes(bytes);
+        }
+
+        [Fact]
+        public void Noise_between_frames_is_dropped_and_the_next_reply_is_read()
+        {
+            var monitor = new NoisyMonitor();
+            var (driver, _) = Connect(monitor);
+            using (driver)
+            {
+                // Noise with no header byte, then noise that ends in a lone header byte.
+                foreach (var noise in new[] { new byte[] { 0x01, 0x02, 0x03 }, new byte[] { 0x01, 0x02, 0x4D } })
+                {
+                    monitor.Noise(noise);
+
+                    Assert.IsType<UserInfo>(driver.SendMessage(ToCommand.userInfoRead()).command.Data);
+                }
             }
         }
 
