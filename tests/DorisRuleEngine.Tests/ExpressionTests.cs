@@ -40,6 +40,22 @@ public class ExpressionTests
     }
 
     [Fact]
+    public void ALoadedRuleKeepsItsTypesOnlyWhenItsReleaseFilterPassesAndItLoadsWithoutError()
+    {
+        Rule Of(string expression) => new() { RuleType = [RuleTypeEnum.Stem], RuleExpression = expression };
+        // Only the release filter is checked at load; the term after it is left to coding.
+        var current = Of("V('ReleaseYear') >= 2022 and V('AdministrativeDataSex') = 2");
+        var retired = Of("V('ReleaseYear') < 2022 and V('AdministrativeDataSex') = 2");
+        var faulty = Of("V('ReleaseYear') >== 2022");
+
+        Rule.ProcessRules([current, retired, faulty], _fx.Engine.EngineSupport, new(), out _);
+
+        Assert.Equal([RuleTypeEnum.Stem], current.RuleType);
+        Assert.Empty(retired.RuleType);
+        Assert.Empty(faulty.RuleType);
+    }
+
+    [Fact]
     public void AddCodesAreKeptOnlyForTheReleasesTheirExpressionAllows()
     {
         string json = "[{\"name\":\"Current\",\"value\":\"PA60\",\"ruleExpression\":\"V('ReleaseYear') >= 2022\"}," +

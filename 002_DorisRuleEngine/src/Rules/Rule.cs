@@ -709,20 +709,20 @@ namespace DorisRuleEngine.Rules
             errors = new List<string>();
             foreach (Rule rule in rules)
             {
-                // Any other failure in one rule is printed and skipped, so that rule may be left
-                // half-linked while the others still load.
+                // Any other failure in one rule is printed and that rule loses every type, as a
+                // rule whose CodeTo is not found does, while the others still load.
                 try
                 {
                     #region Check rule expression (excluding rules with release filter)
                     if (rule.RuleExpression != null && rule.RuleExpression != "" && rule.RuleExpression.Contains("V('ReleaseYear')"))
                     {
-                        Regex releaseYearCheck = new Regex(@"V\('ReleaseYear'\).+(\d+)");
+                        Regex releaseYearCheck = new Regex(@"V\('ReleaseYear'\).+?(\d+)");
                         MatchCollection matches = releaseYearCheck.Matches(rule.RuleExpression);
                         if (matches.Count > 0 && matches[0].Groups.Count > 0)
                         {
-                            // Groups[0] is the whole match, from V('ReleaseYear') to the last
-                            // digit run, not only the captured number; that whole text is what
-                            // gets evaluated.
+                            // Groups[0] is the whole match, from V('ReleaseYear') to the first
+                            // number after it, not only the captured number; that whole text is
+                            // what gets evaluated.
                             string expression = matches[0].Groups[0].Value;
                             // The release filter is evaluated against an empty certificate and the
                             // classification year, so it must depend only on ReleaseYear; any
@@ -769,7 +769,7 @@ namespace DorisRuleEngine.Rules
                         if (rule.CodeToConcept == null)
                         {
                             // The log is flushed before throwing; the exception is then caught by
-                            // the per-rule handler below, so loading goes on.
+                            // the per-rule handler below, which disables the rule, so loading goes on.
                             File.AppendAllText(Path.Combine(Utils.Utils.Logger, "log.txt"), sb.ToString());
                             throw new NullContributableIdException("Concept not found for uri: " + rule.CodeTo);
                         }
@@ -795,6 +795,7 @@ namespace DorisRuleEngine.Rules
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex);
+                    rule.RuleType = new List<RuleTypeEnum>();
                 }
             }
             File.AppendAllText(Path.Combine(Utils.Utils.Logger, "log.txt"), sb.ToString());

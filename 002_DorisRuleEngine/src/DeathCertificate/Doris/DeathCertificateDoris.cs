@@ -820,9 +820,8 @@ namespace DorisRuleEngine.DeathCertificate.Doris
             var slashConceptCodes = condition.PostcoordinationCode.AxisToValueIds.Where(x => postcoordinationWithSlash.Contains(x.Key)).SelectMany(x => x.Value).ToList();
             if (slashConceptCodes.Count > 0)
             {
-                // A slash value's own non-slash axes are appended directly after its id, with no
-                // separator before the first one.
-                res += " / " + string.Join(" / ", slashConceptCodes.Select(p => ((IConcept)p.CodableStem).ConceptID + (p.AxisToValueIds.Count == 0 ? "" : string.Join(" & ", p.AxisToValueIds.Where(x => postcoordinationWithSlash.Contains(x.Key) == false).SelectMany(x => x.Value).Select(pi => ((IConcept)pi.CodableStem).ConceptID)))));
+                // A slash value's own non-slash axes follow its id, each after " & ".
+                res += " / " + string.Join(" / ", slashConceptCodes.Select(p => ((IConcept)p.CodableStem).ConceptID + (p.AxisToValueIds.Count == 0 ? "" : string.Concat(p.AxisToValueIds.Where(x => postcoordinationWithSlash.Contains(x.Key) == false).SelectMany(x => x.Value).Select(pi => " & " + ((IConcept)pi.CodableStem).ConceptID)))));
             }
             return res;
         }
