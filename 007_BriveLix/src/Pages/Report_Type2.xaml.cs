@@ -501,9 +501,11 @@ namespace BriveLix.Pages
 			// property.
 			Datas = Datas.Where((Data x) => x.Patient != null && !x.Exclude).ToList();
 			this.Datas = Datas;
-			// With no rows left, patient, thresholds and settings keep their earlier values.
+			// With no rows left, the patient is cleared; thresholds and settings keep their earlier
+			// values.
 			if (Datas.Count == 0)
 			{
+				patient = null;
 				return;
 			}
 			patient = Datas[0].Patient;
@@ -589,9 +591,12 @@ namespace BriveLix.Pages
 
 		private void SaveData()
 		{
-			patient.SYS = SYS;
-			patient.DIA = DIA;
-			App.DataBase.CN.InsertOrReplace(patient);
+			if (patient != null)
+			{
+				patient.SYS = SYS;
+				patient.DIA = DIA;
+				App.DataBase.CN.InsertOrReplace(patient);
+			}
 			// The AFIB setting is saved only when the checkbox was enabled, so the forced value
 			// from Reload does not replace the user's choice.
 			if (Options.HasFlag(Option.AFIB))

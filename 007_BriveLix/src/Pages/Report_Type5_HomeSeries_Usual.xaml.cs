@@ -63,8 +63,8 @@ namespace BriveLix.Pages
         /// <summary>
         /// Saves each reading's Exclude flag to the database in one transaction before filtering.
         /// First throws if a reading's ID is not in the table. Readings without a patient are
-        /// neither saved nor shown. With no readings left, the method returns before any
-        /// patient-dependent state is set.
+        /// neither saved nor shown. With no readings left, the method clears the patient and
+        /// returns before any other patient-dependent state is set.
         /// </summary>
         public void Reload(List<Data> Datas, params object[] Additional)
         {
@@ -80,7 +80,7 @@ namespace BriveLix.Pages
 
             Datas = Datas.Where(x => x.Patient != null && !x.Exclude).ToList();
             this.Datas = Datas;
-            if (Datas.Count == 0) return;
+            if (Datas.Count == 0) { patient = null; return; }
             patient = Datas[0].Patient;
             // A stored limit of 0 means unset. It falls back to 140 for SYS and 90 for DIA.
             SYS = patient.SYS == 0 ? 140 : patient.SYS;
@@ -364,14 +364,17 @@ namespace BriveLix.Pages
         }
 
         /// <summary>
-        /// Saves the limits to the patient row and the report settings. This runs before the
-        /// valid-data check, so it happens even when the export stops there.
+        /// Saves the limits to the patient row, when readings are shown, and the report settings.
+        /// This runs before the valid-data check, so it happens even when the export stops there.
         /// </summary>
         private void SaveData()
         {
-            patient.SYS = SYS;
-            patient.DIA = DIA;
-            App.DataBase.CN.InsertOrReplace(patient);
+            if (patient != null)
+            {
+                patient.SYS = SYS;
+                patient.DIA = DIA;
+                App.DataBase.CN.InsertOrReplace(patient);
+            }
             App.Settings.Report.Hospital = Customization.CentreHospital;
             App.Settings.Report.LogoPath = Customization.CustomizedLogo;
             App.Settings.Report.CustomizeFolderPathjs = Customization.Customizedfolder;
